@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TOFViewer
+{
+    public partial class App : Application
+    {
+    }
+}

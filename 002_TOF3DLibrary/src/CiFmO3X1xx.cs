@@ -1,0 +1,263 @@
+using System;
+using System.Text;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Diagnostics;
+using TOF3DLibrary;
+using BannerCaptureLibrary;
+
+namespace TOF3DLibrary
+{
+    public class zenneTraO3X1xxChunk
+    {
+        public static readonly Int32 CHUNK_SIZE_BYTES = 48;
+        public UInt32				 CHUNK_TYPE;
+        public UInt32				 CHUNK_SIZE;
+        public UInt32				 HEADER_SIZE;
+        public UInt32				 HEADER_VERSION;
+        public UInt32				 IMAGE_WIDTH;
+        public UInt32                IMAGE_HEIGHT;
+        public UInt32				 PIXEL_FORMAT;
+        public UInt32				 TIME_STAMP;
+        public UInt32				 FRAME_COUNT;
+        public UInt32				 STATUS_CODE;
+        public UInt32				 TIME_STAMP_SEC;
+        public UInt32				 TIME_STAMP_NSEC;
+
+        public zenneTraO3X1xxChunk()
+        {
+        }
+        public bool FromStream(BinaryReader reader, int streamLength)
+        {
+            if (streamLength < CHUNK_SIZE_BYTES)
+                return false;
+
+            CHUNK_TYPE			= reader.ReadUInt32();
+            CHUNK_SIZE			= reader.ReadUInt32();
+            HEADER_SIZE			= reader.ReadUInt32();
+            HEADER_VERSION		= reader.ReadUInt32();
+            IMAGE_WIDTH			= reader.ReadUInt32();
+            IMAGE_HEIGHT		= reader.ReadUInt32();
+            PIXEL_FORMAT		= reader.ReadUInt32();
+            TIME_STAMP			= reader.ReadUInt32();
+            FRAME_COUNT			= reader.ReadUInt32();
+            STATUS_CODE         = reader.ReadUInt32();
+            TIME_STAMP_SEC      = reader.ReadUInt32();
+            TIME_STAMP_NSEC		= reader.ReadUInt32();
+
+            return true;
+        }
+    }
+
+    public class zenneTraO3X1xxCapturePort : ICapturePort
+    {
+        public static readonly int SINGLE_FRAME_SIZE        = 963456;
+        static readonly int     MAX_RX_BUFFER_LENGTH        = SINGLE_FRAME_SIZE + 1000;
+        public static readonly int DEFAULT_PORT_NUMBER      = 50010;
+
+        public event EventHandler<CommandPortEventArgs>	Updated;
+        void FireEvent_StateUpdated(CommandPortEventType eventType)
+        {
+            //update the UI with raw data
+            EventHandler<CommandPortEventArgs> handler = Updated;
+            if (handler != null)
+            {
+                switch(eventType)
+                {
+                    case CommandPortEventType.CONNECTED:
+                        handler(this, new CommandPortEventArgs(eventType));
+                        break;
+                    case CommandPortEventType.DATA_EXPORT_COMPLETED:
+                        handler(this, new CommandPortEventArgs(eventType, _RXDataBuffer, _RXDataLength, (UInt16)1000));
+                        break;
+                }
+            }
+        }
+
+        CapturePortInfo _PortInfo = new CapturePortInfo();
+
+        Socket                      _Socket;
+        IPEndPoint                  _RemoteEndPoint;
+
+        byte[]                      _RXBuffer               = new byte[MAX_RX_BUFFER_LENGTH];
+        byte[]                      _RXDataBuffer           = new byte[MAX_RX_BUFFER_LENGTH];
+
+        Int32                       _RXBufferLength         = 0;
+        Int32                       _RXPrefixByteCount      = 0;
+        Int32                       _RXPayloadByteCount     = 0;
+        Int32                       _RXDataLength           = 0;
+
+        readonly MemoryStream       _RXMemoryStream;
+        readonly BinaryReader       _RXByteReader;
+
+        Int32                       _FrameNumber            = 0;
+        Stopwatch                   _ReceiveStopWatch       = new Stopwatch();
+        readonly object             _DataLock               = new object();
+
+        double                      _PreviousReceiveTimeMsec = 0;
+        Int32                       _PreviousBytesReceived   = 0;
+
+        public zenneTraO3X1xxCapturePort()
+        {
+            _RXMemoryStream = new MemoryStream(_RXDataBuffer, 0, MAX_RX_BUFFER_LENGTH);
+            _RXByteReader = new BinaryReader(_RXMemoryStream);
+        }
+
+        public void Connect(string sensorIPAddress, string hostIPAddress, Int32 capturePortNumber)
+        {
+            _RemoteEndPoint = new IPEndPoint(IPAddress.Parse(sensorIPAddress), capturePortNumber);
+            _Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            _Socket.ReceiveBufferSize = MAX_RX_BUFFER_LENGTH; 
+            _Socket.LingerState = new LingerOption(true, 3);
+            _FrameNumber = 0;
+            _PortInfo.Reset();
+            _Socket.BeginConnect(_RemoteEndPoint, OnSocketConnectCallback, _Socket);
+        }
+
+        public void StartReceiveExportedData()
+        {
+            if (_Socket.Connected == false)
+                return;
+
+            _RXBufferLength = 0;
+            _RXPrefixByteCount = 16;
+            _RXPayloadByteCount = 0;
+
+                _PortInfo.OpenFrame();
+                _Socket.BeginReceive(_RXBuffer, 0, _RXPrefixByteCount, SocketFlags.None, OnSocketReceiveExportedData, _Socket);
+        }
+
+        public void Disconnect(bool normalDisconnectRequested = false)
+        {
+            if (_Socket != null)
+            {
+                _Socket.Shutdown(SocketShutdown.Both);
+
+                _Socket.Dispose();
+                _Socket = null;
+            }
+        }
+
+        void OnSocketConnectCallback(IAsyncResult ar)
+        {
+            Socket					s = (Socket)ar.AsyncState;
+
+            try
+            {
+                if (s.Connected == false)
+                {
+                    Disconnect(false);
+                    FireEvent_StateUpdated(CommandPortEventType.CONNECTION_FAILED);
+                    return;
+                }
+
+                FireEvent_StateUpdated(CommandPortEventType.CONNECTED);
+            }
+            catch (Exception e)
+            {
+                FireEvent_StateUpdated(CommandPortEventType.CONNECTION_FAILED);
+            }
+        }
+
+        void OnSocketReceiveExportedData(IAsyncResult ar)
+        {
+            Socket					s = (Socket)ar.AsyncState;
+
+            try
+            {
+                int					rxByteCount;
+
+                    rxByteCount = s.EndReceive(ar);
+                if (rxByteCount > 0)
+                {
+                    _RXBufferLength += rxByteCount;
+
+                    if (_ReceiveStopWatch.IsRunning == false)
+                        _ReceiveStopWatch.Restart();
+
+                    if (_RXBufferLength < _RXPrefixByteCount)
+                    {
+                            s.BeginReceive(_RXBuffer, _RXBufferLength, _RXPrefixByteCount - _RXBufferLength, SocketFlags.None, OnSocketReceiveExportedData, _Socket);
+                    }
+                    if (_RXBufferLength >= _RXPrefixByteCount && _RXPayloadByteCount == 0)
+                    {
+                        Int32   datagramId      = Convert.ToInt32(Encoding.UTF8.GetString(_RXBuffer, 0, 4));
+                        char    fragmentIndex   = Convert.ToChar(_RXBuffer[4]);
+                        Int32   packetSize      = Convert.ToInt32(Encoding.UTF8.GetString(_RXBuffer, 5, 9));
+                        byte    reserved1       = _RXBuffer[14];
+                        byte    dataType        = _RXBuffer[15];
+
+                        if (packetSize < 6 || packetSize > _RXBuffer.Length - _RXPrefixByteCount - 8)
+                            throw new InvalidDataException("Packet size out of range: " + packetSize);
+
+                        _RXPayloadByteCount = packetSize;
+
+                            s.BeginReceive(_RXBuffer, _RXBufferLength, _RXPrefixByteCount + _RXPayloadByteCount - _RXBufferLength, SocketFlags.None, OnSocketReceiveExportedData, _Socket);
+                    }
+                    else if(_RXPayloadByteCount > 0)
+                    {
+                        if (_RXBufferLength < _RXPrefixByteCount + _RXPayloadByteCount)
+                        {
+                                s.BeginReceive(_RXBuffer, _RXBufferLength, _RXPrefixByteCount + _RXPayloadByteCount - _RXBufferLength, SocketFlags.None, OnSocketReceiveExportedData, _Socket);
+                        }
+                        else	//Frame received
+                        {
+                            _ReceiveStopWatch.Stop();
+
+                            lock (_DataLock)
+                            {
+                                _RXDataLength = _RXPayloadByteCount - 6;
+                                Array.Copy(_RXBuffer, _RXPrefixByteCount + 8, _RXDataBuffer, 0, _RXDataLength);
+                                _RXByteReader.BaseStream.Position = 0;
+
+                                _PreviousReceiveTimeMsec = _ReceiveStopWatch.ElapsedMilliseconds;
+                                _PreviousBytesReceived = _RXBufferLength;
+                                _FrameNumber++;
+                            }
+
+                            _PortInfo.CloseFrame();
+                            FireEvent_StateUpdated(CommandPortEventType.DATA_EXPORT_COMPLETED);
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                _ReceiveStopWatch.Stop();
+                _PreviousReceiveTimeMsec = _ReceiveStopWatch.ElapsedMilliseconds;
+                _PreviousBytesReceived = _RXBufferLength;
+                _PortInfo.AbortFrame();
+                FireEvent_StateUpdated(CommandPortEventType.DISCONNECTED);
+            }
+        }
+
+        public bool ReadData(Byte[] dataBuffer, ref Int32 dataLength, ref UInt32 clientReceiveMsec)
+        {
+            if (_RXDataLength <= 0)
+            {
+                dataLength = 0;
+                return false;
+            }
+
+            lock (_DataLock)
+            {
+                Array.Copy(_RXDataBuffer, dataBuffer, _RXDataLength);
+                dataLength = _RXDataLength;
+                clientReceiveMsec = Convert.ToUInt32(_PreviousReceiveTimeMsec);
+            }
+
+            return true;
+        }
+
+        public int FrameNumber              { get { lock (_DataLock) { return _FrameNumber; } } }
+        public bool IsConnected             { get { return (_Socket != null && (_Socket.Connected == true)); } }
+        public Int32 CurrentBytesReceived   { get { return _RXBufferLength; } }
+        public Int32 PreviousBytesReceived  { get { return _PreviousBytesReceived; } }
+
+        public double CurrentReceiveTimeMsec { get{ return _ReceiveStopWatch.ElapsedMilliseconds; } }
+        public double PreviousReceiveTimeMsec { get { return _PreviousReceiveTimeMsec; } }
+
+        public CapturePortInfo PortInfo { get { return _PortInfo; } }
+    }
+}
