@@ -3,7 +3,6 @@ using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Text;
 
-using MathWorks.MATLAB.NET.Arrays; // C:\Program Files (x86)\Common Files\MATLAB\Components\MWArray.dll
 
 namespace TOF3DLibrary
 {

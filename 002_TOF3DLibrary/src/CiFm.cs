@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using TOF3DLibrary;
-using BannerCaptureLibrary;
 
 namespace TOF3DLibrary
 {

@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Diagnostics;
 using TOF3DLibrary;
-using BannerCaptureLibrary;
 
 namespace TOF3DLibrary
 {

@@ -9,6 +9,7 @@ namespace TOF3DLibrary
     public class MelexisRXFrame
     {
         public static readonly int MAXIMUM_BUFFER_LENGTH = 1000;
+        public static readonly int DEFAULT_LENGTH = 64;
 
         byte[] _Buffer = new byte[MAXIMUM_BUFFER_LENGTH];
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using MathWorks.MATLAB.NET.Arrays;
 using System.Reflection;
 using System.Windows;
 using System.Diagnostics;

@@ -127,7 +127,7 @@ namespace TOF3DLibrary
         }
 
         // Method to perform DCS range check.
-        private bool AreDCSValuesValid(short minimumValue, short maximumValue, short value0, short value1, short value2, short value3)
+        private bool AreDCSValuesValid(int minimumValue, int maximumValue, short value0, short value1, short value2, short value3)
         {
             // Verify all four DCS values are within range.
             if (value0 < TOFPoint.DCS_VALUE_MINIMUM || value0 > TOFPoint.DCS_VALUE_MAXIMUM)

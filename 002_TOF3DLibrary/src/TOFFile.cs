@@ -348,7 +348,7 @@ namespace TOF3DLibrary
             FileStream theFileStream = new FileStream(captureFileName, FileMode.Create);
             BinaryWriter theBinaryWriter = new BinaryWriter(theFileStream);
 
-            Debug.Assert(theFileHeader.Version == TOFCaptureHeader.FILE_HEADER_MAX_VERSION, "MAX Version for Files are Out of Sync!!!");
+            Debug.Assert(theFileHeader.HeaderVersion == TOFCaptureHeader.FILE_HEADER_MAX_VERSION, "MAX Version for Files are Out of Sync!!!");
 
             if (!theFileHeader.WriteHeader(theBinaryWriter))
                 return (false);
@@ -447,7 +447,7 @@ namespace TOF3DLibrary
 
             this.TotalImages = Convert.ToUInt32(captureList.Count);
 
-            Debug.Assert(FileHeader.Version == TOFFile.FILE_HEADER_MAX_VERSION, "MAX Version for Files are Out of Sync!!!");
+            Debug.Assert(FileHeader.HeaderVersion == TOFFile.FILE_HEADER_MAX_VERSION, "MAX Version for Files are Out of Sync!!!");
 
             if (!FileHeader.WriteBaseHeader(theBinaryWriter))
             {
@@ -479,7 +479,7 @@ namespace TOF3DLibrary
                 return (false);
             }
             
-            if (!WriteDataSetsToFile(theBinaryWriter, fileName, this.DataPackageIndexes, 32, captureList, 1, ref errorInfo))
+            if (!WriteDataSetsToFile(theBinaryWriter, fileName, this.DataPackageIndexes, 32, captureList, captureList.Count, ref errorInfo))
             {
                 theBinaryWriter.Close();
                 theFileStream.Close();

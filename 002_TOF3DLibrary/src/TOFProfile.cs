@@ -107,7 +107,7 @@ namespace TOF3DLibrary
 
             // Statistics are restarted for every computation, so they describe only the latest
             // profile.
-            _Stats.Start(_TotalPoints);
+            _Stats.Start(_TotalPoints, 1);
 
             for (int i = 0; i < _TotalPoints; ++i)
             {
@@ -221,7 +221,7 @@ namespace TOF3DLibrary
             sw.WriteLine();
             sw.Flush();
 
-            _Stats.Start(_TotalPoints);
+            _Stats.Start(_TotalPoints, 1);
 
             for (int i = 0; i < _TotalPoints; ++i)
             {

@@ -612,12 +612,12 @@ namespace TOF3DLibrary
             }
             else if (e.EventType == CommandPortEventType.DISCONNECTED)
             {
-                string msg = _BannerCapturePort.PortInfo.ErrorDetected;
+                string msg = _BannerCapturePort.PortInfo.ErrorDescription;
                 TerminateSensorConnection();
             }
             else if (e.EventType == CommandPortEventType.RECEIVE_TIMEOUT)
             {
-                string msg = _BannerCapturePort.PortInfo.ErrorDetected;
+                string msg = _BannerCapturePort.PortInfo.ErrorDescription;
                 TerminateSensorConnection();
             }
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace TOFCommandLibrary
+namespace TOF3DLibrary
 {
     public abstract class CInputData : CInput
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace TOFCommandLibrary
+namespace TOF3DLibrary
 {
     public class CInputEnum : CInputData
     {
