@@ -65,6 +65,8 @@ namespace TOF3DLibrary
                 switch(eventType)
                 {
                     case CommandPortEventType.CONNECTED:
+                    case CommandPortEventType.CONNECTION_FAILED:
+                    case CommandPortEventType.DISCONNECTED:
                         handler(this, new CommandPortEventArgs(eventType));
                         break;
                     case CommandPortEventType.DATA_EXPORT_COMPLETED:

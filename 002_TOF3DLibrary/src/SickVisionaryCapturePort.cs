@@ -63,14 +63,13 @@ namespace TOF3DLibrary
 
       if (myeve != null)
         {
-        // Only DATA_EXPORT_COMPLETED and CONNECTED raise the event; other event types are dropped
-        // here.
         if (eventType == CommandPortEventType.DATA_EXPORT_COMPLETED)
           {
           const ushort EVENT_Q_BUF_LEN = 1000;
           myeve(this, new CommandPortEventArgs(eventType, _RXDataBuffer, _RXDataLength, EVENT_Q_BUF_LEN));
           }
-        else if (eventType == CommandPortEventType.CONNECTED)
+        else if (eventType == CommandPortEventType.CONNECTED || eventType == CommandPortEventType.CONNECTION_FAILED ||
+          eventType == CommandPortEventType.DISCONNECTED)
           {
           myeve(this, new CommandPortEventArgs(eventType));
           }

@@ -71,8 +71,7 @@ namespace TOF3DLibrary
         private void FireEvent_StateUpdated(CommandPortEventType eventType)
         {
             // The handler is copied first so an unsubscribe on another thread cannot null it
-            // between the check and the call. Only CONNECTED and DATA_EXPORT_COMPLETED are raised;
-            // other event types, including CONNECTION_FAILED, are dropped here.
+            // between the check and the call.
             EventHandler<CommandPortEventArgs> eh = Updated;
 
             if (eh != null)
@@ -80,6 +79,7 @@ namespace TOF3DLibrary
                 switch (eventType)
                 {
                     case CommandPortEventType.CONNECTED:
+                    case CommandPortEventType.CONNECTION_FAILED:
                         eh(this, new CommandPortEventArgs(eventType));
                         break;
 
@@ -203,9 +203,11 @@ namespace TOF3DLibrary
             FireEvent_StateUpdated(CommandPortEventType.CONNECTED);
         }
 
-        // Dummy Interface to retain compatibility with ICapturePort
+        // ICapturePort connection: the viewer passes the serial port name (e.g. "COM3") as the sensor
+        // address; the integration time is the one last sent, 1000 usec at first.
         public void Connect(string sensorIPAddress, string hostIPAddress, int capturePortNumber)
         {
+            Connect(sensorIPAddress, Convert.ToUInt16(_SetIntegrationTimeCommand.PrimaryUsec * 10));
         }
 
         // Cycle the board shutter period
