@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -138,7 +139,7 @@ namespace TOF3DLibrary.Tests
                 string latest = String.Format("{0}\\SN0042_", folder);
                 string saved = Directory.GetFiles(Path.GetDirectoryName(latest + "x"))
                     .Single(f => f.StartsWith(latest) && f.EndsWith(String.Format("_Frame_{0:D6}.t3f", tofSensor.LatestCapture.FrameNumber)));
-                System.Collections.Generic.List<TOFCapture> read = new System.Collections.Generic.List<TOFCapture>();
+                List<TOFCapture> read = new List<TOFCapture>();
                 Assert.True(new TOFFile().ReadAnyFile(saved, read, new TOFParameters(), new DisplayParameters()));
                 Assert.Equal(Samples(300), read[0].RawAmplitudes);
             }
