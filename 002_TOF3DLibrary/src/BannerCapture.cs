@@ -655,6 +655,7 @@ namespace TOF3DLibrary
             sensorParameters.FocalLengthMM = 6.0F;
             sensorParameters.PixelPitchXMM = 15F / 1000F;
             sensorParameters.PixelPitchYMM = 15F / 1000F;
+            sensorParameters.HasDCSFrames = true;
             
             cap.Initialize(sensorParameters, 1);
 
