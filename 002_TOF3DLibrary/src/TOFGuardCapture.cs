@@ -29,10 +29,8 @@ namespace TOF3DLibrary
 
             // Parse information
             dataReader.BaseStream.Position = 0;
-            // ImageWidth is written twice and ImageHeight is not set here, so the frame size comes
-            // from what Initialize derives from sensorParameters.
             sensorParameters.ImageWidth = 160;
-            sensorParameters.ImageWidth = 60;
+            sensorParameters.ImageHeight = 60;
             Initialize(sensorParameters, frameNumber);
 
             _DataPackageIndexes[0] = 101;
