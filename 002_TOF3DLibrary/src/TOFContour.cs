@@ -208,6 +208,7 @@ namespace TOF3DLibrary
 
             ComputeStreaks(capture, useFilteredData);
             ComputeBlobs();
+            ComputeContourLines();
         }
 
         public List<TOFContourLine> ContourLines { get { return (_ContourLines); } }
