@@ -112,8 +112,8 @@ namespace TOF3DLibrary
         }
 
         /// <summary>
-        /// This adds a single value, but it never advances _RecordedIterations. The deviation block
-        /// below therefore only runs if iterations are counted elsewhere.
+        /// This adds a single value and counts it as one iteration, so after the required
+        /// iterations the deviation is computed and further values are ignored.
         /// </summary>
         public void AddValue(double newValue)
         {
@@ -143,6 +143,7 @@ namespace TOF3DLibrary
                 
                 _Sum += newValue;
                 _RecordedValues++;                              // Count of values
+                _RecordedIterations++;
                 _Average = _Sum / Convert.ToDouble(_RecordedValues);
 
                 // After reaching the required iterations, precalculate the average and the standard deviation
