@@ -25,6 +25,7 @@ namespace TOF3DLibrary
         public event EventHandler<CommandOperationEventArgs> CommandOperationEvent;
 
         private readonly object _ExchangeLock = new object();
+        private readonly System.Collections.Concurrent.ConcurrentQueue<Action> _PendingEvents = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         private Socket _Socket;
         private int _CommandResponseTimeoutMsec = 5000;
         private volatile bool _IsBusy;
@@ -58,6 +59,7 @@ namespace TOF3DLibrary
                 {
                     socket.Close();
                     FireUpdated(new CommandPortEventArgs(CommandPortEventType.CONNECTION_FAILED));
+                    RaisePendingEvents();
                     return;
                 }
                 lock (_ExchangeLock)
@@ -65,6 +67,7 @@ namespace TOF3DLibrary
                     _Socket = socket;
                 }
                 FireUpdated(new CommandPortEventArgs(CommandPortEventType.CONNECTED));
+                RaisePendingEvents();
 
                 string response;
                 if (ExecuteRawCommand("get protocol", out response))
@@ -72,6 +75,7 @@ namespace TOF3DLibrary
                     string version = response.TrimEnd('\r', '\n');
                     ProtocolVersion = Convert.ToInt32(version);
                     FireUpdated(new CommandPortEventArgs(CommandPortEventType.COMMAND_READ, new CommandData(CommandOp.READ_OP, CommandObj.DEVICE_PROTOCOL, version)));
+                    RaisePendingEvents();
                 }
             });
         }
@@ -101,6 +105,7 @@ namespace TOF3DLibrary
             socket.Close();
             FireCommandOperation(CommandOperationType.CLOSED, "", false);
             FireUpdated(new CommandPortEventArgs(CommandPortEventType.DISCONNECTED));
+            RaisePendingEvents();
         }
 
         public bool IsConnected
@@ -138,31 +143,38 @@ namespace TOF3DLibrary
         public bool ExecuteRawCommand(string command, out string response)
         {
             response = "";
-            lock (_ExchangeLock)
+            try
             {
-                if (!IsConnected)
+                lock (_ExchangeLock)
                 {
-                    return false;
-                }
-                _IsBusy = true;
-                try
-                {
-                    if (!Send(Encoding.ASCII.GetBytes(command + "\r\n"), command, false))
+                    if (!IsConnected)
                     {
                         return false;
                     }
-                    string line = ReceiveLine();
-                    if (line == null)
+                    _IsBusy = true;
+                    try
                     {
-                        return false;
+                        if (!Send(Encoding.ASCII.GetBytes(command + "\r\n"), command, false))
+                        {
+                            return false;
+                        }
+                        string line = ReceiveLine();
+                        if (line == null)
+                        {
+                            return false;
+                        }
+                        response = line + "\r\n";
+                        return Array.IndexOf(ERROR_RESPONSES, line.ToUpper()) < 0;
                     }
-                    response = line + "\r\n";
-                    return Array.IndexOf(ERROR_RESPONSES, line.ToUpper()) < 0;
+                    finally
+                    {
+                        _IsBusy = false;
+                    }
                 }
-                finally
-                {
-                    _IsBusy = false;
-                }
+            }
+            finally
+            {
+                RaisePendingEvents();
             }
         }
 
@@ -178,6 +190,7 @@ namespace TOF3DLibrary
             {
                 data.CmdRst = response.TrimEnd('\r', '\n');
                 FireUpdated(new CommandPortEventArgs(CommandPortEventType.COMMAND_READ, data));
+                RaisePendingEvents();
             }
             return success;
         }
@@ -192,9 +205,16 @@ namespace TOF3DLibrary
         /// </summary>
         public bool SendCommandWithNoRespose(string command)
         {
-            lock (_ExchangeLock)
+            try
             {
-                return IsConnected && Send(Encoding.ASCII.GetBytes(command + "\r\n"), command, false);
+                lock (_ExchangeLock)
+                {
+                    return IsConnected && Send(Encoding.ASCII.GetBytes(command + "\r\n"), command, false);
+                }
+            }
+            finally
+            {
+                RaisePendingEvents();
             }
         }
 
@@ -211,6 +231,7 @@ namespace TOF3DLibrary
                 {
                     DevicePartNumber = response.TrimEnd('\r', '\n');
                     FireUpdated(new CommandPortEventArgs(CommandPortEventType.COMMAND_READ, new CommandData(CommandOp.READ_OP, CommandObj.DEVICE_PART_NUMBER_OBJ, DevicePartNumber)));
+                    RaisePendingEvents();
                 }
             };
             if (waitForResponse)
@@ -253,33 +274,40 @@ namespace TOF3DLibrary
         public bool UploadBytesBlocking(string location, byte[] bytes, IProgress<int> progress)
         {
             string header = "Upload " + location + " " + bytes.Length.ToString() + " " + GetCRC32(bytes, (uint)bytes.Length).ToString();
-            lock (_ExchangeLock)
+            try
             {
-                if (!IsConnected)
+                lock (_ExchangeLock)
                 {
-                    return false;
-                }
-                _UploadBytesActive = true;
-                try
-                {
-                    if (!Send(Encoding.ASCII.GetBytes(header + "\r\n"), header, false) || ReceiveLine() != "OK")
+                    if (!IsConnected)
                     {
                         return false;
                     }
-                    if (!Send(bytes, "", true))
+                    _UploadBytesActive = true;
+                    try
                     {
-                        return false;
+                        if (!Send(Encoding.ASCII.GetBytes(header + "\r\n"), header, false) || ReceiveLine() != "OK")
+                        {
+                            return false;
+                        }
+                        if (!Send(bytes, "", true))
+                        {
+                            return false;
+                        }
+                        if (progress != null)
+                        {
+                            progress.Report(bytes.Length);
+                        }
+                        return ReceiveLine() == "OK";
                     }
-                    if (progress != null)
+                    finally
                     {
-                        progress.Report(bytes.Length);
+                        _UploadBytesActive = false;
                     }
-                    return ReceiveLine() == "OK";
                 }
-                finally
-                {
-                    _UploadBytesActive = false;
-                }
+            }
+            finally
+            {
+                RaisePendingEvents();
             }
         }
 
@@ -429,14 +457,28 @@ namespace TOF3DLibrary
             return line.ToString();
         }
 
+        /// <summary>
+        /// Events are queued and raised by RaisePendingEvents once the exchange lock is released,
+        /// so a handler that waits on another thread which is itself waiting for a command
+        /// cannot deadlock.
+        /// </summary>
         private void FireUpdated(CommandPortEventArgs e)
         {
-            Updated?.Invoke(this, e);
+            _PendingEvents.Enqueue(() => Updated?.Invoke(this, e));
         }
 
         private void FireCommandOperation(CommandOperationType operation, string text, bool isBinaryData)
         {
-            CommandOperationEvent?.Invoke(this, new CommandOperationEventArgs(operation, text, isBinaryData));
+            _PendingEvents.Enqueue(() => CommandOperationEvent?.Invoke(this, new CommandOperationEventArgs(operation, text, isBinaryData)));
+        }
+
+        private void RaisePendingEvents()
+        {
+            Action raise;
+            while (_PendingEvents.TryDequeue(out raise))
+            {
+                raise();
+            }
         }
 
         #endregion
