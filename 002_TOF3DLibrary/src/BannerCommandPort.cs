@@ -427,11 +427,23 @@ namespace TOF3DLibrary
         {
             StringBuilder line = new StringBuilder();
             byte[] oneByte = new byte[1];
-            _Socket.ReceiveTimeout = _CommandResponseTimeoutMsec;
+            // the whole reply is due within the timeout, measured here rather than by the socket
+            System.Diagnostics.Stopwatch elapsed = System.Diagnostics.Stopwatch.StartNew();
             try
             {
                 while (true)
                 {
+                    int remainingMsec = _CommandResponseTimeoutMsec - (int)elapsed.ElapsedMilliseconds;
+                    if (remainingMsec <= 0)
+                    {
+                        FireCommandOperation(CommandOperationType.TIMEOUT, line.ToString(), false);
+                        FireUpdated(new CommandPortEventArgs(CommandPortEventType.RECEIVE_TIMEOUT));
+                        return null;
+                    }
+                    if (!_Socket.Poll(Math.Min(remainingMsec, 50) * 1000, SelectMode.SelectRead))
+                    {
+                        continue;
+                    }
                     if (_Socket.Receive(oneByte) == 0)
                     {
                         FireUpdated(new CommandPortEventArgs(CommandPortEventType.CONNECTION_FAILED));
@@ -449,8 +461,7 @@ namespace TOF3DLibrary
             }
             catch (SocketException)
             {
-                FireCommandOperation(CommandOperationType.TIMEOUT, "", false);
-                FireUpdated(new CommandPortEventArgs(CommandPortEventType.RECEIVE_TIMEOUT));
+                FireUpdated(new CommandPortEventArgs(CommandPortEventType.CONNECTION_FAILED));
                 return null;
             }
             FireCommandOperation(CommandOperationType.RECEIVED, line.ToString(), false);
