@@ -117,7 +117,7 @@ namespace TOFViewer
             // Each value cell is shown only when its data package is in the capture. Filtered mode
             // checks one set of package IDs and raw mode checks another, so the two branches must
             // be kept in step.
-            if (dataSourceSelection == MainWindow.DataSourceSelectionType.DATA_SOURCE_FILTERED)
+            if (dataSourceSelection == MainWindow.DataSourceSelectionType.DATA_SOURCE_LIVE_FILTERED)
             {
                 //"DCS" field is not relevant in filtered data mode
                 _DCSCursorCell.Visibility = System.Windows.Visibility.Collapsed;
@@ -382,7 +382,7 @@ namespace TOFViewer
 
                 // In filtered mode dcsValue stays 0; the DCS cell is collapsed there anyway.
                 dcsValue = 0;
-                if (dataSourceSelection == MainWindow.DataSourceSelectionType.DATA_SOURCE_FILTERED)
+                if (dataSourceSelection == MainWindow.DataSourceSelectionType.DATA_SOURCE_LIVE_FILTERED)
                 {
                     amplitude = tofPoint.FilteredAmplitude;
                     distance = tofPoint.FilteredDistance;

@@ -1,5 +1,4 @@
 using System;
-using DortaVelServiceConnection;
 
 namespace TOFViewer
 {
@@ -57,7 +56,7 @@ namespace TOFViewer
                 for(int deltaY = 0; deltaY < inputs.ROI.SizeY; deltaY++)
 				{
                     // Get the TOF point from the tof capture...
-                    aPoint = capture.GetPoint(startX + deltaX, startY + deltaY);
+                    aPoint = capture.GetPoint(startX + deltaX, startY + deltaY, false, false);
 
                     // See if we got a valid point...
                     if (aPoint != null)
@@ -303,7 +302,7 @@ namespace TOFViewer
                 for (int xx = results.Annotations.StartX; xx <= endX; ix++, xx++)
                 {
                     // Get the TOF point from the tof capture...
-                    aPoint = tofCapture.GetPoint(xx, yy);
+                    aPoint = tofCapture.GetPoint(xx, yy, false, false);
 
                     // Did we get the point...
                     if (aPoint != null)
@@ -486,7 +485,7 @@ namespace TOFViewer
                         trueCount++;
 
                         // Get the TOF point from the tof capture...
-                        aPoint = capture.GetPoint(dx, dy);
+                        aPoint = capture.GetPoint(dx, dy, false, false);
 
                         // See if we got a valid point...
                         if (aPoint != null)
@@ -727,7 +726,7 @@ namespace TOFViewer
                         trueCount++;
 
                         // Get the TOF point from the tof capture...
-                        aPoint = tofCapture.GetPoint(xx, yy);
+                        aPoint = tofCapture.GetPoint(xx, yy, false, false);
 
                         // Did we get the point...
                         if (aPoint != null)

@@ -57,7 +57,7 @@ namespace TOFViewer
             {
                 if (this.ROI.Type == ROIType.Rectangle2D || this.ROI.Type == ROIType.Rectangle3D)
                 {
-                    if (this.ImageSource == ImageSourceType.CORRECTED_BIN)
+                    if (this.ImageSource == ImageSourceType.CORRECTED_AMPLITUDE)
                     {
                         minimumPossibleValue = 0;
                         maximumPossibleValue = 3000;
@@ -190,7 +190,7 @@ namespace TOFViewer
         {
             minimumExtent = 0;
             maximumExtent = 0;
-            if (this.ImageSource == ImageSourceType.CORRECTED_BIN)
+            if (this.ImageSource == ImageSourceType.CORRECTED_AMPLITUDE)
             {
                 minimumExtent = 0;
                 maximumExtent = 1600;
@@ -215,7 +215,7 @@ namespace TOFViewer
             maximumExtent = 0;
             if (this.DatumOperation == DatumOperationType.AVERAGE)
             {
-                if (this.ImageSource == ImageSourceType.CORRECTED_BIN)
+                if (this.ImageSource == ImageSourceType.CORRECTED_AMPLITUDE)
                 {
                     minimumExtent = 0;
                     maximumExtent = 1600;

@@ -124,7 +124,7 @@ namespace TOFViewer
             // Averages are plotted on a fixed outer range that depends on the image source.
             case DatumOperationType.AVERAGE:
                rawMinimum = 1;
-               if (inputs.ImageSource == ImageSourceType.AMPLITUDE)
+               if (inputs.ImageSource == ImageSourceType.CORRECTED_AMPLITUDE)
                   rawMaximum = 1500;
                else
                   rawMaximum = 3500;

@@ -67,15 +67,15 @@ namespace TOFViewer
                 {
                     switch (Descriptor.SensorState)
                     {
-                        case SensorDescriptor.State.AVAILABLE: return "Available";
-                        case SensorDescriptor.State.CONNECTING: return "Connecting";
-                        case SensorDescriptor.State.CONNECTED: return "Connected";
-                        case SensorDescriptor.State.SETIP: return "Changing IP";
-                        case SensorDescriptor.State.BACKUP: return "Backing Up";
-                        case SensorDescriptor.State.RESTORE: return "Restoring";
-                        case SensorDescriptor.State.UPDATING: return "Updating FW";
-                        case SensorDescriptor.State.REBOOTING: return "Rebooting";
-                        case SensorDescriptor.State.SENSOR_WAIT: return "Searching";
+                        case SensorDescriptor.State.Disconnected: return "Available";
+                        case SensorDescriptor.State.Connecting: return "Connecting";
+                        case SensorDescriptor.State.Connected: return "Connected";
+                        case SensorDescriptor.State.ChangingIPAddress: return "Changing IP";
+                        case SensorDescriptor.State.BackupSettings: return "Backing Up";
+                        case SensorDescriptor.State.RestoreSettings: return "Restoring";
+                        case SensorDescriptor.State.UpdatingFirmware: return "Updating FW";
+                        case SensorDescriptor.State.Rebooting: return "Rebooting";
+                        case SensorDescriptor.State.NoDiscoveryUpdates: return "Searching";
                         default: return ("??????");
                     }
                 }

@@ -5,8 +5,6 @@ using System.Windows.Media;
 
 using TOF3DLibrary;
 
-using TOF3DLibrary.Extensions;
-
 
 namespace TOFViewer
 {
@@ -177,9 +175,9 @@ namespace TOFViewer
                 // Update visibility of image and text based on status.
                 switch (this._Descriptor.SensorState)
                 {
-                    case SensorDescriptor.State.READY:
+                    case SensorDescriptor.State.Disconnected:
                         {
-                            // Only READY hides the status text. Every other state hides the icon
+                            // Only Disconnected hides the status text. Every other state hides the icon
                             // and the gauge and shows text instead.
                             this._ConnectionStatusTextBlock.Visibility = Visibility.Hidden;
 
@@ -196,7 +194,7 @@ namespace TOFViewer
 
                             break;
                         }
-                    case SensorDescriptor.State.CONNECTING_TO_PC:
+                    case SensorDescriptor.State.Connecting:
                         {
                             this._ApplicationStackPanel.Visibility = Visibility.Hidden;
                             this._SensorIconImage.Visibility = Visibility.Hidden;
@@ -205,7 +203,7 @@ namespace TOFViewer
 
                             break;
                         }
-                    case SensorDescriptor.State.CONNECTED_TO_PC:
+                    case SensorDescriptor.State.Connected:
                         {
                             this._ApplicationStackPanel.Visibility = Visibility.Hidden;
                             this._SensorIconImage.Visibility = Visibility.Hidden;
@@ -213,7 +211,7 @@ namespace TOFViewer
                             this._ConnectionStatusTextBlock.Visibility = Visibility.Visible;
                             break;
                         }
-                    case SensorDescriptor.State.CHANGING_IP_ADDRESS:
+                    case SensorDescriptor.State.ChangingIPAddress:
                         {
                             this._ApplicationStackPanel.Visibility = Visibility.Hidden;
                             this._SensorIconImage.Visibility = Visibility.Hidden;
@@ -221,7 +219,7 @@ namespace TOFViewer
                             this._ConnectionStatusTextBlock.Visibility = Visibility.Visible;
                             break;
                         }
-                    case SensorDescriptor.State.UPDATING_FIRMWARE:
+                    case SensorDescriptor.State.UpdatingFirmware:
                         {
                             this._ApplicationStackPanel.Visibility = Visibility.Hidden;
                             this._SensorIconImage.Visibility = Visibility.Hidden;
@@ -229,7 +227,7 @@ namespace TOFViewer
                             this._ConnectionStatusTextBlock.Visibility = Visibility.Visible;
                             break;
                         }
-                    case SensorDescriptor.State.REBOOTING:
+                    case SensorDescriptor.State.Rebooting:
                         {
                             this._ApplicationStackPanel.Visibility = Visibility.Hidden;
                             this._SensorIconImage.Visibility = Visibility.Hidden;

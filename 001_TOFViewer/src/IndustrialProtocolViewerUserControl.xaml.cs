@@ -101,10 +101,10 @@ namespace TOFViewer
 			{
 				case IndustrialProtocolDataType.BITS: return @"BITS";
 				case IndustrialProtocolDataType.FLOAT: return @"FLOAT";
-				case IndustrialProtocolDataType.INT: return @"INT";
-				case IndustrialProtocolDataType.DINT: return @"DINT";
-				case IndustrialProtocolDataType.UINT: return @"UINT";
-				case IndustrialProtocolDataType.UDINT: return @"UDINT";
+				case IndustrialProtocolDataType.INT16: return @"INT";
+				case IndustrialProtocolDataType.INT32: return @"DINT";
+				case IndustrialProtocolDataType.UINT16: return @"UINT";
+				case IndustrialProtocolDataType.UINT32: return @"UDINT";
 			}
 
 			return @"UNKNOWN";
@@ -230,7 +230,7 @@ namespace TOFViewer
 				{
 					switch (registerDefinition.DataType)
 					{
-						case IndustrialProtocolDataType.INT:
+						case IndustrialProtocolDataType.INT16:
 							Array.Copy(inboundBuffer, startIndex, _ConversionBuffer, 0, sizeof(short));
 
 							try
@@ -258,7 +258,7 @@ namespace TOFViewer
 							catch (Exception) { valueString = "error"; }
 							break;
 
-						case IndustrialProtocolDataType.DINT:
+						case IndustrialProtocolDataType.INT32:
 							Array.Copy(inboundBuffer, startIndex, _ConversionBuffer, 0, sizeof(short));
 							Array.Copy(inboundBuffer, startIndex + 2, _ConversionBuffer, 2, sizeof(short));
 
@@ -290,7 +290,7 @@ namespace TOFViewer
 							catch (Exception) { valueString = "error"; }
 							break;
 
-						case IndustrialProtocolDataType.UINT:
+						case IndustrialProtocolDataType.UINT16:
 							Array.Copy(inboundBuffer, startIndex, _ConversionBuffer, 0, sizeof(short));
 
 							try
@@ -315,7 +315,7 @@ namespace TOFViewer
 							catch (Exception) { valueString = "error"; }
 							break;
 
-						case IndustrialProtocolDataType.UDINT:
+						case IndustrialProtocolDataType.UINT32:
 							Array.Copy(inboundBuffer, startIndex, _ConversionBuffer, 0, sizeof(short));
 							Array.Copy(inboundBuffer, startIndex + 2, _ConversionBuffer, 2, sizeof(short));
 

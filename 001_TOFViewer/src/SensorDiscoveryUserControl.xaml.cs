@@ -1303,10 +1303,10 @@ namespace TOFViewer
             TOF3DLibrary.TOFMultiThreadedBackup.ClearAllEntries();
             foreach (IDisplayedSensorEntry sensor in _SelectedDisplayedSensors)
             {
-                // Every sensor gets the same port 32000, base name and folder. Setting BACKING_UP
+                // Every sensor gets the same port 32000, base name and folder. Setting BackupSettings
                 // and calling UpdateData(true) shows the new state on the entry at once.
                 TOF3DLibrary.TOFMultiThreadedBackup.AddEntry(sensor.Sensor.Descriptor.IPAddress, "", 32000, outputFolderBaseName, _MultiThreadedBackupPath);
-                sensor.Sensor.Descriptor.SensorState = SensorDescriptor.State.BACKING_UP;
+                sensor.Sensor.Descriptor.SensorState = SensorDescriptor.State.BackupSettings;
                 sensor.UpdateData(true);
             }
 
@@ -1386,7 +1386,7 @@ namespace TOFViewer
                 TOF3DLibrary.TOFMultiThreadedRestore.AddEntry(sensor.Sensor.Descriptor.IPAddress, "", 32000, _MultiThreadedRestoreFileName,
                 false, false, ((_UserDisplayMode == UserDisplayMode.ENGINEERING) || (_UserDisplayMode == UserDisplayMode.APPLICATIONS)));
 
-                sensor.Sensor.Descriptor.SensorState = SensorDescriptor.State.RESTORING;
+                sensor.Sensor.Descriptor.SensorState = SensorDescriptor.State.RestoreSettings;
                 sensor.UpdateData(true);
             }
 
@@ -1462,7 +1462,7 @@ namespace TOFViewer
             foreach (IDisplayedSensorEntry sensor in _SelectedDisplayedSensors)
             {
                 TOF3DLibrary.TOFMultiThreadedFirmwareUpdate.AddFirmwareUpdateEntry(sensor.Sensor.Descriptor.IPAddress, 32000, _MultiThreadedFirwmareFileBuffer);
-                sensor.Sensor.Descriptor.SensorState = SensorDescriptor.State.UPDATING_FIRMWARE;
+                sensor.Sensor.Descriptor.SensorState = SensorDescriptor.State.UpdatingFirmware;
                 sensor.UpdateData(true);
             }
 
@@ -2427,7 +2427,7 @@ namespace TOFViewer
                         TOFMultiThreadedBackup.ClearAllEntries();
                         foreach (IDisplayedSensorEntry sensor in _SelectedDisplayedSensors)
                         {
-                            sensor.Sensor.Descriptor.SensorState = SensorDescriptor.State.ONLINE;
+                            sensor.Sensor.Descriptor.SensorState = SensorDescriptor.State.Disconnected;
                         }
                         _MultiThreadedOperation = MultiThreadedOperationType.NONE;
                     }
@@ -2453,9 +2453,9 @@ namespace TOFViewer
 
                             bool rebooting = false;
                             TOFMultiThreadedRestore.IsEntryRebooting(sensor.Sensor.Descriptor.IPAddress, ref rebooting);
-                            // Each restored sensor ends as REBOOTING or ONLINE, according to the
+                            // Each restored sensor ends as Rebooting or Disconnected, according to the
                             // flag IsEntryRebooting returns for its IP address.
-                            sensor.Sensor.Descriptor.SensorState = (rebooting) ? (SensorDescriptor.State.REBOOTING) : (SensorDescriptor.State.ONLINE);
+                            sensor.Sensor.Descriptor.SensorState = (rebooting) ? (SensorDescriptor.State.Rebooting) : (SensorDescriptor.State.Disconnected);
                         }
                         _MultiThreadedOperation = MultiThreadedOperationType.NONE;
                     }
@@ -2478,9 +2478,9 @@ namespace TOFViewer
                         TOFMultiThreadedFirmwareUpdate.ClearAllEntries();
                         foreach (IDisplayedSensorEntry sensor in _SelectedDisplayedSensors)
                         {
-                            // After a firmware update every selected sensor is marked REBOOTING.
-                            // Nothing in this handler sets it back to ONLINE.
-                            sensor.Sensor.Descriptor.SensorState = SensorDescriptor.State.REBOOTING;
+                            // After a firmware update every selected sensor is marked Rebooting.
+                            // Nothing in this handler sets it back to Disconnected.
+                            sensor.Sensor.Descriptor.SensorState = SensorDescriptor.State.Rebooting;
                         }
                         _MultiThreadedOperation = MultiThreadedOperationType.NONE;
                     }

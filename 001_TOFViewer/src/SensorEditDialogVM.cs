@@ -246,7 +246,7 @@ namespace TOFViewer
                                 if (IPGateway.IsChanged) IPGateway.SendToSensor();
 
                                 // this is only valid for sensor from a discovered peer (<null> if invoked via 'AddNewSensor')
-                                if (_descriptor != null) _descriptor.SensorState = SensorDescriptor.State.ResettingSensorAfterConfigChange;
+                                if (_descriptor != null) _descriptor.SensorState = SensorDescriptor.State.ChangingIPAddress;
 
                                 if (Reboot.IsAvailable)
                                 {
@@ -289,7 +289,7 @@ namespace TOFViewer
                             if (result == MessageBoxResult.OK)
                             {
                                 // this is only valid for sensor from a discovered peer (<null> if invoked via 'AddNewSensor')
-                                if (_descriptor != null) _descriptor.SensorState = SensorDescriptor.State.ResettingSensorAfterConfigChange;
+                                if (_descriptor != null) _descriptor.SensorState = SensorDescriptor.State.ChangingIPAddress;
 
                                 // Every field is sent, changed or not. The same packet goes out
                                 // three times, one second apart, so this thread blocks about two

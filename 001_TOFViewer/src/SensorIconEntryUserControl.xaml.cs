@@ -123,7 +123,7 @@ namespace TOFViewer
                     // Any state not listed leaves the tile exactly as it was last drawn.
                     default:
                         break;
-                    case TOF3DLibrary.SensorDescriptor.State.NO_WARNING:
+                    case TOF3DLibrary.SensorDescriptor.State.Disconnected:
                         {
                             _ConnectionStatusTextBlock.Visibility = Visibility.Hidden;
                             // The text is kept current while hidden, so it is already correct when
@@ -140,7 +140,7 @@ namespace TOFViewer
                                 UpdateGenericStatus();
                             }
                         } break;
-                    case TOF3DLibrary.SensorDescriptor.State.INVALID_IP:
+                    case TOF3DLibrary.SensorDescriptor.State.Connecting:
                         {
                             // Every non-healthy state below has the same layout: icon and gauge
                             // hidden, short status text shown in their place.
@@ -150,7 +150,7 @@ namespace TOFViewer
                             _ConnectionStatusTextBlock.Visibility = Visibility.Visible;
                         }
                         break;
-                    case TOF3DLibrary.SensorDescriptor.State.DIGINET_AUTO_INIT_REQURED_SETTINGS
+                    case TOF3DLibrary.SensorDescriptor.State.Connected
                        : {
                             _ApplicationStackPanel.Visibility = Visibility.Hidden;
                             _SensorIconImage.Visibility = Visibility.Hidden;
@@ -158,7 +158,7 @@ namespace TOFViewer
                             _ConnectionStatusTextBlock.Visibility = Visibility.Visible;
                         }
                         break;
-                    case TOF3DLibrary.SensorDescriptor.State.EMPTY_IP
+                    case TOF3DLibrary.SensorDescriptor.State.BackupSettings
                        : {
                             _ApplicationStackPanel.Visibility = Visibility.Hidden;
                             _SensorIconImage.Visibility = Visibility.Hidden;
@@ -166,7 +166,7 @@ namespace TOFViewer
                             _ConnectionStatusTextBlock.Visibility = Visibility.Visible;
                         }
                         break;
-                    case TOF3DLibrary.SensorDescriptor.State.DISCONNECTED
+                    case TOF3DLibrary.SensorDescriptor.State.RestoreSettings
                        : {
                             _ApplicationStackPanel.Visibility = Visibility.Hidden;
                             _SensorIconImage.Visibility = Visibility.Hidden;
@@ -174,7 +174,7 @@ namespace TOFViewer
                             _ConnectionStatusTextBlock.Visibility = Visibility.Visible;
                         }
                         break;
-                    case TOF3DLibrary.SensorDescriptor.State.TIMEOUT
+                    case TOF3DLibrary.SensorDescriptor.State.NoDiscoveryUpdates
                         : {
                             _ApplicationStackPanel.Visibility = Visibility.Hidden;
                             _SensorIconImage.Visibility = Visibility.Hidden;
@@ -182,7 +182,7 @@ namespace TOFViewer
                             _ConnectionStatusTextBlock.Visibility = Visibility.Visible;
                         }
                         break;
-                    case TOF3DLibrary.SensorDescriptor.State.INCORRECT_SUBNET
+                    case TOF3DLibrary.SensorDescriptor.State.UpdatingFirmware
                         : {
                             _ApplicationStackPanel.Visibility = Visibility.Hidden;
                             _SensorIconImage.Visibility = Visibility.Hidden;
@@ -190,7 +190,7 @@ namespace TOFViewer
                             _ConnectionStatusTextBlock.Visibility = Visibility.Visible;
                         }
                         break;
-                    case TOF3DLibrary.SensorDescriptor.State.INCORRECT_IP
+                    case TOF3DLibrary.SensorDescriptor.State.Rebooting
                         : {
                             _ApplicationStackPanel.Visibility = Visibility.Hidden;
                             _SensorIconImage.Visibility = Visibility.Hidden;
@@ -198,7 +198,7 @@ namespace TOFViewer
                             _ConnectionStatusTextBlock.Visibility = Visibility.Visible;
                         }
                         break;
-                    case TOF3DLibrary.SensorDescriptor.State.APPLYING_SETTINGS
+                    case TOF3DLibrary.SensorDescriptor.State.ChangingIPAddress
                         : {
                             _ApplicationStackPanel.Visibility = Visibility.Hidden;
                             _SensorIconImage.Visibility = Visibility.Hidden;

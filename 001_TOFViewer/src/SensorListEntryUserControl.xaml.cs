@@ -7,34 +7,6 @@ using TOF3DLibrary;
 
 namespace TOFViewer
 {
-    public class SelectionEventArgs : EventArgs
-    {
-        private readonly IDisplayedSensorEntry _SelectionEntry;
-        public IDisplayedSensorEntry SelectionEntry
-        {
-            get { return _SelectionEntry; }
-        }
-
-        private readonly bool _NewSelectionState;
-        public bool NewSelectionState
-        {
-            get { return _NewSelectionState; }
-        }
-
-        private readonly bool _IsDoubleClick;
-        public bool IsDoubleClick
-        {
-            get { return _IsDoubleClick; }
-        }
-
-        public SelectionEventArgs(IDisplayedSensorEntry selectionEntry, bool newSelectionState, bool isDoubleClick)
-        {
-            _SelectionEntry = selectionEntry;
-            _NewSelectionState = newSelectionState;
-            _IsDoubleClick = isDoubleClick;
-        }
-    }
-
     public partial class SensorListEntryUserControl : UserControl, IDisplayedSensorEntry
     {
         public static readonly string NO_PLC_CONNECTED_VIA_DESCRIPTOR = "0.0.0.0";
@@ -263,7 +235,7 @@ namespace TOFViewer
                 }                
                 else // currentUpTimeMsec is the same as the previous reading
                 {
-                    if (_Sensor.Descriptor.SensorState == SensorDescriptor.State.ReadyToRun || _Sensor.Descriptor.SensorState == SensorDescriptor.State.Streaming)
+                    if (_Sensor.Descriptor.SensorState == SensorDescriptor.State.Connected)
                     {
                         // The sensor is in a state that should be streaming yet we still haven't seen the uptime value change so signal a possible problem with the 
                         // sensor firmware (the app has already exhausted all error recovery techniques)
@@ -273,7 +245,7 @@ namespace TOFViewer
                     else 
                     {
                         // The sensor may lose power and reboot in the field and we want to have the UI show that data has been captured but the sensor is not 
-                        // operating; i.e. once SensorState != ReadyToRun or Streaming then the uptime should have gone to ZERO seconds
+                        // operating; i.e. once SensorState != Connected then the uptime should have gone to ZERO seconds
                         _SensorUpTimeTextBlock.Text = "------";
                         _SensorUpTimeTextBlock.Foreground = Brushes.Black;
                         _SensorUpTimeBorder.Background = null;
@@ -307,7 +279,7 @@ namespace TOFViewer
                 {
                     // Unlike uptime, an unchanged frame number while running or streaming clears
                     // the highlight instead of warning.
-                    if (_Sensor.Descriptor.SensorState == SensorDescriptor.State.ReadyToRun || _Sensor.Descriptor.SensorState == SensorDescriptor.State.Streaming)
+                    if (_Sensor.Descriptor.SensorState == SensorDescriptor.State.Connected)
                     {
                         // I guess since startup frame numbers might not be zero, we don't need to signal any warning color like above; just reset the color back to black
                         _FrameNumberTextBlock.Foreground = Brushes.Black;
@@ -328,47 +300,47 @@ namespace TOFViewer
                     }
                 }
 
-                // A state with no case here, such as Streaming, leaves the status text and colours
+                // A state with no case here leaves the status text and colours
                 // as they were.
                 switch (_Sensor.Descriptor.SensorState)
                 {
-                    case SensorDescriptor.State.SensorNotConnected:
+                    case SensorDescriptor.State.Disconnected:
                         _StatusTextBlock.Text = _Sensor.StatusAsShortText;
                         _StatusTextBlock.Foreground = Brushes.White;
                         _StatusTextBorder.Background = STATUS_BACKGROUND_BRUSH_NOT_CONNECTED;
 
                         break;
-                    case SensorDescriptor.State.WaitingForDHCP:
+                    case SensorDescriptor.State.Connecting:
                         _StatusTextBlock.Text = _Sensor.StatusAsShortText;
                         _StatusTextBlock.Foreground = Brushes.White;
                         _StatusTextBorder.Background = STATUS_BACKGROUND_BRUSH_CONNECTING;
 
                         break;
-                    case SensorDescriptor.State.ReadyToRun:
+                    case SensorDescriptor.State.Connected:
                         _StatusTextBlock.Text = _Sensor.StatusAsShortText;
                         _StatusTextBlock.Foreground = Brushes.White;
                         _StatusTextBorder.Background = STATUS_BACKGROUND_BRUSH_CONNECTED;
 
                         break;
-                    case SensorDescriptor.State.Streaming_No_Subscribers:
+                    case SensorDescriptor.State.ChangingIPAddress:
                         _StatusTextBlock.Text = _Sensor.StatusAsShortText;
                         _StatusTextBlock.Foreground = Brushes.Black;
                         _StatusTextBorder.Background = Brushes.Yellow;
 
                         break;
-                    case SensorDescriptor.State.Streaming_Low_Throughput:
+                    case SensorDescriptor.State.BackupSettings:
                         _StatusTextBlock.Text = _Sensor.StatusAsShortText;
                         _StatusTextBlock.Foreground = Brushes.Black;
                         _StatusTextBorder.Background = STATUS_BACKGROUND_BRUSH_WARNING;
 
                         break;
-                    case SensorDescriptor.State.Streaming_Medium_Throughput:
+                    case SensorDescriptor.State.RestoreSettings:
                         _StatusTextBlock.Text = _Sensor.StatusAsShortText;
                         _StatusTextBlock.Foreground = Brushes.Black;
                         _StatusTextBorder.Background = STATUS_BACKGROUND_BRUSH_WARNING;
 
                         break;
-                    case SensorDescriptor.State.Streaming_High_Throughput:
+                    case SensorDescriptor.State.UpdatingFirmware:
                         _StatusTextBlock.Text = _Sensor.StatusAsShortText;
                         _StatusTextBlock.Foreground = Brushes.Black;
                         _StatusTextBorder.Background = STATUS_BACKGROUND_BRUSH_WARNING;
@@ -380,7 +352,7 @@ namespace TOFViewer
                         _StatusTextBorder.Background = STATUS_BACKGROUND_BRUSH_REBOOTING;
 
                         break;
-                    case SensorDescriptor.State.InternalError:
+                    case SensorDescriptor.State.NoDiscoveryUpdates:
                         _StatusTextBlock.Text = _Sensor.StatusAsShortText;
                         _StatusTextBlock.Foreground = Brushes.White;
                         _StatusTextBorder.Background = Brushes.Orange;
