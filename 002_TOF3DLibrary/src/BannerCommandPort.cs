@@ -339,18 +339,8 @@ namespace TOF3DLibrary
         {
             ThreadPool.QueueUserWorkItem(state =>
             {
-                lock (_ExchangeLock)
-                {
-                    _IsLoggingEnabled = loggingEnabled;
-                    try
-                    {
-                        ReadObject(CommandObj.DEVICE_PROTOCOL);
-                    }
-                    finally
-                    {
-                        _IsLoggingEnabled = true;
-                    }
-                }
+                string response;
+                ReadObject(CommandObj.DEVICE_PROTOCOL, out response, loggingEnabled);
             });
         }
 
@@ -373,33 +363,43 @@ namespace TOF3DLibrary
         /// <summary>
         /// Reads, in the background, the device information and every user setting the sensor's
         /// protocol version and application support, waiting delayBeforeCommandMsec before each
-        /// command. Each value is reported through Updated as COMMAND_READ of its object; the
-        /// application ID is read first, so the application's settings can be chosen by it. Ends
+        /// command. Each value is reported through Updated as COMMAND_READ of its object. Ends
         /// with GET_ALL_COMPLETED, or COMMAND_FAILED when the connection is lost on the way.
         /// </summary>
         public void GetAllUserSettings(int delayBeforeCommandMsec)
         {
             ThreadPool.QueueUserWorkItem(state =>
             {
-                List<CommandObj> objects = new List<CommandObj>();
+                // the platform, part number and application come first: the application decides
+                // which settings follow
+                List<CommandObj> objects = new List<CommandObj>() { CommandObj.PLATFORM_ID_OBJ };
+                if (SupportDevicePartNumber)
+                {
+                    objects.Add(CommandObj.DEVICE_PART_NUMBER_OBJ);
+                }
                 if (SupportsApplicationID)
                 {
-                    if (!ReadObjectAfterDelay(CommandObj.APPLICATION_ID_OBJ, delayBeforeCommandMsec))
+                    objects.Add(CommandObj.APPLICATION_ID_OBJ);
+                }
+                foreach (CommandObj commandObject in objects)
+                {
+                    if (!ReadObjectAfterDelay(commandObject, delayBeforeCommandMsec))
                     {
                         FireUpdated(new CommandPortEventArgs(CommandPortEventType.COMMAND_FAILED));
                         return;
                     }
                 }
-                else
+                if (!SupportsApplicationID)
                 {
                     // before the application ID could be read, a sensor's application followed
                     // from its protocol, platform and part number
                     ApplicationID = ApplicationConfig.GenerateLegacyApplicationID(ProtocolVersion, PlatformID, DevicePartNumber);
                 }
+                objects.Clear();
                 ApplicationConfig applicationConfig = ApplicationConfig.LookupAppConfig(ApplicationID);
 
                 objects.AddRange(new CommandObj[] { CommandObj.MODEL_NAME_OBJ, CommandObj.SERIAL_NUM_OBJ, CommandObj.VENDOR_NAME_OBJ,
-                    CommandObj.PLATFORM_ID_OBJ, CommandObj.PLATFORM_REVISION_OBJ, CommandObj.FIRMWARE_VER_OBJ, CommandObj.FIRMWARE_VER_EXT_OBJ,
+                    CommandObj.PLATFORM_REVISION_OBJ, CommandObj.FIRMWARE_VER_OBJ, CommandObj.FIRMWARE_VER_EXT_OBJ,
                     CommandObj.BOOTLOADER_VER_OBJ, CommandObj.CPU_VERSION_OBJ, CommandObj.ILLUMINATION_VERSION_OBJ, CommandObj.TEST_FLAGS_OBJ,
                     CommandObj.LASER_SAFETY_LOCK_OBJ, CommandObj.MAC_ADDR_OBJ, CommandObj.IP_ADDR_OBJ, CommandObj.SUBNET_MASK_OBJ,
                     CommandObj.GATEWAY_ADDRESS_OBJ, CommandObj.TRIGGER_MODE_OBJ, CommandObj.TRIGGER_INTERVAL_OBJ, CommandObj.OUTPUTMODE_OBJ,
@@ -410,7 +410,7 @@ namespace TOF3DLibrary
                 }
                 if (SupportDevicePartNumber)
                 {
-                    objects.AddRange(new CommandObj[] { CommandObj.DEVICE_PART_NUMBER_OBJ, CommandObj.FIRMWARE_PART_NUMBER_OBJ, CommandObj.BOOTLOADER_PART_NUMBER_OBJ });
+                    objects.AddRange(new CommandObj[] { CommandObj.FIRMWARE_PART_NUMBER_OBJ, CommandObj.BOOTLOADER_PART_NUMBER_OBJ });
                 }
                 if (SupportsDeviceUniqueID)
                 {
@@ -619,16 +619,29 @@ namespace TOF3DLibrary
         private bool ReadObject(CommandObj commandObject)
         {
             string response;
-            return ReadObject(commandObject, out response);
+            return ReadObject(commandObject, out response, true);
         }
 
         /// <summary>
         /// As ReadObject, handing back the reply: "" when none came, the sensor's error text when
-        /// it rejected the read.
+        /// it rejected the read. Without logging, the exchange raises no CommandOperationEvent.
         /// </summary>
-        private bool ReadObject(CommandObj commandObject, out string response)
+        private bool ReadObject(CommandObj commandObject, out string response, bool loggingEnabled)
         {
-            if (!ExecuteRawCommand("get " + OBJECT_NAMES[commandObject], out response))
+            bool success;
+            lock (_ExchangeLock)
+            {
+                _IsLoggingEnabled = loggingEnabled;
+                try
+                {
+                    success = ExecuteRawCommand("get " + OBJECT_NAMES[commandObject], out response);
+                }
+                finally
+                {
+                    _IsLoggingEnabled = true;
+                }
+            }
+            if (!success)
             {
                 return false;
             }
@@ -674,7 +687,7 @@ namespace TOF3DLibrary
                 Thread.Sleep(delayBeforeCommandMsec);
             }
             string response;
-            return ReadObject(commandObject, out response) || response != "";
+            return ReadObject(commandObject, out response, true) || response != "";
         }
 
         private void ReadObjects(List<CommandObj> objects, int delayBeforeCommandMsec)
