@@ -36,11 +36,12 @@ namespace SensorStandIn
         public ParameterTable()
         {
             // identity: read-only, seeded by the starter
-            foreach (string name in new[] { "DevicePN", "Model", "Serial", "DeviceUniqueID", "BLVersion", "FWVersionExt", "BuildSHA", "MAC" })
+            foreach (string name in new[] { "DevicePN", "Model", "Serial", "DeviceUniqueID", "BLVersion", "FWVersionExt", "BuildSHA", "MAC",
+                "Vendor", "FWVersion", "CPUVersion", "IlluminationVersion", "FirmwarePN", "BootloaderPN" })
             {
                 Add(name, Kind.Text, 0, 0, "", true, false);
             }
-            foreach (string name in new[] { "Protocol", "PlatformID", "PlatformRev" })
+            foreach (string name in new[] { "Protocol", "PlatformID", "PlatformRev", "TestFlags" })
             {
                 Add(name, Kind.Integer, 0, 65535, "0", true, false);
             }
@@ -70,6 +71,22 @@ namespace SensorStandIn
             Add("FlowSurfaceFindLength", Kind.Integer, 0, 65535, "0", false, false);
             Add("FlowSurfaceFindAmplitude", Kind.Integer, 0, 65535, "0", false, false);
             Add("mailboxmetricsmode", Kind.Integer, 0, 1, "0", false, false);
+            Add("FrameAverageEnable", Kind.Integer, 0, 1, "0", false, false);
+            Add("FrameAverageNumber", Kind.Integer, 1, 64, "1", false, false);
+            Add("BinFillInputs", Kind.Integer, 0, 65535, "0", false, false);
+
+            // teach / locate and flow applications
+            Add("LocateMode", Kind.Integer, 0, 1, "0", false, false);
+            foreach (string name in new[] { "TeachLocateLengthXMargin", "TeachLocateWidthYMargin", "TeachLocateToleranceXmm", "TeachLocateToleranceYmm",
+                "TeachLocateMaxDistanceMM", "FlowBeltWidth", "FlowBeltScanLength", "FlowSensorHeightZ", "FlowContentMaximumHeight", "FlowContentPeakHeightLimit" })
+            {
+                Add(name, Kind.Integer, 0, 65535, "0", false, false);
+            }
+            Add("TeachLocateToleranceYawAngleDeg", Kind.Real, -180, 180, "0", false, false);
+            Add("FlowBeltDirection", Kind.Integer, 0, 359, "0", false, false);
+            Add("FlowBeltSpeed", Kind.Real, 0, 10000, "0", false, false);
+            Add("FlowSensorLateralOffset", Kind.Integer, -32768, 32767, "0", false, false);
+            Add("FlowContentLoadPercentLimit", Kind.Integer, 0, 100, "0", false, false);
 
             // factory settings
             Add("FMOD", Kind.Integer, 1000000, 100000000, "20000000", false, true);
@@ -81,6 +98,7 @@ namespace SensorStandIn
             {
                 Add(name, Kind.Integer, 0, 65535, "0", false, true);
             }
+            Add("LaserSafetyLock", Kind.Integer, 0, 1, "0", false, true);
             Add("FocalLength", Kind.Real, 0, 100, "0", false, true);
             Add("PixelPitchX", Kind.Real, 0, 1, "0", false, true);
             Add("PixelPitchY", Kind.Real, 0, 1, "0", false, true);
