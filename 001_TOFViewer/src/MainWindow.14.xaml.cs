@@ -6,13 +6,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Windows.Markup;
 using System.Windows.Media.Media3D;
-using Banner.TOFViewer;
 using TOF3DLibrary;
-using IP67Library;
 using System.Resources;
 using System.Reflection;
 using System.Windows.Forms;
-using TOF3DViewer;
 namespace TOFViewer
 {
     public partial class MainWindow : Window, IComponentConnector

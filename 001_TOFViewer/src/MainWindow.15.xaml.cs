@@ -237,11 +237,11 @@ namespace TOFViewer
         RenderedBinFillTopFrame3D _BinFillLiveTopFrame3D = new RenderedBinFillTopFrame3D();
         bool _BinFillLiveTopFrame3DRefresh = true;
 
-        RenderedBinFillLevelFrame3D _BinFillLiveFrame3D = new RenderedBinFillLevelFrame3D();
+        RenderedFrame3D _BinFillLiveFrame3D = new RenderedFrame3D();
         bool _BinFillLiveLevel3DRefresh = true;
 
-        BinFillMultiZonePeakHeightDetector _BinFillMultiZonePeakDetector = new BinFillMultiZonePeakHeightDetector();
-        Rectangle3DPeakHeightDetector _BinFillPeakHeightDetector = new Rectangle3DPeakHeightDetector();
+        VolumePeakHeightDetector _BinFillMultiZonePeakDetector = new VolumePeakHeightDetector();
+        VolumePeakHeightDetector _BinFillPeakHeightDetector = new VolumePeakHeightDetector();
         TOFPlaneFitter _BinFillPeak3DPlane = new TOFPlaneFitter();
         /// <summary>
         /// Nine entries each, one per point of a 3 by 3 grid of X, Y and Z inputs.
@@ -254,7 +254,7 @@ namespace TOFViewer
         /// <summary>
         /// 3.5 metres expressed in millimetres.
         /// </summary>
-        double _BackWallZDistanceMM = METERS_TO_MILLIMETERS * 3.5;
+        double _BackWallZDistanceMM = M_TO_MM * 3.5;
 
         double _CaptureCaseTemperatureDegreesC = 200.0; // desired temperature to capture
         double _CaptureAmbientTemperatureDegreesC = 200.0; // desired temperature to capture

@@ -1,4 +1,3 @@
-using Matrices;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

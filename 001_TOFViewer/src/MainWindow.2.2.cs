@@ -18,7 +18,6 @@ using System.Windows.Threading;
 using System.Xml.Serialization;
 using TOF3DLibrary;
 using System.Windows.Media.Media3D;
-using _TOFViewer.Collections;
 namespace TOFViewer
 {
 	/// <summary>
@@ -71,11 +70,6 @@ namespace TOFViewer
 		private static int MAXIMUM_STATISTICS_CURSOR_SIZE_Y = 9;
 
 		/// <summary>
-		/// Maximum connection retry count after the initial failure
-		/// </summary>
-		private static int BANNER_COMMAND_PORT_CONNECTION_MAX_RETRIES = 0;
-
-		/// <summary>
 		/// List of supported zoom levels in 2D data views (2D camera, depth, X, Y, Z, intensity)
 		/// If zoom level is set to 1, a capture row of 176 pixels would be occupying the same pixel size of UI element
 		/// </summary>
@@ -125,11 +119,6 @@ namespace TOFViewer
 		/// Dictionary of sensor numerical command codes relating to string value representations for output modes
 		/// </summary>
 		private static Dictionary<int, string> _BannerSensorOutputModesIntToString = new Dictionary<int, string>();
-
-		/// <summary>
-		/// List of normalized amplitude values obtained for each and every pixel in the amplitude data image
-		/// </summary>
-		private static double[] dummyNormalizedAmplitudes = null;
 
 		/// <summary>
 		/// Maximum number of 3D data skipping-allowed capture streams waiting to be displayed on 3D screen at once

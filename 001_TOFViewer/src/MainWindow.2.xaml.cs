@@ -129,6 +129,230 @@ namespace TOFViewer
             fileStream.Dispose();
         }
 
+        /// <summary>
+        /// Reads a datums file as ExportDatumsFile writes it: "//" comment lines, then one [DATUM]
+        /// section of Key=Value lines per datum. Each datum is added to _DatumInputs and
+        /// _DatumResults. Returns false, with errorInfo telling why, when the file can't be read,
+        /// a line is not understood or the file holds more than maximumDatums datums; the datums
+        /// read before that stay in the lists.
+        /// </summary>
+        private bool ParseAllDatums(string fileName, int maximumDatums, ref string errorInfo)
+        {
+            string[] lines = null;
+            DatumInputs inputs = null;
+
+            try
+            {
+                lines = File.ReadAllLines(fileName);
+            }
+            catch (Exception ex)
+            {
+                errorInfo = ex.Message;
+                return false;
+            }
+
+            for (int lineIndex = 0; lineIndex < lines.Length; lineIndex++)
+            {
+                string line = lines[lineIndex].Trim();
+                if (line.Length == 0 || line.StartsWith("//"))
+                {
+                    continue;
+                }
+                if (line == "[DATUM]")
+                {
+                    // A section ends where the next one starts or at the end of the file.
+                    if (inputs != null)
+                    {
+                        AddParsedDatum(inputs);
+                    }
+                    if (_DatumInputs.Count >= maximumDatums)
+                    {
+                        errorInfo = "The file holds more than " + maximumDatums.ToString() + " datums.";
+                        return false;
+                    }
+                    inputs = new DatumInputs(_DatumInputs.Count);
+                    continue;
+                }
+                int equalsIndex = line.IndexOf('=');
+                if (inputs == null || equalsIndex < 0 || !SetDatumField(inputs, line.Substring(0, equalsIndex).Trim(), line.Substring(equalsIndex + 1).Trim()))
+                {
+                    errorInfo = "Line " + (lineIndex + 1).ToString() + " is not understood: " + lines[lineIndex];
+                    return false;
+                }
+            }
+            if (inputs != null)
+            {
+                AddParsedDatum(inputs);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Sets one field of a datum from a Key=Value line of a datums file. The typed fields take
+        /// the names that Datum's ...ToString methods give. Returns false for an unknown key or a
+        /// value that does not fit it.
+        /// </summary>
+        private bool SetDatumField(DatumInputs inputs, string key, string value)
+        {
+            switch (key)
+            {
+                case "ID":
+                    inputs.ID = value;
+                    return true;
+                case "ImageSource":
+                    foreach (ImageSourceType imageSource in Enum.GetValues(typeof(ImageSourceType)))
+                    {
+                        if (Datum.DatumTypeToString(imageSource) == value)
+                        {
+                            inputs.ImageSource = imageSource;
+                            return true;
+                        }
+                    }
+                    return false;
+                case "DatumOperation":
+                    foreach (DatumOperationType operation in Enum.GetValues(typeof(DatumOperationType)))
+                    {
+                        if (Datum.DatumMethodTypeToString(operation) == value)
+                        {
+                            inputs.DatumOperation = operation;
+                            return true;
+                        }
+                    }
+                    return false;
+                case "ROI.Type":
+                    foreach (ROIType roiType in Enum.GetValues(typeof(ROIType)))
+                    {
+                        if (Datum.DatumROITypeToString(roiType) == value)
+                        {
+                            inputs.ROI.Type = roiType;
+                            return true;
+                        }
+                    }
+                    return false;
+                case "IncludeInvalidPixels":
+                    return bool.TryParse(value, out inputs.IncludeInvalidPixels);
+                case "InvertResult":
+                    return bool.TryParse(value, out inputs.InvertResult);
+                case "Register.Offset":
+                    return int.TryParse(value, out inputs.RegisterOffset);
+                case "Register.BitIndex":
+                    return int.TryParse(value, out inputs.RegisterBitIndex);
+                case "Debounce.OFFtoON":
+                    return int.TryParse(value, out inputs.DebounceOFFtoONStart);
+                case "Debounce.ONtoOFF":
+                    return int.TryParse(value, out inputs.DebounceONtoOFFStart);
+                case "LowerThreshold":
+                    return int.TryParse(value, out inputs.LowerThreshold);
+                case "UpperThreshold":
+                    return int.TryParse(value, out inputs.UpperThreshold);
+                case "MinimumPassingResult":
+                    return int.TryParse(value, out inputs.MinimumPassingResult);
+                case "MaximumPassingResult":
+                    return int.TryParse(value, out inputs.MaximumPassingResult);
+                case "ROI.CX":
+                    return int.TryParse(value, out inputs.ROI.CX);
+                case "ROI.CY":
+                    return int.TryParse(value, out inputs.ROI.CY);
+                case "ROI.CZ":
+                    return int.TryParse(value, out inputs.ROI.CZ);
+                case "ROI.SizeX":
+                    return int.TryParse(value, out inputs.ROI.SizeX);
+                case "ROI.SizeY":
+                    return int.TryParse(value, out inputs.ROI.SizeY);
+                case "ROI.Radius":
+                    // A circle's radius is kept in SizeX.
+                    return int.TryParse(value, out inputs.ROI.SizeX);
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Adds a datum whose inputs are complete, with results built for its ROI.
+        /// </summary>
+        private void AddParsedDatum(DatumInputs inputs)
+        {
+            _DatumInputs.Add(inputs);
+            _DatumResults.Add(new DatumResults(inputs.ROI));
+        }
+
+        /// <summary>
+        /// The datum as the sensor's "set datum {...}" takes it and "get datum" gives it back:
+        /// comma-separated values in the order of the datums file, the typed fields as their
+        /// numeric codes (Datum's ...ToInt methods), booleans as 0 or 1, every ROI field, and the
+        /// ID last so that it may hold commas.
+        /// </summary>
+        private string DatumToCommandString(DatumInputs inputs)
+        {
+            return string.Join(",", new string[] {
+                Datum.DatumImageSourceTypeToInt(inputs.ImageSource).ToString(),
+                Datum.DatumMethodTypeToInt(inputs.DatumOperation).ToString(),
+                inputs.IncludeInvalidPixels ? "1" : "0",
+                inputs.InvertResult ? "1" : "0",
+                inputs.RegisterOffset.ToString(),
+                inputs.RegisterBitIndex.ToString(),
+                inputs.DebounceOFFtoONStart.ToString(),
+                inputs.DebounceONtoOFFStart.ToString(),
+                inputs.LowerThreshold.ToString(),
+                inputs.UpperThreshold.ToString(),
+                inputs.MinimumPassingResult.ToString(),
+                inputs.MaximumPassingResult.ToString(),
+                Datum.DatumROITypeToInt(inputs.ROI.Type).ToString(),
+                inputs.ROI.CX.ToString(),
+                inputs.ROI.CY.ToString(),
+                inputs.ROI.CZ.ToString(),
+                inputs.ROI.SizeX.ToString(),
+                inputs.ROI.SizeY.ToString(),
+                inputs.ID });
+        }
+
+        /// <summary>
+        /// Adds the datum of sensor slot index from the sensor's reply to "get datum", which holds
+        /// the fields DatumToCommandString writes, with or without the braces. Returns false, and
+        /// adds nothing, when the reply does not hold them all.
+        /// </summary>
+        private bool ParseSensorConfigurationIntoList(string commandResponse, int index)
+        {
+            const int FIELD_COUNT = 19;
+            int[] values = new int[FIELD_COUNT - 1];
+            string[] fields = commandResponse.Trim().TrimStart('{').TrimEnd('}').Split(new char[] { ',' }, FIELD_COUNT);
+
+            if (fields.Length != FIELD_COUNT)
+            {
+                return false;
+            }
+            for (int i = 0; i < values.Length; i++)
+            {
+                if (!int.TryParse(fields[i].Trim(), out values[i]))
+                {
+                    return false;
+                }
+            }
+
+            DatumInputs inputs = new DatumInputs(index);
+            inputs.ImageSource = Datum.DatumImageSourceTypeFromInt(values[0]);
+            inputs.DatumOperation = Datum.DatumMethodTypeFromInt(values[1]);
+            inputs.IncludeInvalidPixels = (values[2] != 0);
+            inputs.InvertResult = (values[3] != 0);
+            inputs.RegisterOffset = values[4];
+            inputs.RegisterBitIndex = values[5];
+            inputs.DebounceOFFtoONStart = values[6];
+            inputs.DebounceONtoOFFStart = values[7];
+            inputs.LowerThreshold = values[8];
+            inputs.UpperThreshold = values[9];
+            inputs.MinimumPassingResult = values[10];
+            inputs.MaximumPassingResult = values[11];
+            inputs.ROI.Type = Datum.DatumROITypeFromInt(values[12]);
+            inputs.ROI.CX = values[13];
+            inputs.ROI.CY = values[14];
+            inputs.ROI.CZ = values[15];
+            inputs.ROI.SizeX = values[16];
+            inputs.ROI.SizeY = values[17];
+            inputs.ID = fields[FIELD_COUNT - 1].Trim();
+            AddParsedDatum(inputs);
+            return true;
+        }
+
         private void OnDatumsExpanderCollapsed(object sender, RoutedEventArgs e)
         {
         }

@@ -6,8 +6,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Diagnostics;  // For debug.writeline
 using TOF3DLibrary;
-using GS = TOF3DLibrary.BannerCommands.GS;
-using PhotometicRangeImaging;
 using System.Windows.Markup;
 
 namespace TOFViewer

@@ -14,18 +14,14 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Xml.Serialization;
-using OblaLia;
 using Color = System.Windows.Media.Color;
 using Path = System.IO.Path;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 using Rectangle = System.Windows.Shapes.Rectangle;
-using static TOFViewer.SensorComms;
 using System.Windows.Threading;
 using System.Collections;
-using Resultant.TOF3D;
 using Microsoft.Win32;
-using TOFViewer.Utilities;
 using System.Windows.Shapes;
 using MessageBox = System.Windows.MessageBox;
 

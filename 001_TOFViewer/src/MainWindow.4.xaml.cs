@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Microsoft.Win32;
 using TOF3DLibrary;
-using TOFViewer.EthernetConnectedBox_Interop;
-using TOFViewer.Vision_Appliance_Interop;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Media3D;
 using System.Runtime;

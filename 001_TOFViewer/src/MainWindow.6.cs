@@ -1,6 +1,5 @@
 using System;
 using TOF3DLibrary;
-using TOFImageProcessor;
 
 namespace TOFViewer
 {

@@ -33,14 +33,14 @@ namespace TOFViewer
                         switch (inputs.ROI.Type)
                         {
                             case ROIType.Rectangle2D:
-                                ForceComboBoxSelectionViaText(_DatumInputImageSourceComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_AMPLITUDE_RECTANGLE_2D);
+                                ForceComboBoxSelectionViaText(_DatumInputImageSourceComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_AMPLITUDE_RECTANGLE_2D);
                                 _DatumInputAnchorPointUnitsTextBlock.Text = "(pix)";
                                 _DatumInputShapeSizeUnitsTextBlock.Text = "(pix)";
                                 _DatumInputThresholdUnitsTextBlock.Text = "(amp)";
                                 _DatumInputPassingRangeUnitsTextBlock.Text = "(pix)";
                                 break;
                             case ROIType.Circle2D:
-                                ForceComboBoxSelectionViaText(_DatumInputImageSourceComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_AMPLITUDE_CIRCLE_2D);
+                                ForceComboBoxSelectionViaText(_DatumInputImageSourceComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_AMPLITUDE_CIRCLE_2D);
                                 _DatumInputAnchorPointUnitsTextBlock.Text = "(pix)";
                                 _DatumInputShapeSizeUnitsTextBlock.Text = "(pix)";
                                 _DatumInputThresholdUnitsTextBlock.Text = "(amp)";
@@ -54,12 +54,12 @@ namespace TOFViewer
                         switch (inputs.ROI.Type)
                         {
                             case ROIType.Rectangle2D:
-                                ForceComboBoxSelectionViaText(_DatumInputImageSourceComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_Z_RECTANGLE_2D);
+                                ForceComboBoxSelectionViaText(_DatumInputImageSourceComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_Z_RECTANGLE_2D);
                                 _DatumInputAnchorPointUnitsTextBlock.Text = "(pix)";
                                 _DatumInputShapeSizeUnitsTextBlock.Text = "(pix)";
                                 break;
                             case ROIType.Circle2D:
-                                ForceComboBoxSelectionViaText(_DatumInputImageSourceComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_Z_CIRCLE_2D);
+                                ForceComboBoxSelectionViaText(_DatumInputImageSourceComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_Z_CIRCLE_2D);
                                 _DatumInputAnchorPointUnitsTextBlock.Text = "(pix)";
                                 _DatumInputShapeSizeUnitsTextBlock.Text = "(pix)";
                                 break;
@@ -67,7 +67,7 @@ namespace TOFViewer
                                 // A Rectangle3D ROI under the Z source is presented as the
                                 // point-cloud entry. Its anchor and size are in millimetres, not
                                 // pixels.
-                                ForceComboBoxSelectionViaText(_DatumInputImageSourceComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_POINT_CLOUD);
+                                ForceComboBoxSelectionViaText(_DatumInputImageSourceComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_POINT_CLOUD);
                                 _DatumInputAnchorPointUnitsTextBlock.Text = "(mm)";
                                 _DatumInputShapeSizeUnitsTextBlock.Text = "(mm)";
                                 break;
@@ -80,7 +80,7 @@ namespace TOFViewer
                     }
                 default:
                     {
-                        ForceComboBoxSelectionViaText(_DatumInputImageSourceComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_AMPLITUDE_RECTANGLE_2D);
+                        ForceComboBoxSelectionViaText(_DatumInputImageSourceComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_AMPLITUDE_RECTANGLE_2D);
                         _DatumInputAnchorPointUnitsTextBlock.Text = "(pix)";
                         _DatumInputShapeSizeUnitsTextBlock.Text = "(pix)";
                         _DatumInputThresholdUnitsTextBlock.Text = "(amp)";
@@ -128,7 +128,7 @@ namespace TOFViewer
             {
                 case DatumOperationType.AVERAGE:
                     {
-                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_AVERAGE_VALUE);
+                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_AVERAGE_VALUE);
                         _DatumInputThreholdsStackPanel.Visibility = Visibility.Hidden;
                         _DatumInputMinimumPassingValueTextBox.Text = inputs.MinimumPassingResult.ToString();
                         _DatumInputMaximumPassingValueTextBox.Text = inputs.MaximumPassingResult.ToString();
@@ -143,7 +143,7 @@ namespace TOFViewer
                     }
                 case DatumOperationType.INSIDE_RANGE_COUNT:
                     {
-                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_INSIDE_RANGE_COUNT);
+                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_INSIDE_RANGE_COUNT);
                         _DatumInputLowerThresholdTextBox.Text = inputs.LowerThreshold.ToString();
                         _DatumInputUpperThresholdTextBox.Text = inputs.UpperThreshold.ToString();
                         // For a 3D box the thresholds are already shown as the Z anchor and height
@@ -158,7 +158,7 @@ namespace TOFViewer
                     }
                 case DatumOperationType.OUTSIDE_RANGE_COUNT:
                     {
-                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_OUTSIDE_RANGE_COUNT);
+                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_OUTSIDE_RANGE_COUNT);
                         _DatumInputLowerThresholdTextBox.Text = inputs.LowerThreshold.ToString();
                         _DatumInputUpperThresholdTextBox.Text = inputs.UpperThreshold.ToString();
                         _DatumInputThreholdsStackPanel.Visibility = (inputs.ROI.Type == ROIType.Rectangle3D) ? Visibility.Hidden : Visibility.Visible;
@@ -171,7 +171,7 @@ namespace TOFViewer
                     }
                 case DatumOperationType.VALID_PIXEL_COUNT:
                     {
-                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_VALID_PIXEL_COUNT);
+                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_VALID_PIXEL_COUNT);
                         _DatumInputLowerThresholdTextBox.Text = inputs.LowerThreshold.ToString();
                         _DatumInputUpperThresholdTextBox.Text = inputs.UpperThreshold.ToString();
                         _DatumInputThreholdsStackPanel.Visibility = (inputs.ROI.Type == ROIType.Rectangle3D) ? Visibility.Hidden : Visibility.Visible;
@@ -184,7 +184,7 @@ namespace TOFViewer
                     }
                 case DatumOperationType.INVALID_PIXEL_COUNT:
                     {
-                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_INVALID_PIXEL_COUNT);
+                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_INVALID_PIXEL_COUNT);
                         _DatumInputLowerThresholdTextBox.Text = inputs.LowerThreshold.ToString();
                         _DatumInputUpperThresholdTextBox.Text = inputs.UpperThreshold.ToString();
                         _DatumInputThreholdsStackPanel.Visibility = (inputs.ROI.Type == ROIType.Rectangle3D) ? Visibility.Hidden : Visibility.Visible;
@@ -198,7 +198,7 @@ namespace TOFViewer
                     }
                 case DatumOperationType.EXCLUSION_MASK_2D:
                     {
-                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_EXCLUSION_MASK_2D);
+                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_EXCLUSION_MASK_2D);
                         _DatumInputLowerThresholdTextBox.Text = inputs.LowerThreshold.ToString();
                         _DatumInputUpperThresholdTextBox.Text = inputs.UpperThreshold.ToString();
                         _DatumInputThreholdsStackPanel.Visibility = (inputs.ROI.Type == ROIType.Rectangle3D) ? Visibility.Hidden : Visibility.Visible;
@@ -211,7 +211,7 @@ namespace TOFViewer
                     }
                 case DatumOperationType.EXCLUSION_MASK_3D:
                     {
-                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_EXCLUSION_MASK_3D);
+                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_EXCLUSION_MASK_3D);
                         _DatumInputLowerThresholdTextBox.Text = inputs.LowerThreshold.ToString();
                         _DatumInputUpperThresholdTextBox.Text = inputs.UpperThreshold.ToString();
                         _DatumInputThreholdsStackPanel.Visibility = (inputs.ROI.Type == ROIType.Rectangle3D) ? Visibility.Hidden : Visibility.Visible;
@@ -224,7 +224,7 @@ namespace TOFViewer
                     }
                 case DatumOperationType.BOX_DETECTION_3D:
                     {
-                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_BOX_DETECTION_3D);
+                        ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_BOX_DETECTION_3D);
                         _DatumInputLowerThresholdTextBox.Text = inputs.LowerThreshold.ToString();
                         _DatumInputUpperThresholdTextBox.Text = inputs.UpperThreshold.ToString();
                         _DatumInputThreholdsStackPanel.Visibility = (inputs.ROI.Type == ROIType.Rectangle3D) ? Visibility.Hidden : Visibility.Visible;
@@ -293,6 +293,78 @@ namespace TOFViewer
             {
                 ShowDisabledDatumState();
             }
+        }
+
+        /// <summary>
+        /// Starts the datums application empty and hidden, with no datum selected.
+        /// ShowDatumsConnectedState fills it once a sensor with datums is connected.
+        /// </summary>
+        void DatumsInitializer()
+        {
+            ClearAllDatums(true);
+            _DatumEditorDockPanel.Visibility = Visibility.Collapsed;
+            _DatumInputSelectionHelpTextBlock.Visibility = Visibility.Visible;
+            _DatumsExportButton.IsEnabled = false;
+            HideDatumsApplication();
+        }
+
+        /// <summary>
+        /// Selects the item whose text matches, whether the item is a string or a ComboBoxItem.
+        /// When no item matches, nothing is left selected, so an entry missing from the list is
+        /// not shown as chosen.
+        /// </summary>
+        void ForceComboBoxSelectionViaText(System.Windows.Controls.ComboBox comboBox, string text)
+        {
+            for (int index = 0; index < comboBox.Items.Count; index++)
+            {
+                object item = comboBox.Items[index];
+                System.Windows.Controls.ComboBoxItem comboBoxItem = item as System.Windows.Controls.ComboBoxItem;
+                string itemText = (comboBoxItem != null) ? comboBoxItem.Content as string : item as string;
+                if (itemText == text)
+                {
+                    comboBox.SelectedIndex = index;
+                    return;
+                }
+            }
+            comboBox.SelectedIndex = -1;
+        }
+
+        /// <summary>
+        /// Makes the datum with the given register bit index the selected one. Returns false, and
+        /// keeps the current selection, when no datum has that bit index.
+        /// </summary>
+        bool LatchSelectedDatum(int registerBitIndex)
+        {
+            for (int i = 0; i < _DatumInputs.Count; i++)
+            {
+                if (_DatumInputs[i].RegisterBitIndex == registerBitIndex)
+                {
+                    _SelectedRegisterBitIndex = registerBitIndex;
+                    _SelectedDatumInputs = _DatumInputs[i];
+                    _SelectedDatumResults = _DatumResults[i];
+                    return (true);
+                }
+            }
+            return (false);
+        }
+
+        /// <summary>
+        /// Shows the editor for a disabled datum: the operation reads "Disabled" and the panels of
+        /// the datum's shape, source, thresholds and results are hidden.
+        /// </summary>
+        void ShowDisabledDatumState()
+        {
+            _DatumInhibitComboBoxEventDepth++;
+            ForceComboBoxSelectionViaText(_DatumInputSensorTypeComboBox, BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_DISABLED);
+            _DatumInhibitComboBoxEventDepth--;
+
+            _DatumInputAnchorPointStackPanel.Visibility = Visibility.Collapsed;
+            _DatumInputSizeStackPanel.Visibility = Visibility.Collapsed;
+            _DatumInputImageSourceStackPanel.Visibility = Visibility.Collapsed;
+            _DatumInputThreholdsStackPanel.Visibility = Visibility.Collapsed;
+            _DatumInputPassRangeStackPanel.Visibility = Visibility.Collapsed;
+            _DatumInputOutputLogicStackPanel.Visibility = Visibility.Collapsed;
+            _DatumInputIncludeInvalidsStackPanel.Visibility = Visibility.Collapsed;
         }
 
         void DeselectSelectedEntry()
@@ -390,7 +462,7 @@ namespace TOFViewer
         {
             // Without a connection or a command port, this does nothing and leaves the panels as
             // they were.
-            if ((isConnected == true) && (_selvinixCommandPort != null))
+            if ((isConnected == true) && (_bannerCommandPort != null))
             {
                 // Inhibit sending message on programmatic UI changes
                 _DatumInhibitComboBoxEventDepth++;
@@ -406,37 +478,37 @@ namespace TOFViewer
                 // are added only when the port reports support for them. SynchronizeDatumInputs
                 // later selects these same constants, so a datum whose entry is absent here cannot
                 // be shown as selected.
-                if (SelvinixCommandPort.ApplicationID != 120)
+                if (_bannerCommandPort.ApplicationID != 120)
                 {
-                    _DatumInputImageSourceComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_AMPLITUDE_RECTANGLE_2D);
-                    if (_selvinixCommandPort.Supports2DCircleDatums == true)
+                    _DatumInputImageSourceComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_AMPLITUDE_RECTANGLE_2D);
+                    if (_bannerCommandPort.Supports2DCircleDatums == true)
                     {
-                        _DatumInputImageSourceComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_AMPLITUDE_CIRCLE_2D);
+                        _DatumInputImageSourceComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_AMPLITUDE_CIRCLE_2D);
                     }
-                    _DatumInputImageSourceComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_Z_RECTANGLE_2D);
-                    if (_selvinixCommandPort.Supports2DCircleDatums == true)
+                    _DatumInputImageSourceComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_Z_RECTANGLE_2D);
+                    if (_bannerCommandPort.Supports2DCircleDatums == true)
                     {
-                        _DatumInputImageSourceComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_Z_CIRCLE_2D);
+                        _DatumInputImageSourceComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_Z_CIRCLE_2D);
                     }
                 }
-                _DatumInputImageSourceComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_POINT_CLOUD);
+                _DatumInputImageSourceComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_POINT_CLOUD);
 
                 _DatumInputSensorTypeComboBox.Items.Clear();
                 if (isDatumsEnabled == true)
                 {
-                    _DatumInputSensorTypeComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_DISABLED);
-                    _DatumInputSensorTypeComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_AVERAGE_VALUE);
-                    _DatumInputSensorTypeComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_INSIDE_RANGE_COUNT);
-                    _DatumInputSensorTypeComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_OUTSIDE_RANGE_COUNT);
-                    _DatumInputSensorTypeComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_VALID_PIXEL_COUNT);
-                    _DatumInputSensorTypeComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_INVALID_PIXEL_COUNT);
-                    _DatumInputSensorTypeComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_BOX_DETECTION_3D);
+                    _DatumInputSensorTypeComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_DISABLED);
+                    _DatumInputSensorTypeComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_AVERAGE_VALUE);
+                    _DatumInputSensorTypeComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_INSIDE_RANGE_COUNT);
+                    _DatumInputSensorTypeComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_OUTSIDE_RANGE_COUNT);
+                    _DatumInputSensorTypeComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_VALID_PIXEL_COUNT);
+                    _DatumInputSensorTypeComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_INVALID_PIXEL_COUNT);
+                    _DatumInputSensorTypeComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_BOX_DETECTION_3D);
                 }
                 // The mask entry depends only on isMasksEnabled, so it can be listed even when the
                 // datum operations are not.
                 if (isMasksEnabled == true)
                 {
-                    _DatumInputSensorTypeComboBox.Items.Add(SELVINIX_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_EXCLUSION_MASK_3D);
+                    _DatumInputSensorTypeComboBox.Items.Add(BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_EXCLUSION_MASK_3D);
                 }
 
                 // Synchronize the datums with their widgets
@@ -653,6 +725,95 @@ namespace TOFViewer
             }
             _Datums3DRefresh = true;
             ReRenderTOFCapture(_DisplayParameters, _RenderSelection, _ValueSelection, _DataSourceSelection);
+        }
+
+        /// <summary>
+        /// Keeps the 3D boxes of the Rectangle3D datums in step with the datums, their latched
+        /// states and the show settings. A pending refresh, or ROIs switched off, removes the boxes
+        /// drawn before; they are then drawn again while ROIs are shown. A latched datum is drawn
+        /// green, or as cardboard when box material is shown; an unlatched one is drawn as a clear
+        /// frame only when empty frames are shown. Returns the number of remove and draw steps
+        /// taken, so 0 means the scene did not change.
+        /// </summary>
+        int UpdateUpdateDatums3DRendering()
+        {
+            int renderings = 0;
+
+            if (_Model3DGroup == null)
+            {
+                return (renderings);
+            }
+
+            if (_Datums3DModelDisplayed && (_Datums3DRefresh || !_DatumsShowROIs))
+            {
+                foreach (System.Windows.Media.Media3D.GeometryModel3D polyhedron in _DatumsModel3DList)
+                {
+                    System.Windows.Media.Media3D.GeometryModel3D model = polyhedron;
+                    Renderer3D.Remove3dModelFromGroup(_Model3DGroup, ref model);
+                }
+                _DatumsModel3DList.Clear();
+                _Rendered3DDatums.Clear();
+                _Datums3DModelDisplayed = false;
+                renderings++;
+            }
+
+            if (_DatumsShowROIs && !_Datums3DModelDisplayed)
+            {
+                bool showEmptyFrames = (_DatumsShowEmptyFramesCheckBox.IsChecked == true);
+                bool showBoxMaterial = (_DatumsShowBoxMaterialCheckBox.IsChecked == true);
+
+                for (int i = 0; i < _DatumInputs.Count; i++)
+                {
+                    DatumInputs inputs = _DatumInputs[i];
+                    DatumResults results = _DatumResults[i];
+                    if (inputs.ROI.Type != ROIType.Rectangle3D)
+                    {
+                        continue;
+                    }
+
+                    // Every 3D datum is listed, drawn or not, so a change of its latched state
+                    // requests a refresh (UpdateDatumsApplicationStatus).
+                    RenderedDatum3D datum3D = new RenderedDatum3D(inputs, results);
+                    _Rendered3DDatums.Add(datum3D);
+                    if (!inputs.ShowROI || (!results.LatchedState && !showEmptyFrames))
+                    {
+                        continue;
+                    }
+
+                    if (!results.LatchedState)
+                    {
+                        datum3D.SetClearSides();
+                    }
+                    else if (showBoxMaterial)
+                    {
+                        datum3D.SetCardboardSides();
+                    }
+                    else
+                    {
+                        datum3D.SetGreenSides();
+                    }
+
+                    // The box spans the ROI around its centre, and in Z the two thresholds, the
+                    // same extent the editor shows as the Z anchor and height.
+                    datum3D.MinimumX = inputs.ROI.CX - inputs.ROI.SizeX / 2;
+                    datum3D.MaximumX = inputs.ROI.CX + inputs.ROI.SizeX / 2;
+                    datum3D.MinimumY = inputs.ROI.CY - inputs.ROI.SizeY / 2;
+                    datum3D.MaximumY = inputs.ROI.CY + inputs.ROI.SizeY / 2;
+                    datum3D.MinimumZ = inputs.LowerThreshold;
+                    datum3D.MaximumZ = inputs.UpperThreshold;
+                    datum3D.Render();
+                    foreach (System.Windows.Media.Media3D.GeometryModel3D polyhedron in datum3D.ModelList)
+                    {
+                        _Model3DGroup.Children.Add(polyhedron);
+                        _DatumsModel3DList.Add(polyhedron);
+                    }
+                }
+                _Datums3DModelDisplayed = true;
+                renderings++;
+            }
+
+            _Datums3DRefresh = false;
+            return (renderings);
         }
 
         /// <summary>

@@ -43,13 +43,6 @@ namespace TOFViewer {
         public const string BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_EXCLUSION_MASK_3D = "Exclusion Mask (3D)";
         public const string BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_OPERATION_TYPE_BOX_DETECTION_3D = "Box Detection (3D)";
 
-        /// <summary>
-        /// These are static, so every MainWindow instance shares the same brushes. They are null
-        /// until something assigns them, and readers must allow for that.
-        /// </summary>
-        private static SolidColorBrush _DATUM_PASSING_GREEN_BRUSH = null;
-        private static SolidColorBrush _DATUM_FAILING_RED_BRUSH = null;
-        private static SolidColorBrush _DATUM_DISABLED_BLACK_BRUSH = null;
 
         //The sensor shape shown in ROIs when datums are displayed
         private bool _Datums3DModelDisplayed;
@@ -66,12 +59,6 @@ namespace TOFViewer {
 
         #region FLOW
 
-        /// <summary>
-        /// This is static readonly rather than const, so branches guarded by this false value still
-        /// compile without unreachable-code warnings. Because it is readonly, it cannot be switched
-        /// on at run time; changing it needs a rebuild.
-        /// </summary>
-        public static readonly bool _IS_FLOW_VIA_BLOB_DEMO_ALLOWED = false;
 
         //The measured dimensions of the conveyor in the 3D view coordinate system.  As viewed with the +X pointing to the right
         //and +Y going away from you and +Z going up
@@ -122,17 +109,7 @@ namespace TOFViewer {
         #region Teach Locate
 
         //Application Constants
-        public static readonly double TEACH_LOCATE_NOT_ACTIVE_OPACITY = 0.1;
         public const int TEACH_LOCATE_PARAMETER_ERROR_NONE = 0;
-        /// <summary>
-        /// The dictionary starts with no entries. Reading any code through the indexer, including
-        /// TEACH_LOCATE_PARAMETER_ERROR_NONE, throws KeyNotFoundException until entries are added,
-        /// while TryGetValue returns false.
-        /// </summary>
-        public static Dictionary<int, string> TEACH_LOCATE_ERROR_CODES =
-            new Dictionary<int, string>
-            {
-            };
 
         /// <summary>
         /// The with-margins and without-margins forms of the same anchor source differ by 5:
@@ -388,6 +365,10 @@ namespace TOFViewer {
         /// </summary>
         public const double M_TO_MM = 1000.0;
         /// <summary>
+        /// Multiplying feet by this gives millimetres (one foot is exactly 304.8 mm).
+        /// </summary>
+        public const float FEET_TO_MILLIMETERS = 304.8f;
+        /// <summary>
         /// This is a double, so integer values divided by it use floating-point division and are
         /// not truncated.
         /// </summary>
@@ -397,19 +378,6 @@ namespace TOFViewer {
         #region APPLICATION_VARIABLES
 
         #region TOF3DC_ACCESS_NATIVE_INTERFACE
-        /// <summary>
-        /// The multipliers run from 1/8 up to 8x in ascending order, and index 5 is 1.0, the
-        /// unscaled view. As a static array it is shared by every MainWindow instance.
-        /// </summary>
-        private static double[] _ZoomLevels = new double[] { .125, .25, .333, .5, .75, 1.0, 2.0, 3.0, 5.0, 8 };
-        /// <summary>
-        /// Because these are static readonly, the brushes can only be assigned in a static
-        /// initializer or the static constructor. If neither assigns them, they stay null for every
-        /// window.
-        /// </summary>
-        private static readonly SolidColorBrush _Application2DROIEdgeBrush;
-        private static readonly SolidColorBrush _Application2DROIFillBrush;
-        private static double _Application2DROIEdgeThickness;
         #endregion
 
         private bool _IsEngineeringModeAllowed;
@@ -417,119 +385,6 @@ namespace TOFViewer {
         private SensorApplicationType _SensorType;
         private bool _IsFullScreenModeActive;
 
-        /// <summary>
-        /// The keys are the exact combo box texts, so a lookup only succeeds when the selected text
-        /// matches a constant character for character. Keys must be unique. A duplicate throws
-        /// ArgumentException during static initialization, and MainWindow then fails to load with a
-        /// TypeInitializationException.
-        /// </summary>
-        private static Dictionary<string, int> _BannerSensorTriggerModeStringToInt = new Dictionary<string, int>
-        {
-            { BANNER_SENSOR_TRIGGER_MODE_EXTERNAL, (int)SensorTriggerMode.HardwareTrigger},
-            { BANNER_SENSOR_TRIGGER_MODE_INTERNAL, (int)SensorTriggerMode.Internal },
-            { BANNER_SENSOR_TRIGGER_MODE_FREE_RUN, (int)SensorTriggerMode.FreeRun },
-            { BANNER_SENSOR_TRIGGER_MODE_SOFTWARE, (int)SensorTriggerMode.ExternalSoftware },
-            { BANNER_SENSOR_TRIGGER_MODE_EXTERNAL_WIRED_MASTER, (int)SensorTriggerMode.HWTriggerMaster },
-            { BANNER_SENSOR_TRIGGER_MODE_EXTERNAL_WIRED_SLAVE_RELAY, (int)SensorTriggerMode.HWTriggerSlaveRelay },
-            { BANNER_SENSOR_TRIGGER_MODE_EXTERNAL_WIRED_SLAVE_END_POINT, (int)SensorTriggerMode.HWTriggerSlaveEndPoint },
-            { BANNER_SENSOR_TRIGGER_MODE_INTERNAL_WIRED_MASTER, (int)SensorTriggerMode.InternalTriggerMaster },
-            { BANNER_SENSOR_TRIGGER_MODE_INTERNAL_WIRED_SLAVE_RELAY, (int)SensorTriggerMode.InternalTriggerSlaveRelay  },
-            { BANNER_SENSOR_TRIGGER_MODE_INTERNAL_WIRED_SLAVE_END_POINT, (int)SensorTriggerMode.InternalTriggerSlaveEndPoint },
-            { BANNER_SENSOR_TRIGGER_MODE_SOFTWARE_WIRED_MASTER, (int)SensorTriggerMode.ExternalSoftwareTriggerMaster },
-            { BANNER_SENSOR_TRIGGER_MODE_SOFTWARE_WIRED_SLAVE_RELAY, (int)SensorTriggerMode.ExternalSoftwareTriggerSlaveRelay },
-            { BANNER_SENSOR_TRIGGER_MODE_SOFTWARE_WIRED_SLAVE_END_POINT, (int)SensorTriggerMode.ExternalSoftwareTriggerSlaveEndPoint }
-        };
-
-        /// <summary>
-        /// This is the inverse of the string-to-int table above. Add or remove a trigger mode in
-        /// both tables together. If a mode is in only one of them, a string-to-int-to-string round
-        /// trip through the indexers throws KeyNotFoundException. Each SensorTriggerMode value must
-        /// also be distinct, for the same duplicate-key reason.
-        /// </summary>
-        private static Dictionary<int, string> _BannerSensorTriggerModeIntToString = new Dictionary<int, string>
-        {
-            { (int)SensorTriggerMode.HardwareTrigger, BANNER_SENSOR_TRIGGER_MODE_EXTERNAL},
-            { (int)SensorTriggerMode.Internal, BANNER_SENSOR_TRIGGER_MODE_INTERNAL },
-            { (int)SensorTriggerMode.FreeRun, BANNER_SENSOR_TRIGGER_MODE_FREE_RUN },
-            { (int)SensorTriggerMode.ExternalSoftware, BANNER_SENSOR_TRIGGER_MODE_SOFTWARE },
-            { (int)SensorTriggerMode.HWTriggerMaster, BANNER_SENSOR_TRIGGER_MODE_EXTERNAL_WIRED_MASTER },
-            { (int)SensorTriggerMode.HWTriggerSlaveRelay, BANNER_SENSOR_TRIGGER_MODE_EXTERNAL_WIRED_SLAVE_RELAY },
-            { (int)SensorTriggerMode.HWTriggerSlaveEndPoint, BANNER_SENSOR_TRIGGER_MODE_EXTERNAL_WIRED_SLAVE_END_POINT },
-            { (int)SensorTriggerMode.InternalTriggerMaster, BANNER_SENSOR_TRIGGER_MODE_INTERNAL_WIRED_MASTER},
-            { (int)SensorTriggerMode.InternalTriggerSlaveRelay, BANNER_SENSOR_TRIGGER_MODE_INTERNAL_WIRED_SLAVE_RELAY  },
-            { (int)SensorTriggerMode.InternalTriggerSlaveEndPoint, BANNER_SENSOR_TRIGGER_MODE_INTERNAL_WIRED_SLAVE_END_POINT },
-            { (int)SensorTriggerMode.ExternalSoftwareTriggerMaster, BANNER_SENSOR_TRIGGER_MODE_SOFTWARE_WIRED_MASTER },
-            { (int)SensorTriggerMode.ExternalSoftwareTriggerSlaveRelay, BANNER_SENSOR_TRIGGER_MODE_SOFTWARE_WIRED_SLAVE_RELAY },
-            { (int)SensorTriggerMode.ExternalSoftwareTriggerSlaveEndPoint, BANNER_SENSOR_TRIGGER_MODE_SOFTWARE_WIRED_SLAVE_END_POINT }
-        };
-
-        /// <summary>
-        /// The bracket rule of the output modes applies here too. "[2] Advanced" is display text,
-        /// and the value comes from SpatialFilterMode.Advanced through this table.
-        /// </summary>
-        private static Dictionary<string, int> _BannerSensorSpatialFilterStringToInt = new Dictionary<string, int>
-        {
-            { BANNER_SENSOR_SPATIALFILTER_OFF, (int)SpatialFilterMode.Off },
-            { BANNER_SENSOR_SPATIALFILTER_BASIC, (int)SpatialFilterMode.Basic },
-            { BANNER_SENSOR_SPATIALFILTER_ADVANCED, (int)SpatialFilterMode.Advanced }
-        };
-
-        /// <summary>
-        /// This must mirror the table above pair for pair, or converting a stored mode back to its
-        /// text fails.
-        /// </summary>
-        private static Dictionary<int, string> _BannerSensorSpatialFilterIntToString = new Dictionary<int, string>
-        {
-            { (int)SpatialFilterMode.Off, BANNER_SENSOR_SPATIALFILTER_OFF },
-            { (int)SpatialFilterMode.Basic, BANNER_SENSOR_SPATIALFILTER_BASIC },
-            { (int)SpatialFilterMode.Advanced, BANNER_SENSOR_SPATIALFILTER_ADVANCED }
-        };
-
-        /// <summary>
-        /// The bracketed number in each text is for display only; the number actually used is the
-        /// value here. Keep the two equal, so "[20] AR" maps to 20 and "[1200] RAW: DCS+ARXYZ" maps
-        /// to 1200. The four-digit suffix in each constant name is zero padded, so _0020_ is code
-        /// 20.
-        /// </summary>
-        private static Dictionary<string, int> _BannerSensorOutputModesStringToInt = new Dictionary<string, int>
-        {
-            { BANNER_SENSOR_OUTPUT_MODE_0000_RAW_HEADER_ONLY, 0 },
-            { BANNER_SENSOR_OUTPUT_MODE_1000_RAW_DCS, 1000 },
-            { BANNER_SENSOR_OUTPUT_MODE_1100_RAW_DCSAR, 1100 },
-            { BANNER_SENSOR_OUTPUT_MODE_1200_RAW_DCSARXYZ, 1200 },
-            { BANNER_SENSOR_OUTPUT_MODE_2000_RAW_A, 2000 },
-            { BANNER_SENSOR_OUTPUT_MODE_2100_RAW_R, 2100 },
-            { BANNER_SENSOR_OUTPUT_MODE_2200_RAW_AR, 2200 },
-            { BANNER_SENSOR_OUTPUT_MODE_0001_CORRECTED_A, 1 },
-            { BANNER_SENSOR_OUTPUT_MODE_0002_CORRECTED_R, 2 },
-            { BANNER_SENSOR_OUTPUT_MODE_0005_CORRECTED_Z, 5 },
-            { BANNER_SENSOR_OUTPUT_MODE_0020_CORRECTED_AR, 20 },
-            { BANNER_SENSOR_OUTPUT_MODE_0030_CORRECTED_AXYZ, 30 },
-            { BANNER_SENSOR_OUTPUT_MODE_0040_CORRECTED_ARXYZ, 40 },
-            { BANNER_SENSOR_OUTPUT_MODE_0050_CORRECTED_XYZ, 50 }
-        };
-
-        /// <summary>
-        /// This must list the same fourteen code and text pairs as the table above, reversed. No
-        /// code may appear twice, or static initialization throws.
-        /// </summary>
-        private static Dictionary<int, string> _BannerSensorOutputModesIntToString = new Dictionary<int, string>
-        {
-            { 0, BANNER_SENSOR_OUTPUT_MODE_0000_RAW_HEADER_ONLY },
-            { 1000, BANNER_SENSOR_OUTPUT_MODE_1000_RAW_DCS },
-            { 1100, BANNER_SENSOR_OUTPUT_MODE_1100_RAW_DCSAR },
-            { 1200, BANNER_SENSOR_OUTPUT_MODE_1200_RAW_DCSARXYZ },
-            { 2000, BANNER_SENSOR_OUTPUT_MODE_2000_RAW_A },
-            { 2100, BANNER_SENSOR_OUTPUT_MODE_2100_RAW_R },
-            { 2200, BANNER_SENSOR_OUTPUT_MODE_2200_RAW_AR },
-            { 1, BANNER_SENSOR_OUTPUT_MODE_0001_CORRECTED_A },
-            { 2, BANNER_SENSOR_OUTPUT_MODE_0002_CORRECTED_R },
-            { 5, BANNER_SENSOR_OUTPUT_MODE_0005_CORRECTED_Z },
-            { 20, BANNER_SENSOR_OUTPUT_MODE_0020_CORRECTED_AR },
-            { 30, BANNER_SENSOR_OUTPUT_MODE_0030_CORRECTED_AXYZ },
-            { 40, BANNER_SENSOR_OUTPUT_MODE_0040_CORRECTED_ARXYZ },
-            { 50, BANNER_SENSOR_OUTPUT_MODE_0050_CORRECTED_XYZ }
-        };
 
         private DisplayParameters _DisplayParameters;
         private ApplicationConfig _SensorApplicationConfig;
@@ -631,8 +486,6 @@ namespace TOFViewer {
 
         private static short[] dummyNormalizedAmplitudes;
         private long _TotalRenders;
-        private static readonly int MAXIMUM_TOF3D_CAPTURE_LIST_COUNT = 5;
-        private static readonly int MAXIMUM_INDUSTRIAL_PROTOCOL_CAPTURE_LIST_COUNT = 5;
 
         private long _DisplayRenderJitterMsec;
         private long _DisplayRenderTimeMsec;
@@ -670,7 +523,6 @@ namespace TOFViewer {
 
         #region DEFINES
 
-        private static readonly int DEFAULT_3D_CAMERA_POSITION_Z = 2000; //the initial z position of the camera
         #endregion
 
         private bool _InitialZoomLevelsApplied;
@@ -685,12 +537,6 @@ namespace TOFViewer {
 
         #region Localized Data
 
-        /// <summary>
-        /// The cursor size limits equal the largest frame TOFCapture defines, so a statistics
-        /// cursor can cover at most one full frame in each direction.
-        /// </summary>
-        public static readonly int MAXIMUM_STATISTICS_CURSOR_SIZE_X = TOFCapture.MAXIMUM_FRAME_WIDTH;
-        public static readonly int MAXIMUM_STATISTICS_CURSOR_SIZE_Y = TOFCapture.MAXIMUM_FRAME_HEIGHT;
 
         //The cursor values
         private CursorStatisticsState _CursorStatsState;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Net.NetworkInformation;
 using System.Windows.Forms;
 using TOF3DLibrary;
-using ErrorHandling;
 using System.Net.Sockets;
 
 namespace TOFViewer

@@ -18,6 +18,7 @@ namespace TOF3DLibrary
         private int _LengthX;
         private int _WidthY;
         private int _HeightZ;
+        private TOFTransform _AntiLocateTransform;
 
         /// <summary>
         /// Set by ComputeResults; -1 before any scan and after a scan that finds no qualifying
@@ -217,11 +218,22 @@ namespace TOF3DLibrary
             _LengthX = lengthX;
             _WidthY = widthY;
             _HeightZ = heightZ;
+            _AntiLocateTransform = null;
 
             // Also resets every zone peak to 3000 and every warning flag, so this must run again
             // before each new ComputeResults.
             InitializeZones(bottomCX, bottomCY, bottomCZ, halfLengthXmm, halfWidthYmm, centerCellDeltaXmm, centerCellDeltaYmm);
         }
+        /// <summary>
+        /// As SetInputs, with a transform that moves each pixel into the volume's own frame (as
+        /// taught, before it was located) before its zone is looked up.
+        /// </summary>
+        public void SetInputs(int bottomCX, int bottomCY, int bottomCZ, int lengthX, int widthY, int heightZ, TOFTransform antiLocateTransform)
+        {
+            SetInputs(bottomCX, bottomCY, bottomCZ, lengthX, widthY, heightZ);
+            _AntiLocateTransform = antiLocateTransform;
+        }
+
         /// <summary>
         /// Z values are distances from the sensor, so the smallest Z in a zone is its highest
         /// point. Only SetInputs resets the peaks; a second call without it keeps the previous
@@ -277,6 +289,11 @@ namespace TOF3DLibrary
                         pixelXmm = capture.FilteredXsMM[(y * capture.ImageWidth) + x];
                         pixelYmm = capture.FilteredYsMM[(y * capture.ImageWidth) + x];
 
+                        if (_AntiLocateTransform != null)
+                        {
+                            short pixelZLocatedmm = pixelZmm;
+                            _AntiLocateTransform.TransformPoint(ref pixelXmm, ref pixelYmm, ref pixelZLocatedmm);
+                        }
                         ZoneIndex = this.LookupZoneIndex(pixelXmm, pixelYmm);
                         // Only pixels nearer the sensor than the zone's current peak are examined
                         // further.
