@@ -866,8 +866,8 @@ namespace TOFViewer
         Thread.Sleep(COMMAND_INTERFACE_MAXIMUM_HISTORY_ENTRIES);
 
         // The sensor goes away after a reboot, so the connection is closed here with the
-        // expected-error state instead of waiting for the link to fail.
-        TerminateSensorConnection(SensorDescriptor.State.ERROR_EXEPECTED, false);
+        // Rebooting state instead of waiting for the link to fail.
+        TerminateSensorConnection(SensorDescriptor.State.Rebooting, false);
       }
       else
       {

@@ -79,22 +79,22 @@ namespace TOFViewer
         {
             bool shouldVerticalLineBeDisplayed;
 
-            shouldVerticalLineBeDisplayed = ((valueSelection == ValueSelectionType.VALUE_DISTANCE_RADIAL) || (valueSelection == ValueSelectionType.VALUE_DISTANCE_Z));
+            shouldVerticalLineBeDisplayed = ((valueSelection == ValueSelectionType.DISTANCE_RADIAL) || (valueSelection == ValueSelectionType.POINT_Z));
 
             if (_CursorProfileAutoLimits == true)
             {
-                int minLimit;
-                int maxLimit;
-                int scaleTo;
-                int profileBehavior;
+                int minLimit = 0;
+                int maxLimit = 0;
+                int scaleTo = 0;
+                int profileBehavior = 0;
 
                 // When no limits exist for the value kind, the previous minimum and maximum are
                 // kept.
-                if (GetValueSpecificLimits(valueSelection, (_UserDisplayMode == UserDisplayMode.ENGINEERING), out minLimit, out maxLimit, out scaleTo, out profileBehavior) == true)
+                if (GetValueSpecificLimits(valueSelection, (_UserDisplayMode == UserDisplayMode.ENGINEERING), ref minLimit, ref maxLimit, ref scaleTo, ref profileBehavior) == true)
                 {
                     // Convert.ToInt32 rounds halves to even and throws OverflowException outside
                     // the int range.
-                    AutoLimitsGenerator.GenerateLimits(Convert.ToInt32(_CursorProfileTrend.MinimumTrendValue), Convert.ToInt32(_CursorProfileTrend.MaximumTrendValue), minLimit, maxLimit, scaleTo, profileBehavior, out _CursorProfileMinimum, out _CursorProfileMaximum);
+                    AutoLimitsGenerator.GenerateLimits(Convert.ToInt32(_CursorProfileTrend.MinimumTrendValue), Convert.ToInt32(_CursorProfileTrend.MaximumTrendValue), minLimit, maxLimit, scaleTo, profileBehavior, ref _CursorProfileMinimum, ref _CursorProfileMaximum);
                     _CursorProfileMinimumTextBox.Text = _CursorProfileMinimum.ToString();
                     _CursorProfileMaximumTextBox.Text = _CursorProfileMaximum.ToString();
                 }
@@ -274,7 +274,7 @@ namespace TOFViewer
 
                     if (_DataSourceSelection == DataSourceSelectionType.DATA_SOURCE_LIVE_RAW)
                     {
-                        if (_ValueSelection == ValueSelectionType.VALUE_AMPLITUDE)
+                        if (_ValueSelection == ValueSelectionType.AMPLITUDE)
                         {
                             if (tofPoint.IsAmplitudeValid == true)
                             {
@@ -282,7 +282,7 @@ namespace TOFViewer
                                 doInclude = true;
                             }
                         }
-                        else if (_ValueSelection == ValueSelectionType.VALUE_DISTANCE_RADIAL)
+                        else if (_ValueSelection == ValueSelectionType.DISTANCE_RADIAL)
                         {
                             if (tofPoint.IsDistanceValid == true)
                             {
@@ -290,7 +290,7 @@ namespace TOFViewer
                                 doInclude = true;
                             }
                         }
-                        else if (_ValueSelection == ValueSelectionType.VALUE_DISTANCE_Z)
+                        else if (_ValueSelection == ValueSelectionType.POINT_Z)
                         {
                             if (tofPoint.IsDistanceValid == true)
                             {
@@ -301,7 +301,7 @@ namespace TOFViewer
                     }
                     else if (_DataSourceSelection == DataSourceSelectionType.DATA_SOURCE_LIVE_FILTERED)
                     {
-                        if (_ValueSelection == ValueSelectionType.VALUE_AMPLITUDE)
+                        if (_ValueSelection == ValueSelectionType.AMPLITUDE)
                         {
                             if (tofPoint.IsFilteredAmplitudeValid == true)
                             {
@@ -309,7 +309,7 @@ namespace TOFViewer
                                 doInclude = true;
                             }
                         }
-                        if (_ValueSelection == ValueSelectionType.VALUE_DISTANCE_RADIAL)
+                        if (_ValueSelection == ValueSelectionType.DISTANCE_RADIAL)
                         {
                             if (tofPoint.IsFilteredDistanceValid == true)
                             {
@@ -317,7 +317,7 @@ namespace TOFViewer
                                 doInclude = true;
                             }
                         }
-                        if (_ValueSelection == ValueSelectionType.VALUE_DISTANCE_Z)
+                        if (_ValueSelection == ValueSelectionType.POINT_Z)
                         {
                             if (tofPoint.IsFilteredDistanceValid == true)
                             {
@@ -621,7 +621,7 @@ namespace TOFViewer
 
             fileName = fileName + ".t3f";
 
-            tofFile.WriteSequenceFile(fileName, deleteMe, deleteMe.SensorParameters, _DisplayParameters, out errorString);
+            tofFile.WriteSequenceFile(fileName, deleteMe, deleteMe.SensorParameters, _DisplayParameters, ref errorString);
         }
 
         private void UpdateMTFFocusInfo(TOFCapture tofCapture, DataSourceSelectionType dataSourceSelection, ValueSelectionType valueSelectionType)
@@ -672,7 +672,7 @@ namespace TOFViewer
             x = _CursorX - (_FocusAreaWidth / 2);
             y = _CursorY - (_FocusAreaHeight / 2);
 
-            if (TOF3DInterface.MATLABComputeMTF(tofCapture, x, y, _FocusAreaWidth, _FocusAreaHeight, direction, displayPlot, out mtfValue, out errorString) == true)
+            if (TOF3DInterface.MATLABComputeMTF(tofCapture, x, y, _FocusAreaWidth, _FocusAreaHeight, direction, displayPlot, ref mtfValue, ref errorString) == true)
             {
                 _FocusNumberTextBlock.Text = string.Format("{0:F2}", mtfValue);
             }
@@ -688,7 +688,7 @@ namespace TOFViewer
         /// </summary>
         private void UpdateLinearFocusInfo(TOFCapture tofCapture, DataSourceSelectionType dataSourceSelection, ValueSelectionType valueSelectionType)
         {
-            Single contrast;
+            Single contrast = 0;
             Single contrastMinimum = 0;
             Single contrastMaximum = 0;
 
@@ -704,9 +704,9 @@ namespace TOFViewer
             if (tofCapture.ComputeRectangularFocusValue(x0, y0, x1, y1, _FocusAreaStepSize, valueSelectionType, (dataSourceSelection == DataSourceSelectionType.DATA_SOURCE_LIVE_FILTERED), _FocusMaxValuesArray,
                                                         _DisplayParameters.HorizontalFlip,
                                                         _DisplayParameters.VerticalFlip,
-                                                        out contrast,
-                                                        out contrastMinimum,
-                                                        out contrastMaximum) == true)
+                                                        ref contrast,
+                                                        ref contrastMinimum,
+                                                        ref contrastMaximum) == true)
             {
                 _FocusNumberTextBlock.Text = string.Format("{0:F1}", contrast);
                 _FocusContrastMinimumTextBox.Text = string.Format("{0:F1}", contrastMinimum);
@@ -1098,7 +1098,7 @@ namespace TOFViewer
 
                 // A failed write stops recording and returns at once, so any remaining lead-in
                 // frames in this call are not written.
-                if (_ImageRecorderUserControl.TOFFileWriter.WriteSequenceFile(filenameWithPath, projectedTOFCapture, sensorParameters, displayParameters, out errorString) == false)
+                if (_ImageRecorderUserControl.TOFFileWriter.WriteSequenceFile(filenameWithPath, projectedTOFCapture, sensorParameters, displayParameters, ref errorString) == false)
                 {
                     _ImageRecorderUserControl.SetIdleState();
                     return false;

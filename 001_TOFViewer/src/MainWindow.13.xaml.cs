@@ -134,7 +134,7 @@ namespace TOFViewer {
             string TriggerModeString = "";
 
             /// If the Sensor is Faulted, don't allow the Manual Trigger button to be pressable to ensure that a Trigger doesn't happen between when the customer looks at the Status Indicator in the UI and when they move to press the Clear Prefernces button
-            bool allowUIInput = ! ((_SensorCustomerModeFault == true) && (_UserDisplayMode == UserDisplayMode.UserDisplayCustomerMode));
+            bool allowUIInput = ! ((_SensorCustomerModeFault == true) && (_UserDisplayMode == UserDisplayMode.CUSTOMER));
 
             // With no selection SelectedIndex is -1 and the indexer throws. The catch keeps the
             // string empty, so no case matches and only the flow ROI panel is updated.
@@ -573,7 +573,7 @@ namespace TOFViewer {
                 zData = (short[])tofCapture.RawAmplitudes;
             }
 
-            if(displayParameters.ContourOverlay == (int)ContourOverlay.Blue) {
+            if(displayParameters.ContourOverlay == 2) { // contours alone, with the image hidden
                 usedPen = _ContourImage.BluePen;
             } else {
                 usedPen = _ContourImage.WhitePen;
@@ -630,7 +630,7 @@ namespace TOFViewer {
                 }
             }
 
-            if(displayParameters.ContourOverlay == (int)ContourOverlay.Blue) {
+            if(displayParameters.ContourOverlay == 2) { // contours alone, with the image hidden
                 usedPen = _ContourImage.BlackPen;
             }
             else {
@@ -694,49 +694,50 @@ namespace TOFViewer {
                 return false;
             }
 
-            // Offline captures offer no DCS views and only the filtered offline packages count.
-            // Live captures are checked against the LIVE packages instead.
-            if (dataSource == DataSourceSelectionType.DATA_SOURCE_OFFLINE)  {
-                if (renderSelection == RenderSelectionType.RENDER_AMPLITUDE && capture.HasDataPackage(TOFCapture.AMPLITUDE_FILTERED_OFFLINE) == true)  {
+            // The filtered source offers no DCS views and only the corrected packages count. The
+            // other sources are checked against the DCS and raw packages instead, as in
+            // UpdateViewSelectors.
+            if (dataSource == DataSourceSelectionType.DATA_SOURCE_LIVE_FILTERED)  {
+                if (renderSelection == RenderSelectionType.RENDER_AMPLITUDE && capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) == true)  {
                     return true;
                 }
-                else if (renderSelection == MainWindow.RenderSelectionType.RENDER_DISTANCE_RADIAL && capture.HasDataPackage(TOFCapture.RADIAL_DISTANCE_FILTERED_OFFLINE) == true)  {
+                else if (renderSelection == MainWindow.RenderSelectionType.RENDER_DISTANCE_RADIAL && capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES) == true)  {
                     return true;
                 }
-                else if (renderSelection == MainWindow.RenderSelectionType.RENDER_DISTANCE_Z && capture.HasDataPackage(TOFCapture.Z_DISTANCE_FILTERED_OFFLINE) == true)  {
+                else if (renderSelection == MainWindow.RenderSelectionType.RENDER_DISTANCE_Z && capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs) == true)  {
                     return true;
                 }
-                else if (renderSelection == MainWindow.RenderSelectionType.RENDER_VOLUME_POINT_CLOUD && capture.HasDataPackage(TOFCapture.X_COORDINATE_FILTERED_OFFLINE) == true && capture.HasDataPackage(TOFCapture.Y_COORDINATE_FILTERED_OFFLINE) == true && capture.HasDataPackage(TOFCapture.Z_DISTANCE_FILTERED_OFFLINE) == true) {
+                else if (renderSelection == MainWindow.RenderSelectionType.RENDER_VOLUME_POINT_CLOUD && capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) == true && capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) == true && capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs) == true) {
                     return true;
                 }
-                else if (renderSelection == MainWindow.RenderSelectionType.RENDER_VOLUME_SURFACE && capture.HasDataPackage(TOFCapture.X_COORDINATE_FILTERED_OFFLINE) == true && capture.HasDataPackage(TOFCapture.Y_COORDINATE_FILTERED_OFFLINE) == true && capture.HasDataPackage(TOFCapture.Z_DISTANCE_FILTERED_OFFLINE) == true) {
+                else if (renderSelection == MainWindow.RenderSelectionType.RENDER_VOLUME_SURFACE && capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) == true && capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) == true && capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs) == true) {
                     return true;
                 }
             }
             else {
-                if (renderSelection == RenderSelectionType.RENDER_DCS_0 && capture.HasDataPackage(TOFCapture.DCS_0_RAW) == true ) {
+                if (renderSelection == RenderSelectionType.RENDER_DCS_0 && capture.HasDataPackage(TOFCapture.DATA_SET_DCS_0) == true ) {
                     return true;
-                }else if ((renderSelection == RenderSelectionType.RENDER_DCS_90) && (capture.HasDataPackage(TOFCapture.DCS_90_RAW) == true))  {
-                    return true;
-                }
-                else if ((renderSelection == RenderSelectionType.RENDER_DCS_180) && (capture.HasDataPackage(TOFCapture.DCS_180_RAW) == true))  {
+                }else if ((renderSelection == RenderSelectionType.RENDER_DCS_90) && (capture.HasDataPackage(TOFCapture.DATA_SET_DCS_90) == true))  {
                     return true;
                 }
-                else if ((renderSelection == RenderSelectionType.RENDER_DCS_270) && (capture.HasDataPackage(TOFCapture.DCS_270_RAW) == true))  {
-                    return true;
-                }else if ((renderSelection == RenderSelectionType.RENDER_AMPLITUDE) && (capture.HasDataPackage(TOFCapture.AMPLITUDE_FILTERED_LIVE) == true))  {
+                else if ((renderSelection == RenderSelectionType.RENDER_DCS_180) && (capture.HasDataPackage(TOFCapture.DATA_SET_DCS_180) == true))  {
                     return true;
                 }
-                else if ((renderSelection == RenderSelectionType.RENDER_DISTANCE_RADIAL) && (capture.HasDataPackage(TOFCapture.RADIAL_DISTANCE_FILTERED_LIVE) == true))  {
+                else if ((renderSelection == RenderSelectionType.RENDER_DCS_270) && (capture.HasDataPackage(TOFCapture.DATA_SET_DCS_270) == true))  {
+                    return true;
+                }else if ((renderSelection == RenderSelectionType.RENDER_AMPLITUDE) && (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES) == true))  {
                     return true;
                 }
-                else if ((renderSelection == RenderSelectionType.RENDER_DISTANCE_Z) && (capture.HasDataPackage(TOFCapture.Z_DISTANCE_FILTERED_LIVE) == true))  {
+                else if ((renderSelection == RenderSelectionType.RENDER_DISTANCE_RADIAL) && (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES) == true))  {
                     return true;
                 }
-                else if ((renderSelection == RenderSelectionType.RENDER_VOLUME_POINT_CLOUD) && (capture.HasDataPackage(TOFCapture.X_COORDINATE_FILTERED_LIVE)) && (capture.HasDataPackage(TOFCapture.Y_COORDINATE_FILTERED_LIVE)) && (capture.HasDataPackage(TOFCapture.Z_DISTANCE_FILTERED_LIVE))) {
+                else if ((renderSelection == RenderSelectionType.RENDER_DISTANCE_Z) && (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs) == true))  {
                     return true;
                 }
-                else if ((renderSelection == RenderSelectionType.RENDER_VOLUME_SURFACE) && (capture.HasDataPackage(TOFCapture.X_COORDINATE_FILTERED_LIVE)) && (capture.HasDataPackage(TOFCapture.Y_COORDINATE_FILTERED_LIVE)) && (capture.HasDataPackage(TOFCapture.Z_DISTANCE_FILTERED_LIVE))) {
+                else if ((renderSelection == RenderSelectionType.RENDER_VOLUME_POINT_CLOUD) && (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_Xs)) && (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_Ys)) && (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs))) {
+                    return true;
+                }
+                else if ((renderSelection == RenderSelectionType.RENDER_VOLUME_SURFACE) && (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_Xs)) && (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_Ys)) && (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs))) {
                     return true;
                 }
             }
@@ -745,7 +746,7 @@ namespace TOFViewer {
         }
 
         /// <summary>
-        /// Picks the first tab with data in a fixed order: DCS 0, 90, 180, 270 (live only), then
+        /// Picks the first tab with data in a fixed order: DCS 0, 90, 180, 270 (unfiltered only), then
         /// amplitude, radial distance and Z. Volume views are never chosen, and null means nothing
         /// matched or the capture was null.
         /// </summary>
@@ -754,48 +755,48 @@ namespace TOFViewer {
             if (capture == null)
                 return null;
 
-            if (dataSource == DataSourceSelectionType.DATA_SOURCE_OFFLINE)
+            if (dataSource == DataSourceSelectionType.DATA_SOURCE_LIVE_FILTERED)
             {
-                if (capture.HasDataPackage(TOFCapture.AMPLITUDE_FILTERED_OFFLINE))
+                if (capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES))
                 {
                     return _SelectionTabAmplitude;
                 }
-                else if (capture.HasDataPackage(TOFCapture.RADIAL_DISTANCE_FILTERED_OFFLINE))
+                else if (capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES))
                 {
                     return _SelectionTabDistance;
                 }
-                else if (capture.HasDataPackage(TOFCapture.Z_DISTANCE_FILTERED_OFFLINE))
+                else if (capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
                 {
                     return _SelectionTabZ;
                 }
             }
             else
             {
-                if (capture.HasDataPackage(TOFCapture.DCS_0_RAW))
+                if (capture.HasDataPackage(TOFCapture.DATA_SET_DCS_0))
                 {
                     return _SelectionTabDCS0;
                 }
-                else if (capture.HasDataPackage(TOFCapture.DCS_90_RAW))
+                else if (capture.HasDataPackage(TOFCapture.DATA_SET_DCS_90))
                 {
                     return _SelectionTabDCS90;
                 }
-                else if (capture.HasDataPackage(TOFCapture.DCS_180_RAW))
+                else if (capture.HasDataPackage(TOFCapture.DATA_SET_DCS_180))
                 {
                     return _SelectionTabDCS180;
                 }
-                else if (capture.HasDataPackage(TOFCapture.DCS_270_RAW))
+                else if (capture.HasDataPackage(TOFCapture.DATA_SET_DCS_270))
                 {
                     return _SelectionTabDCS270;
                 }
-                else if (capture.HasDataPackage(TOFCapture.AMPLITUDE_FILTERED_LIVE))
+                else if (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES))
                 {
                     return _SelectionTabAmplitude;
                 }
-                else if (capture.HasDataPackage(TOFCapture.RADIAL_DISTANCE_FILTERED_LIVE))
+                else if (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES))
                 {
                     return _SelectionTabDistance;
                 }
-                else if (capture.HasDataPackage(TOFCapture.Z_DISTANCE_FILTERED_LIVE))
+                else if (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs))
                 {
                     return _SelectionTabZ;
                 }

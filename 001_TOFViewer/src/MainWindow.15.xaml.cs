@@ -458,7 +458,7 @@ namespace TOFViewer
         int _ObjectSizeCutoffPoints = 20;
         int _BackgroundDistanceThresholdMM = 35;
         RenderSelectionType _RenderSelection = RenderSelectionType.RENDER_AMPLITUDE;
-        ValueSelectionType _ValueSelection = ValueSelectionType.VALUE_DEFAULT;
+        ValueSelectionType _ValueSelection = ValueSelectionType.NONE;
         bool _FirstDisplayedCapture = true;
 
         string _PipelineActiveSerialID = "";
@@ -696,8 +696,8 @@ namespace TOFViewer
 
             _ImageViewHistogram.PropertyChanged += OnImageViewHistogramPropertyChanged;
 
-            _2DFlipModeHorizontalSelector.FlipMode = _DisplayParameters.HorizontalFlip ? FlipModeSelectorUserControl.FlipModeType.HORIZONTAL_ENABLED : FlipModeSelectorUserControl.FlipModeType.HORIZONTAL_DISABLED;
-            _2DFlipModeVerticalSelector.FlipMode = _DisplayParameters.VerticalFlip ? FlipModeSelectorUserControl.FlipModeType.VERTICAL_ENABLED : FlipModeSelectorUserControl.FlipModeType.VERTICAL_DISABLED;
+            _2DFlipModeHorizontalSelector.FlipMode = _DisplayParameters.HorizontalFlip ? FlipModeSelectorUserControl.FlipModeType.HORIZONTAL_FLIPPED : FlipModeSelectorUserControl.FlipModeType.HORIZONTAL_NORMAL;
+            _2DFlipModeVerticalSelector.FlipMode = _DisplayParameters.VerticalFlip ? FlipModeSelectorUserControl.FlipModeType.VERTICAL_FLIPPED : FlipModeSelectorUserControl.FlipModeType.VERTICAL_NORMAL;
 
 
             // Subscribing does not report the control's current state, so the contour overlay flag
@@ -784,7 +784,7 @@ namespace TOFViewer
 
             // The window always opens in the not-connected state, whatever the initializers left
             // behind.
-            SetPostDisconnectionState(SensorDescriptor.State.NOT_CONNECTED);
+            SetPostDisconnectionState(SensorDescriptor.State.Disconnected);
 
             // Network interfaces are enumerated before discovery is enabled and its timer started,
             // so the first tick already has interfaces to use.

@@ -88,7 +88,7 @@ namespace TOFViewer
         private void ForceDisconnectFromActiveSensor()
         {
             // Just invoke the same action than the disconnect button. This will update the UI..
-            TerminateSensorConnection();
+            TerminateSensorConnection(SensorDescriptor.State.Disconnected);
         }
 
         private void OnCaptureScrollerPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -410,7 +410,7 @@ namespace TOFViewer
                 if (ValidIntegration && newCapture.SensorParameters.FrameErrorCode == 0)
                 {
                     // Support sample capture mode.
-                    if (_CaptureRecordingMode == CaptureRecordinMode.RAW)
+                    if (_CaptureRecordingMode == CaptureRecordinMode.RAW_SEQUENCE)
                     {
                         _CaptureRecordingList.Add(newCapture);
                         // Add the temperature values to the calibration logging.
@@ -442,7 +442,7 @@ namespace TOFViewer
                             _CaptureMissedFrames = (_CaptureEndFrameNumber - _CaptureStartFrameNumber + 1) - _CaptureTotalSamples;
                             // Add calibration log data for this capture.
                             AddCalibrationLogEntry(_CaptureStartTimeMsec, _CaptureEndTimeMsec, _CaptureStartFrameNumber, _CaptureEndFrameNumber,
-                                _CaptureMissedFrames, (int)newCapture.SensorParameters.MissedTriggers, _CaptureActiveDistanceMM, _CaptureIntegratioTimesUsec[_CaptureIntegrationTimeIndex], Convert.ToInt32(newCapture.SensorParameters.IlluminationPowerControl), _CaptureTemperatureStats);
+                                _CaptureMissedFrames, (uint)newCapture.SensorParameters.MissedTriggers, _CaptureActiveDistanceMM, _CaptureIntegratioTimesUsec[_CaptureIntegrationTimeIndex], Convert.ToInt32(newCapture.SensorParameters.IlluminationPowerControl), _CaptureTemperatureStats);
                             // Write any capture file to disk.
                             TOFFile NewFile = new TOFFile();
                             string OutputFileName = GenerateRecordingFileName(_CaptureOutputPath, _CaptureFilePrefix, _CaptureFileType, _CaptureActiveDistanceMM, _CaptureIntegratioTimesUsec[_CaptureIntegrationTimeIndex], _CaptureTargetCardPercentage, Convert.ToInt32(newCapture.SensorParameters.IlluminationPowerControl));
@@ -531,7 +531,7 @@ namespace TOFViewer
                             _CaptureMissedFrames = (_CaptureEndFrameNumber - _CaptureStartFrameNumber + 1) - _CaptureTotalSamples;
                             // Add calibration log data for this capture.
                             AddCalibrationLogEntry(_CaptureStartTimeMsec, _CaptureEndTimeMsec, _CaptureStartFrameNumber, _CaptureEndFrameNumber,
-                                _CaptureMissedFrames, (int)newCapture.SensorParameters.MissedTriggers, _CaptureActiveDistanceMM, _CaptureIntegratioTimesUsec[_CaptureIntegrationTimeIndex], Convert.ToInt32(newCapture.SensorParameters.IlluminationPowerControl), _CaptureTemperatureStats);
+                                _CaptureMissedFrames, (uint)newCapture.SensorParameters.MissedTriggers, _CaptureActiveDistanceMM, _CaptureIntegratioTimesUsec[_CaptureIntegrationTimeIndex], Convert.ToInt32(newCapture.SensorParameters.IlluminationPowerControl), _CaptureTemperatureStats);
                             // Check for filtered or raw capture support.
                             if (newCapture.HasFilteredDataPackages)
                             {

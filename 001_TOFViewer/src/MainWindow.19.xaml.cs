@@ -731,7 +731,7 @@ namespace TOFViewer
             Thread.Sleep(1000);
 
             // The connection is closed before the multi-view entries are destroyed.
-            TerminateSensorConnection();
+            TerminateSensorConnection(SensorDescriptor.State.Disconnected, true);
             _MultiViewParentUserControl.DestroyAllEntries();
         }
     }

@@ -641,7 +641,7 @@ namespace TOFViewer
                             }
                             if (withinLimits)
                             {
-                                if (blob.Type == TOFStreak.StreakType.GOOD)
+                                if (blob.Type == TOFStreak.StreakType.Z)
                                 {
                                     _2DGrayscaleGreenBlobs.Add(blob);
                                 }

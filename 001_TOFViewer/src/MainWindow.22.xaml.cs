@@ -86,10 +86,20 @@ namespace TOFViewer
             RENDER_VOLUME_SURFACE,
         }
 
+        /// <summary>
+        /// A capture's trigger type (SensorParameters.TriggerType): 1 is the external hardware
+        /// trigger on its rising edge.
+        /// </summary>
+        public enum SensorTriggerTypes
+        {
+            External = 1
+        }
+
         public enum SensorApplicationType
         {
             POINT_CLOUD_GENERATOR,
-            OVERFLOW
+            OVERFLOW,
+            RANGE
         }
         #endregion Nested Types
     }

@@ -4,7 +4,7 @@ namespace TOFViewer
     {
 		/// <summary>
 		/// Returns false, with all four outputs at zero, for any selection not listed. For example,
-		/// ValueAmplitude gives 0 to 100000 in steps of 25 with a minimum auto span of 200 (25 *
+		/// AMPLITUDE gives 0 to 100000 in steps of 25 with a minimum auto span of 200 (25 *
 		/// 8), or 50 in engineering mode. X, Y, Z and radial give -2048 to 2048 in steps of 50 with
 		/// a span of 100.
 		/// </summary>
@@ -16,7 +16,7 @@ namespace TOFViewer
 			autoModeMinimumSpan = 0;
 			switch (valueSelection)
 			{
-				case TOF3DLibrary.ValueSelectionType.ValueAmplitude:
+				case TOF3DLibrary.ValueSelectionType.AMPLITUDE:
 					lowestLimit = 0;
                     
 					highestLimit = 100000;
@@ -32,25 +32,25 @@ namespace TOFViewer
 						autoModeMinimumSpan = limitStepSize * 2;
 					}
 					return true;
-				case TOF3DLibrary.ValueSelectionType.ValueX:
+				case TOF3DLibrary.ValueSelectionType.POINT_X:
 					lowestLimit = -2048;
 					highestLimit = 2048;
 					limitStepSize = 50;
 					autoModeMinimumSpan = limitStepSize * 2;
 					return true;
-				case TOF3DLibrary.ValueSelectionType.ValueZ:
+				case TOF3DLibrary.ValueSelectionType.POINT_Z:
 					lowestLimit = -2048;
 					highestLimit = 2048;
 					limitStepSize = 50;
 					autoModeMinimumSpan = limitStepSize * 2;
 					return true;
-				case TOF3DLibrary.ValueSelectionType.ValueY:
+				case TOF3DLibrary.ValueSelectionType.POINT_Y:
 					lowestLimit = -2048;
 					highestLimit = 2048;
 					limitStepSize = 50;
 					autoModeMinimumSpan = limitStepSize * 2;
 					return true;
-				case TOF3DLibrary.ValueSelectionType.ValueRadial:
+				case TOF3DLibrary.ValueSelectionType.DISTANCE_RADIAL:
 					lowestLimit = -2048;
 					highestLimit = 2048;
 					limitStepSize = 50;
@@ -59,7 +59,7 @@ namespace TOFViewer
 
 				// Both normalized cases give 0 to 8000 in steps of 25 with a minimum auto span of
 				// 300 (25 * 12), reduced to 50 in engineering mode.
-				case TOF3DLibrary.ValueSelectionType.ValueRNormalized16bpp:
+				case TOF3DLibrary.ValueSelectionType.R_NORMALIZED_16BPP:
 					lowestLimit = 0;
 					highestLimit = 8000;
 					limitStepSize = 25;
@@ -69,7 +69,7 @@ namespace TOFViewer
 						autoModeMinimumSpan = limitStepSize * 2;
 					}
 					return true;
-				case TOF3DLibrary.ValueSelectionType.ValueRNormalized12bpp:
+				case TOF3DLibrary.ValueSelectionType.R_NORMALIZED_12BPP:
 					lowestLimit = 0;
 					highestLimit = 8000;
 					limitStepSize = 25;

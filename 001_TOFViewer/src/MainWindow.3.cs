@@ -84,7 +84,7 @@ namespace TOFViewer {
 
             // In the standard display the expander's visibility is left as it is, and only the
             // individual panels are updated.
-            if(_UserDisplayMode != ApplicationDisplayMode.StandardDisplay) {
+            if(_UserDisplayMode != UserDisplayMode.CUSTOMER) {
                 if(InputError == true)
                     _BinFillWarningsExpander.Visibility = System.Windows.Visibility.Visible;
                 else
@@ -357,7 +357,7 @@ namespace TOFViewer {
 
                     // The peak marker is computed only outside the standard display. It uses the
                     // anti-locate transform so the detector sees the bin in its own frame.
-                    if(_UserDisplayMode != ApplicationDisplayMode.StandardDisplay) {
+                    if(_UserDisplayMode != UserDisplayMode.CUSTOMER) {
                         _BinFillPeakHeightDetector.SetInputs(
                             _BinFillInputBottomCenterX,
                             _BinFillInputBottomCenterY,

@@ -59,8 +59,8 @@ namespace TOFViewer
 
             _FlowInputAmplitudeThresholdTextBlock.Text = _FlowInputAmplitudeObjectThreshold.ToString();
 
-            // Belt Speed Width should only apply to FlowFX, and only in Dynamic mode
-            if ((_SensorTriggerMode == (int)TOFCaptureStruct.SensorTriggerMode.FlowFXDynamic) && ((string)_FlowRoiModeComboBox.SelectedValue != "Manual"))
+            // Belt Speed Width should only apply to FlowFX, and only in Dynamic mode (the sensor free running over the moving belt)
+            if ((_SensorTriggerMode == _BannerSensorTriggerModeStringToInt[BANNER_SENSOR_TRIGGER_MODE_FREE_RUN]) && ((string)_FlowRoiModeComboBox.SelectedValue != "Manual"))
             {
                 _FlowInputBeltScanLengthStackPanel.Visibility = Visibility.Collapsed;
                 _FlowInputBeltSpeedStackPanel.Visibility = Visibility.Visible;
@@ -368,7 +368,7 @@ namespace TOFViewer
 
             _TeachLocateShowHideROITextBlock.Text = _TeachLocateEnableShowROIs ? "[Hide]" : "[Show]";
 
-            CommandIDToTeachLocateModeComboSelection((int)TOFCaptureStruct.TOFCaptureMode.TeachLocatePart);
+            CommandIDToTeachLocateModeComboSelection(COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS);
 
             // Load TL Sender Error codes here
 
@@ -420,8 +420,8 @@ namespace TOFViewer
             {
                 // Expected results mode
 
-                case (int)TOFCaptureStruct.TOFCaptureMode.TeachLocatePart:
-                case (int)TOFCaptureStruct.TOFCaptureMode.CalibratePart:
+                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS:
+                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITHOUT_MARGINS:
 
                     // Expected box centred on the origin. Integer division truncates, so a length
                     // of 201 gives -100..100.
@@ -434,8 +434,8 @@ namespace TOFViewer
 
                 // Detection mode
 
-                case (int)TOFCaptureStruct.TOFCaptureMode.TeachLocatePartResults:
-                case (int)TOFCaptureStruct.TOFCaptureMode.CalibratePartResults:
+                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITH_MARGINS:
+                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITHOUT_MARGINS:
 
                     _TeachLocateROI3D.MinimumX = _TeachLocateDetectedROIMinimumX;
                     _TeachLocateROI3D.MaximumX = _TeachLocateDetectedROIMaximumX;
@@ -581,8 +581,8 @@ namespace TOFViewer
             {
                 // Expected results mode
 
-                case (int)TOFCaptureStruct.TOFCaptureMode.TeachLocatePart:
-                case (int)TOFCaptureStruct.TOFCaptureMode.CalibratePart:
+                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS:
+                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITHOUT_MARGINS:
 
                     xmm_min = -_BinFillInputLengthX / 2;
                     xmm_max = _BinFillInputLengthX / 2 ;
@@ -593,8 +593,8 @@ namespace TOFViewer
 
                 // Detection mode
 
-                case (int)TOFCaptureStruct.TOFCaptureMode.TeachLocatePartResults:
-                case (int)TOFCaptureStruct.TOFCaptureMode.CalibratePartResults:
+                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITH_MARGINS:
+                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITHOUT_MARGINS:
 
                     xmm_min = _TeachLocateDetectedROIMinimumX;
                     xmm_max = _TeachLocateDetectedROIMaximumX;
@@ -692,14 +692,14 @@ namespace TOFViewer
 
         /// <summary>
         /// True only for the four command IDs that the ROI switches handle. The short is compared
-        /// against the enum values cast to int.
+        /// against the command ID constants cast to int.
         /// </summary>
         bool IsValidTeachLocateCommandID(short commandID)
         {
-            if (commandID == (int)TOFCaptureStruct.TOFCaptureMode.TeachLocatePart ||
-                commandID == (int)TOFCaptureStruct.TOFCaptureMode.TeachLocatePartResults ||
-                commandID == (int)TOFCaptureStruct.TOFCaptureMode.CalibratePart ||
-                commandID == (int)TOFCaptureStruct.TOFCaptureMode.CalibratePartResults
+            if (commandID == (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS ||
+                commandID == (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITH_MARGINS ||
+                commandID == (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITHOUT_MARGINS ||
+                commandID == (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITHOUT_MARGINS
                 )
             { return true; }
             else

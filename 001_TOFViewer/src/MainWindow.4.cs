@@ -61,7 +61,7 @@ namespace TOFViewer
 						}
 
 						// Colorize command and responses with a minor variation
-						if (e.Operation == CommandOperationType.Send)
+						if (e.Operation == CommandOperationType.TRANSMITTED)
 						{
 							theMessageText = "TX=> ";
 							if (e.IsBinaryData == true)
@@ -137,7 +137,7 @@ namespace TOFViewer
 		{
 			// Work that touches the UI is queued through Helpers.BeginInvoke. Receive requests and
 			// timer calls run directly in this handler.
-			if (e.EventType == CommandPortEventType.Connected)
+			if (e.EventType == CommandPortEventType.CONNECTED)
 			{
 				// Production sensors can broadcast data continously so there is no need to send
 				// specific commands to set sensor configuration and to start data capture
@@ -158,7 +158,7 @@ namespace TOFViewer
 				);
 				return;
 			}
-			if (e.EventType == CommandPortEventType.ConnectionFailed)
+			if (e.EventType == CommandPortEventType.CONNECTION_FAILED)
 			{
 				// Make sure to run the following code at the main thread context
 				Helpers.BeginInvoke(
@@ -166,7 +166,7 @@ namespace TOFViewer
 						delegate
 						{
 							// Close the connection to the sensor and take actions
-							this.TerminateSensorConnection(SensorDescriptor.State.NotAvailable, false);
+							this.TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
 							// TerminateSensorConnection runs before the message box because
 							// MessageBox.Show blocks until it is dismissed. The UI already shows
 							// the sensor as not available while the box is open.
@@ -176,7 +176,7 @@ namespace TOFViewer
 				);
 				return;
 			}
-			if (e.EventType == CommandPortEventType.Disconnected)
+			if (e.EventType == CommandPortEventType.DISCONNECTED)
 			{
 				// Rendering stops before the port is closed. An error message is queued only when
 				// the port recorded an error.
@@ -196,7 +196,7 @@ namespace TOFViewer
 					);
 				}
 			}
-			else if (e.EventType == CommandPortEventType.IdleTimeout)
+			else if (e.EventType == CommandPortEventType.RECEIVE_TIMEOUT)
 			{
 				StopRenderingTimer();
 				_benewakeCapturePort.Disconnect(false);
@@ -208,14 +208,14 @@ namespace TOFViewer
 						new Action(
 							delegate
 							{
-								TerminateSensorConnection(SensorDescriptor.State.NotAvailable, false);
+								TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
 								MessageBox.Show(_benewakeCapturePort.PortInfo.ErrorDescription);
 							}
 					)
 					);
 				}
 			}
-			else if (e.EventType == CommandPortEventType.MultiPartDataAvailable)
+			else if (e.EventType == CommandPortEventType.DATA_EXPORT_COMPLETED)
 			{
 				// Reuse the capture object if possible rather than re-instantiating it 
 				BenewakeCapture theBenewakeCapture = null;
@@ -279,7 +279,7 @@ namespace TOFViewer
 					// Reception is re-armed only after the frame is handed to AddNewLiveCapture
 					// and only while the port is still connected, so each frame makes at most one
 					// new request.
-					bool isDataExportRequested = _benewakeCapturePort.StartReceiveExportedData(30000);
+					_benewakeCapturePort.StartReceiveExportedData(30000);
 				}
 			}
 		}
@@ -299,7 +299,7 @@ namespace TOFViewer
 		/// <param name="e">Object containing event information</param>
 		private void OniFmO3X1xxCapturePortEvent(object sender, CommandPortEventArgs e)
 		{
-			if (e.EventType == CommandPortEventType.Connected)
+			if (e.EventType == CommandPortEventType.CONNECTED)
 			{
 				// Production sensors can broadcast data continously so there is no need to send
 				// specific commands to set sensor configuration and to start data capture
@@ -318,20 +318,20 @@ namespace TOFViewer
 				);
 				return;
 			}
-			if (e.EventType == CommandPortEventType.ConnectionFailed)
+			if (e.EventType == CommandPortEventType.CONNECTION_FAILED)
 			{
 				// A failed connection only stops rendering. The port is not disconnected and no
 				// message is shown.
 				StopRenderingTimer();
 				return;
 			}
-			if (e.EventType == CommandPortEventType.Disconnected)
+			if (e.EventType == CommandPortEventType.DISCONNECTED)
 			{
 				StopRenderingTimer();
 				_zenneTraO3X1xxCapturePort.Disconnect(false);
 				return;
 			}
-			if (e.EventType == CommandPortEventType.MultiPartDataAvailable)
+			if (e.EventType == CommandPortEventType.DATA_EXPORT_COMPLETED)
 			{
 				// Reuse the capture object if possible rather than re-instantiating it 
 				zenneTraO3X1xxCapture theiFmO3X1xxCapture = null;
@@ -386,7 +386,7 @@ namespace TOFViewer
 				// Request more data
 				if (_zenneTraO3X1xxCapturePort.IsConnected == true)
 				{
-					bool isDataExportRequested = _zenneTraO3X1xxCapturePort.StartReceiveExportedData();
+					_zenneTraO3X1xxCapturePort.StartReceiveExportedData();
 				}
 				return;
 			}
@@ -407,7 +407,7 @@ namespace TOFViewer
 		/// <param name="e">Object containing event information</param>
 		private void OniFmCapturePortEvent(object sender, CommandPortEventArgs e)
 		{
-			if (e.EventType == CommandPortEventType.Connected)
+			if (e.EventType == CommandPortEventType.CONNECTED)
 			{
 				// Production sensors can broadcast data continously so there is no need to send
 				// specific commands to set sensor configuration and to start data capture
@@ -425,19 +425,19 @@ namespace TOFViewer
 					)
 				);
 			}
-			else if (e.EventType == CommandPortEventType.ConnectionFailed)
+			else if (e.EventType == CommandPortEventType.CONNECTION_FAILED)
 			{
 				// Connection failures on this port are ignored, and the rendering timer is left as
 				// it is.
 				return;
 			}
-			else if (e.EventType == CommandPortEventType.Disconnected)
+			else if (e.EventType == CommandPortEventType.DISCONNECTED)
 			{
 				StopRenderingTimer();
 				_zenneTraCapturePort.Disconnect(false);
 				return;
 			}
-			else if (e.EventType == CommandPortEventType.MultiPartDataAvailable)
+			else if (e.EventType == CommandPortEventType.DATA_EXPORT_COMPLETED)
 			{
 				// Create a new capture object
 				zenneTraCapture theiFmCapture = new zenneTraCapture();
@@ -465,7 +465,7 @@ namespace TOFViewer
 				// Request more data
 				if (_zenneTraCapturePort.IsConnected == true)
 				{
-					bool isDataExportRequested = _zenneTraCapturePort.StartReceiveExportedData();
+					_zenneTraCapturePort.StartReceiveExportedData();
 				}
 				return;
 			}
@@ -500,7 +500,7 @@ namespace TOFViewer
 		/// <param name="e">Object containing event information</param>
 		private void OnMelexisCapturePortEvent(object sender, CommandPortEventArgs e)
 		{
-			if (e.EventType == CommandPortEventType.Connected)
+			if (e.EventType == CommandPortEventType.CONNECTED)
 			{
 				// Production sensors can broadcast data continously so there is no need to send
 				// specific commands to set sensor configuration and to start data capture
@@ -520,7 +520,7 @@ namespace TOFViewer
 				return;
 			}
 
-			if (e.EventType == CommandPortEventType.ConnectionFailed)
+			if (e.EventType == CommandPortEventType.CONNECTION_FAILED)
 			{
 				StopRenderingTimer();
 				// A failure on the capture port also disconnects the command port, so it is not
@@ -529,7 +529,7 @@ namespace TOFViewer
 				return;
 			}
 
-			if (e.EventType == CommandPortEventType.Disconnected)
+			if (e.EventType == CommandPortEventType.DISCONNECTED)
 			{
 				StopRenderingTimer();
 				_melexisCommandPort.Disconnect();
@@ -537,7 +537,7 @@ namespace TOFViewer
 				return;
 			}
 
-			if (e.EventType == CommandPortEventType.MultiPartDataAvailable)
+			if (e.EventType == CommandPortEventType.DATA_EXPORT_COMPLETED)
 			{
 				// Create a new capture object
 				MelexisCapture theMelexisCapture = new MelexisCapture();
@@ -576,13 +576,13 @@ namespace TOFViewer
 		{
 			// On the command port only failure and disconnection are handled, and both also close
 			// the capture port. Other event types are ignored.
-			if (e.EventType == CommandPortEventType.ConnectionFailed)
+			if (e.EventType == CommandPortEventType.CONNECTION_FAILED)
 			{
 				// Stop rendering timer since no more capture data to display at this point
 				StopRenderingTimer();
 				_melexisCapturePort.Disconnect(false);
 			}
-			else if (e.EventType == CommandPortEventType.Disconnected)
+			else if (e.EventType == CommandPortEventType.DISCONNECTED)
 			{
 				// Stop rendering timer since no more capture data to display at this point
 				StopRenderingTimer();
@@ -656,7 +656,7 @@ namespace TOFViewer
 		/// <param name="e">Object containing event information</param>
 		private void OnSickCapturePortEvent(object sender, CommandPortEventArgs e)
 		{
-			if (e.EventType == CommandPortEventType.Connected)
+			if (e.EventType == CommandPortEventType.CONNECTED)
 			{
 				// Production sensors can broadcast data continously so there is no need to send
 				// specific commands to set sensor configuration and to start data capture
@@ -674,17 +674,17 @@ namespace TOFViewer
 					)
 				);
 			}
-			else if (e.EventType == CommandPortEventType.ConnectionFailed)
+			else if (e.EventType == CommandPortEventType.CONNECTION_FAILED)
 			{
 				return;
 			}
-			else if (e.EventType == CommandPortEventType.Disconnected)
+			else if (e.EventType == CommandPortEventType.DISCONNECTED)
 			{
 				StopRenderingTimer();
 				_sickCapturePort.Disconnect(false);
 				return;
 			}
-			else if (e.EventType == CommandPortEventType.MultiPartDataAvailable)
+			else if (e.EventType == CommandPortEventType.DATA_EXPORT_COMPLETED)
 			{
 				// Create a new capture object
 				SickCapture theSickCapture = new SickCapture();
@@ -711,7 +711,7 @@ namespace TOFViewer
 				// Request more data
 				if (_sickCapturePort.IsConnected == true)
 				{
-					bool isDataExportRequested = _sickCapturePort.StartReceiveExportedData();
+					_sickCapturePort.StartReceiveExportedData();
 				}
 				return;
 			}
@@ -732,7 +732,7 @@ namespace TOFViewer
 		/// <param name="e">Object containing event information</param>
 		private void OnTOFGuardCapturePortEvent(object sender, CommandPortEventArgs e)
 		{
-			if (e.EventType == CommandPortEventType.Connected)
+			if (e.EventType == CommandPortEventType.CONNECTED)
 			{
 				// Production sensors can broadcast data continously so there is no need to send
 				// specific commands to set sensor configuration and to start data capture
@@ -742,17 +742,17 @@ namespace TOFViewer
 				StartRenderingTimer();
 				return;
 			}
-			else if (e.EventType == CommandPortEventType.ConnectionFailed)
+			else if (e.EventType == CommandPortEventType.CONNECTION_FAILED)
 			{
 				return;
 			}
-			else if (e.EventType == CommandPortEventType.Disconnected)
+			else if (e.EventType == CommandPortEventType.DISCONNECTED)
 			{
 				StopRenderingTimer();
 				_tofGuardCapturePort.Disconnect(false);
 				return;
 			}
-			else if (e.EventType == CommandPortEventType.MultiPartDataAvailable)
+			else if (e.EventType == CommandPortEventType.DATA_EXPORT_COMPLETED)
 			{
 				// Create a new capture object
 				TOFGuardCapture theTOFGuardCapture = new TOFGuardCapture();
@@ -777,7 +777,7 @@ namespace TOFViewer
 				// Request more data
 				if (_tofGuardCapturePort.IsConnected == true)
 				{
-					bool isDataExportRequested = _tofGuardCapturePort.StartReceiveExportedData();
+					_tofGuardCapturePort.StartReceiveExportedData();
 				}
 				return;
 			}

@@ -447,7 +447,7 @@ namespace TOFViewer
                     // In motion-only mode only the SE corner's type is tested. A quad whose SE
                     // corner is detected is drawn even if its other corners are not. Captures
                     // without foreground data are not filtered here at all.
-                    if (showMotionOnly == true && capture.ForegroundData == true && point1SE.Type != TOFPointType.TOF_POINT_TYPE_DETECTED)
+                    if (showMotionOnly == true && capture.ForegroundData == true && point1SE.Type != TOFPointType.MOTION)
                     {
                         masterIndex++;
                         continue;

@@ -66,7 +66,7 @@ namespace TOFViewer {
                     // Only the axis across the belt is clipped; ±10000 leaves the axis along the
                     // belt open. For example, a 1000 mm belt with a 100 mm lateral offset keeps
                     // -400 to 600 mm.
-                    if (_FlowInputBeltDirection == (int)TOFSensorAPI.BeltDirectionEnum.PositiveRRight || _FlowInputBeltDirection == (int)TOFSensorAPI.BeltDirectionEnum.PositiveRDown) {
+                    if (_FlowInputBeltDirection == 2 || _FlowInputBeltDirection == 1) {
                         clip3DLeftX = -10000;
                         clip3DRightX = 10000;
                         // Integer division truncates an odd belt width, so 1001 mm gives a
@@ -144,7 +144,7 @@ namespace TOFViewer {
                         }
                     }
                     // No clip, or clip match
-                    if ((!showMotionOnly || !capture.ForegroundData || point.Type == TOFPointType.Foreground) &&
+                    if ((!showMotionOnly || !capture.ForegroundData || point.Type == TOFPointType.MOTION) &&
                          IsPointInDisplayRange(point, _DisplayParameters, showFilteredValues, grayscaleMode)) {
                         // Actually render now
                         if (showFilteredValues) {

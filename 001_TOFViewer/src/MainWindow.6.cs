@@ -56,19 +56,19 @@ namespace TOFViewer
             //
             if (_DataSourceSelection == DataSourceSelectionType.DATA_SOURCE_LIVE_FILTERED)
             {
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_DCS0, _SelectionTabDCS0, true, true); ;
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_DCS90, _SelectionTabDCS90, true, true); ;
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_DCS180, _SelectionTabDCS180, true, true); ;
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_DCS270, _SelectionTabDCS270, true, true); ;
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_AMPLITUDE_FILTERED, _SelectionTabAmplitude, false, false); ;
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_RADIAL_DISTANCE_MM_FILTERED, _SelectionTabDistance, false, false); ;
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_Z_MM_FILTERED, _SelectionTabZ, false, false); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_DCS_0, _SelectionTabDCS0, true, true); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_DCS_90, _SelectionTabDCS90, true, true); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_DCS_180, _SelectionTabDCS180, true, true); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_DCS_270, _SelectionTabDCS270, true, true); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_CORRECTED_AMPLITUDES, _SelectionTabAmplitude, false, false); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES, _SelectionTabDistance, false, false); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_CORRECTED_Zs, _SelectionTabZ, false, false); ;
                 //
                 // Perspective views are a special case, enable as long as XZ and YZ are also available.
                 //
-                if (capture.HasDataPackage((byte)(TOF3DDataPackageType.DATA_PACKAGE_XZ_MM_FILTERED)) &&
-                    capture.HasDataPackage((byte)(TOF3DDataPackageType.DATA_PACKAGE_YZ_MM_FILTERED)) &&
-                    capture.HasDataPackage((byte)(TOF3DDataPackageType.DATA_PACKAGE_Z_MM_FILTERED)) == true)
+                if (capture.HasDataPackage((byte)(TOFCapture.DATA_SET_CORRECTED_Xs)) &&
+                    capture.HasDataPackage((byte)(TOFCapture.DATA_SET_CORRECTED_Ys)) &&
+                    capture.HasDataPackage((byte)(TOFCapture.DATA_SET_CORRECTED_Zs)) == true)
                 {
                     // The point cloud and surface tabs need XZ, YZ and Z from the same source,
                     // filtered or raw. They are available only when all three are present.
@@ -83,19 +83,19 @@ namespace TOFViewer
             }
             else
             {
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_DCS0, _SelectionTabDCS0, true, false); ;
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_DCS90, _SelectionTabDCS90, true, false); ;
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_DCS180, _SelectionTabDCS180, true, false); ;
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_DCS270, _SelectionTabDCS270, true, false); ;
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_AMPLITUDE, _SelectionTabAmplitude, false, false); ;
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_RADIAL_DISTANCE_MM, _SelectionTabDistance, false, false); ;
-                UpdateViewSelector(capture, (short)TOF3DDataPackageType.DATA_PACKAGE_Z_MM, _SelectionTabZ, false, false); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_DCS_0, _SelectionTabDCS0, true, false); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_DCS_90, _SelectionTabDCS90, true, false); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_DCS_180, _SelectionTabDCS180, true, false); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_DCS_270, _SelectionTabDCS270, true, false); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_RAW_AMPLITUDES, _SelectionTabAmplitude, false, false); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES, _SelectionTabDistance, false, false); ;
+                UpdateViewSelector(capture, TOFCapture.DATA_SET_RAW_Zs, _SelectionTabZ, false, false); ;
                 //
                 // Perspective views are a special case, enable as long as XMM, YMM and ZMM are also available.
                 //
-                if (capture.HasDataPackage((byte)(TOF3DDataPackageType.DATA_PACKAGE_XZ_MM)) &&
-                    capture.HasDataPackage((byte)(TOF3DDataPackageType.DATA_PACKAGE_YZ_MM)) &&
-                    capture.HasDataPackage((byte)(TOF3DDataPackageType.DATA_PACKAGE_Z_MM)) == true)
+                if (capture.HasDataPackage((byte)(TOFCapture.DATA_SET_RAW_Xs)) &&
+                    capture.HasDataPackage((byte)(TOFCapture.DATA_SET_RAW_Ys)) &&
+                    capture.HasDataPackage((byte)(TOFCapture.DATA_SET_RAW_Zs)) == true)
                 {
                     _SelectionTabCloud.IsAvailable = true;
                     _SelectionTabSurface.IsAvailable = true;
@@ -168,9 +168,9 @@ namespace TOFViewer
                      (capture.SensorParameters.AppConfig.IsBinTeachLocateEnabled == true) ||
                      (capture.SensorParameters.AppConfig.IsDatumsEnabled == true) ||
                      (capture.SensorParameters.AppConfig.Is3DMasksEnabled == true)) &&
-                    (capture.HasDataPackage((byte)(TOF3DDataPackageType.DATA_PACKAGE_XZ_MM_FILTERED)) &&
-                     capture.HasDataPackage((byte)(TOF3DDataPackageType.DATA_PACKAGE_YZ_MM_FILTERED)) &&
-                     capture.HasDataPackage((byte)(TOF3DDataPackageType.DATA_PACKAGE_Z_MM_FILTERED)) == true))
+                    (capture.HasDataPackage((byte)(TOFCapture.DATA_SET_CORRECTED_Xs)) &&
+                     capture.HasDataPackage((byte)(TOFCapture.DATA_SET_CORRECTED_Ys)) &&
+                     capture.HasDataPackage((byte)(TOFCapture.DATA_SET_CORRECTED_Zs)) == true))
                 {
                     _ApplicationGroupVerticalRectangle.Visibility = System.Windows.Visibility.Visible;
                     _ApplicationROIUserControl.Visibility = System.Windows.Visibility.Visible;
@@ -272,8 +272,8 @@ namespace TOFViewer
             // Convert.ToInt16 rounds to the nearest whole number and throws if a value falls
             // outside the short range. Because of &&, the horizontal angle is computed only if the
             // vertical one succeeds, and both must succeed to show angles.
-            if ((capture.ComputeAngle3D(System.Convert.ToInt16(newX), System.Convert.ToInt16(deltaY), System.Convert.ToInt16(newX), System.Convert.ToInt16(deltaY2), (int)AnalysisModeType.ANALYSIS_MODE_RADIAL, _DisplayParameters.HorizontalFlip, _DisplayParameters.VerticalFlip, ValueSelectionType.VALUE_SELECTION_CARTESIAN_Z, useFilteredValues, ref angle1) == true) &&
-                (capture.ComputeAngle3D(System.Convert.ToInt16(deltaX), System.Convert.ToInt16(newY), System.Convert.ToInt16(deltaX2), System.Convert.ToInt16(newY), (int)AnalysisModeType.ANALYSIS_MODE_RADIAL, _DisplayParameters.HorizontalFlip, _DisplayParameters.VerticalFlip, ValueSelectionType.VALUE_SELECTION_CARTESIAN_Z, useFilteredValues, ref angle2) == true))
+            if ((capture.ComputeAngle3D(System.Convert.ToInt16(newX), System.Convert.ToInt16(deltaY), System.Convert.ToInt16(newX), System.Convert.ToInt16(deltaY2), 2, _DisplayParameters.HorizontalFlip, _DisplayParameters.VerticalFlip, ValueSelectionType.POINT_Z, useFilteredValues, ref angle1) == true) &&
+                (capture.ComputeAngle3D(System.Convert.ToInt16(deltaX), System.Convert.ToInt16(newY), System.Convert.ToInt16(deltaX2), System.Convert.ToInt16(newY), 2, _DisplayParameters.HorizontalFlip, _DisplayParameters.VerticalFlip, ValueSelectionType.POINT_Z, useFilteredValues, ref angle2) == true))
             {
                 // The horizontal-line angle is passed first and the vertical-line angle second.
                 _LevelIndicatorUserControl.SetAngles(angle2, angle1);
@@ -363,21 +363,21 @@ namespace TOFViewer
                 // before them.
                 if (_DataSourceSelection == DataSourceSelectionType.DATA_SOURCE_LIVE_FILTERED)
                 {
-                    if (tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_AMPLITUDE_FILTERED) == true)
+                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) == true)
                     {
                         // Filtered and raw histograms use different numeric arguments. For
                         // example, filtered distance uses 50 to 4500 while raw distance uses 1000
                         // to 7500, so each mode rebuilds the shared histograms with its own
                         // settings.
-                        _AmplitudeHistogram.ComputeHistogram((byte)TOF3DDataPackageType.DATA_PACKAGE_AMPLITUDE_FILTERED, "Amplitude", "", 10, 3000, 10, tofCapture.FilteredAmplitudes, tofCapture.FilteredAmplitudes.Length);
+                        _AmplitudeHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_CORRECTED_AMPLITUDES, "Amplitude", "", 10, 3000, 10, tofCapture.FilteredAmplitudes, tofCapture.FilteredAmplitudes.Length);
                     }
-                    if (tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_RADIAL_DISTANCE_MM_FILTERED) == true)
+                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES) == true)
                     {
-                        _DistanceHistogram.ComputeHistogram((byte)TOF3DDataPackageType.DATA_PACKAGE_RADIAL_DISTANCE_MM_FILTERED, "Radial Distance", "mm", 50, 4500, 25, tofCapture.FilteredDistancesMM, tofCapture.FilteredDistancesMM.Length);
+                        _DistanceHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES, "Radial Distance", "mm", 50, 4500, 25, tofCapture.FilteredDistancesMM, tofCapture.FilteredDistancesMM.Length);
                     }
-                    if (tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_Z_MM_FILTERED) == true)
+                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Zs) == true)
                     {
-                        _ZHistogram.ComputeHistogram((byte)TOF3DDataPackageType.DATA_PACKAGE_Z_MM_FILTERED, "Cartesian Z", "mm", 50, 3500, 25, tofCapture.FilteredZsMM, tofCapture.FilteredZsMM.Length);
+                        _ZHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_CORRECTED_Zs, "Cartesian Z", "mm", 50, 3500, 25, tofCapture.FilteredZsMM, tofCapture.FilteredZsMM.Length);
                     }
 
                     // In filtered mode, Z limits come from the application config. In raw mode,
@@ -391,36 +391,36 @@ namespace TOFViewer
                     // The four DCS views share _DCSHistogram, so only the phase on screen is
                     // computed. Other views leave it with its last contents.
                     if (_RenderSelection == RenderSelectionType.RENDER_DCS_0 &&
-                        tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_DCS0) == true)
+                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_DCS_0) == true)
                     {
-                        _DCSHistogram.ComputeHistogram((byte)TOF3DDataPackageType.DATA_PACKAGE_DCS0, "DCS0", "", -4096, 4096, 50, tofCapture.DCS0, tofCapture.DCS0.Length);
+                        _DCSHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_DCS_0, "DCS0", "", -4096, 4096, 50, tofCapture.DCS0, tofCapture.DCS0.Length);
                     }
                     else if (_RenderSelection == RenderSelectionType.RENDER_DCS_90 &&
-                             tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_DCS90) == true)
+                             tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_DCS_90) == true)
                     {
-                        _DCSHistogram.ComputeHistogram((byte)TOF3DDataPackageType.DATA_PACKAGE_DCS90, "DCS90", "", -4096, 4096, 50, tofCapture.DCS90, tofCapture.DCS90.Length);
+                        _DCSHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_DCS_90, "DCS90", "", -4096, 4096, 50, tofCapture.DCS90, tofCapture.DCS90.Length);
                     }
                     else if (_RenderSelection == RenderSelectionType.RENDER_DCS_180 &&
-                             tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_DCS180) == true)
+                             tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_DCS_180) == true)
                     {
-                        _DCSHistogram.ComputeHistogram((byte)TOF3DDataPackageType.DATA_PACKAGE_DCS180, "DCS180", "", -4096, 4096, 50, tofCapture.DCS180, tofCapture.DCS180.Length);
+                        _DCSHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_DCS_180, "DCS180", "", -4096, 4096, 50, tofCapture.DCS180, tofCapture.DCS180.Length);
                     }
                     else if (_RenderSelection == RenderSelectionType.RENDER_DCS_270 &&
-                             tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_DCS270) == true)
+                             tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_DCS_270) == true)
                     {
-                        _DCSHistogram.ComputeHistogram((byte)TOF3DDataPackageType.DATA_PACKAGE_DCS270, "DCS270", "", -4096, 4096, 50, tofCapture.DCS270, tofCapture.DCS270.Length);
+                        _DCSHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_DCS_270, "DCS270", "", -4096, 4096, 50, tofCapture.DCS270, tofCapture.DCS270.Length);
                     }
-                    if (tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_AMPLITUDE) == true)
+                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_RAW_AMPLITUDES) == true)
                     {
-                        _AmplitudeHistogram.ComputeHistogram((byte)TOF3DDataPackageType.DATA_PACKAGE_AMPLITUDE, "Amplitude", "", 1, 1600, 10, tofCapture.RawAmplitudes, tofCapture.RawAmplitudes.Length);
+                        _AmplitudeHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_RAW_AMPLITUDES, "Amplitude", "", 1, 1600, 10, tofCapture.RawAmplitudes, tofCapture.RawAmplitudes.Length);
                     }
-                    if (tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_RADIAL_DISTANCE_MM) == true)
+                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES) == true)
                     {
-                        _DistanceHistogram.ComputeHistogram((byte)TOF3DDataPackageType.DATA_PACKAGE_RADIAL_DISTANCE_MM, "Radial Distance", "mm", 1000, 7500, 25, tofCapture.RawDistancesMM, tofCapture.RawDistancesMM.Length);
+                        _DistanceHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES, "Radial Distance", "mm", 1000, 7500, 25, tofCapture.RawDistancesMM, tofCapture.RawDistancesMM.Length);
                     }
-                    if (tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_Z_MM) == true)
+                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_RAW_Zs) == true)
                     {
-                        _ZHistogram.ComputeHistogram((byte)TOF3DDataPackageType.DATA_PACKAGE_Z_MM, "Cartesian Z", "mm", 1000, 7500, 25, tofCapture.RawZsMM, tofCapture.RawZsMM.Length);
+                        _ZHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_RAW_Zs, "Cartesian Z", "mm", 1000, 7500, 25, tofCapture.RawZsMM, tofCapture.RawZsMM.Length);
                     }
 
                     _DisplayParameters.ZMMLimits.DisableSpecificLimits();
@@ -483,10 +483,10 @@ namespace TOFViewer
                     (tofCapture.SensorParameters.AppConfig.Is3DMasksEnabled == true))
                 {
                     /* Verify that all necessary data packages are available before processing */
-                    if (tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_AMPLITUDE_FILTERED) &&
-                        tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_XZ_MM_FILTERED) &&
-                        tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_YZ_MM_FILTERED) &&
-                        tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_Z_MM_FILTERED))
+                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) &&
+                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Xs) &&
+                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Ys) &&
+                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Zs))
                     {
                         // Datums and 3D masks need the filtered amplitude as well as filtered XZ,
                         // YZ and Z. If any is missing, their panels are hidden.
@@ -515,9 +515,9 @@ namespace TOFViewer
                 if (tofCapture.SensorParameters.AppConfig.IsBinTeachLocateEnabled== true)
                 {
                     /* Verify that all necessary data packages are available before processing */
-                    if (tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_XZ_MM_FILTERED) &&
-                        tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_YZ_MM_FILTERED) &&
-                        tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_Z_MM_FILTERED) &&
+                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Xs) &&
+                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Ys) &&
+                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Zs) &&
                         tofCapture.SensorParameters.BinFillInputEnabled == 1)
                     {
                         // Bin location, bin fill and flow each need filtered XZ, YZ and Z and
@@ -541,9 +541,9 @@ namespace TOFViewer
                 if (tofCapture.SensorParameters.AppConfig.IsSingleBinFillEnabled == true)
                 {
                     /* Verify that all necessary data packages are available before processing */
-                    if (tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_XZ_MM_FILTERED) &&
-                        tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_YZ_MM_FILTERED) &&
-                        tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_Z_MM_FILTERED) &&
+                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Xs) &&
+                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Ys) &&
+                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Zs) &&
                         tofCapture.SensorParameters.BinFillInputEnabled == 1)
                     {
                         // The third argument is false here, as it is for the flow update below.
@@ -563,9 +563,9 @@ namespace TOFViewer
                 if (tofCapture.SensorParameters.AppConfig.IsBulkFlowEnabled == true)
                 {
                     /* Verify that all necessary data packages are available before processing */
-                    if (tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_XZ_MM_FILTERED) &&
-                        tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_YZ_MM_FILTERED) &&
-                        tofCapture.HasDataPackage((byte)TOF3DDataPackageType.DATA_PACKAGE_Z_MM_FILTERED) &&
+                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Xs) &&
+                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Ys) &&
+                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Zs) &&
                         tofCapture.SensorParameters.BinFillInputEnabled == 1)
                     {
                         UpdateFlowApplicationStatus(tofCapture, bannerCaptureModeStreaming, false);
@@ -660,7 +660,7 @@ namespace TOFViewer
                             // then skipped for this frame.
                             if (_SurfaceAnalysisControlsExpander.IsExpanded == true)
                             {
-                                RenderAmplitudeSurfaceErrorMap(tofCapture, ValueSelectionType.VALUE_SELECTION_MM, displayParameters, _DataSourceSelection);
+                                RenderAmplitudeSurfaceErrorMap(tofCapture, ValueSelectionType.AMPLITUDE, displayParameters, _DataSourceSelection);
                             }
                             else
                             {
@@ -701,7 +701,7 @@ namespace TOFViewer
                         {
                             if (_SurfaceAnalysisControlsExpander.IsExpanded == true)
                             {
-                                RenderAmplitudeSurfaceErrorMap(tofCapture, ValueSelectionType.VALUE_SELECTION_RADIUS, displayParameters, _DataSourceSelection);
+                                RenderAmplitudeSurfaceErrorMap(tofCapture, ValueSelectionType.DISTANCE_RADIAL, displayParameters, _DataSourceSelection);
                             }
                             else
                             {
@@ -733,7 +733,7 @@ namespace TOFViewer
                         {
                             if (_SurfaceAnalysisControlsExpander.IsExpanded == true)
                             {
-                                RenderAmplitudeSurfaceErrorMap(tofCapture, ValueSelectionType.VALUE_SELECTION_CARTESIAN_Z, displayParameters, _DataSourceSelection);
+                                RenderAmplitudeSurfaceErrorMap(tofCapture, ValueSelectionType.POINT_Z, displayParameters, _DataSourceSelection);
                             }
                             else
                             {
@@ -766,8 +766,8 @@ namespace TOFViewer
                     case RenderSelectionType.RENDER_VOLUME_POINT_CLOUD:
                         _2DContourMapCanvas.Visibility = System.Windows.Visibility.Hidden;
                         // The 3D histogram follows the heat map style: amplitude when coloured by
-                        // amplitude, Z otherwise.
-                        if (displayParameters.HeatMapStyle3D == HeatMapStyle3D.HEAT_MAP_BY_AMPLITUDE)
+                        // amplitude (style 0, grays), Z otherwise.
+                        if (displayParameters.HeatMapStyle3D == 0)
                         {
                             _ImageViewHistogram.UpdateHistogram(_AmplitudeHistogram, displayParameters.AmplitudeLimits);
                         }
@@ -783,7 +783,7 @@ namespace TOFViewer
 
                     case RenderSelectionType.RENDER_VOLUME_SURFACE:
                         _2DContourMapCanvas.Visibility = System.Windows.Visibility.Hidden;
-                        if (displayParameters.HeatMapStyle3D == HeatMapStyle3D.HEAT_MAP_BY_AMPLITUDE)
+                        if (displayParameters.HeatMapStyle3D == 0)
                         {
                             _ImageViewHistogram.UpdateHistogram(_AmplitudeHistogram, displayParameters.AmplitudeLimits);
                         }
@@ -820,7 +820,7 @@ namespace TOFViewer
                 //
                 // If we are not in a simple user mode, we can show data analyzer controls.
                 //
-                if (_UserDisplayMode != UserDisplayMode.SIMPLE && _SensorType == SensorType.SENSOR_TYPE_TOF_3D_REAL)
+                if (_UserDisplayMode != UserDisplayMode.CUSTOMER && _SensorType == SensorApplicationType.POINT_CLOUD_GENERATOR)
                 {
                     // These expanders are only ever shown here, so switching back to simple mode
                     // does not hide them from this method.
@@ -951,15 +951,15 @@ namespace TOFViewer
             {
                 // The X/Y/Z packages for the converted source are marked as included, so the
                 // availability checks elsewhere treat them as present.
-                capture.SetDataPackageIncluded((byte)TOF3DDataPackageType.DATA_PACKAGE_XZ_MM_FILTERED);
-                capture.SetDataPackageIncluded((byte)TOF3DDataPackageType.DATA_PACKAGE_YZ_MM_FILTERED);
-                capture.SetDataPackageIncluded((byte)TOF3DDataPackageType.DATA_PACKAGE_Z_MM_FILTERED);
+                capture.SetDataPackageIncluded((byte)TOFCapture.DATA_SET_CORRECTED_Xs);
+                capture.SetDataPackageIncluded((byte)TOFCapture.DATA_SET_CORRECTED_Ys);
+                capture.SetDataPackageIncluded((byte)TOFCapture.DATA_SET_CORRECTED_Zs);
             }
             else
             {
-                capture.SetDataPackageIncluded((byte)TOF3DDataPackageType.DATA_PACKAGE_XZ_MM);
-                capture.SetDataPackageIncluded((byte)TOF3DDataPackageType.DATA_PACKAGE_YZ_MM);
-                capture.SetDataPackageIncluded((byte)TOF3DDataPackageType.DATA_PACKAGE_Z_MM);
+                capture.SetDataPackageIncluded((byte)TOFCapture.DATA_SET_RAW_Xs);
+                capture.SetDataPackageIncluded((byte)TOFCapture.DATA_SET_RAW_Ys);
+                capture.SetDataPackageIncluded((byte)TOFCapture.DATA_SET_RAW_Zs);
             }
         }
 

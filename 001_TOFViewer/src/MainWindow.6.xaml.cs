@@ -718,7 +718,7 @@ namespace TOFViewer
                         {
                             _BackupRestoreUserControl.Visibility = Visibility.Hidden;
 
-                            TerminateSensorConnection(SensorDescriptor.State.SENSOR_DISCONNECTED, false);
+                            TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                         }
                     }
                 }

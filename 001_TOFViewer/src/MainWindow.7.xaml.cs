@@ -402,8 +402,8 @@ namespace TOFViewer
 
             // Wait in case the response wasn't the reboot ACK.
             System.Threading.Thread.Sleep(COMMAND_INTERFACE_MAXIMUM_HISTORY_ENTRIES);
-            // Both reboot paths end here, tearing the connection down with the Updating state.
-            TerminateSensorConnection(SensorDescriptor.State.Updating, false);
+            // Both reboot paths end here, tearing the connection down with the Rebooting state.
+            TerminateSensorConnection(SensorDescriptor.State.Rebooting, false);
         }
 
         #endregion
@@ -740,7 +740,7 @@ namespace TOFViewer
             if (_ActiveDescriptor == e.Descriptor)
             {
                 // The user double clicked on the connected sensor
-                TerminateSensorConnection(SensorDescriptor.State.Connectable, false);
+                TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
             }
             else
             {
@@ -751,7 +751,7 @@ namespace TOFViewer
                 {
                     // The user double clicked on a new sensor.  We should disconnect from
                     // the previous one.
-                    TerminateSensorConnection(SensorDescriptor.State.Connectable, false);
+                    TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                 }
 
                 _ActiveDescriptor = e.Descriptor;
@@ -768,7 +768,7 @@ namespace TOFViewer
                 return;
             }
 
-            TerminateSensorConnection(SensorDescriptor.State.Connectable, false);
+            TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
         }
 
         // Raised by the discovery view to change the sensor name and/or IP address.

@@ -740,8 +740,8 @@ namespace TOFViewer
                 this._IsCommandInterfaceLoggingEnabled = this._UserDisplayMode == UserDisplayMode.ENGINEERING ? true : false;
                 if (this._ActiveDescriptor != null)
                 {
-                    // The descriptor stays UNSTABLE until the connection outcome updates it.
-                    this._ActiveDescriptor.SensorState = SensorDescriptor.State.UNSTABLE;
+                    // The descriptor stays Connecting until the connection outcome updates it.
+                    this._ActiveDescriptor.SensorState = SensorDescriptor.State.Connecting;
                 }
                 this.UpdateDiscoveryUserControl(true);
                 this.BannerSensorProtocolConnect();
@@ -779,7 +779,7 @@ namespace TOFViewer
         // On SensorDisconnectButtonClicked
         void OnSensorDisconnectButtonClicked(object sender, MouseButtonEventArgs e)
         {
-            this.TerminateSensorConnection(SensorDescriptor.State.NOT_DETECTED, false);
+            this.TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
         }
 
 
@@ -832,7 +832,7 @@ namespace TOFViewer
             {
                 var command = new DelegateCommand(() =>
                 {
-                    this.TerminateSensorConnection(SensorDescriptor.State.NOT_DETECTED, false);
+                    this.TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                 },
                 () =>
                 {

@@ -28,9 +28,9 @@ namespace TOFViewer
                     arg =>
                     {
                         SensorDescriptor descriptor = arg as SensorDescriptor;
-                        // Connect is enabled only for a sensor in the DISCONNECTED state.
-                        // Disconnect and reboot require RUNNING.
-                        if ((descriptor == null) || (descriptor.SensorState != SensorDescriptor.State.DISCONNECTED))
+                        // Connect is enabled only for a sensor in the Disconnected state.
+                        // Disconnect and reboot require Connected.
+                        if ((descriptor == null) || (descriptor.SensorState != SensorDescriptor.State.Disconnected))
                         {
                             return (false);
                         }
@@ -48,12 +48,12 @@ namespace TOFViewer
                     descriptor =>
                     {
                         if (descriptor == null) { return; }
-                        TerminateSensorConnection(SensorDescriptor.State.DISCONNECTED, false);
+                        TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                     },
                     arg =>
                     {
                         SensorDescriptor descriptor = arg as SensorDescriptor;
-                        if ((descriptor == null) || (descriptor.SensorState != SensorDescriptor.State.RUNNING))
+                        if ((descriptor == null) || (descriptor.SensorState != SensorDescriptor.State.Connected))
                         {
                             return (false);
                         }
@@ -89,7 +89,7 @@ namespace TOFViewer
                     arg =>
                     {
                         SensorDescriptor descriptor = arg as SensorDescriptor;
-                        if ((descriptor == null) || (descriptor.SensorState != SensorDescriptor.State.RUNNING))
+                        if ((descriptor == null) || (descriptor.SensorState != SensorDescriptor.State.Connected))
                         {
                             return (false);
                         }

@@ -188,7 +188,7 @@ namespace TOFViewer
 
             if (_CaptureRecording)
             {
-                if (_CaptureRecordingMode == CaptureRecordinMode.RAW)
+                if (_CaptureRecordingMode == CaptureRecordinMode.RAW_SEQUENCE)
                 {
                     // The box is updated only while samples remain, so once the target is reached
                     // it keeps its last positive count.
@@ -548,7 +548,7 @@ namespace TOFViewer
                     _CommandPort.GetDCSData(160, 60);
                 }
             }
-            else if (e.EventType == TOF3DLibrary.CommandPortEventType.GAIN_VALUE_SET)
+            else if (e.EventType == TOF3DLibrary.CommandPortEventType.SET_3D_GAIN_VALUE_COMPLETED)
             {
                 // With HDR, every gain step takes two connections: set the gain, disconnect, then
                 // reconnect in GETTING_CAPTURE_DATA so the CONNECTED branch asks for DCS data at
@@ -560,7 +560,7 @@ namespace TOFViewer
                     _CommandPort.Connect("192.168.7.2", TOF3DLibrary.CommandPort.DEFAULT_PORT_NUMBER);
                 }
             }
-            else if (e.EventType == TOF3DLibrary.CommandPortEventType.GRAYSCALE_DATA_RECEIVED)
+            else if (e.EventType == TOF3DLibrary.CommandPortEventType.GRAYSCALE_IMAGE_RECEIVED)
             {
                 Helpers.Invoke(new Action(() =>
                 {
@@ -587,7 +587,7 @@ namespace TOFViewer
                     }
                 }));
             }
-            else if (e.EventType == TOF3DLibrary.CommandPortEventType.DCS_DATA_RECEIVED)
+            else if (e.EventType == TOF3DLibrary.CommandPortEventType.DCS_FRAMES_RECEIVED)
             {
                 Helpers.Invoke(new Action(() =>
                 {
@@ -808,7 +808,7 @@ namespace TOFViewer
             if (_ActiveDescriptor != null)
             {
                 _DiscoveredSensorsListControl.SetEntryConnectionState(_ActiveDescriptor.MACAddress, true);
-                _ActiveDescriptor.SensorState = TOF3DLibrary.SensorDescriptor.State.CONNECTED;
+                _ActiveDescriptor.SensorState = TOF3DLibrary.SensorDescriptor.State.Connected;
             }
 
             _ImagePlaybackUserControl.IsConnected = true;

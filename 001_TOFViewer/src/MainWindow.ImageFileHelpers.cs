@@ -12,8 +12,8 @@ namespace TOFViewer
         {
             bool finalValueFilteringEnable;
 
-            // Final-value filtering is enabled only for the final and composite cloud selections.
-            finalValueFilteringEnable = (valueSelection == ValueSelectionType.VALUE_SELECTION_FINAL_CLOUD || valueSelection == ValueSelectionType.VALUE_SELECTION_COMPOSITE_CLOUD);
+            // Final-value filtering is enabled only for the cloud views, which select no 2D value.
+            finalValueFilteringEnable = (valueSelection == ValueSelectionType.NONE);
 
             if (tofCapture == null)
                 return;
@@ -235,7 +235,7 @@ namespace TOFViewer
                 _PipelineInputsChanged = true;
                 _FlowInputsTeachArmed = false;
                 // Receiving of exported data is armed as soon as the port connects. Each
-                // DATA_RECEIVED event below re-arms it once.
+                // DATA_EXPORT_COMPLETED event below re-arms it once.
                 _bannerCapturePort.StartReceiveExportedData();
 
                 _TemperatureTrendStopwatch.Restart();
@@ -263,10 +263,10 @@ namespace TOFViewer
                 // directly from this handler.
                 Helpers.BeginInvoke(() => SetConnectionEstablishedState());
             }
-            else if (e.EventType == CommandPortEventType.ATTEMPT_COMPLETE_FAILED)
+            else if (e.EventType == CommandPortEventType.CONNECTION_FAILED)
             {
                 Helpers.BeginInvoke(() => {
-                    TerminateSensorConnection(SensorDescriptor.State.SENSOR_IS_NOT_INITIALIZED, false);
+                    TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                     MessageBox.Show("[Capture Port] The connection to sensor failed");
                 });
             }
@@ -280,12 +280,12 @@ namespace TOFViewer
                 if (_bannerCapturePort.PortInfo.ErrorDetected)
                 {
                     Helpers.BeginInvoke(() => {
-                        TerminateSensorConnection(SensorDescriptor.State.SENSOR_IS_NOT_INITIALIZED, false);
+                        TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                         MessageBox.Show("[Capture Port]  " + _bannerCapturePort.PortInfo.ErrorDescription);
                     });
                 }
             }
-            else if (e.EventType == CommandPortEventType.ERROR)
+            else if (e.EventType == CommandPortEventType.RECEIVE_TIMEOUT)
             {
                 // This is handled the same way as DISCONNECTED.
                 StopRenderingTimer();
@@ -293,12 +293,12 @@ namespace TOFViewer
                 if (_bannerCapturePort.PortInfo.ErrorDetected)
                 {
                     Helpers.BeginInvoke(() => {
-                        TerminateSensorConnection(SensorDescriptor.State.SENSOR_IS_NOT_INITIALIZED, false);
+                        TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                         MessageBox.Show("[Captue Port]  " + _bannerCapturePort.PortInfo.ErrorDescription);
                     });
                 }
             }
-            else if (e.EventType == CommandPortEventType.RECEIVE_IMAGE_DATA_FAILURE)
+            else if (e.EventType == CommandPortEventType.INVALID_EXPORT_HEADER_RECEIVED)
             {
                 // This is handled the same way as DISCONNECTED.
                 StopRenderingTimer();
@@ -306,12 +306,12 @@ namespace TOFViewer
                 if (_bannerCapturePort.PortInfo.ErrorDetected)
                 {
                     Helpers.BeginInvoke(() => {
-                        TerminateSensorConnection(SensorDescriptor.State.SENSOR_IS_NOT_INITIALIZED, false);
+                        TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                         MessageBox.Show("[Capture Port]  " + _bannerCapturePort.PortInfo.ErrorDescription);
                     });
                 }
             }
-            else if (e.EventType == CommandPortEventType.DATA_RECEIVED)
+            else if (e.EventType == CommandPortEventType.DATA_EXPORT_COMPLETED)
             {
                 // The processing thread is signalled only when it is idle. Frames arriving while
                 // it is working do not queue another wake-up.

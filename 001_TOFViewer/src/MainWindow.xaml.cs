@@ -119,6 +119,10 @@ namespace TOFViewer {
         public const short COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITH_MARGINS = 1011;
         public const short COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITHOUT_MARGINS = 1015;
         public const short COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITHOUT_MARGINS = 1016;
+        /// <summary>
+        /// A teach/locate result command ID of 0 means locate is off (an ID above 0 is active).
+        /// </summary>
+        public const short COMMAND_LOCATE_OFF = 0;
 
 
         private uint _TeachLocateLastFrameNumber;

@@ -376,7 +376,7 @@ namespace TOFViewer
 
             // The second argument is true only in engineering display mode. rangingAggressiveness
             // from this lookup is what feeds the limits set below.
-            GetValueSpecificLimits(ValueSelectionType.DCS, (_UserDisplayMode == UserDisplayMode.ENGINEERING), ref currentMinimum, ref currentMaximum, ref rangingLimit, ref rangingAggressiveness);
+            GetValueSpecificLimits(ValueSelectionType.DCS_0, (_UserDisplayMode == UserDisplayMode.ENGINEERING), ref currentMinimum, ref currentMaximum, ref rangingLimit, ref rangingAggressiveness);
 
             // DCS and amplitude ranges use a threshold of 3.0 here, while distance and Z use 2.5.
             histogram.ComputeThresholdLimits(3.0, out histogramMinimum, out histogramMaximum);
@@ -395,7 +395,7 @@ namespace TOFViewer
                 return false;
             }
 
-            GetValueSpecificLimits(ValueSelectionType.STRENGTH, (_UserDisplayMode == UserDisplayMode.ENGINEERING), ref currentMinimum, ref currentMaximum, ref rangingLimit, ref rangingAggressiveness);
+            GetValueSpecificLimits(ValueSelectionType.AMPLITUDE, (_UserDisplayMode == UserDisplayMode.ENGINEERING), ref currentMinimum, ref currentMaximum, ref rangingLimit, ref rangingAggressiveness);
 
             histogram.ComputeThresholdLimits(3.0, out histogramMinimum, out histogramMaximum);
             // A limit above 10 that ends in 1 is pulled down by one so it lands on a multiple of
@@ -424,7 +424,7 @@ namespace TOFViewer
                 return false;
             }
 
-            GetValueSpecificLimits(ValueSelectionType.DISTANCE, (_UserDisplayMode == UserDisplayMode.ENGINEERING), ref currentMinimum, ref currentMaximum, ref rangingLimit, ref rangingAggressiveness);
+            GetValueSpecificLimits(ValueSelectionType.DISTANCE_RADIAL, (_UserDisplayMode == UserDisplayMode.ENGINEERING), ref currentMinimum, ref currentMaximum, ref rangingLimit, ref rangingAggressiveness);
 
             histogram.ComputeThresholdLimits(2.5, out histogramMinimum, out histogramMaximum);
             _DisplayParameters.DistanceMMLimits.SetLimits(histogramMinimum, histogramMaximum, rangingAggressiveness, forceValues);
@@ -442,7 +442,7 @@ namespace TOFViewer
                 return false;
             }
 
-            GetValueSpecificLimits(ValueSelectionType.Z, (_UserDisplayMode == UserDisplayMode.ENGINEERING), ref currentMinimum, ref currentMaximum, ref rangingLimit, ref rangingAggressiveness);
+            GetValueSpecificLimits(ValueSelectionType.POINT_Z, (_UserDisplayMode == UserDisplayMode.ENGINEERING), ref currentMinimum, ref currentMaximum, ref rangingLimit, ref rangingAggressiveness);
 
             histogram.ComputeThresholdLimits(2.5, out histogramMinimum, out histogramMaximum);
             // Z limits do not go through SetLimits like the others. The generator also gets the

@@ -86,7 +86,7 @@ namespace TOFViewer
                 _TeachLocateDeviationHeightZTextBlock.Text = "n/a";
                 _TeachLocateFinalHeightZTextBlock.Text = _BinFillInputHeightZ.ToString();
 
-                if ((_TeachLocateResultStatus == 0) && (_TeachLocateResultCommandID == (Int16)SensorTeachLocateCommandResultsCommandID.LOCATE_OFF))
+                if ((_TeachLocateResultStatus == 0) && (_TeachLocateResultCommandID == COMMAND_LOCATE_OFF))
                 {
                     // While a failed result is being held, a locate-off report does not wipe it.
                     // The error stays on screen until a disarm, an arm or a successful result.
@@ -540,21 +540,21 @@ namespace TOFViewer
         {
             if (_TeachLocateModeComboBox == null)
             {
-                return (Int16)SensorTeachLocateCommandResultsCommandID.ALIGN_DATA_INCLUDING_YAW;
+                return COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS;
             }
 
             switch (_TeachLocateModeComboBox.SelectedIndex)
             {
                 case 0:
-                    return (Int16)SensorTeachLocateCommandResultsCommandID.ALIGN_DATA_INCLUDING_YAW;
+                    return COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS;
                 case 1:
-                    return (Int16)SensorTeachLocateCommandResultsCommandID.ALIGN_DATA_EXCLUDING_YAW;
+                    return COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITH_MARGINS;
                 case 2:
-                    return (Int16)SensorTeachLocateCommandResultsCommandID.ALIGN_ROI;
+                    return COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITHOUT_MARGINS;
                 case 3:
-                    return (Int16)SensorTeachLocateCommandResultsCommandID.ALIGN_EXTENDED_ROI;
+                    return COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITHOUT_MARGINS;
                 default:
-                    return (Int16)SensorTeachLocateCommandResultsCommandID.ALIGN_DATA_INCLUDING_YAW;
+                    return COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS;
             }
         }
 
@@ -568,16 +568,16 @@ namespace TOFViewer
             // An unrecognised command ID leaves the current selection untouched.
             switch (commandID)
             {
-                case (Int16)SensorTeachLocateCommandResultsCommandID.ALIGN_DATA_INCLUDING_YAW:
+                case COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS:
                     _TeachLocateModeComboBox.SelectedIndex = 0;
                     break;
-                case (Int16)SensorTeachLocateCommandResultsCommandID.ALIGN_DATA_EXCLUDING_YAW:
+                case COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITH_MARGINS:
                     _TeachLocateModeComboBox.SelectedIndex = 1;
                     break;
-                case (Int16)SensorTeachLocateCommandResultsCommandID.ALIGN_ROI:
+                case COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITHOUT_MARGINS:
                     _TeachLocateModeComboBox.SelectedIndex = 2;
                     break;
-                case (Int16)SensorTeachLocateCommandResultsCommandID.ALIGN_EXTENDED_ROI:
+                case COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITHOUT_MARGINS:
                     _TeachLocateModeComboBox.SelectedIndex = 3;
                     break;
                 default:

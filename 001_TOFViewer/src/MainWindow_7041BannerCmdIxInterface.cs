@@ -14,7 +14,7 @@ namespace TOFViewer
     {
         /// <summary>
         /// Handles every command port event. Connection failures and timeouts close the connection.
-        /// PROTOCOLOK starts the capture port once verification is pending. CMD_COMPLETE copies
+        /// GET_ALL_COMPLETED starts the capture port once verification is pending. COMMAND_READ copies
         /// sensor replies into fields and controls. Control updates are queued through
         /// Helpers.BeginInvoke rather than made inline.
         /// </summary>
@@ -25,7 +25,7 @@ namespace TOFViewer
                 // Only the connection count changes here. No UI work is queued for this event.
                 _BannerCommandPortTotalConnections++;
             }
-            else if (e.EventType == CommandPortEventType.DATA_AVAILABLE)
+            else if (e.EventType == CommandPortEventType.COMMAND_COMPLETED)
             {
                 Helpers.BeginInvoke(() =>
                 {
@@ -42,21 +42,21 @@ namespace TOFViewer
                     // The connection is torn down before the message box is shown. MessageBox.Show
                     // blocks until it is dismissed, so the port is already closed while the user
                     // reads the message.
-                    this.TerminateSensorConnection(SensorDescriptor.State.NOT_CONNECTED, false);
+                    this.TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                     System.Windows.MessageBox.Show("[Command Port] The connection to the sensor failed");
                 });
             }
-            else if (e.EventType == CommandPortEventType.TIMEOUT)
+            else if (e.EventType == CommandPortEventType.RECEIVE_TIMEOUT)
             {
                 Helpers.BeginInvoke(() =>
                 {
-                    // As with a connection failure, the connection is terminated as NOT_CONNECTED
+                    // As with a connection failure, the connection is terminated as Disconnected
                     // before the blocking message box appears.
-                    this.TerminateSensorConnection(SensorDescriptor.State.NOT_CONNECTED, false);
+                    this.TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                     System.Windows.MessageBox.Show("[Command Port] A Command port timeout was detected.");
                 });
             }
-            else if (e.EventType == CommandPortEventType.FAILED_COMMAND)
+            else if (e.EventType == CommandPortEventType.COMMAND_FAILED)
             {
                 Helpers.BeginInvoke(() =>
                 {
@@ -64,11 +64,11 @@ namespace TOFViewer
                     _LastResponseEditBox.Text = "[Command Port] The most recent Command Failed";
                 });
             }
-            else if (e.EventType == CommandPortEventType.SEND_MESSAGE)
+            else if (e.EventType == CommandPortEventType.SOCK_EXCEPTION)
             {
                 Helpers.BeginInvoke(() =>
                 {
-                    // A SEND_MESSAGE event with a null ErrString produces no output at all.
+                    // A SOCK_EXCEPTION event with a null ErrString produces no output at all.
                     if (e.ErrString != null)
                     {
                         _LastResponseEditBox.Text = string.Copy(e.ErrString);
@@ -78,9 +78,9 @@ namespace TOFViewer
             }
 
             //Command Port Channel Verification
-            else if (e.EventType == CommandPortEventType.PROTOCOLOK)
+            else if (e.EventType == CommandPortEventType.GET_ALL_COMPLETED)
             {
-                // These fields are refreshed on every PROTOCOLOK event, even when no verification
+                // These fields are refreshed on every GET_ALL_COMPLETED event, even when no verification
                 // is in progress, so the application ID and config always follow the latest one
                 // the command port reports.
                 _IsCommandInterfaceLoggingEnabled = true;
@@ -93,7 +93,7 @@ namespace TOFViewer
                     Helpers.BeginInvoke(() =>
                     {
                         // With no capture port, BannerProtocolVerification stays true and nothing
-                        // is saved, so a later PROTOCOLOK can still complete the connection.
+                        // is saved, so a later GET_ALL_COMPLETED can still complete the connection.
                         if (_SensorCapturePort == null)
                         {
                             System.Windows.MessageBox.Show("[Command Port] Connection port is busy, please try again.");
@@ -124,17 +124,17 @@ namespace TOFViewer
                 }
             }
 
-            // Handle Binning complete (aka "IX_CMD_COMPLETE") event from the Command Port
-            else if (e.EventType == CommandPortEventType.CMD_COMPLETE)
+            // Handle a read reply (COMMAND_READ) event from the Command Port
+            else if (e.EventType == CommandPortEventType.COMMAND_READ)
             {
                 Helpers.BeginInvoke(() =>
                 {
                     if (e.Cmd != null)
                     {
 
-                       // Only SET operations are handled. Other CmdOp values and a null Cmd are
+                       // Only READ_OP replies are handled. Other CmdOp values and a null Cmd are
                        // dropped without any UI change.
-                       if (e.Cmd.CmdOp == TOF3DLibrary.CommandOp.SET)
+                       if (e.Cmd.CmdOp == TOF3DLibrary.CommandOp.READ_OP)
                        {
                             // A command that carries its own input object gets the result handed
                             // to that object, and the switch below is skipped. If CmdInput is not
@@ -148,40 +148,40 @@ namespace TOFViewer
                             {
                                 switch (e.Cmd.CmdObj)
                                 {
-                                    case CommandObj.GET_MAC_ADDR:
+                                    case CommandObj.MAC_ADDR_OBJ:
                                         _SensorMACAddress = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_SUBNET_MASK:
+                                    case CommandObj.SUBNET_MASK_OBJ:
                                         _SensorSubNetMask = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_GATEWAY_ADDR:
+                                    case CommandObj.GATEWAY_ADDRESS_OBJ:
                                         _SensorGatewayAddress = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_SERIAL_NUMBER:
+                                    case CommandObj.SERIAL_NUM_OBJ:
                                         _SensorSerialNumberTextBox.Text = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_MODEL_NUMBER:
+                                    case CommandObj.MODEL_NAME_OBJ:
                                         _SensorModelNumberTextBox.Text = e.Cmd.CmdRst;
                                         // The model number appears both on the settings page and
                                         // in the firmware update panel.
                                         _FWUpdateModelTextBlock.Text = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_SOFTWARE_VENDOR:
+                                    case CommandObj.VENDOR_NAME_OBJ:
                                         _FWUpdateVendorNameTextBlock.Text = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_BOOTLOADER_VERSION:
+                                    case CommandObj.BOOTLOADER_VER_OBJ:
                                         _BootloaderVersionTextBlock.Text = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_FIRMWARE_VERSION:
+                                    case CommandObj.FIRMWARE_VER_OBJ:
                                         _FWUpdateFirmwareVersionTextBlock.Text = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_FIRMWARE_SERIAL:
+                                    case CommandObj.FIRMWARE_VER_EXT_OBJ:
                                         _FWUpdateFirmwareVersionTextBlock.Text = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_BUILD_SHA:
+                                    case CommandObj.BUILD_SHA_OBJ:
                                         _FWUpdateBuildSHATextBlock.Text = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_DISCRETE_OUTPUT_POLARITY:
+                                    case CommandObj.DISCRETE_OUTPUT_POLARITY_OBJ:
                                         _SensorDiscreteOutputPolarity = Convert.ToInt16(e.Cmd.CmdRst);
                                         // Only 0, 1 and 2 move the combo box. Any other value is
                                         // still stored in the field but leaves the selection
@@ -202,19 +202,19 @@ namespace TOFViewer
                                                 break;
                                         }
                                         break;
-                                    case CommandObj.GET_DEVICE_USER_NAME:
+                                    case CommandObj.DEVICE_NAME_OBJ:
                                         _SensorDeviceNameTextBox.Text = e.Cmd.CmdRst;
                                         // The name is kept in the field as well as shown in the
                                         // text box.
                                         _SensorDeviceName = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_DEVICE_SERIAL_NUM:
+                                    case CommandObj.DEVICE_UNIQUE_ID_OBJ:
                                         _SensorDeviceUniqueIDTextBox.Text = e.Cmd.CmdRst;
                                         // The unique ID is kept in the field as well as shown in
                                         // the text box.
                                         _SensorDeviceUniqueID = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_APPLICATION_ID:
+                                    case CommandObj.APPLICATION_ID_OBJ:
                                         // Convert.ToUInt16 throws OverflowException for negative
                                         // values or values above 65535.
                                         _SensorApplicationID = Convert.ToUInt16(e.Cmd.CmdRst);
@@ -226,7 +226,7 @@ namespace TOFViewer
                                         _BackgroundSuppressionModeStackPanel.Visibility = _bannerCommandPort.SupportsFlowSurfaceFind ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
                                         _TeachLocateMaxDistanceStackPanel.Visibility = _bannerCommandPort.SupportsTeachLocateMaxDistance ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
                                         break;
-                                    case CommandObj.GET_PLATFORM_ID:
+                                    case CommandObj.PLATFORM_ID_OBJ:
                                         _SensorPlatformIDTextBox.Text = e.Cmd.CmdRst;
                                         // The text box is set before the conversion, so it shows
                                         // the raw reply even if Convert.ToInt32 then throws.
@@ -236,19 +236,19 @@ namespace TOFViewer
                                         // field.
                                         _bannerCommandPort.PlatformID = _SensorPlatformID;
                                         break;
-                                    case CommandObj.GET_PLATFORM_HW_REV:
+                                    case CommandObj.PLATFORM_REVISION_OBJ:
                                         _SensorPlatformRevisionTextBox.Text = e.Cmd.CmdRst;
                                         _SensorPlatformRevision = Convert.ToInt32(e.Cmd.CmdRst);
                                         break;
-                                    case CommandObj.GET_TEST_BITS:
+                                    case CommandObj.TEST_FLAGS_OBJ:
                                         // The reply is parsed as a 32-bit unsigned value and shown
                                         // as eight hex digits, so "255" becomes "0x000000FF".
                                         _SensorTestFlagsTextBox.Text = String.Format("0x{0:X8}", Convert.ToUInt32(e.Cmd.CmdRst));
                                         break;
-                                    case CommandObj.GET_LASER_SAFETY_LOCK:
+                                    case CommandObj.LASER_SAFETY_LOCK_OBJ:
                                         _SensorLaserSafetyLockTextBox.Text = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.IX_LAST_ERROR_ID:
+                                    case CommandObj.SYSTEM_STATUS_OBJ:
                                         {
                                             int error_code = Convert.ToInt32(e.Cmd.CmdRst);
                                             // The fault panel is shown only for codes 1100 and
@@ -299,13 +299,13 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_DEVICE_CPU_VERSION:
+                                    case CommandObj.CPU_VERSION_OBJ:
                                         _SensorCPUVersionTextBox.Text = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_DEVICE_ILLUMINATION_VERSION:
+                                    case CommandObj.ILLUMINATION_VERSION_OBJ:
                                         _SensorIlluminationVersionTextBox.Text = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.GET_DEVICE_PART_NUM:    // (see issue #100)    
+                                    case CommandObj.DEVICE_PART_NUMBER_OBJ:    // (see issue #100)    
                                         _SensorDevicePartNumber = e.Cmd.CmdRst;
                                         _SensorDevicePartNumberTextBox.Text = _SensorDevicePartNumber;
 
@@ -314,16 +314,16 @@ namespace TOFViewer
                                         break;
 
                                     // Firmware version (see issue #100)
-                                    case CommandObj.GET_FIRMWARE_PART_NUM:
+                                    case CommandObj.FIRMWARE_PART_NUMBER_OBJ:
                                         _SensorFirmwarePartNumberTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
                                     // Bootloader version (see issue #100)
-                                    case CommandObj.GET_BOOTLOADER_PART_NUM:
+                                    case CommandObj.BOOTLOADER_PART_NUMBER_OBJ:
                                         _SensorBootLoaderPartNumberTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_ELOPTIC_POWER_PCT:
+                                    case CommandObj.ILLUMINATION_POWER_PERCENT_OBJ:
                                         // This is the only setting whose parse failures are
                                         // caught. A whole number goes through directly. A value
                                         // like "37.6" throws FormatException, falls to the float
@@ -357,7 +357,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_ELOPTIC_PREHEAT_PCT:
+                                    case CommandObj.ILLUMINATION_PREHEAT_OBJ:
                                         {
                                             int value = Convert.ToInt32(e.Cmd.CmdRst);
                                             _IlluminationPreHeatSlider.Value = value;
@@ -365,7 +365,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_ELOPTIC_PREMIX_PCT:
+                                    case CommandObj.ILLUMINATION_PREMIX_OBJ:
                                         {
                                             int value = Convert.ToInt32(e.Cmd.CmdRst);
                                             _IlluminationPreMixSlider.Value = value;
@@ -373,7 +373,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_ILLUMINATION_POWER:
+                                    case CommandObj.ILLUMINATION_POW_OBJ:
                                         {
                                            int value = Convert.ToInt32(e.Cmd.CmdRst);
                                            _IlluminationPowerSlider.Value = value;
@@ -381,7 +381,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_ILLUMINATION_POT:
+                                    case CommandObj.ILLUMINATION_POT_OBJ:
                                         {
                                             // Replies for settings the port reports as unsupported
                                             // are ignored, so their controls keep their previous
@@ -396,7 +396,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_ILLUMINATION_DAC:
+                                    case CommandObj.ILLUMINATION_DAC_OBJ:
                                         {
                                             if (_bannerCommandPort.SupportsIlluminationDAC)
                                             {
@@ -407,7 +407,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_DUTY_CYCLE_MODE:
+                                    case CommandObj.DUTY_CYCLE_OBJ:
                                         {
                                             if (_bannerCommandPort.SupportsDutyCycle)
                                             {
@@ -419,7 +419,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_DCS_MODE:
+                                    case CommandObj.DCS_MODE_OBJ:
                                         {
                                             if (_bannerCommandPort.SupportsDCSMode)
                                             {
@@ -431,7 +431,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_PHASE_SHIFT_MODE:
+                                    case CommandObj.PHASE_SHIFT_OBJ:
                                         {
                                             if (_bannerCommandPort.SupportsPhaseShift)
                                             {
@@ -444,7 +444,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_GAIN_MODE:
+                                    case CommandObj.GAIN_MODE_OBJ:
                                         {
                                             if (_bannerCommandPort.SupportsGainMode)
                                             {
@@ -455,7 +455,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_FOCAL_LENGTH:
+                                    case CommandObj.FOCAL_LENGTH_OBJ:
                                         {
                                             if (_bannerCommandPort.SupportsFocalLength)
                                             {
@@ -470,7 +470,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_PIXEL_PITCH_X:
+                                    case CommandObj.PIXELPITCH_X_OBJ:
                                         {
                                             if (_bannerCommandPort.SupportsPixelPitchX)
                                             {
@@ -480,7 +480,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_PIXEL_PITCH_Y:
+                                    case CommandObj.PIXELPITCH_Y_OBJ:
                                         {
                                             if (_bannerCommandPort.SupportsPixelPitchY)
                                             {
@@ -490,7 +490,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_ROTATION_ANGLES_PITCH:
+                                    case CommandObj.PITCH_DEGREES_OBJ:
                                         {
                                             if (_bannerCommandPort.SupportsSensorMountingAngles)
                                             {
@@ -499,7 +499,7 @@ namespace TOFViewer
                                             }
                                         }
                                         break;
-                                    case CommandObj.GET_ROTATION_ANGLES_ROLL:
+                                    case CommandObj.ROLL_DEGREES_OBJ:
                                         {
                                             if (_bannerCommandPort.SupportsSensorMountingAngles)
                                             {                 
@@ -508,7 +508,7 @@ namespace TOFViewer
                                             }
                                         }
                                         break;
-                                    case CommandObj.GET_ROTATION_ANGLES_YAW:
+                                    case CommandObj.YAW_DEGREES_OBJ:
                                         {
                                             if (_bannerCommandPort.SupportsSensorMountingAngles)
                                             {
@@ -517,43 +517,43 @@ namespace TOFViewer
                                             }
                                         }
                                         break;
-                                    case CommandObj.GET_DHCP_ENABLED:
+                                    case CommandObj.DHCP_MODE_OBJ:
                                         // Only the exact string "1" means enabled. "01", " 1" or
                                         // "true" all uncheck the box.
                                         _DHCPCheckBox.IsChecked = (e.Cmd.CmdRst == "1");
                                         break;
-                                    case CommandObj.GET_INDUSTRIAL_PROTOCOL_MODE:
+                                    case CommandObj.INDUSTRIAL_PROTOCOL_MODE_OBJ:
                                         _SensorIndustrialProtocolMode = Convert.ToInt32(e.Cmd.CmdRst);
                                         // The raw mode number is stored first, then passed on to
                                         // update the controls.
                                         SetIndustrialProtocolModeFromDevice(_SensorIndustrialProtocolMode);
                                         break;
-                                    case CommandObj.GET_TRIGGER_MODE:
+                                    case CommandObj.TRIGGER_MODE_OBJ:
                                         _SensorTriggerMode = Convert.ToInt32(e.Cmd.CmdRst);
                                         // The trigger mode is stored first, then passed on to
                                         // update the controls.
                                         SetTriggerModeFromDevice(_SensorTriggerMode);
                                         break;
-                                    case CommandObj.GET_TRIGGER_DELAY:
+                                    case CommandObj.TRIGGER_INTERVAL_OBJ:
                                         _SensorTriggerIntervalMsec = Convert.ToInt32(e.Cmd.CmdRst);
                                         // The same value feeds the field, the slider and the edit
                                         // box, so all three agree.
                                         _TriggerDelaySlider.Value = _SensorTriggerIntervalMsec;
                                         _TriggerDelayEditBox.Text = _SensorTriggerIntervalMsec.ToString();
                                         break;
-                                    case CommandObj.GET_LOWER_DETECTION_LIMIT:
+                                    case CommandObj.LOWER_LIMIT_OBJ:
                                         {
                                             int value = Convert.ToInt32(e.Cmd.CmdRst);
                                             _LowerLimitEditBox.Text = value.ToString();
                                         }
                                         break;
-                                    case CommandObj.GET_UPPER_DETECTION_LIMIT:
+                                    case CommandObj.UPPER_LIMIT_OBJ:
                                         {
                                             int value = Convert.ToInt32(e.Cmd.CmdRst);
                                             _UpperLimitEditBox.Text = value.ToString();
                                         }
                                         break;
-                                    case CommandObj.GET_TEMPORAL_FILTER_ENABLE:
+                                    case CommandObj.FRAME_AVG_MODE_EN_OBJ:
                                         { 
                                             if (_bannerCommandPort.SupportsTemporalFilter)
                                             {
@@ -568,7 +568,7 @@ namespace TOFViewer
                                             }
                                         }
                                         break;
-                                    case CommandObj.GET_TEMPORAL_FILTER_DEPTH: 
+                                    case CommandObj.FRAME_AVG_NUM_OBJ: 
                                         {
                                             if (_bannerCommandPort.SupportsTemporalFilter)
                                             {
@@ -582,13 +582,13 @@ namespace TOFViewer
                                             }
                                         }
                                         break;
-                                    case CommandObj.GET_OU19_OUTMODE:
+                                    case CommandObj.OUTPUTMODE_OBJ:
                                         // The output mode is handed on without a Supports check,
                                         // unlike FMOD below.
                                         SetOutputModeFromDevice(Convert.ToInt32(e.Cmd.CmdRst));
                                         break;
 
-                                    case CommandObj.GET_FEATURE_FMOD:
+                                    case CommandObj.FMOD_OBJ:
                                         {
                                             if (_bannerCommandPort.SupportsFeatureFMod)
                                             {
@@ -598,16 +598,16 @@ namespace TOFViewer
                                         }
                                         break;
         
-                                    case CommandObj.GET_BIN_LEVEL_MASK:
+                                    case CommandObj.BIN_FILL_INPUTS_OBJ:
                                         // Special Handling
                                         UpdateBinFillParametersViaCommandChannel(e.Cmd.CmdRst);
                                         break;
 
-                                    case CommandObj.IX_APPLICATION_PROTOCOL_VERSION:
+                                    case CommandObj.DEVICE_PROTOCOL:
                                         {
                                             // Version replies are acted on only while
                                             // BannerProtocolVerification is true. Once the
-                                            // PROTOCOLOK path or a failure clears the flag, later
+                                            // GET_ALL_COMPLETED path or a failure clears the flag, later
                                             // replies for this object are ignored.
                                             if (BannerProtocolVerification == false)
                                                 break;
@@ -644,7 +644,7 @@ namespace TOFViewer
                                                 {
                                                     Helpers.BeginInvoke(() =>
                                                     {
-                                                        TerminateSensorConnection(SensorDescriptor.State.NOT_CONNECTED, false);
+                                                        TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                                                         BannerProtocolVerification = false;
 
                                                         System.Windows.MessageBox.Show("[Command Port] Sensor Protocol invalid, Please power cycle sensor and try again.", "Protocol Invalid", System.Windows.MessageBoxButton.OK);
@@ -699,7 +699,7 @@ namespace TOFViewer
 
                                                     // All user settings are requested only after the
                                                     // panel visibility above is set. Their replies come
-                                                    // back through CMD_COMPLETE and fill the controls
+                                                    // back through COMMAND_READ and fill the controls
                                                     // gated by the same Supports flags.
                                                     _bannerCommandPort.GetAllUserSettings(/* delayBeforeCommand */ 60);
                                                 }
@@ -707,7 +707,7 @@ namespace TOFViewer
                                                 {
                                                     Helpers.BeginInvoke(() =>
                                                     {
-                                                        TerminateSensorConnection(SensorDescriptor.State.NOT_CONNECTED, false);
+                                                        TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                                                         BannerProtocolVerification = false;
 
                                                         System.Windows.MessageBox.Show("[Command Port] Sensor Protocol not supported, Please update TOFViewer to the latest version and try again.", "Protocol Mismatch", System.Windows.MessageBoxButton.OK);
@@ -717,18 +717,18 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.SEND_ILLUM_FW:
+                                    case CommandObj.FIRMWARE_UPDATE:
                                         {
                                             Helpers.BeginInvoke(() =>
                                             {
                                                 // Success is any reply that contains "OK" anywhere.
                                                 // On success the connection is closed in the
-                                                // RECONNECTING state. On failure the connection is
+                                                // Rebooting state. On failure the connection is
                                                 // left open and only the reply is shown.
                                                 if (e.Cmd.CmdRst.Contains("OK"))
                                                 {
                                                     System.Windows.MessageBox.Show("Firmware has been installed, connection to the device will now be closed.", "Firmware Update", System.Windows.MessageBoxButton.OK);
-                                                    TerminateSensorConnection(SensorDescriptor.State.RECONNECTING, false);
+                                                    TerminateSensorConnection(SensorDescriptor.State.Rebooting, false);
                                                 }
                                                 else
                                                 {
@@ -738,18 +738,18 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.SEND_ILLUM_BOOT:
+                                    case CommandObj.BOOTLOADER_UPDATE:
                                         {
                                             Helpers.BeginInvoke(() =>
                                             {
                                                 // Same rule as the firmware reply: any "OK"
                                                 // substring counts as success and closes the
-                                                // connection as RECONNECTING. Anything else leaves
+                                                // connection as Rebooting. Anything else leaves
                                                 // the connection open.
                                                 if (e.Cmd.CmdRst.Contains("OK"))
                                                 {
                                                     System.Windows.MessageBox.Show("Bootloader has been installed, connection to the device will now be closed.", "Bootloader Update", System.Windows.MessageBoxButton.OK);
-                                                    TerminateSensorConnection(SensorDescriptor.State.RECONNECTING, false);
+                                                    TerminateSensorConnection(SensorDescriptor.State.Rebooting, false);
                                                 }
                                                 else
                                                 {
@@ -759,7 +759,7 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_TEACH_LOCATE_INPUT_COMMAND_ID:
+                                    case CommandObj.TEACH_LOCATE_MODE_OBJ:
                                         _TeachLocateInputCommandID = Convert.ToInt32(e.Cmd.CmdRst);
                                         // Only IDs 1010, 1011, 1015 and 1016 map to combo entries
                                         // 0 to 3. Any other ID is still stored in the field but
@@ -784,17 +784,17 @@ namespace TOFViewer
                                         }
                                         break;
 
-                                    case CommandObj.GET_TEACH_LOCATE_TOLERANCE_LENGTH_X:
+                                    case CommandObj.TEACH_LOCATE_TOLERANCE_X_MM_OBJ:
                                         _TeachLocateInputToleranceLengthXmm = Convert.ToInt32(e.Cmd.CmdRst);
                                         _TeachLocateToleranceLengthXTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_TEACH_LOCATE_TOLERANCE_WIDTH_Y:
+                                    case CommandObj.TEACH_LOCATE_TOLERANCE_Y_MM_OBJ:
                                         _TeachLocateInputToleranceWidthYmm = Convert.ToInt32(e.Cmd.CmdRst);
                                         _TeachLocateToleranceWidthYTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_TEACH_LOCATE_TOLERANCE_YAW_ANGLE:
+                                    case CommandObj.TEACH_LOCATE_TOLERANCE_YAW_ANGLE_DEGREES_OBJ:
                                         _TeachLocateInputToleranceYawAngleDegrees = Convert.ToSingle(e.Cmd.CmdRst);
                                         // The "0.##" format keeps at most two decimals and drops
                                         // trailing zeros, so 7.5 shows "7.5", 10 shows "10" and
@@ -802,35 +802,35 @@ namespace TOFViewer
                                         _TeachLocateToleranceYawAngleTextBox.Text = String.Format("{0:0.##}", _TeachLocateInputToleranceYawAngleDegrees);
                                         break;
 
-                                    case CommandObj.GET_TEACH_LOCATE_LENGTH_X_MARGIN:
+                                    case CommandObj.TEACH_LOCATE_LENGTH_X_MARGIN_OBJ:
                                         _TeachLocateInputLengthXMarginMM = Convert.ToInt32(e.Cmd.CmdRst);
                                         _TeachLocateLengthXMarginTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_TEACH_LOCATE_WIDTH_Y_MARGIN:
+                                    case CommandObj.TEACH_LOCATE_WIDTH_Y_MARGIN_OBJ:
                                         _TeachLocateInputWidthYMarginMM = Convert.ToInt32(e.Cmd.CmdRst);
                                         _TeachLocateWidthYMarginTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_TEACH_LOCATE_MAX_DISTANCE:
+                                    case CommandObj.TEACH_LOCATE_MAX_DISTANCE_MM_OBJ:
                                         _TeachLocateMaxDistanceMM = Convert.ToInt32(e.Cmd.CmdRst);
                                         _TeachLocateMaxDistanceTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_TRIGGER_DELAY_OFFSET:
+                                    case CommandObj.TRIGGER_DELAY_OFFSET_OBJ:
                                         // Only the field is updated. No control shows this value
                                         // here.
                                         _SensorTriggerDelayOffsetMsec = Convert.ToInt32(e.Cmd.CmdRst);
                                         break;
 
-                                    case CommandObj.GET_FLOW_BELT_DIRECTION:
+                                    case CommandObj.FLOW_BELT_DIRECTION_OBJ:
                                         _FlowInputBeltDirection = Convert.ToInt32(e.Cmd.CmdRst);
                                         // The belt direction number is handed to the selector
                                         // as-is.
                                         _FlowInputBeltSelector.FlowDirectionSelection = _FlowInputBeltDirection;
                                         break;
 
-                                    case CommandObj.GET_FLOW_BELT_SPEED:
+                                    case CommandObj.FLOW_BELT_SPEED_OBJ:
                                         // Belt speed is the only flow input parsed as a float. The
                                         // other flow inputs require whole numbers, and a reply
                                         // like "12.5" makes Convert.ToInt32 throw.
@@ -838,54 +838,54 @@ namespace TOFViewer
                                         _FlowInputBeltSpeedTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_FLOW_BELT_SCAN_LENGTH:
+                                    case CommandObj.FLOW_BELT_SCAN_LENGTH_OBJ:
                                         _FlowInputBeltScanLengthMM = Convert.ToInt32(e.Cmd.CmdRst);
                                         _FlowInputBeltScanSizeTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_FLOW_BELT_WIDTH:
+                                    case CommandObj.FLOW_BELT_WIDTH_OBJ:
                                         _FlowInputBeltWidthMM = Convert.ToInt32(e.Cmd.CmdRst);
                                         _FlowInputBeltWidthTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_FLOW_SENSOR_Z_HEIGHT:
+                                    case CommandObj.FLOW_SENSOR_Z_HEIGHT_OBJ:
                                         _FlowInputSensorZHeightMM = Convert.ToInt32(e.Cmd.CmdRst);
                                         _FlowInputSensorZHeightTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_FLOW_SENSOR_LATERAL_OFFSET:
+                                    case CommandObj.FLOW_SENSOR_LATERAL_OFFSET_OBJ:
                                         _FlowInputSensorLateralOffsetMM = Convert.ToInt32(e.Cmd.CmdRst);
                                         _FlowInputSensorLateralOffsetTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_FLOW_CONTENT_MAXIMUM_HEIGHT:
+                                    case CommandObj.FLOW_CONTENT_MAXIMUM_HEIGHT_OBJ:
                                         _FlowInputContentMaximumHeightMM = Convert.ToInt32(e.Cmd.CmdRst);
                                         _FlowInputContentMaximumHeightTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_FLOW_CONTENT_PEAK_HEIGHT_LIMIT:
+                                    case CommandObj.FLOW_CONTENT_PEAK_HEIGHT_LIMIT_OBJ:
                                         _FlowInputContentPeakHeightLimitMM = Convert.ToInt32(e.Cmd.CmdRst);
                                         _FlowInputContentPeakHeightTextBlock.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_FLOW_CONTENT_LOAD_PERCENT_LIMIT:
+                                    case CommandObj.FLOW_CONTENT_LOAD_PERCENT_LIMIT_OBJ:
                                         _FlowInputContentLoadPercentLimit = Convert.ToInt32(e.Cmd.CmdRst);
                                         _FlowInputContentLoadPercentLimitTextBlock.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.GET_FLOW_ROI_MODE:
+                                    case CommandObj.FLOW_ROI_MODE_OBJ:
                                         // The reply is used directly as a list position, so it
                                         // must match the order of the combo box items.
                                         _FlowRoiModeComboBox.SelectedIndex = Convert.ToInt32(e.Cmd.CmdRst);
                                         break;
 
-                                    case CommandObj.GET_BACKGROUND_SUPPRESSION_MODE:
+                                    case CommandObj.FLOW_SURFACE_FIND_LENGTH_OBJ:
                                         // As with the ROI mode, the reply is used as a list
                                         // position in the combo box.
                                         _BackgroundSuppressionModeComboBox.SelectedIndex = Convert.ToInt32(e.Cmd.CmdRst);
                                         break;
 
-                                    case CommandObj.GET_FLOW_AMPLITUDE_OBJECT_THRESHOLD:
+                                    case CommandObj.FLOW_SURFACE_FIND_AMPLITUDE_OBJ:
                                         _FlowInputAmplitudeObjectThreshold = Convert.ToInt32(e.Cmd.CmdRst);
                                         _FlowInputAmplitudeThresholdTextBlock.Text = e.Cmd.CmdRst;
                                         break;

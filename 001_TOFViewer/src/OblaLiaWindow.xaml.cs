@@ -34,7 +34,7 @@ namespace TOFViewer
                 _LineProfileExpander.IsEnabled = true;
                 _TopographyExpander.IsEnabled = true;
                 _RenderSelection = RenderSelectionType.RENDER_DCS_0;
-                _ValueSelection = ValueSelectionType.VALUE_DCS_0;
+                _ValueSelection = ValueSelectionType.DCS_0;
                 _CursorProfileTrend.Initialize(_CursorProfileSamples, true);
                 _2DDisplayGrid.Visibility = System.Windows.Visibility.Visible;
                 _HeatMapColorSelector2D.Visibility = System.Windows.Visibility.Hidden;
@@ -57,7 +57,7 @@ namespace TOFViewer
                 _LineProfileExpander.IsEnabled = true;
                 _TopographyExpander.IsEnabled = true;
                 _RenderSelection = RenderSelectionType.RENDER_DCS_90;
-                _ValueSelection = ValueSelectionType.VALUE_DCS_90;
+                _ValueSelection = ValueSelectionType.DCS_90;
                 _CursorProfileTrend.Initialize(_CursorProfileSamples, true);
                 _2DDisplayGrid.Visibility = System.Windows.Visibility.Visible;
                 _HeatMapColorSelector2D.Visibility = System.Windows.Visibility.Hidden;
@@ -78,7 +78,7 @@ namespace TOFViewer
                 _LineProfileExpander.IsEnabled = true;
                 _TopographyExpander.IsEnabled = true;
                 _RenderSelection = RenderSelectionType.RENDER_DCS_180;
-                _ValueSelection = ValueSelectionType.VALUE_DCS_180;
+                _ValueSelection = ValueSelectionType.DCS_180;
                 _CursorProfileTrend.Initialize(_CursorProfileSamples, true);
                 _2DDisplayGrid.Visibility = System.Windows.Visibility.Visible;
                 _HeatMapColorSelector2D.Visibility = System.Windows.Visibility.Hidden;
@@ -99,7 +99,7 @@ namespace TOFViewer
                 _LineProfileExpander.IsEnabled = true;
                 _TopographyExpander.IsEnabled = true;
                 _RenderSelection = RenderSelectionType.RENDER_DCS_270;
-                _ValueSelection = ValueSelectionType.VALUE_DCS_270;
+                _ValueSelection = ValueSelectionType.DCS_270;
                 _CursorProfileTrend.Initialize(_CursorProfileSamples, true);
                 _2DDisplayGrid.Visibility = System.Windows.Visibility.Visible;
                 _HeatMapColorSelector2D.Visibility = System.Windows.Visibility.Hidden;
@@ -120,7 +120,7 @@ namespace TOFViewer
                 _LineProfileExpander.IsEnabled = true;
                 _TopographyExpander.IsEnabled = true;
                 _RenderSelection = RenderSelectionType.RENDER_AMPLITUDE;
-                _ValueSelection = ValueSelectionType.VALUE_AMPLITUDE;
+                _ValueSelection = ValueSelectionType.AMPLITUDE;
                 _CursorProfileTrend.Initialize(_CursorProfileSamples, true);
                 _2DDisplayGrid.Visibility = System.Windows.Visibility.Visible;
                 _HeatMapColorSelector2D.Visibility = System.Windows.Visibility.Hidden;
@@ -141,7 +141,7 @@ namespace TOFViewer
                 _LineProfileExpander.IsEnabled = true;
                 _TopographyExpander.IsEnabled = true;
                 _RenderSelection = RenderSelectionType.RENDER_DISTANCE_RADIAL;
-                _ValueSelection = ValueSelectionType.VALUE_DISTANCE;
+                _ValueSelection = ValueSelectionType.DISTANCE_RADIAL;
                 _CursorProfileTrend.Initialize(_CursorProfileSamples, true);
                 _2DDisplayGrid.Visibility = System.Windows.Visibility.Visible;
                 // The heat map selector is shown for distance, Z, point cloud and surface. It is
@@ -164,7 +164,7 @@ namespace TOFViewer
                 _LineProfileExpander.IsEnabled = true;
                 _TopographyExpander.IsEnabled = true;
                 _RenderSelection = RenderSelectionType.RENDER_DISTANCE_Z;
-                _ValueSelection = ValueSelectionType.VALUE_DISTANCE_Z;
+                _ValueSelection = ValueSelectionType.POINT_Z;
                 _CursorProfileTrend.Initialize(_CursorProfileSamples, true);
                 _2DDisplayGrid.Visibility = System.Windows.Visibility.Visible;
                 _HeatMapColorSelector2D.Visibility = System.Windows.Visibility.Visible;
@@ -190,7 +190,7 @@ namespace TOFViewer
                 _LineProfileExpander.IsEnabled = false;
                 _TopographyExpander.IsEnabled = false;
                 _RenderSelection = RenderSelectionType.RENDER_VOLUME_POINT_CLOUD;
-                _ValueSelection = ValueSelectionType.VALUE_DUMMY;
+                _ValueSelection = ValueSelectionType.NONE;
                 _VolumeDisplayGrid.Visibility = System.Windows.Visibility.Visible;
                 _HeatMapColorSelector2D.Visibility = System.Windows.Visibility.Visible;
                 // The 3D zoom starts from the camera's current Z rather than from a remembered
@@ -223,7 +223,7 @@ namespace TOFViewer
                 _LineProfileExpander.IsEnabled = false;
                 _TopographyExpander.IsEnabled = false;
                 _RenderSelection = RenderSelectionType.RENDER_VOLUME_SURFACE;
-                _ValueSelection = ValueSelectionType.VALUE_DUMMY;
+                _ValueSelection = ValueSelectionType.NONE;
                 _VolumeDisplayGrid.Visibility = System.Windows.Visibility.Visible;
                 _HeatMapColorSelector2D.Visibility = System.Windows.Visibility.Visible;
                 _3DZoomSliderValue = Convert.ToInt32(_3DPerspectiveCamera.Position.Z);
@@ -241,7 +241,7 @@ namespace TOFViewer
             // The combo box is Hidden rather than Collapsed, so it keeps its layout space in
             // normal mode.
             _SourceSelectionStackPanel.Visibility = Visibility.Visible;
-            if (_UserDisplayMode != UserDisplayMode.USER_DISPLAYMODE_NORMAL)
+            if (_UserDisplayMode != UserDisplayMode.CUSTOMER)
             {
                 _SourceSelectionComboBox.Visibility = System.Windows.Visibility.Visible;
             }

@@ -18,6 +18,7 @@ namespace TOF3DLibrary
         LOWER_LIMIT_OBJ = 5,
         UPPER_LIMIT_OBJ = 6,
         OUTPUTMODE_OBJ = 7,          // distance / amplitude
+        ILLUMINATION_POWER_PERCENT_OBJ = 8,          // illumination power in percent
         MAC_ADDR_OBJ = 10,          // readonly [as per the spec, this is 4]
         IP_ADDR_OBJ = 11,
         FMOD_OBJ = 12,

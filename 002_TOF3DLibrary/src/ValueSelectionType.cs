@@ -15,5 +15,10 @@ namespace TOF3DLibrary
         POINT_X = 7,
         POINT_Y = 8,
         POINT_Z = 9,
+        /// <summary>
+        /// Radial distance normalized to 16 and to 12 bits per pixel.
+        /// </summary>
+        R_NORMALIZED_16BPP = 10,
+        R_NORMALIZED_12BPP = 11,
     }
 }
