@@ -70,12 +70,12 @@ namespace TOFViewer
                     // Switch to empty view if there are no more items in the list.
                     _ActiveImageTitle.SetTitleAsEmpty();
                     _SaveImageButton.IsAvailable = true;
-                    _SlimlineScroller.UpdateScrollerState(0, 0, 0);
+                    _SlimlineScroller.UpdateScrollerState(0, 0, 0, true);
                     return;
                 }
             }
             // Scroller and render updates happen outside the lock, after the list is consistent.
-            _SlimlineScroller.UpdateScrollerState(_CaptureList.Count, CaptureIndex, 1);
+            _SlimlineScroller.UpdateScrollerState(_CaptureList.Count, CaptureIndex, _CaptureList[CaptureIndex].FrameNumber, true);
             ReRenderTOFCapture(_DisplayParameters, _RenderSelection, _ValueSelection, _DataSourceSelection);
         }
 
