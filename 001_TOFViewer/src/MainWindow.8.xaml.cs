@@ -772,7 +772,8 @@ namespace TOFViewer
             {
                 this.BannerProtocolVerification = true;
                 this._BannerCommandPortConnectionRetries = 0;
-                this._SensorCommandPort.Connect(this._SensorParameters.SensorIPAddress, this._SensorParameters.HostIPAddress, this._SensorParameters.PortNumber);
+                // The command channel is TCP port 32000; PortNumber is the capture port.
+                this._SensorCommandPort.Connect(this._SensorParameters.SensorIPAddress, this._SensorParameters.HostIPAddress, 32000);
             }
         }
 

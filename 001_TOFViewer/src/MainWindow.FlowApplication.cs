@@ -53,7 +53,7 @@ namespace TOFViewer
             {
                 case BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_AMPLITUDE_RECTANGLE_2D:
                         _SelectedDatumInputs.ImageSource = ImageSourceType.CORRECTED_AMPLITUDE;
-                        _SelectedDatumInputs.ROI.Type = TOF3DLibrary.ROIType.Rectangle2D;
+                        _SelectedDatumInputs.ROI.Type = ROIType.Rectangle2D;
                         // Auto adjustment runs before synchronising and sending, so the sensor
                         // receives the adjusted values.
                         RunStandardAutoAdjustments(_SelectedDatumInputs, _SelectedDatumResults);
@@ -63,7 +63,7 @@ namespace TOFViewer
 
                 case BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_AMPLITUDE_CIRCLE_2D:
                         _SelectedDatumInputs.ImageSource = ImageSourceType.CORRECTED_AMPLITUDE;
-                        _SelectedDatumInputs.ROI.Type = TOF3DLibrary.ROIType.Circle2D;
+                        _SelectedDatumInputs.ROI.Type = ROIType.Circle2D;
                         RunStandardAutoAdjustments(_SelectedDatumInputs, _SelectedDatumResults);
                         SynchronizeDatumInputs(_SelectedDatumInputs);
                         SendSelectedDatumParameters();
@@ -71,7 +71,7 @@ namespace TOFViewer
 
                 case BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_Z_RECTANGLE_2D:
                         _SelectedDatumInputs.ImageSource = ImageSourceType.CORRECTED_Zmm;
-                        _SelectedDatumInputs.ROI.Type = TOF3DLibrary.ROIType.Rectangle2D;
+                        _SelectedDatumInputs.ROI.Type = ROIType.Rectangle2D;
                         RunStandardAutoAdjustments(_SelectedDatumInputs, _SelectedDatumResults);
                         SynchronizeDatumInputs(_SelectedDatumInputs);
                         SendSelectedDatumParameters();
@@ -79,7 +79,7 @@ namespace TOFViewer
 
                 case BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_Z_CIRCLE_2D:
                         _SelectedDatumInputs.ImageSource = ImageSourceType.CORRECTED_Zmm;
-                        _SelectedDatumInputs.ROI.Type = TOF3DLibrary.ROIType.Circle2D;
+                        _SelectedDatumInputs.ROI.Type = ROIType.Circle2D;
                         RunStandardAutoAdjustments(_SelectedDatumInputs, _SelectedDatumResults);
                         SynchronizeDatumInputs(_SelectedDatumInputs);
                         SendSelectedDatumParameters();
@@ -88,7 +88,7 @@ namespace TOFViewer
                 // The point cloud choice uses the Z image with a 3D rectangular ROI.
                 case BANNER_SENSOR_DATUM_INPUT_COMBO_BOX_IMAGE_SOURCE_POINT_CLOUD:
                         _SelectedDatumInputs.ImageSource = ImageSourceType.CORRECTED_Zmm;
-                        _SelectedDatumInputs.ROI.Type = TOF3DLibrary.ROIType.Rectangle3D;
+                        _SelectedDatumInputs.ROI.Type = ROIType.Rectangle3D;
                         RunStandardAutoAdjustments(_SelectedDatumInputs, _SelectedDatumResults);
                         SynchronizeDatumInputs(_SelectedDatumInputs);
                         SendSelectedDatumParameters();
@@ -180,7 +180,7 @@ namespace TOFViewer
             // accept -2500..2500.
             if (sender == _DatumInputAnchorPointXTextBox)
             {
-                if (_SelectedDatumInputs.ROI.Type == ROIType.CircleSphere)
+                if (_SelectedDatumInputs.ROI.Type == ROIType.Circle2D)
                 {
                     Changed = GetValidatedInt32EditFieldValue(_DatumInputAnchorPointXTextBox, 1, 270, ref _SelectedDatumInputs.ROI.CX);
                 }
@@ -197,7 +197,7 @@ namespace TOFViewer
             }
             else if (sender == _DatumInputAnchorPointYTextBox)
             {
-                if (_SelectedDatumInputs.ROI.Type == ROIType.CircleSphere)
+                if (_SelectedDatumInputs.ROI.Type == ROIType.Circle2D)
                 {
                     Changed = GetValidatedInt32EditFieldValue(_DatumInputAnchorPointYTextBox, 1, 206, ref _SelectedDatumInputs.ROI.CY);
 
@@ -233,7 +233,7 @@ namespace TOFViewer
             }
             else if (sender == _DatumInputROILengthXTextBox)
             {
-                if (_SelectedDatumInputs.ROI.Type == ROIType.CircleSphere)
+                if (_SelectedDatumInputs.ROI.Type == ROIType.Circle2D)
                 {
                     int MinY = 0;
                     int MaxY = 0;
@@ -389,7 +389,7 @@ namespace TOFViewer
                         _SelectedDatumResults.Annotations.Reset();
 
                     }
-                    else if (_SelectedDatumInputs.ROI.Type == ROIType.CircleSphere)
+                    else if (_SelectedDatumInputs.ROI.Type == ROIType.Circle2D)
                     {
                         // The circle annotation is passed SizeX as its size argument. The same
                         // SizeX is copied into SizeY when a circle is edited.
@@ -511,7 +511,7 @@ namespace TOFViewer
                     _SelectedDatumResults.Annotations.Reset();
 
                 }
-                else if (_SelectedDatumInputs.ROI.Type == ROIType.CircleSphere)
+                else if (_SelectedDatumInputs.ROI.Type == ROIType.Circle2D)
                 {
                     _SelectedDatumResults.Annotations.InitializeCircle(
                                                                             _SelectedDatumInputs.ROI.CX,

@@ -101,7 +101,7 @@ namespace TOFViewer
                         else
                         {
 
-                            // Verified on port 5555, start port 5000 and continue sensor connection
+                            // Verified on port 32000, start port 32200 and continue sensor connection
                             BannerProtocolVerification = false;
                             // The address is persisted as soon as the protocol is verified and
                             // before the capture port connects, so it is saved even if that
@@ -323,7 +323,7 @@ namespace TOFViewer
                                         _SensorBootLoaderPartNumberTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.ILLUMINATION_POWER_PERCENT_OBJ:
+                                    case CommandObj.INTEGRATION_TIME_OBJ:
                                         // This is the only setting whose parse failures are
                                         // caught. A whole number goes through directly. A value
                                         // like "37.6" throws FormatException, falls to the float
