@@ -237,11 +237,11 @@ namespace TOFViewer
         RenderedBinFillTopFrame3D _BinFillLiveTopFrame3D = new RenderedBinFillTopFrame3D();
         bool _BinFillLiveTopFrame3DRefresh = true;
 
-        RenderedBinFillLevelFrame3D _BinFillLiveFrame3D = new RenderedBinFillLevelFrame3D();
+        RenderedFrame3D _BinFillLiveFrame3D = new RenderedFrame3D();
         bool _BinFillLiveLevel3DRefresh = true;
 
-        BinFillMultiZonePeakHeightDetector _BinFillMultiZonePeakDetector = new BinFillMultiZonePeakHeightDetector();
-        Rectangle3DPeakHeightDetector _BinFillPeakHeightDetector = new Rectangle3DPeakHeightDetector();
+        VolumePeakHeightDetector _BinFillMultiZonePeakDetector = new VolumePeakHeightDetector();
+        VolumePeakHeightDetector _BinFillPeakHeightDetector = new VolumePeakHeightDetector();
         TOFPlaneFitter _BinFillPeak3DPlane = new TOFPlaneFitter();
         /// <summary>
         /// Nine entries each, one per point of a 3 by 3 grid of X, Y and Z inputs.
@@ -254,7 +254,7 @@ namespace TOFViewer
         /// <summary>
         /// 3.5 metres expressed in millimetres.
         /// </summary>
-        double _BackWallZDistanceMM = METERS_TO_MILLIMETERS * 3.5;
+        double _BackWallZDistanceMM = M_TO_MM * 3.5;
 
         double _CaptureCaseTemperatureDegreesC = 200.0; // desired temperature to capture
         double _CaptureAmbientTemperatureDegreesC = 200.0; // desired temperature to capture
@@ -458,7 +458,7 @@ namespace TOFViewer
         int _ObjectSizeCutoffPoints = 20;
         int _BackgroundDistanceThresholdMM = 35;
         RenderSelectionType _RenderSelection = RenderSelectionType.RENDER_AMPLITUDE;
-        ValueSelectionType _ValueSelection = ValueSelectionType.VALUE_DEFAULT;
+        ValueSelectionType _ValueSelection = ValueSelectionType.NONE;
         bool _FirstDisplayedCapture = true;
 
         string _PipelineActiveSerialID = "";
@@ -696,8 +696,8 @@ namespace TOFViewer
 
             _ImageViewHistogram.PropertyChanged += OnImageViewHistogramPropertyChanged;
 
-            _2DFlipModeHorizontalSelector.FlipMode = _DisplayParameters.HorizontalFlip ? FlipModeSelectorUserControl.FlipModeType.HORIZONTAL_ENABLED : FlipModeSelectorUserControl.FlipModeType.HORIZONTAL_DISABLED;
-            _2DFlipModeVerticalSelector.FlipMode = _DisplayParameters.VerticalFlip ? FlipModeSelectorUserControl.FlipModeType.VERTICAL_ENABLED : FlipModeSelectorUserControl.FlipModeType.VERTICAL_DISABLED;
+            _2DFlipModeHorizontalSelector.FlipMode = _DisplayParameters.HorizontalFlip ? FlipModeSelectorUserControl.FlipModeType.HORIZONTAL_FLIPPED : FlipModeSelectorUserControl.FlipModeType.HORIZONTAL_NORMAL;
+            _2DFlipModeVerticalSelector.FlipMode = _DisplayParameters.VerticalFlip ? FlipModeSelectorUserControl.FlipModeType.VERTICAL_FLIPPED : FlipModeSelectorUserControl.FlipModeType.VERTICAL_NORMAL;
 
 
             // Subscribing does not report the control's current state, so the contour overlay flag
@@ -784,7 +784,7 @@ namespace TOFViewer
 
             // The window always opens in the not-connected state, whatever the initializers left
             // behind.
-            SetPostDisconnectionState(SensorDescriptor.State.NOT_CONNECTED);
+            SetPostDisconnectionState(SensorDescriptor.State.Disconnected);
 
             // Network interfaces are enumerated before discovery is enabled and its timer started,
             // so the first tick already has interfaces to use.

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Microsoft.Win32;
 using TOF3DLibrary;
-using TOFViewer.EthernetConnectedBox_Interop;
-using TOFViewer.Vision_Appliance_Interop;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Media3D;
 using System.Runtime;
@@ -449,7 +447,7 @@ namespace TOFViewer
                     // In motion-only mode only the SE corner's type is tested. A quad whose SE
                     // corner is detected is drawn even if its other corners are not. Captures
                     // without foreground data are not filtered here at all.
-                    if (showMotionOnly == true && capture.ForegroundData == true && point1SE.Type != TOFPointType.TOF_POINT_TYPE_DETECTED)
+                    if (showMotionOnly == true && capture.ForegroundData == true && point1SE.Type != TOFPointType.MOTION)
                     {
                         masterIndex++;
                         continue;

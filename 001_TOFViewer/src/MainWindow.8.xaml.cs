@@ -740,8 +740,8 @@ namespace TOFViewer
                 this._IsCommandInterfaceLoggingEnabled = this._UserDisplayMode == UserDisplayMode.ENGINEERING ? true : false;
                 if (this._ActiveDescriptor != null)
                 {
-                    // The descriptor stays UNSTABLE until the connection outcome updates it.
-                    this._ActiveDescriptor.SensorState = SensorDescriptor.State.UNSTABLE;
+                    // The descriptor stays Connecting until the connection outcome updates it.
+                    this._ActiveDescriptor.SensorState = SensorDescriptor.State.Connecting;
                 }
                 this.UpdateDiscoveryUserControl(true);
                 this.BannerSensorProtocolConnect();
@@ -772,14 +772,15 @@ namespace TOFViewer
             {
                 this.BannerProtocolVerification = true;
                 this._BannerCommandPortConnectionRetries = 0;
-                this._SensorCommandPort.Connect(this._SensorParameters.SensorIPAddress, this._SensorParameters.HostIPAddress, this._SensorParameters.PortNumber);
+                // The command channel is TCP port 32000; PortNumber is the capture port.
+                this._SensorCommandPort.Connect(this._SensorParameters.SensorIPAddress, this._SensorParameters.HostIPAddress, 32000);
             }
         }
 
         // On SensorDisconnectButtonClicked
         void OnSensorDisconnectButtonClicked(object sender, MouseButtonEventArgs e)
         {
-            this.TerminateSensorConnection(SensorDescriptor.State.NOT_DETECTED, false);
+            this.TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
         }
 
 
@@ -832,7 +833,7 @@ namespace TOFViewer
             {
                 var command = new DelegateCommand(() =>
                 {
-                    this.TerminateSensorConnection(SensorDescriptor.State.NOT_DETECTED, false);
+                    this.TerminateSensorConnection(SensorDescriptor.State.Disconnected, false);
                 },
                 () =>
                 {
