@@ -3,6 +3,8 @@
 // per command. Verbs and names are matched without regard to case: "get <name>",
 // "set|setv <name> <value>", "set password <p>", "set eraseusersettings <n>", "do <action>", and
 // "Upload <location> <length> <crc>" followed by the bytes, which are checked against the CRC.
+// Datums ("set datum {...}", "get datum <slot>", "do datumDisable <slot mask>") are kept as the
+// text they were set with, each in the first free of MAXIMUM_DATUMS slots.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,6 +23,9 @@ namespace SensorStandIn
         public const string COMMAND_NOT_FOUND = "COMMAND NOT FOUND";
         public const string FAILED_UPLOAD = "FAILED UPLOAD";
         private const int MAXIMUM_UPLOAD_BYTES = 64 * 1024 * 1024;
+        public const int MAXIMUM_DATUMS = 8;
+
+        private readonly string[] _Datums = new string[MAXIMUM_DATUMS];
 
         private readonly StandInSensor _Sensor;
         private readonly List<Socket> _Clients = new List<Socket>();
@@ -131,6 +136,18 @@ namespace SensorStandIn
                     {
                         return ParameterTable.INVALID_ARGS;
                     }
+                    if (parts[1].Equals("datum", StringComparison.OrdinalIgnoreCase))
+                    {
+                        int slot;
+                        if (parts.Length < 3 || !int.TryParse(parts[2], out slot) || slot < 0 || slot >= MAXIMUM_DATUMS)
+                        {
+                            return ParameterTable.INVALID_ARGS;
+                        }
+                        lock (_Datums)
+                        {
+                            return _Datums[slot] ?? "{NOT USED: " + slot + "}";
+                        }
+                    }
                     return _Sensor.Parameters.Get(parts[1]) ?? ParameterTable.TARGET_OBJECT_NOT_FOUND;
 
                 case "SET":
@@ -148,6 +165,23 @@ namespace SensorStandIn
                     {
                         isFactoryUnlocked = _Sensor.FactoryPassword != null && value == _Sensor.FactoryPassword;
                         return isFactoryUnlocked ? OK : ParameterTable.INVALID_ARGS;
+                    }
+                    if (parts[1].Equals("datum", StringComparison.OrdinalIgnoreCase))
+                    {
+                        if (!value.StartsWith("{") || !value.EndsWith("}"))
+                        {
+                            return ParameterTable.INVALID_ARGS;
+                        }
+                        lock (_Datums)
+                        {
+                            int slot = Array.IndexOf(_Datums, null);
+                            if (slot < 0)
+                            {
+                                return ParameterTable.VALUE_OUT_OF_RANGE;
+                            }
+                            _Datums[slot] = value;
+                        }
+                        return OK;
                     }
                     if (parts[1].Equals("eraseusersettings", StringComparison.OrdinalIgnoreCase))
                     {
@@ -172,6 +206,28 @@ namespace SensorStandIn
                             return OK;
                         case "SAVEFACTORY":
                             return isFactoryUnlocked ? OK : ParameterTable.NOT_SUPPORTED;
+                        case "DATUMDISABLE":
+                            int mask;
+                            if (parts.Length < 3 || !int.TryParse(parts[2], out mask))
+                            {
+                                return ParameterTable.INVALID_ARGS;
+                            }
+                            lock (_Datums)
+                            {
+                                for (int slot = 0; slot < MAXIMUM_DATUMS; slot++)
+                                {
+                                    if ((mask & (1 << slot)) != 0)
+                                    {
+                                        _Datums[slot] = null;
+                                    }
+                                }
+                            }
+                            return OK;
+                        case "BINLOCATE":
+                        case "FLOWTEACH":
+                        case "MAILBOXMETRICSRESET":
+                        case "RESETMAILBOXMETRICS":
+                            return OK;
                         default:
                             return COMMAND_NOT_FOUND;
                     }
