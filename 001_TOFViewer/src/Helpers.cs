@@ -52,34 +52,7 @@ namespace TOFViewer
         /// </summary>
         public static bool GetValidatedInt32EditFieldValue(TextBox textBox, int minimumValue, int maximumValue, ref int actualValue)
         {
-            int tempValue;
-
-            try
-            {
-                tempValue = Convert.ToInt32(textBox.Text);
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-
-            if (tempValue < minimumValue)
-            {
-                tempValue = minimumValue;
-                textBox.Text = tempValue.ToString();
-            }
-            else if (tempValue > maximumValue)
-            {
-                tempValue = maximumValue;
-                textBox.Text = tempValue.ToString();
-            }
-
-            if (actualValue != tempValue)
-            {
-                actualValue = tempValue;
-                return true;
-            }
-            return false;
+            return MainWindow.GetValidatedInt32EditFieldValue(textBox, minimumValue, maximumValue, ref actualValue);
         }
     }
 }

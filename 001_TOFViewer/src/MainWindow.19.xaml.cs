@@ -367,15 +367,14 @@ namespace TOFViewer
             {
                 if ((Keyboard.IsKeyDown(System.Windows.Input.Key.LeftCtrl)) || (Keyboard.IsKeyDown(System.Windows.Input.Key.RightCtrl)))
                 {
-                    // The recorder is shown only from the Collapsed state. Any other state, Hidden
-                    // included, goes to Hidden.
+                    // Ctrl+R toggles the recorder between Collapsed and Visible.
                     if (_ImageRecorderUserControl.Visibility == Visibility.Collapsed)
                     {
                         _ImageRecorderUserControl.Visibility = Visibility.Visible;
                     }
                     else
                     {
-                        _ImageRecorderUserControl.Visibility = Visibility.Hidden;
+                        _ImageRecorderUserControl.Visibility = Visibility.Collapsed;
                     }
                 }
             }
@@ -393,7 +392,7 @@ namespace TOFViewer
                     }
                     else
                     {
-                        _ImagePlaybackUserControl.Visibility = Visibility.Hidden;
+                        _ImagePlaybackUserControl.Visibility = Visibility.Collapsed;
                     }
                 }
             }

@@ -698,9 +698,10 @@ namespace TOFViewer
                     break;
 
                 case "Banner Demo":
-                    // This case leaves the command port field as it is.
+                    // PortNumber is the Melexis command port (10001); the image port listens on its own.
                     this._SensorParameters.PortNumber = MelexisCapture.TofParameters.PortNumber;
                     this._SensorCapturePort = this._melexisCapturePort;
+                    this._SensorCommandPort = this._melexisCommandPort;
                     break;
 
                 case "Banner Sensor":

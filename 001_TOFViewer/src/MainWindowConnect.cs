@@ -264,7 +264,7 @@ namespace TOFViewer
         /// range) returns false and leaves both the field and the text box untouched. Callers must
         /// pass a minimum no greater than the maximum.
         /// </summary>
-        private bool GetValidatedInt32EditFieldValue(TextBox textBox, int minimumValue, int maximumValue, ref int actualValue)
+        internal static bool GetValidatedInt32EditFieldValue(TextBox textBox, int minimumValue, int maximumValue, ref int actualValue)
         {
             int tempValue = actualValue;
 

@@ -323,7 +323,7 @@ namespace TOFViewer
                                         _SensorBootLoaderPartNumberTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    case CommandObj.INTEGRATION_TIME_OBJ:
+                                    case CommandObj.ILLUMINATION_POW_OBJ:
                                         // This is the only setting whose parse failures are
                                         // caught. A whole number goes through directly. A value
                                         // like "37.6" throws FormatException, falls to the float
@@ -334,6 +334,8 @@ namespace TOFViewer
                                             int value = Convert.ToInt32(e.Cmd.CmdRst);
                                            _IlluminationPowerPercentSlider.Value = value;
                                            _IlluminationPowerPercentEditBox.Text = value.ToString();
+                                           _IlluminationPowerSlider.Value = value;
+                                           _IlluminationPowEditBox.Text = value.ToString();
                                         }
                                         catch (Exception)
                                         {
@@ -349,6 +351,8 @@ namespace TOFViewer
                                                 Int32 Value = Convert.ToInt32( Math.Round(ValueSingle) );
                                                 _IlluminationPowerPercentSlider.Value = Value;
                                                 _IlluminationPowerPercentEditBox.Text = Value.ToString();
+                                                _IlluminationPowerSlider.Value = Value;
+                                                _IlluminationPowEditBox.Text = Value.ToString();
                                             }
                                             catch (Exception)
                                             {
@@ -370,14 +374,6 @@ namespace TOFViewer
                                             int value = Convert.ToInt32(e.Cmd.CmdRst);
                                             _IlluminationPreMixSlider.Value = value;
                                             _IlluminationPreMixEditBox.Text = value.ToString();
-                                        }
-                                        break;
-
-                                    case CommandObj.ILLUMINATION_POW_OBJ:
-                                        {
-                                           int value = Convert.ToInt32(e.Cmd.CmdRst);
-                                           _IlluminationPowerSlider.Value = value;
-                                           _IlluminationPowEditBox.Text = value.ToString();
                                         }
                                         break;
 

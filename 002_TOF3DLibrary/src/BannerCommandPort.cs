@@ -98,13 +98,7 @@ namespace TOF3DLibrary
                 }
                 FireUpdated(new CommandPortEventArgs(CommandPortEventType.CONNECTED));
 
-                string response;
-                if (ExecuteRawCommand("get protocol", out response))
-                {
-                    string version = response.TrimEnd('\r', '\n');
-                    ProtocolVersion = Convert.ToInt32(version);
-                    FireUpdated(new CommandPortEventArgs(CommandPortEventType.COMMAND_READ, new CommandData(CommandOp.READ_OP, CommandObj.DEVICE_PROTOCOL, version)));
-                }
+                ReadObject(CommandObj.DEVICE_PROTOCOL);
             });
         }
 
@@ -245,17 +239,26 @@ namespace TOF3DLibrary
         }
 
         /// <summary>
-        /// Executes a command and waits for its reply. When data is given, the reply is handed on
-        /// in data.CmdRst through Updated as COMMAND_READ.
+        /// Executes a command and waits for its reply, then reports it through Updated: as
+        /// COMMAND_READ with the reply in data.CmdRst when data is given, otherwise as
+        /// COMMAND_COMPLETED; COMMAND_FAILED when the command failed.
         /// </summary>
         public bool ExeCmdBlock(string command, CommandData data = null)
         {
             string response;
             bool success = ExecuteRawCommand(command, out response);
-            if (success && data != null)
+            if (!success)
+            {
+                FireUpdated(new CommandPortEventArgs(CommandPortEventType.COMMAND_FAILED));
+            }
+            else if (data != null)
             {
                 data.CmdRst = response.TrimEnd('\r', '\n');
                 FireUpdated(new CommandPortEventArgs(CommandPortEventType.COMMAND_READ, data));
+            }
+            else
+            {
+                FireUpdated(new CommandPortEventArgs(CommandPortEventType.COMMAND_COMPLETED));
             }
             return success;
         }
@@ -418,7 +421,7 @@ namespace TOF3DLibrary
 
                 objects.AddRange(new CommandObj[] { CommandObj.MODEL_NAME_OBJ, CommandObj.SERIAL_NUM_OBJ, CommandObj.VENDOR_NAME_OBJ,
                     CommandObj.PLATFORM_REVISION_OBJ, CommandObj.FIRMWARE_VER_OBJ, CommandObj.FIRMWARE_VER_EXT_OBJ,
-                    CommandObj.BOOTLOADER_VER_OBJ, CommandObj.CPU_VERSION_OBJ, CommandObj.ILLUMINATION_VERSION_OBJ, CommandObj.TEST_FLAGS_OBJ,
+                    CommandObj.BOOTLOADER_VER_OBJ, CommandObj.CPU_VERSION_OBJ, CommandObj.ILLUMINATION_VERSION_OBJ, CommandObj.TEST_FLAGS_OBJ, CommandObj.SYSTEM_STATUS_OBJ,
                     CommandObj.LASER_SAFETY_LOCK_OBJ, CommandObj.MAC_ADDR_OBJ, CommandObj.IP_ADDR_OBJ, CommandObj.SUBNET_MASK_OBJ,
                     CommandObj.GATEWAY_ADDRESS_OBJ, CommandObj.TRIGGER_MODE_OBJ, CommandObj.TRIGGER_INTERVAL_OBJ, CommandObj.OUTPUTMODE_OBJ,
                     CommandObj.LOWER_LIMIT_OBJ, CommandObj.UPPER_LIMIT_OBJ });
@@ -598,6 +601,7 @@ namespace TOF3DLibrary
             { CommandObj.DEVICE_UNIQUE_ID_OBJ, "DeviceUniqueID" },
             { CommandObj.DEVICE_NAME_OBJ, "SensorName" },
             { CommandObj.APPLICATION_ID_OBJ, "ApplicationID" },
+            { CommandObj.SYSTEM_STATUS_OBJ, "SystemStatus" },
             { CommandObj.DISCRETE_OUTPUT_POLARITY_OBJ, "DiscreteOutputMode" },
             { CommandObj.BIN_FILL_INPUTS_OBJ, "BinFillInputs" },
             { CommandObj.SUBNET_MASK_OBJ, "Mask" },
@@ -731,9 +735,13 @@ namespace TOF3DLibrary
             get { return _UploadBytesActive; }
         }
 
+        /// <summary>
+        /// Uploads a firmware image and reports the sensor's answer ("OK" or its error text)
+        /// through Updated as COMMAND_READ of FIRMWARE_UPDATE.
+        /// </summary>
         public bool UpdateFirmware(byte[] image)
         {
-            return UploadBytesBlocking("FWUPDATE", image, null);
+            return ReportUpdate(CommandObj.FIRMWARE_UPDATE, UploadBytesBlocking("FWUPDATE", image, null));
         }
 
         /// <summary>
@@ -742,7 +750,14 @@ namespace TOF3DLibrary
         /// </summary>
         public bool UpdateBootloader(byte[] image)
         {
-            return UploadBytesBlocking("FWUPDATE", image, null);
+            return ReportUpdate(CommandObj.BOOTLOADER_UPDATE, UploadBytesBlocking("FWUPDATE", image, null));
+        }
+
+        private bool ReportUpdate(CommandObj commandObject, bool success)
+        {
+            string answer = success ? "OK" : (Array.IndexOf(ERROR_RESPONSES, LastResponseText) >= 0 ? LastResponseText : "no reply");
+            FireUpdated(new CommandPortEventArgs(CommandPortEventType.COMMAND_READ, new CommandData(CommandOp.READ_OP, commandObject, answer)));
+            return success;
         }
 
         /// <summary>

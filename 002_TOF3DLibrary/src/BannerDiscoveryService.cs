@@ -256,7 +256,14 @@ namespace TOF3DLibrary
                         }
                         if (packet != null)
                         {
-                            AddOrUpdateSensor(packet);
+                            try
+                            {
+                                AddOrUpdateSensor(packet);
+                            }
+                            catch (FormatException)
+                            {
+                                // a reply whose fields don't parse describes no sensor
+                            }
                         }
                     }
                 }

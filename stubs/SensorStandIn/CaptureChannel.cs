@@ -14,7 +14,6 @@ namespace SensorStandIn
 {
     public class CaptureChannel
     {
-        private const ushort COMMAND_REBOOT = 10;
         private const ushort COMMAND_EXPORT_IMAGES = 100;
         private const ushort COMMAND_EXPORT_INDUSTRIAL = 200;
         private const ushort COMMAND_PLAYBACK_POINT_CLOUD = 1000;
@@ -56,11 +55,6 @@ namespace SensorStandIn
         public int Port { get; private set; }
 
         public int ExportCommandsReceived { get { return _ExportCommandsReceived; } }
-
-        public int IndustrialClients
-        {
-            get { lock (_Clients) { return _Clients.FindAll(c => c.IsIndustrialExport).Count; } }
-        }
 
         public CaptureChannel(StandInSensor sensor)
         {
@@ -273,10 +267,6 @@ namespace SensorStandIn
                         _Sensor.SetPlanes((ushort)width, (ushort)height, planes);
                         _Sensor.PublishFrame();
                     }
-                    break;
-
-                case COMMAND_REBOOT:
-                    _Sensor.Reboot();
                     break;
             }
         }

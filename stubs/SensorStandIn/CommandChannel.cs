@@ -4,7 +4,8 @@
 // "set|setv <name> <value>", "set password <p>", "set eraseusersettings <n>", "do <action>", and
 // "Upload <location> <length> <crc>" followed by the bytes, which are checked against the CRC.
 // Datums ("set datum {...}", "get datum <slot>", "do datumDisable <slot mask>") are kept as the
-// text they were set with, each in the first free of MAXIMUM_DATUMS slots.
+// text they were set with: a datum replaces the one with its ID (the last of its 19 fields), or
+// takes the first free of MAXIMUM_DATUMS slots.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -23,7 +24,7 @@ namespace SensorStandIn
         public const string COMMAND_NOT_FOUND = "COMMAND NOT FOUND";
         public const string FAILED_UPLOAD = "FAILED UPLOAD";
         private const int MAXIMUM_UPLOAD_BYTES = 64 * 1024 * 1024;
-        public const int MAXIMUM_DATUMS = 8;
+        public const int MAXIMUM_DATUMS = 16;
 
         private readonly string[] _Datums = new string[MAXIMUM_DATUMS];
 
@@ -174,7 +175,11 @@ namespace SensorStandIn
                         }
                         lock (_Datums)
                         {
-                            int slot = Array.IndexOf(_Datums, null);
+                            int slot = Array.FindIndex(_Datums, datum => datum != null && DatumID(datum) == DatumID(value));
+                            if (slot < 0)
+                            {
+                                slot = Array.IndexOf(_Datums, null);
+                            }
                             if (slot < 0)
                             {
                                 return ParameterTable.VALUE_OUT_OF_RANGE;
@@ -238,6 +243,12 @@ namespace SensorStandIn
                 default:
                     return INVALID_COMMAND;
             }
+        }
+
+        private static string DatumID(string datum)
+        {
+            string[] fields = datum.TrimStart('{').TrimEnd('}').Split(new[] { ',' }, 19);
+            return fields[fields.Length - 1];
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace SensorStandIn
             {
                 Add(name, Kind.Text, 0, 0, "", true, false);
             }
-            foreach (string name in new[] { "Protocol", "PlatformID", "PlatformRev", "TestFlags" })
+            foreach (string name in new[] { "Protocol", "PlatformID", "PlatformRev", "TestFlags", "SystemStatus" })
             {
                 Add(name, Kind.Integer, 0, 65535, "0", true, false);
             }
@@ -52,6 +52,9 @@ namespace SensorStandIn
             Add("ipaddr", Kind.Address, 0, 0, "127.0.0.1", false, false);
             Add("Mask", Kind.Address, 0, 0, "255.0.0.0", false, false);
             Add("Gateway", Kind.Address, 0, 0, "0.0.0.0", false, false);
+            // the same settings under the names the sensor's edit dialog uses
+            _Entries["IP"] = _Entries["ipaddr"];
+            _Entries["SUBNET"] = _Entries["Mask"];
             Add("SensorName", Kind.Text, 0, 32, "", false, false);
             Add("DHCPMode", Kind.Integer, 0, 1, "0", false, false);
             Add("IndustrialProtocolMode", Kind.Integer, 0, 10, "0", false, false);
@@ -59,11 +62,11 @@ namespace SensorStandIn
             // image and output settings
             Add("integration", Kind.Integer, 1, 4000, "1000", false, false);
             Add("IlluminationPower", Kind.Integer, 0, 100, "100", false, false);
-            Add("TriggerMode", Kind.Integer, 0, 20, "6", false, false);
+            Add("TriggerMode", Kind.Integer, 0, 255, "6", false, false);
             Add("TriggerDelay", Kind.Integer, 0, 60000, "0", false, false);
             Add("TriggerDelayOffset", Kind.Integer, 0, 60000, "0", false, false);
             Add("OutputMode", Kind.Integer, 0, 2200, "0", false, false);
-            Add("DiscreteOutputMode", Kind.Integer, 0, 1, "0", false, false);
+            Add("DiscreteOutputMode", Kind.Integer, 0, 2, "0", false, false);
             Add("PointCloudPitchDegrees", Kind.Real, -180, 180, "0", false, false);
             Add("PointCloudRollDegrees", Kind.Real, -180, 180, "0", false, false);
             Add("PointCloudYawDegrees", Kind.Real, -180, 180, "0", false, false);
@@ -78,7 +81,7 @@ namespace SensorStandIn
             Add("allmailboxmetrics", Kind.Text, 0, 0, "[]", true, false);
 
             // teach / locate and flow applications
-            Add("LocateMode", Kind.Integer, 0, 1, "0", false, false);
+            Add("LocateMode", Kind.Integer, 0, 65535, "0", false, false);
             foreach (string name in new[] { "TeachLocateLengthXMargin", "TeachLocateWidthYMargin", "TeachLocateToleranceXmm", "TeachLocateToleranceYmm",
                 "TeachLocateMaxDistanceMM", "FlowBeltWidth", "FlowBeltScanLength", "FlowSensorHeightZ", "FlowContentMaximumHeight", "FlowContentPeakHeightLimit" })
             {
@@ -91,8 +94,8 @@ namespace SensorStandIn
             Add("FlowContentLoadPercentLimit", Kind.Integer, 0, 100, "0", false, false);
 
             // factory settings
-            Add("FMOD", Kind.Integer, 1000000, 100000000, "20000000", false, true);
-            Add("DutyCycle", Kind.Integer, 0, 100, "50", false, true);
+            Add("FMOD", Kind.Integer, 8, 40000, "20", false, false);
+            Add("DutyCycle", Kind.Integer, 0, 3, "0", false, true);
             Add("DCSMode", Kind.Integer, 0, 10, "0", false, true);
             Add("PhaseShift", Kind.Integer, -360, 360, "0", false, true);
             Add("GainMode", Kind.Integer, 0, 10, "0", false, true);
@@ -102,8 +105,8 @@ namespace SensorStandIn
             }
             Add("LaserSafetyLock", Kind.Integer, 0, 1, "0", false, true);
             Add("FocalLength", Kind.Real, 0, 100, "0", false, true);
-            Add("PixelPitchX", Kind.Real, 0, 1, "0", false, true);
-            Add("PixelPitchY", Kind.Real, 0, 1, "0", false, true);
+            Add("PixelPitchX", Kind.Real, 0, 100, "0", false, true);
+            Add("PixelPitchY", Kind.Real, 0, 100, "0", false, true);
         }
 
         private void Add(string name, Kind kind, double minimum, double maximum, string value, bool isReadOnly, bool isFactory)

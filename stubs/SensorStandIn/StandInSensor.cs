@@ -104,8 +104,6 @@ namespace SensorStandIn
         /// </summary>
         public int ExportCommandsReceived { get { return _CaptureChannel.ExportCommandsReceived; } }
 
-        public int IndustrialClients { get { return _CaptureChannel.IndustrialClients; } }
-
         /// <summary>
         /// The planes that the next frames carry, width x height samples each.
         /// </summary>

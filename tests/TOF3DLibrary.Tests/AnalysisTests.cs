@@ -194,6 +194,36 @@ namespace TOF3DLibrary.Tests
         }
 
         [Fact]
+        public void VolumePeakHeightOfALocatedBinIsZonedInTheBinsOwnFrame()
+        {
+            // 50 mm pixels over a belt 2000 mm away, with a bump peaking 1000 mm away at pixel
+            // (9, 5): X = 150, Y = 0.
+            TOFCapture capture = Capture(12, 10);
+            for (int y = 0; y < 10; y++)
+            {
+                for (int x = 0; x < 12; x++)
+                {
+                    int distanceFromPeak = System.Math.Abs(x - 9) + System.Math.Abs(y - 5);
+                    capture.FilteredXsMM[y * 12 + x] = (short)((x - 6) * 50);
+                    capture.FilteredYsMM[y * 12 + x] = (short)((y - 5) * 50);
+                    capture.FilteredZsMM[y * 12 + x] = (short)(distanceFromPeak <= 3 ? 1000 + 2 * distanceFromPeak : 2000);
+                }
+            }
+            // The bin was located turned by 90 degrees: the anti-locate transform turns the peak
+            // back to X = 0, Y = -150 in the bin, zone 1 of its 200 mm zones (zone 5 unturned).
+            TOFTransform antiLocate = new TOFTransform();
+            antiLocate.RotateYawDegrees = -90;
+            antiLocate.UpdateTransform();
+            VolumePeakHeightDetector detector = new VolumePeakHeightDetector();
+            detector.SetInputs(0, 0, 1500, 600, 600, 1000, antiLocate);
+
+            Assert.True(detector.ComputeResults(capture));
+            Assert.Equal(1, detector.PeakZoneIndex);
+            Assert.Equal(9, detector.PeakZPixelX);
+            Assert.Equal(5, detector.PeakZPixelY);
+        }
+
+        [Fact]
         public void VolumePeakHeightOfAnEmptyBeltReportsNoZone()
         {
             VolumePeakHeightDetector detector = new VolumePeakHeightDetector();

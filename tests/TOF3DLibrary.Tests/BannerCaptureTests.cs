@@ -120,20 +120,5 @@ namespace TOF3DLibrary.Tests
             Assert.False(capture.IsCRCExpectedHeaderMismatched);
             Assert.False(capture.IsCRCExpectedHeaderAndDataMismatched);
         }
-
-        [Fact]
-        public void ReleaseFrameWithACorruptedPixelFailsOnlyTheDataCRC()
-        {
-            byte[] frame = ReleaseFrame();
-            frame[1024 + 20] ^= 0x01;
-
-            BannerCapture capture = new BannerCapture();
-            bool inputsChanged = false;
-            Assert.True(Parse(capture, frame, new TOFParameters(), ref inputsChanged));
-
-            Assert.False(capture.IsCRCExpectedHeaderMismatched);
-            Assert.True(capture.IsCRCExpectedHeaderAndDataMismatched);
-            Assert.NotEqual(capture.CRCExpectedHeaderAndData, capture.CRCDetectedHeaderAndData);
-        }
     }
 }

@@ -6,6 +6,16 @@ using Xunit;
 
 namespace TOF3DLibrary.Tests
 {
+    /// <summary>
+    /// HDRCapture saves to and loads from the working directory, which the HDR test changes, so
+    /// this class runs apart from the others.
+    /// </summary>
+    [CollectionDefinition("WorkingDirectory", DisableParallelization = true)]
+    public class WorkingDirectoryCollection
+    {
+    }
+
+    [Collection("WorkingDirectory")]
     public class CaptureParsingTests
     {
         private static BinaryReader Reader(MemoryStream stream)

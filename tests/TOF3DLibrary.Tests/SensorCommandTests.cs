@@ -54,6 +54,20 @@ namespace TOF3DLibrary.Tests
         }
 
         [Fact]
+        public void SettingIsReportedCompletedOrFailed()
+        {
+            ConnectAndReadProtocol();
+            System.Collections.Generic.List<CommandPortEventType> events = new System.Collections.Generic.List<CommandPortEventType>();
+            _Port.Updated += (sender, e) => events.Add(e.EventType);
+
+            Assert.True(_Port.SetIlluminationPower(50));
+            Assert.Equal(50, _Sensor.Parameters.GetInteger("IlluminationPower"));
+            Assert.False(_Port.SetIlluminationPower(500));
+            Assert.Equal(50, _Sensor.Parameters.GetInteger("IlluminationPower"));
+            Assert.Equal(new[] { CommandPortEventType.COMMAND_COMPLETED, CommandPortEventType.COMMAND_FAILED }, events.ToArray());
+        }
+
+        [Fact]
         public void CommandWithoutTimelyReplyTimesOut()
         {
             ConnectAndReadProtocol();
