@@ -228,11 +228,6 @@ namespace SensorStandIn
                                 }
                             }
                             return OK;
-                        case "BINLOCATE":
-                        case "FLOWTEACH":
-                        case "MAILBOXMETRICSRESET":
-                        case "RESETMAILBOXMETRICS":
-                            return OK;
                         default:
                             return COMMAND_NOT_FOUND;
                     }

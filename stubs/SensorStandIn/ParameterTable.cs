@@ -77,8 +77,6 @@ namespace SensorStandIn
             Add("FrameAverageEnable", Kind.Integer, 0, 1, "0", false, false);
             Add("FrameAverageNumber", Kind.Integer, 1, 64, "1", false, false);
             Add("BinFillInputs", Kind.Text, 0, 0, "{1:0:0:0:0:0:0:0:0:0:0}", false, false);
-            // the stand-in runs no RTOS mailboxes, so its metrics list is empty
-            Add("allmailboxmetrics", Kind.Text, 0, 0, "[]", true, false);
 
             // teach / locate and flow applications
             Add("LocateMode", Kind.Integer, 0, 65535, "0", false, false);
