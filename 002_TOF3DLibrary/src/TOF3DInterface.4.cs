@@ -178,7 +178,7 @@ namespace TOF3DLibrary {
 				//Single argument - general purpose 
 				// Command the device to get the selected field name from the device
 				// Retrieve the response and store in ActiveResponse
-				if (!sensor.CommandPort.ExecuteRawCommand(commandToSend_3arg, out _ActiveResponseText)) {
+				if (!sensor.CommandPort.ExecuteRawCommand(commandToSend_3arg, out _ActiveResponseText) && _ActiveResponseText.ToUpper() != "TARGET OBJECT NOT FOUND\r\n") {
 					//If we lost connection, report that.  Else - we failed to send the command.
 					if (!sensor.IsConnected) {
 						_ActiveResponseText = "GET: must be connected to us this command";
@@ -191,9 +191,9 @@ namespace TOF3DLibrary {
 
 				//Got a successful response from the command port, trim CRLF from end of result
 				_ActiveResponseText = _ActiveResponseText.TrimEnd(new char[] { '\r', '\n' });
-				// The device answers an unknown name with this text, not with a failed command, so
-				// it is mapped to a not-found error here.
-				if (_ActiveResponseText == "Target object not found")
+				// The command port fails an unknown name with this reply, which is let through above
+				// to be mapped to a not-found error here.
+				if (_ActiveResponseText.ToUpper() == "TARGET OBJECT NOT FOUND")
 				{
 					return ERROR_SENSOR_GET_PARAMETER_NOT_FOUND;
 				}
@@ -236,7 +236,7 @@ namespace TOF3DLibrary {
 				string commandToSend_4arg = "GET " + arguments[2] + " " + arguments[3]; //"GET" {Parameter Name} {Field Name}
 				// Command the device to get the selected field name from the device
 				// Retrieve the response and store in ActiveResponse
-				if (!sensor.CommandPort.ExecuteRawCommand(commandToSend_4arg, out _ActiveResponseText)) {
+				if (!sensor.CommandPort.ExecuteRawCommand(commandToSend_4arg, out _ActiveResponseText) && _ActiveResponseText.ToUpper() != "TARGET OBJECT NOT FOUND\r\n") {
 					//If we lost connection, report that.  Else - we failed to send the command.
 					if (!sensor.IsConnected) {
 						_ActiveResponseText = "GET: must be connected to us this command";
@@ -249,7 +249,7 @@ namespace TOF3DLibrary {
 
 				//Got a successful response from the command port, trim CRLF from end of result
 				_ActiveResponseText = _ActiveResponseText.TrimEnd(new char[] { '\r', '\n' });
-				if (_ActiveResponseText == "Target object not found") {
+				if (_ActiveResponseText.ToUpper() == "TARGET OBJECT NOT FOUND") {
 					return ERROR_SENSOR_GET_PARAMETER_NOT_FOUND;
 				}
 				//return with success
@@ -340,7 +340,7 @@ namespace TOF3DLibrary {
 
 			// The range is parsed before the connection check, so a malformed range is reported
 			// even when the sensor is disconnected.
-			if (LookupArgumentValue(arguments, "Range",0)!=null)
+			if (LookupArgumentValue(arguments, "Range",0).Length > 0)
 			{//RANGE CHECK
 				retVal = ExtractRangeArgumentValue(arguments, "Range", ref rangeLow, ref rangeHigh, ref argRangeLow, ref argRangeHigh);
 				if (retVal != COMMAND_SUCCESS)
