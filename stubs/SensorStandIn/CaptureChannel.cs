@@ -3,6 +3,7 @@
 // 1000 = 3D capture, 1100 = industrial protocol map, 1101 = industrial protocol event). It obeys
 // the 72-byte commands that BannerCapturePortCommand builds: 100 = image export (mode, packages),
 // 200 = industrial protocol export, 1000 = playback of an uploaded A/X/Y/Z image, 10 = reboot.
+// The viewer's own image upload, told apart by its size field (18), is played back as 1000's is.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,6 +23,7 @@ namespace SensorStandIn
         private const ushort ARGUMENT_POINT_CLOUD_PACKAGES = 50;
         private const ushort ARGUMENT_IMAGE_WIDTH = 70;
         private const ushort ARGUMENT_IMAGE_HEIGHT = 71;
+        private const ushort IMAGE_UPLOAD_HEADER_SIZE = 18;
         private const uint MODE_OFF = 0;
         private const uint MODE_CONTINUOUS = 1;
         private const uint MODE_ONE_SHOT = 2;
@@ -175,6 +177,8 @@ namespace SensorStandIn
         /// <summary>
         /// Reads commands: u16 version, u16 size, u16 command, u16 argument count, then argument
         /// slots of u16 id, u16 type, u32 value up to size; a playback payload follows its command.
+        /// An image upload has u16 version, u16 size (18), u16 width, u16 height, u16 package
+        /// count, the package IDs 102, 110, 111, 112 and zero bytes up to size, then the planes.
         /// </summary>
         private void Serve(Client client)
         {
@@ -188,10 +192,18 @@ namespace SensorStandIn
                         reader.ReadUInt16();
                         ushort size = reader.ReadUInt16();
                         ushort command = reader.ReadUInt16();
-                        reader.ReadUInt16();
+                        ushort argumentCount = reader.ReadUInt16();
                         if (size < 8 || size > 1024)
                         {
                             break;
+                        }
+                        if (size == IMAGE_UPLOAD_HEADER_SIZE)
+                        {
+                            uint payloadBytes = (uint)(command * argumentCount * 2 * reader.ReadUInt16());
+                            reader.ReadBytes(size - 10);
+                            Obey(client, COMMAND_PLAYBACK_POINT_CLOUD, new Dictionary<ushort, uint> { { ARGUMENT_PAYLOAD_SIZE_BYTES, payloadBytes },
+                                { ARGUMENT_IMAGE_WIDTH, command }, { ARGUMENT_IMAGE_HEIGHT, argumentCount } }, reader);
+                            continue;
                         }
                         Dictionary<ushort, uint> arguments = new Dictionary<ushort, uint>();
                         for (int slot = 0; slot < (size - 8) / 8; slot++)

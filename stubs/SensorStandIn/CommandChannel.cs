@@ -3,9 +3,9 @@
 // per command. Verbs and names are matched without regard to case: "get <name>",
 // "set|setv <name> <value>", "set password <p>", "set eraseusersettings <n>", "do <action>", and
 // "Upload <location> <length> <crc>" followed by the bytes, which are checked against the CRC.
-// Datums ("set datum {...}", "get datum <slot>", "do datumDisable <slot mask>") are kept as the
-// text they were set with: a datum replaces the one with its ID (the last of its 19 fields), or
-// takes the first free of MAXIMUM_DATUMS slots.
+// Datums ("set datum {...}", "get datum <slot>", "do datumDisable <slot mask>", 255 for all) are
+// kept as the text they were set with: a datum replaces the one with its ID (the last of its 19
+// fields), or takes the first free of MAXIMUM_DATUMS slots.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -24,7 +24,7 @@ namespace SensorStandIn
         public const string COMMAND_NOT_FOUND = "COMMAND NOT FOUND";
         public const string FAILED_UPLOAD = "FAILED UPLOAD";
         private const int MAXIMUM_UPLOAD_BYTES = 64 * 1024 * 1024;
-        public const int MAXIMUM_DATUMS = 16;
+        public const int MAXIMUM_DATUMS = 32;
 
         private readonly string[] _Datums = new string[MAXIMUM_DATUMS];
 
@@ -221,7 +221,7 @@ namespace SensorStandIn
                             {
                                 for (int slot = 0; slot < MAXIMUM_DATUMS; slot++)
                                 {
-                                    if ((mask & (1 << slot)) != 0)
+                                    if (mask == 255 || (mask & (1 << slot)) != 0)
                                     {
                                         _Datums[slot] = null;
                                     }

@@ -80,7 +80,9 @@ namespace SensorStandIn
 
             // teach / locate and flow applications
             Add("LocateMode", Kind.Integer, 0, 65535, "0", false, false);
-            foreach (string name in new[] { "TeachLocateLengthXMargin", "TeachLocateWidthYMargin", "TeachLocateToleranceXmm", "TeachLocateToleranceYmm",
+            Add("TeachLocateLengthXMargin", Kind.Integer, -500, 500, "0", false, false);
+            Add("TeachLocateWidthYMargin", Kind.Integer, -500, 500, "0", false, false);
+            foreach (string name in new[] { "TeachLocateToleranceXmm", "TeachLocateToleranceYmm",
                 "TeachLocateMaxDistanceMM", "FlowBeltWidth", "FlowBeltScanLength", "FlowSensorHeightZ", "FlowContentMaximumHeight", "FlowContentPeakHeightLimit" })
             {
                 Add(name, Kind.Integer, 0, 65535, "0", false, false);
