@@ -818,10 +818,10 @@ namespace TOFViewer
 
         private void On2DTemporalFilterSettingsPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Property names are compared case-insensitively. Only the enabled flag is copied into
-            // the display parameters.
+            // Property names are compared case-insensitively.
             if (e.PropertyName.ToUpper() == "FILTERDEPTH")
             {
+                _DisplayParameters.TemporalFilteringDepth = _2DTemporalFilterSettings.FilterDepth;
             }
             else if (e.PropertyName.ToUpper() == "FILTERENABLED")
             {

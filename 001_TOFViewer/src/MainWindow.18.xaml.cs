@@ -824,10 +824,11 @@ namespace TOFViewer
                 else if (!(info.Extension == ".BIN"))
                 {
                     TOF3DLibrary.TOFCapture capture = null;
+                    int fileCaptureListCount = _CaptureList.Count;
 
                     tofFile.ReadAnyFile(dlg.FileNames[i], _CaptureList, loadParameters, loadDisplayParameters);
 
-                    for (int a = originalCaptureListCount; a < _CaptureList.Count; ++a)
+                    for (int a = fileCaptureListCount; a < _CaptureList.Count; ++a)
                     {
                         capture = _CaptureList[a];
                         if (capture.HasDCSFrames && (!capture.HasRawDataPackages))

@@ -405,7 +405,7 @@ namespace TOFViewer
                     // nothing.
                     if (_UserDisplayMode == UserDisplayMode.ENGINEERING)
                     {
-                        if (_RTOSViewerUserControl.Visibility == Visibility.Collapsed)
+                        if (_RTOSViewerUserControl.Visibility != Visibility.Visible)
                         {
                             ShowRTOSLiveViewer();
                         }
@@ -421,7 +421,7 @@ namespace TOFViewer
             {
                 if ((Keyboard.IsKeyDown(System.Windows.Input.Key.LeftCtrl)) || (Keyboard.IsKeyDown(System.Windows.Input.Key.RightCtrl)))
                 {
-                    if (_IndustrialProtocolViewerUserControl.Visibility == Visibility.Collapsed)
+                    if (_IndustrialProtocolViewerUserControl.Visibility != Visibility.Visible)
                     {
                         ShowIndustrialProtocolLiveViewer();
                     }

@@ -28,6 +28,7 @@ namespace TOFViewer
             ClearAllDatums(true);
             if (!ParseAllDatums(fileName, maximumDatums, ref errorInfo))
             {
+                ClearAllDatums(true);
                 MessageBox.Show(errorInfo, "Error Importing Sensor Datums File", MessageBoxButton.OK);
                 return;
             }

@@ -505,10 +505,11 @@ namespace TOFViewer
             foreach (String file in fileList)
             {
                 TOFCapture tempCapture = null;
+                Int32 fileStartingCount = _CaptureList.Count;
                 tempTOFFile.ReadAnyFile(file, _CaptureList, tempParameters, tempDisplayParameters);
 
                 // ReadAnyFile() decodes the file and appends the data to _CaptureList.
-                for (Int32 i = startingCount; i < _CaptureList.Count; ++i)
+                for (Int32 i = fileStartingCount; i < _CaptureList.Count; ++i)
                 {
                     tempCapture = _CaptureList[i];
                     // Amplitude and distance are computed here only for captures with DCS frames

@@ -37,6 +37,7 @@ namespace TOF3DLibrary
         public BannerCommandPort()
         {
             IPAddr = new CInputIP(this, "IP", 4);
+            FOV = new CInputFOV(this, "FOV", 8);
         }
 
         public int ProtocolVersion { get; set; }
@@ -50,6 +51,11 @@ namespace TOF3DLibrary
         /// The sensor's address as the application edits it before connecting.
         /// </summary>
         public CInputIP IPAddr { get; private set; }
+
+        /// <summary>
+        /// The sensor's field of view (a factory parameter), read with the other factory parameters.
+        /// </summary>
+        public CInputFOV FOV { get; private set; }
 
         /// <summary>
         /// The application and platform the sensor reports; set when they are read, and by the
@@ -547,6 +553,7 @@ namespace TOF3DLibrary
                 {
                     objects.Add(CommandObj.PIXELPITCH_Y_OBJ);
                 }
+                FOV.GetFromSensor();
                 ReadObjects(objects, delayBeforeCommandMsec);
             });
         }

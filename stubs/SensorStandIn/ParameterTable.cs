@@ -105,6 +105,7 @@ namespace SensorStandIn
             Add("FocalLength", Kind.Real, 0, 100, "0", false, true);
             Add("PixelPitchX", Kind.Real, 0, 100, "0", false, true);
             Add("PixelPitchY", Kind.Real, 0, 100, "0", false, true);
+            Add("FOV", Kind.Text, 0, 0, "0 0 288 224", false, true);
         }
 
         private void Add(string name, Kind kind, double minimum, double maximum, string value, bool isReadOnly, bool isFactory)
