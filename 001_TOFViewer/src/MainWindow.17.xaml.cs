@@ -74,7 +74,7 @@ namespace TOFViewer
                         PipelineParametersToUserControls(TOF3DLibrary.TOFGuardCapture.TofParameters, false);
                         // Disable some controls for this particular sensor
                         // (not all controls have parameters supported on all camera models)
-                        _HostIPAddressStackPanel.Visibility = Visibility.Collapsed;
+                        _HostIPAddressStackPanel.Visibility = Visibility.Visible;
                         _ModuleFrequencyStackPanel.Visibility = Visibility.Collapsed;
                         _TriggerModeStackPanel.Visibility = Visibility.Collapsed;
                         _FPSStackPanel.Visibility = Visibility.Collapsed;

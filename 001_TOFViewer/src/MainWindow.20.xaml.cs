@@ -294,8 +294,9 @@ namespace TOFViewer
     {
       bool ret = false;
 
-      // The expander stays open only when the load returns true. A failed load collapses it again.
-      ret = AutoLoadFactoryParameters();
+      // A Melexis sensor has no factory parameters to load. Otherwise the expander stays open only
+      // when the load returns true. A failed load collapses it again.
+      ret = (_SensorCapturePort is MelexisCapturePort) || AutoLoadFactoryParameters();
 
       _FactoryParametersExpander.IsExpanded = ret;
     }

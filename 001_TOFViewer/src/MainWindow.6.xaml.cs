@@ -681,7 +681,7 @@ namespace TOFViewer
                     ref retryCount, ref bytesTransferred,
                     _BackupRestoreUserControl._FileNameTextBox.Text,
                     Convert.ToBoolean(_BackupRestoreUserControl._RestoreIPSettingsCheckBox.IsChecked),
-                    Convert.ToBoolean(_BackupRestoreUserControl._RestoreIPSettingsCheckBox.IsChecked),
+                    Convert.ToBoolean(_BackupRestoreUserControl._RestoreSensorNameCheckBox.IsChecked),
                     ((_UserDisplayMode == UserDisplayMode.APPLICATIONS) || (_UserDisplayMode == UserDisplayMode.ENGINEERING)),
                     ref appRestartRequired, ref errorMessage);
 

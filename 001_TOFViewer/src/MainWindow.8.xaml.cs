@@ -508,7 +508,7 @@ namespace TOFViewer
             }
             else if (e.PropertyName.ToUpper() == "DiscoveryEntryDoubleClicked".ToUpper())
             {
-
+                OnSensorDiscoveryUserControlConnectionRequestedEvent(sender, new SensorDiscoveryUserControl.DescriptorEventArgs(_DiscoveredSensorsListControl.SelectedItem.Descriptor));
             }
         }
 
@@ -674,6 +674,7 @@ namespace TOFViewer
             switch (this._SensorID)
             {
                 case "TOFGard":
+                    this._SensorParameters.SensorIPAddress = this._HostIPAddressTextBox.Text;
                     this._SensorParameters.PortNumber = TOFGuardCapture.TofParameters.PortNumber;
                     this._SensorCapturePort = this._tofGuardCapturePort;
                     this._SensorCommandPort = null;

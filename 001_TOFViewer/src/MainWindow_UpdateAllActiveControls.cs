@@ -21,6 +21,7 @@ namespace TOFViewer
             Boolean isSensorConnected = (_SensorCapturePort != null);
             Boolean isData = (_CaptureList.Count > 0);
             Boolean isBannerSensor = false;
+            Boolean isMelexisSensor = (_SensorCapturePort is MelexisCapturePort);
             Boolean isPlaying = false;
             ApplicationConfig appconfig = ApplicationConfig.LookupAppConfig(10); // temporarily assume this until we have data
             // The command port is part of the test because later code dereferences
@@ -117,7 +118,7 @@ namespace TOFViewer
                 }
             } else
             {
-                _SensorSettingsExpander.Visibility = Visibility.Collapsed;
+                _SensorSettingsExpander.Visibility = isMelexisSensor ? Visibility.Visible : Visibility.Collapsed;
             }
 
             if (isBannerSensor)
@@ -382,7 +383,7 @@ namespace TOFViewer
 
 
             // Factory parameters group
-            if ((isBannerSensor) && (_UserDisplayMode == UserDisplayMode.ENGINEERING))
+            if ((isBannerSensor || isMelexisSensor) && (_UserDisplayMode == UserDisplayMode.ENGINEERING))
             {
                 _FactoryParametersExpanderGroup.Visibility = Visibility.Visible;
             }
@@ -554,8 +555,8 @@ namespace TOFViewer
                     /////////////////  Critical ProtocolVersion Dependent GUI enable/disable logic ///////////////
                     _FrameOutputModeStackPanel.Visibility = Visibility.Visible;
                     _SelectSensorStackPanel.Visibility = Visibility.Visible;
-                    // The host IP panel is collapsed in every mode.
-                    _HostIPAddressStackPanel.Visibility = Visibility.Collapsed;
+                    // The host box names TOFGard's serial port; otherwise it is collapsed in every mode.
+                    _HostIPAddressStackPanel.Visibility = ((_SensorSelectorComboBox.SelectedItem as System.Windows.Controls.ListBoxItem).Content as string == "TOFGard") ? Visibility.Visible : Visibility.Collapsed;
                     _ModuleFrequencyStackPanel.Visibility = Visibility.Visible;
                     _TriggerDelayStackPanel.Visibility = Visibility.Visible;
                     _SpatialFilterStackPanel.Visibility = Visibility.Visible;

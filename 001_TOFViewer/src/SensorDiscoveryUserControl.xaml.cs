@@ -2447,7 +2447,6 @@ namespace TOFViewer
                         _MultiSensorProgressBar.Visibility = Visibility.Collapsed;
                         _MultiSensorOperationsStackPanel.Visibility = Visibility.Visible;
 
-                        TOFMultiThreadedRestore.ClearAllEntries();
                         foreach (IDisplayedSensorEntry sensor in _SelectedDisplayedSensors)
                         {
 
@@ -2457,6 +2456,7 @@ namespace TOFViewer
                             // flag IsEntryRebooting returns for its IP address.
                             sensor.Sensor.Descriptor.SensorState = (rebooting) ? (SensorDescriptor.State.Rebooting) : (SensorDescriptor.State.Disconnected);
                         }
+                        TOFMultiThreadedRestore.ClearAllEntries();
                         _MultiThreadedOperation = MultiThreadedOperationType.NONE;
                     }
                     else

@@ -119,7 +119,7 @@ namespace TOF3DLibrary
             // invoked as null.
             EventHandler<CommandPortEventArgs> handler = this.Updated;
 
-            if (eventType == CommandPortEventType.CONNECTED)
+            if (eventType == CommandPortEventType.CONNECTED || eventType == CommandPortEventType.DISCONNECTED)
             {
                 handler?.Invoke(this, new CommandPortEventArgs(eventType));
                 return;

@@ -25,6 +25,8 @@ namespace TOF3DLibrary
             switch (eventType)
             {
                 case CommandPortEventType.CONNECTED:
+                case CommandPortEventType.CONNECTION_FAILED:
+                case CommandPortEventType.DISCONNECTED:
                     if (handler != null)
                         handler(this, new CommandPortEventArgs(eventType));
                     break;

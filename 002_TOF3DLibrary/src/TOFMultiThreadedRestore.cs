@@ -465,15 +465,15 @@ namespace TOF3DLibrary
         }
 
         /// <summary>
-        /// Matches on HostIPAddress, not SensorIPAddress, and returns the first job found. It
-        /// returns false when no job matches.
+        /// Matches on SensorIPAddress and returns the first job found. It returns false when no job
+        /// matches.
         /// </summary>
         public static Boolean IsEntryRebooting(String ipAddress, ref Boolean isRebooting)
         {
             isRebooting = false;
             foreach (TOFRestoreThread entry in _Entries)
             {
-                if (entry.HostIPAddress == ipAddress)
+                if (entry.SensorIPAddress == ipAddress)
                 {
                     isRebooting = entry.IsRebooting;
                     return (true);

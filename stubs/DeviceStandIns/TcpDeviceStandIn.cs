@@ -1,7 +1,8 @@
 // Stands in for the network side shared by the TCP sensors of this folder (Benewake CE30-C,
 // zenneTra O3D/O3X, Sick Visionary-T, Melexis EVK command port, EPC/MIDEVIO camera): it listens
 // on 127.0.0.1 at the port the caller chooses (0 = any free port, read back from Port), hands
-// each client to the device's own dialog, and sends the frames queued for it.
+// each client to the device's own dialog, and sends the frames queued for it, or drops its
+// clients with a reset.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -88,6 +89,21 @@ namespace DeviceStandIns
                     }
                     client.Close();
                 }) { IsBackground = true }.Start();
+            }
+        }
+
+        /// <summary>
+        /// Drops the clients with a TCP reset, as a device that restarts mid-stream.
+        /// </summary>
+        public void ResetClients()
+        {
+            lock (_Clients)
+            {
+                foreach (TcpClient client in _Clients)
+                {
+                    client.Client.LingerState = new LingerOption(true, 0);
+                    client.Client.Close();
+                }
             }
         }
 

@@ -139,6 +139,24 @@ namespace TOF3DLibrary.Tests
         }
 
         [Fact]
+        public void DroppedStreamIsReported()
+        {
+            BenewakeCapturePort port = new BenewakeCapturePort();
+            PortEvents events = new PortEvents(() => port.StartReceiveExportedData(30000));
+            port.Updated += events.OnUpdated;
+
+            using (BenewakeStandIn sensor = new BenewakeStandIn(0))
+            {
+                port.Connect("127.0.0.1", "127.0.0.1", sensor.Port);
+                events.WaitFor(CommandPortEventType.CONNECTED);
+                sensor.ResetClients();
+
+                events.WaitFor(CommandPortEventType.DISCONNECTED);
+                port.Disconnect();
+            }
+        }
+
+        [Fact]
         public void ShortFrameTimesOut()
         {
             // One row short: 320 x 23 planes.
@@ -458,6 +476,23 @@ namespace TOF3DLibrary.Tests
 
                 Assert.Equal(1, capture.FrameNumber);
                 Assert.Equal(distances.Select(d => (short)d), capture.RawDistancesMM);
+            }
+        }
+
+        [Fact]
+        public void JoinOnAPortAlreadyHeldIsReported()
+        {
+            MelexisCapturePort port = new MelexisCapturePort();
+            PortEvents events = new PortEvents();
+            port.Updated += events.OnUpdated;
+
+            using (Socket otherListener = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+            {
+                otherListener.Bind(new IPEndPoint(IPAddress.Loopback, MulticastPort));
+                port.Connect("127.0.0.1", "127.0.0.1", MelexisCapture.TofParameters.PortNumber);
+
+                events.WaitFor(CommandPortEventType.CONNECTION_FAILED);
+                Assert.False(port.IsConnected);
             }
         }
 
