@@ -13,7 +13,7 @@ namespace TOF3DLibrary.Tests
     /// </summary>
     public class SensorCommandTests : IDisposable
     {
-        private readonly StandInSensor _Sensor = new StandInSensor(29);
+        private readonly StandInSensor _Sensor = new StandInSensor(29, "FACTORY");
         private readonly BannerCommandPort _Port = new BannerCommandPort();
 
         public SensorCommandTests()
@@ -65,6 +65,23 @@ namespace TOF3DLibrary.Tests
             Assert.False(_Port.SetIlluminationPower(500));
             Assert.Equal(50, _Sensor.Parameters.GetInteger("IlluminationPower"));
             Assert.Equal(new[] { CommandPortEventType.COMMAND_COMPLETED, CommandPortEventType.COMMAND_FAILED }, events.ToArray());
+        }
+
+        [Fact]
+        public void FieldOfViewIsReadWithFactoryParametersAndSentAligned()
+        {
+            ConnectAndReadProtocol();
+            _Port.Updated += (sender, e) => (e.Cmd?.CmdInput as CInputData)?.Set(e.Cmd.CmdRst);
+            string response;
+            Assert.True(_Port.ExecuteRawCommand("set password FACTORY", out response));
+
+            _Port.GetAllFactoryParameters(0);
+            Assert.True(Poll.Until(() => _Port.FOV.Width == 288), "field of view not read");
+            _Port.FOV.Left = 37;
+            Assert.Equal(32, _Port.FOV.Left);
+            Assert.Equal(256, _Port.FOV.Width);
+            _Port.FOV.SendToSensor();
+            Assert.Equal("32 0 256 224", _Sensor.Parameters.Get("FOV"));
         }
 
         [Fact]
