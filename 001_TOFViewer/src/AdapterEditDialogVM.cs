@@ -227,7 +227,7 @@ namespace TOFViewer
                       () => // can save
                       {
                           // With no field edits, only a mode switch enables saving. With edits,
-                          // all three fields must be valid unless the mode was switched.
+                          // all three fields must be valid unless the mode was switched to DHCP.
                           if (!(IPAddr.IsChanged || IPSubnet.IsChanged ||  IPGateway.IsChanged) )
                           {
                               if(_UseAssigned != _UseAssignedInitial)
@@ -238,7 +238,7 @@ namespace TOFViewer
                           if (IPAddr.IsValid && IPSubnet.IsValid &&  IPGateway.IsValid)
                                   return true;
 
-                          return _UseAssigned != _UseAssignedInitial;
+                          return _UseDHCP && _UseAssigned != _UseAssignedInitial;
 
                       }
                     );
