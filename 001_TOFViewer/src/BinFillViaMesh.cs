@@ -361,7 +361,7 @@ namespace TOFViewer
             // The double multiply keeps totalTop * 100 out of int range. Convert.ToInt16 rounds
             // half to even, so 12.5 becomes 12. It throws OverflowException for NaN or infinity,
             // as when a dimension is zero.
-            _FillPercent = System.Convert.ToInt16((System.Convert.ToSingle(totalTop * 100.0)) / (System.Convert.ToSingle(_LengthX * _WidthY * _HeightZ)));
+            _FillPercent = System.Convert.ToInt16((System.Convert.ToSingle(totalTop * 100.0)) / (System.Convert.ToSingle((double)_LengthX * _WidthY * _HeightZ)));
 
             return true;
         }
