@@ -106,7 +106,7 @@ namespace TOFViewer
 
             // Throws a DivideByZeroException when levelStepSize is zero.
             int zLevelCount = (maximumLevel - minimumLevel) / levelStepSize + 1;
-            if ((maximumLevel - minimumLevel) / levelStepSize % levelStepSize > 0)
+            if ((maximumLevel - minimumLevel) % levelStepSize > 0)
             {
                 zLevelCount++;
             }
