@@ -74,7 +74,7 @@ namespace TOFViewer
             {
                 // Snap-to-tick keeps values whole; otherwise rounding is to even, so 2.5 gives 2.
                 _DecimationLevel = Convert.ToInt32(_DecimationLevelSlider.Value);
-                FirePropertyChanged("Decimation");
+                FirePropertyChanged("DecimationLevel");
             }
         }
 
