@@ -544,7 +544,7 @@ namespace TOFViewer
                 // Calculate the average value of the points within the ROI as the datum result.
                 // Note that invalid pixels are not included in the overall average calc.
                 case DatumOperationType.AVERAGE:
-                    requiredValidCount = Convert.ToInt32(Math.Round(inputs.ROI.SizeX * inputs.ROI.SizeY * inputs.MinimumValidPixelsPercent / 100.0));
+                    requiredValidCount = Convert.ToInt32(Math.Round(trueCount * inputs.MinimumValidPixelsPercent / 100.0));
                     // If the total valid pixel count is above the required count, then compute the average...
                     if (validCount > 0 && validCount >= requiredValidCount)
                     {
