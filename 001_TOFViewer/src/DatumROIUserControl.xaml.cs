@@ -250,7 +250,7 @@ namespace TOFViewer
       {
          // The crosshair and the title rectangle both route here. While one of them holds the
          // drag, a press on the other is ignored.
-         if (_MouseDragElement != null)
+         if (_MouseDragElement != null && _MouseDragElement.IsMouseCaptured)
          {
             return;
          }
