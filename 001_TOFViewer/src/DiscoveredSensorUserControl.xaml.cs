@@ -136,7 +136,7 @@ namespace TOFViewer
                 // cleared here.
                 this._DiscoveryLost = false;
 
-                this._LatestSettingUpdate = (this.HasDataChanges) ? _Descriptor.SettingUpdatedTimeStamp : DateTime.Now;
+                this._LatestSettingUpdate = (this.HasSettingChanges) ? _Descriptor.SettingUpdatedTimeStamp : DateTime.Now;
 
                 // Update text.
                 this._SensorNameTextBlock.Text = this._Descriptor.Name;
