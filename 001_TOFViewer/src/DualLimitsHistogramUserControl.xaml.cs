@@ -358,7 +358,10 @@ namespace TOFViewer
                 }
             else
                 {
-                UpdateAutoValues();
+                if (UpdateAutoValues() == false)
+                    {
+                    UpdateCursors();
+                    }
                 }
 
 
@@ -525,7 +528,7 @@ namespace TOFViewer
         private void OnLowerLimitCursorMove(object sender, MouseEventArgs e)
             {
             // ignore unless we are tracking a mouse down
-            if (_LimitsMouseCaptured == false)
+            if (_LimitsMouseCaptured == false || _AutoLimits == null)
                 {
                 return;
                 }
@@ -636,7 +639,7 @@ namespace TOFViewer
         private void OnUpperLimitCursorMove(object sender, MouseEventArgs e)
             {
             // ignore unless we are tracking a mouse down
-            if (_LimitsMouseCaptured == false)
+            if (_LimitsMouseCaptured == false || _AutoLimits == null)
             {
                 return;
             }
@@ -779,6 +782,11 @@ namespace TOFViewer
         private void OnUserEditFieldLostFocus(object sender, RoutedEventArgs e)
             {
             double cursorX;
+
+            if (_AutoLimits == null)
+                {
+                return;
+                }
 
             // Test User Minimum control
             if (sender == _UserMinimumTextBox)
