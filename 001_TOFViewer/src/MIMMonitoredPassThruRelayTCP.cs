@@ -106,13 +106,14 @@ namespace TOFViewer
         private void ThreadBody()
         {
 
-            IPEndPoint LocalAddress = new IPEndPoint(IPAddress.Parse(_ServerIPAddress), this.RelayPortNumber);
             int receivedBytes = 0;
             bool PreviousInhibitStatus = InhibitRelay;
 
-            _ServerConnectionSocket = new Socket(LocalAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             try
             {
+                IPEndPoint LocalAddress = new IPEndPoint(IPAddress.Parse(_ServerIPAddress), this.RelayPortNumber);
+
+                _ServerConnectionSocket = new Socket(LocalAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 _ServerConnectionSocket.Bind(LocalAddress);
                 _ServerConnectionSocket.Listen(10);
 
@@ -120,7 +121,7 @@ namespace TOFViewer
 
                 _ServerRelaySocket = _ServerConnectionSocket.Accept();
                 _ServerRelaySocket.SendTimeout = 1000;
-                // Non-blocking sockets make Receive throw when no data is waiting. The empty catch
+                // Non-blocking sockets make Receive throw when no data is waiting. The catch
                 // blocks treat that as idle, and the 5 ms sleep at the end of the loop sets the
                 // polling pace.
                 _ServerRelaySocket.ReceiveTimeout = 5;
@@ -168,12 +169,16 @@ namespace TOFViewer
 
                             if (receivedBytes > 0)
                             {
-                                _ClientRelaySocket.Send(_RelayBuffer, receivedBytes, SocketFlags.None);
+                                SendAll(_ClientRelaySocket, _RelayBuffer, receivedBytes);
                                 _TotalTXRelayBytes += receivedBytes;
                             }
+                            else
+                                break;
                         }
-                        catch (Exception)
+                        catch (SocketException ex)
                         { // no data to read
+                            if (ex.SocketErrorCode != SocketError.WouldBlock && ex.SocketErrorCode != SocketError.TimedOut)
+                                throw;
                         }
 
                         try
@@ -182,23 +187,27 @@ namespace TOFViewer
 
                             if (receivedBytes > 0)
                             {
-                                _ServerRelaySocket.Send(_RelayBuffer, receivedBytes, SocketFlags.None);
+                                SendAll(_ServerRelaySocket, _RelayBuffer, receivedBytes);
                                 _TotalRXRelayBytes += receivedBytes;
                             }
+                            else
+                                break;
                         }
-                        catch (Exception)
+                        catch (SocketException ex)
                         { // no data to read
+                            if (ex.SocketErrorCode != SocketError.WouldBlock && ex.SocketErrorCode != SocketError.TimedOut)
+                                throw;
                         }
                     }
 
                     Thread.Sleep(5);
                 }
             }
-            catch (SocketException)
+            catch (Exception)
             {}
 
-            // Cleanup runs both when the loop ends on the flag and when a SocketException escapes
-            // it.
+            // Cleanup runs when the loop ends on the flag, when a peer closes, and when an
+            // exception escapes it.
             if (_ServerConnectionSocket != null)
             {
                 _ServerConnectionSocket.Dispose();
@@ -207,12 +216,31 @@ namespace TOFViewer
 
             if (_ServerRelaySocket != null)
             {
-                _ServerRelaySocket.Shutdown(SocketShutdown.Both);
+                if (_ServerRelaySocket.Connected)
+                    _ServerRelaySocket.Shutdown(SocketShutdown.Both);
                 _ServerRelaySocket = null;
             }
 
             _IsRunning = false;
             _RelayEstablished = false;
+        }
+
+        private void SendAll(Socket socket, Byte[] buffer, int count)
+        {
+            int sent = 0;
+            while (sent < count && !_ThreadShutdownInitiated)
+            {
+                try
+                {
+                    sent += socket.Send(buffer, sent, count - sent, SocketFlags.None);
+                }
+                catch (SocketException ex)
+                {
+                    if (ex.SocketErrorCode != SocketError.WouldBlock)
+                        throw;
+                    Thread.Sleep(1);
+                }
+            }
         }
     }
 }
