@@ -96,12 +96,13 @@ namespace TOFViewer
 		private void ThreadBody()
 		{
 
-		    IPEndPoint LocalAddress = new IPEndPoint(IPAddress.Parse(_ServerIPAddress), this.RelayPortNumber);
             int receivedBytes = 0;
 
-            _ServerConnectionSocket = new Socket(LocalAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             try
             {
+		        IPEndPoint LocalAddress = new IPEndPoint(IPAddress.Parse(_ServerIPAddress), this.RelayPortNumber);
+
+                _ServerConnectionSocket = new Socket(LocalAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 _ServerConnectionSocket.Bind(LocalAddress);
                 _ServerConnectionSocket.Listen(10);
 
@@ -116,7 +117,7 @@ namespace TOFViewer
 
                 _ServerRelaySocket.SendTimeout = 1000;
                 _ServerRelaySocket.ReceiveTimeout = 5;
-                // Non-blocking sockets make Receive throw when nothing is waiting. The empty catch
+                // Non-blocking sockets make Receive throw when nothing is waiting. The catch
                 // blocks treat that as idle.
                 _ServerRelaySocket.Blocking = false;
 
@@ -136,12 +137,15 @@ namespace TOFViewer
 
                         if (receivedBytes > 0)
                         {
-                            _ClientRelaySocket.Send(_RelayBuffer, receivedBytes, SocketFlags.None);
+                            SendAll(_ClientRelaySocket, _RelayBuffer, receivedBytes);
                             _TotalTXRelayBytes += receivedBytes;
                         }
+                        else
+                            break;
                     }
-                    catch (Exception)
+                    catch (SocketException ex)
                     { // no data to read
+                        if (ex.SocketErrorCode != SocketError.WouldBlock) throw;
                     }
 
                     try
@@ -150,18 +154,21 @@ namespace TOFViewer
 
                         if (receivedBytes > 0)
                         {
-                            _ServerRelaySocket.Send(_RelayBuffer, receivedBytes, SocketFlags.None);
+                            SendAll(_ServerRelaySocket, _RelayBuffer, receivedBytes);
                             _TotalRXRelayBytes += receivedBytes;
                         }
+                        else
+                            break;
                     }
-                    catch (Exception)
+                    catch (SocketException ex)
                     { // no data to read
+                        if (ex.SocketErrorCode != SocketError.WouldBlock) throw;
                     }
 
                     Thread.Sleep(5);
                 }
             }
-            catch (SocketException)
+            catch (Exception)
             {}
 
             if(_ServerConnectionSocket != null)
@@ -172,19 +179,38 @@ namespace TOFViewer
 
             if (_ServerRelaySocket != null)
             {
-                _ServerRelaySocket.Shutdown(SocketShutdown.Both);
+                if (_ServerRelaySocket.Connected)
+                    _ServerRelaySocket.Shutdown(SocketShutdown.Both);
                 _ServerRelaySocket = null;
             }
 
             // This class creates the client socket itself, so it also shuts that socket down.
             if (_ClientRelaySocket != null)
             {
-                _ClientRelaySocket.Shutdown(SocketShutdown.Both);
+                if (_ClientRelaySocket.Connected)
+                    _ClientRelaySocket.Shutdown(SocketShutdown.Both);
                 _ClientRelaySocket = null;
             }
 
             _IsRunning = false;
             _RelayEstablished = false;
 		}
+
+        private void SendAll(Socket socket, Byte[] buffer, int count)
+        {
+            int sent = 0;
+            while (sent < count && !_ThreadShutdownInitiated)
+            {
+                try
+                {
+                    sent += socket.Send(buffer, sent, count - sent, SocketFlags.None);
+                }
+                catch (SocketException ex)
+                {
+                    if (ex.SocketErrorCode != SocketError.WouldBlock) throw;
+                    Thread.Sleep(1);
+                }
+            }
+        }
 	}
 }
