@@ -95,11 +95,11 @@ namespace TOFViewer
 		private void ThreadBody()
 		{
 
-		    IPEndPoint LocalAddress = new IPEndPoint(IPAddress.Parse(_ServerIPAddress), this.RelayPortNumber);
-
-            _ServerConnectionSocket = new Socket(LocalAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             try
             {
+		        IPEndPoint LocalAddress = new IPEndPoint(IPAddress.Parse(_ServerIPAddress), this.RelayPortNumber);
+
+                _ServerConnectionSocket = new Socket(LocalAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 _ServerConnectionSocket.Bind(LocalAddress);
                 _ServerConnectionSocket.Listen(10);
 
@@ -118,20 +118,22 @@ namespace TOFViewer
                 {
                     try
                     {
-                        _ServerRelaySocket.Receive(_RelayBuffer);  // read and dispose
+                        if (_ServerRelaySocket.Receive(_RelayBuffer) == 0)  // read and dispose
+                            break;
                     }
-                    catch (Exception)
+                    catch (SocketException ex)
                     { // no data to read
+                        if (ex.SocketErrorCode != SocketError.WouldBlock) throw;
                     }
 
                     Thread.Sleep(5);
                 }
             }
-            catch (SocketException)
+            catch (Exception)
             {}
 
-            // Cleanup runs both when the loop ends on the flag and when a SocketException escapes
-            // it.
+            // Cleanup runs when the loop ends on the flag, when the peer closes, and when an
+            // exception escapes it.
             if(_ServerConnectionSocket != null)
             {
                 _ServerConnectionSocket.Dispose();
@@ -140,7 +142,8 @@ namespace TOFViewer
 
             if (_ServerRelaySocket != null)
             {
-                _ServerRelaySocket.Shutdown(SocketShutdown.Both);
+                if (_ServerRelaySocket.Connected)
+                    _ServerRelaySocket.Shutdown(SocketShutdown.Both);
                 _ServerRelaySocket = null;
             }
 
