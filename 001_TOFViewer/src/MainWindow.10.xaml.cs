@@ -428,6 +428,8 @@ namespace TOFViewer
             _CaptureOutputPathSearchButton.IsEnabled = false;
             if (MessageBox.Show(GenerateCalibrationMessageBoxText(_CaptureActiveDistanceMM), "Calibration Mode", MessageBoxButton.OKCancel) != MessageBoxResult.OK)
             {
+                SetRecordingIdleState(false);
+                _CaptureIntegrationTimeIndex = -1;
                 return;
             }
             try
@@ -441,6 +443,9 @@ namespace TOFViewer
             }
             catch (Exception)
             {
+                SetRecordingIdleState(false);
+                _CaptureIntegrationTimeIndex = -1;
+                return;
             }
             _CaptureLogFile.WriteLine("Start Date: " + DateTime.Now.ToLongDateString());
             _CaptureLogFile.WriteLine("Start Time: " + DateTime.Now.ToLongTimeString());
