@@ -885,6 +885,7 @@ namespace TOFViewer
                 (_ImageRecorderUserControl.RecordingIndex > _ImageRecorderUserControl.EndingNumber))
             {
                 _ImageRecorderUserControl.SetIdleState();
+                return true;
             }
 
             // Motion filtering is on only for a nonzero index: 1 compares amplitude, 2 radial
