@@ -611,7 +611,7 @@ namespace TOFViewer
                         bool withinLimits = false;
                         foreach (TOFBlob blob in _FlowResultAllBlobs)
                         {
-                            withinLimits = true;
+                            withinLimits = false;
                             switch (_FlowInputBeltDirection)
                             {
                                 case 2: // right
