@@ -630,6 +630,8 @@ namespace TOFViewer
             if (_bannerCommandPort.ExecuteRawCommand(commandString, out commandResponse) == false)
             {
                 MessageBox.Show("There was an error reseting datums on the sensor." + Environment.NewLine + commandResponse, "Error Reseting Datums On Sensor", MessageBoxButton.OK);
+                _DatumsImportButton.IsEnabled = true;
+                _DatumsExportButton.IsEnabled = _DatumInputs.Count > 0;
                 return false;
             }
 
@@ -880,6 +882,7 @@ namespace TOFViewer
                 datumROIUserControl = new DatumROIUserControl(_2DCursorAreaOverlay);
                 datumROIUserControl.SetLocation(inputs, results);
                 datumROIUserControl.Visibility = Visibility.Visible;
+                datumROIUserControl.ROISelectedEvent += OnDatumROISelectedEvent;
                 datumROIUserControl.LocationChangedEvent += OnDatumROILocationChangedEvent;
                 _DatumROIs.Add(datumROIUserControl);
                 _2DImageScrollArea.Children.Add(datumROIUserControl);
@@ -900,6 +903,7 @@ namespace TOFViewer
                 datumROIUserControl = new DatumROIUserControl(_2DCursorAreaOverlay);
                 datumROIUserControl.SetLocation(inputs, results);
                 datumROIUserControl.Visibility = Visibility.Visible;
+                datumROIUserControl.ROISelectedEvent += OnDatumROISelectedEvent;
                 datumROIUserControl.LocationChangedEvent += OnDatumROILocationChangedEvent;
                 _DatumROIs.Add(datumROIUserControl);
                 _2DImageScrollArea.Children.Add(datumROIUserControl);
