@@ -67,12 +67,16 @@ namespace TOFViewer
       // sensor.
       if (selectionText != "Banner Sensor") return;
 
+      // Text that is not a number, or lies outside the whole-number range, stops here too, before
+      // any Convert or Parse call below can throw.
+      double number;
+      if (!double.TryParse(newValue, out number) || Math.Abs(number) > int.MaxValue) return;
+
       // Check their value ranges and adjust if needed
       if (sender == _SurfaceTargetValueEditBox)
       {
         // Range is 100 to 7000. For example, "50" is rewritten as "100" and "9000" as "7000".
-        // Non-numeric text throws from Convert. The clamped d is not passed on; only the box text
-        // is rewritten before the redraw.
+        // The clamped d is not passed on; only the box text is rewritten before the redraw.
         int d = (Convert.ToInt32(newValue));
         if (d < 100)
         {
