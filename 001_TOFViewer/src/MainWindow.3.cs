@@ -202,6 +202,7 @@ namespace TOFViewer {
                 // Sensor output codes 0, 1, 2, 9, 10 and 11 map to combo indices 0 to 5, and any
                 // other code shows index 0. This table must stay the inverse of the mapping used
                 // in SendNewBinfFillParameters.
+                _BinFillInhibitSend = true;
                 switch (tofCapture.SensorParameters.BinFillInputDiscrete1OutputSetup) {
                     case(0):
                         _BinFillOutput1ComboBox.SelectedIndex = 0;
@@ -265,6 +266,8 @@ namespace TOFViewer {
                         _BinFillOutput2ComboBox.SelectedIndex = 0;
                     break;
                 }
+
+                _BinFillInhibitSend = false;
 
                 Render2DBinFillROI();
                 if(_BinFillShowROIs == true) {
@@ -490,15 +493,15 @@ namespace TOFViewer {
 
             // Every field is reread from its control, so the command carries all current entries
             // and not only the one just validated.
-            _BinFillInputBottomCenterX = Convert.ToInt32(_BinFillBottomCenterXTextBox.Text);
-            _BinFillInputBottomCenterY = Convert.ToInt32(_BinFillBottomCenterYTextBox.Text);
-            _BinFillInputBottomCenterZ = Convert.ToInt32(_BinFillBottomCenterZTextBox.Text);
-            _BinFillInputLengthX = Convert.ToInt32(_BinFillLengthXTextBox.Text);
-            _BinFillInputWidthY = Convert.ToInt32(_BinFillWidthYTextBox.Text);
-            _BinFillInputHeightZ = Convert.ToInt32(_BinFillHeightZTextBox.Text);
+            GetValidatedInt32EditFieldValue(_BinFillBottomCenterXTextBox, -2500, +2500, ref _BinFillInputBottomCenterX);
+            GetValidatedInt32EditFieldValue(_BinFillBottomCenterYTextBox, -2500, +2500, ref _BinFillInputBottomCenterY);
+            GetValidatedInt32EditFieldValue(_BinFillBottomCenterZTextBox, 200, 3000, ref _BinFillInputBottomCenterZ);
+            GetValidatedInt32EditFieldValue(_BinFillLengthXTextBox, 50, 5000, ref _BinFillInputLengthX);
+            GetValidatedInt32EditFieldValue(_BinFillWidthYTextBox, 50, 5000, ref _BinFillInputWidthY);
+            GetValidatedInt32EditFieldValue(_BinFillHeightZTextBox, 50, 2950, ref _BinFillInputHeightZ);
 
-            _BinFillInputWarningFillPercent = Convert.ToInt32(_BinFillWarningFillPercentTextBlock.Text);
-            _BinFillInputWarningPeakHeight = Convert.ToInt32(_BinFillWarningPeakHeightTextBlock.Text);
+            GetValidatedInt32EditFieldValue(_BinFillWarningFillPercentTextBlock, 0, 100, ref _BinFillInputWarningFillPercent);
+            GetValidatedInt32EditFieldValue(_BinFillWarningPeakHeightTextBlock, 0, _BinFillInputHeightZ, ref _BinFillInputWarningPeakHeight);
             ConvertBinFillLWHtoXYZ();
 
             // Combo indices 0 to 5 map back to sensor codes 0, 1, 2, 9, 10 and 11. This must
