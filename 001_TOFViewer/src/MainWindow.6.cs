@@ -881,6 +881,10 @@ namespace TOFViewer
                     {
                         tofCapture = _CaptureList[_SlimlineScroller.DisplayIndex];
                     }
+                    else
+                    {
+                        return;
+                    }
 
                     /* If frame does/not have a file capture description, must be captured by user from camera */
                     if (tofCapture.CaptureDescription.Length > 0)
