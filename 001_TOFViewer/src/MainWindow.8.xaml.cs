@@ -258,7 +258,9 @@ namespace TOFViewer
                 this._BoresightULCentroidX > 0 &&
                 this._BoresightULCentroidY > 0 &&
                 this._BoresightLRCentroidX > 0 &&
-                this._BoresightLRCentroidY > 0
+                this._BoresightLRCentroidY > 0 &&
+                this._2DBoresightURCentroidUserControl.Visibility == Visibility.Visible &&
+                this._2DBoresightLLCentroidUserControl.Visibility == Visibility.Visible
                 )
             {
                 double x = 0, y = 0;
