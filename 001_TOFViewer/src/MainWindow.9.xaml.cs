@@ -249,8 +249,8 @@ namespace TOFViewer
             // set to zero rather than divided by a tiny or zero sum.
             if (pixelSum > 100.00)
             {
-                _BinFillResultMomentArmX = (yFillWeightSum) / pixelSum;
-                _BinFillResultMomentArmY = (xFillWeightSum) / pixelSum;
+                _BinFillResultMomentArmX = (xFillWeightSum) / pixelSum;
+                _BinFillResultMomentArmY = (yFillWeightSum) / pixelSum;
                 // The arm's Z is pinned to the bin opening (MinimumZ) in both branches.
                 _BinFillResultMomentArmZ = _BinFillInputMinimumZ;
             }
