@@ -38,8 +38,12 @@ namespace TOFViewer
                 return (false);
             }
 
-            // _LastUpdate is not reset here, so a new interface whose SettingUpdated is not later
-            // than the previous one will not refresh.
+            // _LastUpdate is reset for a different interface, so the next UpdateSettings call
+            // refreshes the tile.
+            if (!ReferenceEquals(networkInterface, _NetworkInterface))
+            {
+                _LastUpdate = new DateTime(0);
+            }
             _NetworkInterface = networkInterface;
 
             return (true);
