@@ -71,7 +71,10 @@ namespace TOFViewer
         /// </summary>
         public bool SetPlayBackImageCompleted()
         {
-            (_PlayBackFileNamesListBox.Items[ActiveIndex] as PlaybackEntryUserControl).SetResponseEntry("Image uploaded successfully.", PlaybackEntryUserControl.EntryType.UNSELECTED);
+            if (ActiveIndex < _PlayBackFileNamesListBox.Items.Count)
+            {
+                (_PlayBackFileNamesListBox.Items[ActiveIndex] as PlaybackEntryUserControl).SetResponseEntry("Image uploaded successfully.", PlaybackEntryUserControl.EntryType.UNSELECTED);
+            }
 
             if (PlayBackState == PlaybackStateType.PLAYING_TO_END)
             {
@@ -528,7 +531,8 @@ namespace TOFViewer
 
         private void OnPlaybackListSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (_PlayBackFileNamesListBox.Items.Count > 0)
+            if ((_PlayBackFileNamesListBox.Items.Count > 0) &&
+                ((_PlaybackState == PlaybackStateType.IDLE) || (_PlaybackState == PlaybackStateType.PAUSED)))
             {
                 (_PlayBackFileNamesListBox.Items[ActiveIndex] as PlaybackEntryUserControl).SetResponseEntry("Selected", PlaybackEntryUserControl.EntryType.UNSELECTED);
                 // SelectedIndex is -1 when the selection is cleared. In that case ActiveIndex
