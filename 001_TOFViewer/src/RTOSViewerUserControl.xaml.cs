@@ -117,6 +117,10 @@ namespace TOFViewer
                     else
                     {
                         // Parse the incoming string into the ThreadEntry
+                        if (threadCount >= _ThreadEntries.Count || threadCount >= _UserControls.Count)
+                        {
+                            break;
+                        }
                         RTOSThreadEntry rtosThreadEntry = _ThreadEntries[threadCount];
                         RTOSThreadSummaryUserControl rtosThreadSummaryUserControl = _UserControls[threadCount];
                         // threadCount advances only on a successful parse. A piece that fails to
@@ -220,7 +224,7 @@ namespace TOFViewer
             {
                 // Reset the underlying data
                 string response;
-                _bannerCommandPort.ExecuteRawCommand("do resetmailboxmetrics", out response);
+                _bannerCommandPort.ExecuteRawCommand("do mailboxmetricsreset", out response);
             }
             _RefreshDisplayTimer.Start();
         }
