@@ -32,19 +32,19 @@ namespace TOFViewer
         /// <summary>
         /// Clear and green faces are translucent (alpha 0x90 and 0xAA). Cardboard faces are opaque.
         /// </summary>
-        public static readonly RenderedMaterialSet ClearBoxSides =
+        public readonly RenderedMaterialSet ClearBoxSides =
           new RenderedMaterialSet("ClearSides",
                                   Color.FromArgb(0x90, 0xFF, 0xFF, 0xFF),
                                   Color.FromArgb(0x90, 0xCC, 0xCC, 0xCC),
                                   Color.FromArgb(0x90, 0xAA, 0xAA, 0xAA));
 
-        private static RenderedMaterialSet GreenBoxSides =
+        private RenderedMaterialSet GreenBoxSides =
           new RenderedMaterialSet("GreenSides",
                                   Color.FromArgb(0xAA, 0x00, 0xFF, 0x00),
                                   Color.FromArgb(0xAA, 0x00, 0xCC, 0x00),
                                   Color.FromArgb(0xAA, 0x00, 0xAA, 0x00));
 
-        private static RenderedMaterialSet CardboardBoxSides =
+        private RenderedMaterialSet CardboardBoxSides =
           new RenderedMaterialSet("CardboardSides",
                                   Color.FromArgb(0xFF, 0xB0, 0x91, 0x6E),
                                   Color.FromArgb(0xFF, 0xA0, 0x81, 0x5E),
