@@ -931,7 +931,10 @@ namespace TOFViewer
             }
 
             // Switching adapters always clears the sensor selection.
-            _SelectedNetworkInterface.ShowSelectedState(false, false);
+            if (_SelectedNetworkInterface != null)
+            {
+                _SelectedNetworkInterface.ShowSelectedState(false, false);
+            }
             DeselectAllSelectedSensors();
 
             _SelectedNetworkInterface = clickedNetowrkInterfaceUserControl;
