@@ -346,9 +346,9 @@ namespace TOFViewer
 
         public bool IsSensorNameSupported
         {
-            // Always reads the descriptor's protocol number, even when a live session supplied the
-            // values.
-            get { return _descriptor.ProtocolNumber >= _supportedProtocolForSensorName; }
+            // Reads the descriptor's protocol number, even when a live session supplied the
+            // values. Without a descriptor the live session's protocol decides.
+            get { return (_descriptor == null) ? SensorName.IsAvailable : _descriptor.ProtocolNumber >= _supportedProtocolForSensorName; }
         }
 
         #region INotifyPropertyChanged Members
