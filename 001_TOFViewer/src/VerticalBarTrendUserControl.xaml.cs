@@ -88,6 +88,10 @@ namespace TOFViewer
       {
         this._WarningBarHeight = (double)99999999;
       }
+      else
+      {
+        this._WarningBarHeight = warningPercent / (double)100 * this._VerticalBarMaximumHeight;
+      }
 
       for (int lp = 0; lp < dataQueueLength; lp++)
       {
