@@ -51,8 +51,8 @@ namespace TOF3DLibrary
                     count += reader_binFile.ReadByte() << 8;
                     count += reader_binFile.ReadByte() << 16;
 
-                    // Convert.ToInt16 throws OverflowException for any 24-bit value above 32767.
-                    capture.FilteredAmplitudes[iter] = Convert.ToInt16(count);
+                    // Any 24-bit value above 32767 is clamped to the Int16 maximum.
+                    capture.FilteredAmplitudes[iter] = Convert.ToInt16(Math.Min(count, (int)short.MaxValue));
 
                 }
 
