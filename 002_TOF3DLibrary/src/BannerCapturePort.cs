@@ -218,7 +218,7 @@ namespace TOF3DLibrary
         /// </summary>
         public void StartReceiveExportedData()
         {
-            if (!_Socket.Connected)
+            if (!IsConnected)
                 return;
 
             _RXTimer.Stop();
@@ -281,8 +281,11 @@ namespace TOF3DLibrary
                     _TXBufferSizeRemaining = 0;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _TXBuffer = null;
+                _TXBufferSizeRemaining = 0;
+                PortInfo.SetPortError(ex.Message);
             }
         }
 
@@ -304,7 +307,7 @@ namespace TOF3DLibrary
                 Socket receiveSocket = (Socket)ar.AsyncState;
                 int bytesReceived = receiveSocket.EndReceive(ar);
                 // Zero bytes means the peer closed the connection; no further receive is issued
-                // and no event is raised here.
+                // and it is reported as a disconnection.
                 if (bytesReceived > 0)
                 {
                     _CurrentBytesReceived += bytesReceived;
@@ -404,6 +407,16 @@ namespace TOF3DLibrary
                             FireEvent_StateUpdated(CommandPortEventType.DATA_EXPORT_COMPLETED);
                         }
                     }
+                }
+                else
+                {
+                    _ReceiveStopWatch.Stop();
+                    _PreviousReceiveTimeMsec = _ReceiveStopWatch.ElapsedMilliseconds;
+                    _PreviousBytesReceived = _CurrentBytesReceived;
+                    PortInfo.SetPortError("Connection closed by sensor");
+                    if (!_NormalDisconnectRequested)
+                        FireEvent_StateUpdated(CommandPortEventType.DISCONNECTED);
+                    PortInfo.AbortFrame();
                 }
             }
             catch (Exception ex)
