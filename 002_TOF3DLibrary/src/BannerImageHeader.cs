@@ -640,9 +640,13 @@ namespace TOF3DLibrary
                     binaryReader.Read(Reserved_4, 0, 32);
                 }
 
-                // This overwrites the PhaseShiftDegrees value read in the version 4 block.
-                // PhaseShiftDegrees2 is never assigned.
-                PhaseShiftDegrees = binaryReader.ReadInt16();
+                // The second phase shift slot is kept separate from the PhaseShiftDegrees value
+                // read in the version 4 block; headers older than version 4 carry it only here.
+                PhaseShiftDegrees2 = binaryReader.ReadInt16();
+                if (HeaderVersion < 4)
+                {
+                    PhaseShiftDegrees = PhaseShiftDegrees2;
+                }
 
                 DistanceOffsetMM = binaryReader.ReadInt16();
                 DistanceNearMM = binaryReader.ReadInt16();
@@ -762,7 +766,7 @@ namespace TOF3DLibrary
                         BinFillCoordinateParam6 = binaryReader.ReadInt16();
                         BinFillInputWarningFillPercent = binaryReader.ReadInt16();
                         BinFillInputWarningPeakHeight = binaryReader.ReadInt16();
-                        binaryReader.Read(Reserved_7, 0, 16);
+                        binaryReader.Read(Reserved_7, 0, 14);
                     }
 
                     // Version 10 and later read 8 shorts (16 bytes) plus 8 more bytes as fields or
