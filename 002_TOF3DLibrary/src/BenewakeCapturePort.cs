@@ -282,9 +282,8 @@ namespace TOF3DLibrary
         /// <param name="timeoutMsec">Timeout, in milliseconds</param>
         public void StartReceiveExportedData(int timeoutMsec)
         {
-            // _Socket is null after Disconnect, so calling this then throws NullReferenceException
-            // rather than returning.
-            if (!_Socket.Connected)
+            // _Socket is null after Disconnect or a failed connection, so this returns quietly then.
+            if (_Socket == null || !_Socket.Connected)
                 return;
 
             // Each call starts a new frame at offset 0, discarding any partial data still held in
@@ -426,8 +425,8 @@ namespace TOF3DLibrary
                 int byteCount = socket.EndReceive(ar);
 
                 // EndReceive returns 0 when the peer has closed the connection; that case ends the
-                // receive chain without any event or further receive.
-                if (byteCount > 0) // don't consider 'zero' frames as complete or incomplete receives, just ignore them
+                // receive chain and is reported as a disconnection.
+                if (byteCount > 0)
                 {
                     _RXBufferLength += byteCount;
 
@@ -477,6 +476,14 @@ namespace TOF3DLibrary
                         // Send the message to the server program with the received data                    
                         FireEvent_StateUpdated(CommandPortEventType.DATA_EXPORT_COMPLETED);
                     }
+                }
+                else
+                {
+                    _ReceiveStopWatch.Stop();
+                    _PreviousReceiveTimeMsec = _ReceiveStopWatch.ElapsedMilliseconds;
+                    _PreviousBytesReceived = _RXBufferLength;
+                    FireEvent_StateUpdated(CommandPortEventType.DISCONNECTED);
+                    PortInfo.AbortFrame();
                 }
 
             }
