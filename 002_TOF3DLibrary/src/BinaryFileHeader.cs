@@ -26,9 +26,9 @@ namespace TOF3DLibrary
         /// <param name="headerSize">Expected size of this header, in bytes</param>
         public BinaryFileHeader(string headerPrefixText, UInt32 headerVersion, UInt32 headerSize)
         {
-            // Exactly 31 bytes are copied, leaving byte 31 as a zero terminator; a prefix text
-            // shorter than 31 ASCII bytes throws ArgumentException.
-            Array.Copy(Encoding.ASCII.GetBytes(headerPrefixText), HeaderPrefix, 31);
+            // At most 31 bytes are copied, leaving byte 31 as a zero terminator; a prefix text
+            // shorter than 31 ASCII bytes is zero-padded.
+            StringToByteArray(headerPrefixText, HeaderPrefix, 31);
             HeaderVersion = headerVersion;
             HeaderSize = headerSize;
         }
