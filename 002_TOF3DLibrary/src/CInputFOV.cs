@@ -72,7 +72,7 @@ namespace TOF3DLibrary
             {
                 if (_Width != value)
                 {
-                    if (value >= WidthMin && value + _Left <= WidthMax)
+                    if (value - (value % WidthAlignment) >= WidthMin && value + _Left <= WidthMax)
                     {
                         _Width = value - (value % WidthAlignment);      // round off to required granularity
                     }
@@ -111,7 +111,7 @@ namespace TOF3DLibrary
             {
                 if (_Height != value)
                 {
-                    if (value >= HeightMin && value + _Top <= HeightMax)
+                    if (value - (value % HeightAlignment) >= HeightMin && value + _Top <= HeightMax)
                     {
                         _Height = value - (value % HeightAlignment);      // round off to required granularity
                     }
