@@ -86,7 +86,7 @@ namespace TOF3DLibrary
             {
                 for (int dx = 0; dx < (int)ImageWidth; dx++)
                 {
-                    _FilteredDistancesMM[pixelIndex] = Convert.ToInt16((float)dataReader.ReadUInt16());
+                    _FilteredDistancesMM[pixelIndex] = Convert.ToInt16(Math.Min((int)dataReader.ReadUInt16(), (int)Int16.MaxValue));
                     pixelIndex++;
                 }
             }
