@@ -157,9 +157,8 @@ namespace TOF3DLibrary
         /// </summary>
         public void Set3DGainValue(string gainValue)
         {
-            // _Socket is null after Disconnect, so this throws NullReferenceException then rather
-            // than returning.
-            if (!_Socket.Connected)
+            // _Socket is null before Connect and after Disconnect, so the request returns then.
+            if (_Socket == null || !_Socket.Connected)
                 return;
 
             // reset the   buffer
@@ -194,7 +193,7 @@ namespace TOF3DLibrary
         public void GetGrayscaleData(int expectedRows, int expectedColumns)
         {
             // Elements of the transfer variables
-            if (!_Socket.Connected)
+            if (_Socket == null || !_Socket.Connected)
                 return;
 
             // reset the   buffer
@@ -221,7 +220,7 @@ namespace TOF3DLibrary
         public void GetDCSData(int expectedRows, int expectedColumns)
         {
             // Elements of the transfer variables
-            if (!_Socket.Connected)
+            if (_Socket == null || !_Socket.Connected)
                 return;
 
             // reset the   buffer
@@ -261,7 +260,7 @@ namespace TOF3DLibrary
                 _Socket.Dispose();
 
                 // Clearing the field makes IsConnected false; the public request methods then
-                // throw on _Socket instead of returning.
+                // return without sending.
                 _Socket = null;
             }
         }
@@ -388,8 +387,8 @@ namespace TOF3DLibrary
                 // Complete the receive transaction on this socket
                 int byteCount = socket.EndReceive(ar);
 
-                // A zero-byte receive means the peer closed the connection; the request then ends
-                // with no completion or failure event.
+                // A zero-byte receive means the peer closed the connection; the port is then
+                // disconnected and DISCONNECTED is raised.
                 if (byteCount > 0)
                 {
                     _RXBufferLength += byteCount;
@@ -409,6 +408,11 @@ namespace TOF3DLibrary
                         // Notify the completion of the image data reception process
                         FireEvent_StateUpdated(CommandPortEventType.SET_3D_GAIN_VALUE_COMPLETED);
                     }
+                }
+                else
+                {
+                    Disconnect();
+                    FireEvent_StateUpdated(CommandPortEventType.DISCONNECTED);
                 }
             }
             catch (Exception)
@@ -451,6 +455,11 @@ namespace TOF3DLibrary
                         FireEvent_StateUpdated(CommandPortEventType.GRAYSCALE_IMAGE_RECEIVED);
                     }
                 }
+                else
+                {
+                    Disconnect();
+                    FireEvent_StateUpdated(CommandPortEventType.DISCONNECTED);
+                }
             }
             catch (Exception)
             {
@@ -489,6 +498,11 @@ namespace TOF3DLibrary
                         // Notify the completion of the image data reception process
                         FireEvent_StateUpdated(CommandPortEventType.DCS_FRAMES_RECEIVED);
                     }
+                }
+                else
+                {
+                    Disconnect();
+                    FireEvent_StateUpdated(CommandPortEventType.DISCONNECTED);
                 }
             }
             catch (Exception)
