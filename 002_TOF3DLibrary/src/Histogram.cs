@@ -10,7 +10,7 @@ namespace TOF3DLibrary {
         public readonly int MaximumValue;
         public readonly int BinWidth;
         public readonly int TotalBins;
-        readonly UInt16[] _Bins;
+        readonly int[] _Bins;
 
         int _TotalEntries = 0;
         int _PeakEntryPercent = 0;
@@ -23,7 +23,7 @@ namespace TOF3DLibrary {
             // Integer division drops any remainder; for example 0..1000 with a width of 300 gives
             // 3 bins. A zero width throws DivideByZeroException.
             TotalBins = (MaximumValue - MinimumValue) / BinWidth;
-            _Bins = new UInt16[TotalBins];
+            _Bins = new int[TotalBins];
         }
 
         public void AddEntry (int newEntryValue) {
@@ -33,14 +33,12 @@ namespace TOF3DLibrary {
             } else if (newEntryValue >= MaximumValue) {
                 binIndex = TotalBins - 1;
             } else {
-                // Spreads values over bins 0 to TotalBins-2 only, so the last bin gets just values
-                // at or above the maximum. For example, 0..100 with 10 bins maps 55 to 55*9/100 =
-                // 4.
-                binIndex = (newEntryValue - MinimumValue) * (TotalBins - 1) / (MaximumValue - MinimumValue);
+                // Each bin covers BinWidth values; any remainder of the range falls into the last
+                // bin. For example, 0..100 with a width of 10 maps 55 to bin 5.
+                binIndex = Math.Min((newEntryValue - MinimumValue) / BinWidth, TotalBins - 1);
             }
 
-            // Bins are UInt16, so a bin wraps to zero after 65535 entries and peak tracking goes
-            // wrong after that.
+            // Bins are int counters.
             _Bins[binIndex]++;
             _TotalEntries++;
 
@@ -73,9 +71,9 @@ namespace TOF3DLibrary {
         }
 
         public int PeakEntryValue {
-            // Returns the bin centre measured from zero, without adding MinimumValue, and gives a
-            // negative value before any entry.
-            get { return _PeakEntryIndex * BinWidth + (BinWidth / 2); }
+            // Returns the bin centre measured from MinimumValue, and gives a value below the
+            // minimum before any entry.
+            get { return MinimumValue + _PeakEntryIndex * BinWidth + (BinWidth / 2); }
         }
         #endregion
     }

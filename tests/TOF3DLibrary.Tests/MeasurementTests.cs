@@ -96,7 +96,7 @@ namespace TOF3DLibrary.Tests
             Assert.Equal(10, histogram.TotalBins);
             Assert.Equal(5, histogram.TotalEntries);
             Assert.Equal(5, histogram.PeakEntryIndex);
-            Assert.Equal(40, histogram.PeakEntryPercent);
+            Assert.Equal(60, histogram.PeakEntryPercent);
             Assert.Equal(55, histogram.PeakEntryValue);
         }
 
