@@ -556,20 +556,25 @@ namespace TOF3DLibrary
                 return (false);
             }
 
-            mapInfo.ParseFromStream(file, Convert.ToInt32(fileStream.Length));
-            numDataCaptures = file.ReadUInt32();
-
-            for (UInt64 loop = 0; loop < numDataCaptures; loop++)
+            try
             {
-                dataCapture = new IndustrialProtocolDataCapture();
-                // The loop counter serves as the fallback event index for events with headers
-                // older than version 3.
-                dataCapture.ParseFromStream(file, Convert.ToInt32(fileStream.Length), loop);
-                dataCaptureList.Add(dataCapture);
-            }
+                mapInfo.ParseFromStream(file, Convert.ToInt32(fileStream.Length));
+                numDataCaptures = file.ReadUInt32();
 
-            file.Close();
-            fileStream.Close();
+                for (UInt64 loop = 0; loop < numDataCaptures; loop++)
+                {
+                    dataCapture = new IndustrialProtocolDataCapture();
+                    // The loop counter serves as the fallback event index for events with headers
+                    // older than version 3.
+                    dataCapture.ParseFromStream(file, Convert.ToInt32(fileStream.Length), loop);
+                    dataCaptureList.Add(dataCapture);
+                }
+            }
+            finally
+            {
+                file.Close();
+                fileStream.Close();
+            }
 
             return (true);
         }
