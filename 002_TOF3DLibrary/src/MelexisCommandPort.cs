@@ -120,12 +120,16 @@ namespace TOF3DLibrary
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 if ( _SemaphoreObject.WaitOne(TimeSpan.FromSeconds(4))) {
-                    if (_PortState == PortState.CONNECTED) {
-                        _KeepAliveTimer.Stop();
-                        SendKeepAlive();
+                    try {
+                        if (_PortState == PortState.CONNECTED) {
+                            _KeepAliveTimer.Stop();
+                            SendKeepAlive();
+                        }
                     }
-                    _KeepAliveTimer.Start();
-                    _SemaphoreObject.Release();
+                    finally {
+                        _KeepAliveTimer.Start();
+                        _SemaphoreObject.Release();
+                    }
                 }
             });
         }
@@ -168,14 +172,22 @@ namespace TOF3DLibrary
         public void Disconnect()
         {
             _KeepAliveTimer.Stop();
-            if (_Socket != null) {
-                _PortState = PortState.DISCONNECTING;
-                
-                _Socket.Shutdown(SocketShutdown.Both);
-                _Socket.Dispose();
-                _Socket = null;                
+            bool locked = _SemaphoreObject.WaitOne(TimeSpan.FromSeconds(4));
+            try {
+                if (_Socket != null) {
+                    _PortState = PortState.DISCONNECTING;
+
+                    _Socket.Shutdown(SocketShutdown.Both);
+                    _Socket.Dispose();
+                    _Socket = null;
+                }
+                _PortState = PortState.CLOSED;
             }
-            _PortState = PortState.CLOSED;
+            finally {
+                if (locked) {
+                    _SemaphoreObject.Release();
+                }
+            }
         }
 
         /// <summary>
@@ -187,18 +199,22 @@ namespace TOF3DLibrary
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 if (_SemaphoreObject.WaitOne(TimeSpan.FromSeconds(4))) {
-                    if (_PortState == PortState.CONNECTED) {
-                        _KeepAliveTimer.Stop();
-                        Status res = SetIntegrationFPSFMod((UInt32)_Integration_Time, (UInt32)_FPS, (UInt32)newFMod);
-                        if (res != Status.Success) {
-                            Done = false;
-                        }
-                        else {
-                            _Modulation_Freq = newFMod;
+                    try {
+                        if (_PortState == PortState.CONNECTED) {
+                            _KeepAliveTimer.Stop();
+                            Status res = SetIntegrationFPSFMod((UInt32)_Integration_Time, (UInt32)_FPS, (UInt32)newFMod);
+                            if (res != Status.Success) {
+                                Done = false;
+                            }
+                            else {
+                                _Modulation_Freq = newFMod;
+                            }
                         }
                     }
-                    _KeepAliveTimer.Start();
-                    _SemaphoreObject.Release();
+                    finally {
+                        _KeepAliveTimer.Start();
+                        _SemaphoreObject.Release();
+                    }
                 }
             });
             return Done;
@@ -212,18 +228,22 @@ namespace TOF3DLibrary
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 if (_SemaphoreObject.WaitOne(TimeSpan.FromSeconds(4))) {
-                    if (_PortState == PortState.CONNECTED) {
-                        _KeepAliveTimer.Stop();
-                        Status res = SetIntegrationFPSFMod((UInt32)_Integration_Time, (UInt32)newFPS, (UInt32)_Modulation_Freq);
-                        if (res != Status.Success) {
-                            Done = false;
-                        }
-                        else {
-                            _FPS = newFPS;
+                    try {
+                        if (_PortState == PortState.CONNECTED) {
+                            _KeepAliveTimer.Stop();
+                            Status res = SetIntegrationFPSFMod((UInt32)_Integration_Time, (UInt32)newFPS, (UInt32)_Modulation_Freq);
+                            if (res != Status.Success) {
+                                Done = false;
+                            }
+                            else {
+                                _FPS = newFPS;
+                            }
                         }
                     }
-                    _KeepAliveTimer.Start();
-                    _SemaphoreObject.Release();
+                    finally {
+                        _KeepAliveTimer.Start();
+                        _SemaphoreObject.Release();
+                    }
                 }
             });
             return Done;
@@ -248,18 +268,22 @@ namespace TOF3DLibrary
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 if (_SemaphoreObject.WaitOne(TimeSpan.FromSeconds(4))) {
-                    if (_PortState == PortState.CONNECTED) {
-                        _KeepAliveTimer.Stop();
-                        Status res = SetIntegrationFPSFMod((UInt32)newintTime, (UInt32)_FPS, (UInt32)_Modulation_Freq);
-                        if (res != Status.Success) {
-                            Done = false;
-                        }
-                        else {
-                            _Integration_Time = newintTime;
+                    try {
+                        if (_PortState == PortState.CONNECTED) {
+                            _KeepAliveTimer.Stop();
+                            Status res = SetIntegrationFPSFMod((UInt32)newintTime, (UInt32)_FPS, (UInt32)_Modulation_Freq);
+                            if (res != Status.Success) {
+                                Done = false;
+                            }
+                            else {
+                                _Integration_Time = newintTime;
+                            }
                         }
                     }
-                    _KeepAliveTimer.Start();
-                    _SemaphoreObject.Release();
+                    finally {
+                        _KeepAliveTimer.Start();
+                        _SemaphoreObject.Release();
+                    }
                 }
             });
             return Done;
@@ -371,18 +395,22 @@ namespace TOF3DLibrary
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 if (_SemaphoreObject.WaitOne(TimeSpan.FromSeconds(4))) {
-                    if (_PortState == PortState.CONNECTED) {
-                        _KeepAliveTimer.Stop();
-                        Status res = BTAwriteRegisterAndConfirm(0x0159, System.Convert.ToUInt16(percentage));   // 0x0159 - Power;
-                        if (res != Status.Success) {
-                            Done = false;
-                        }
-                        else {
-                            _Power = percentage;
+                    try {
+                        if (_PortState == PortState.CONNECTED) {
+                            _KeepAliveTimer.Stop();
+                            Status res = BTAwriteRegisterAndConfirm(0x0159, System.Convert.ToUInt16(percentage));   // 0x0159 - Power;
+                            if (res != Status.Success) {
+                                Done = false;
+                            }
+                            else {
+                                _Power = percentage;
+                            }
                         }
                     }
-                    _KeepAliveTimer.Start();
-                    _SemaphoreObject.Release();
+                    finally {
+                        _KeepAliveTimer.Start();
+                        _SemaphoreObject.Release();
+                    }
                 }
             });
             return Done;
@@ -489,6 +517,7 @@ namespace TOF3DLibrary
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 if (_SemaphoreObject.WaitOne(TimeSpan.FromSeconds(4))) {
+                    try {
                     if (_PortState == PortState.CONNECTED) {
                         uint regValue;
                         _KeepAliveTimer.Stop();
@@ -498,8 +527,11 @@ namespace TOF3DLibrary
                         regValue |= 0x0010;
                         BTAwriteRegisterAndConfirm(0x0001, System.Convert.ToUInt16(regValue));
                     }
-                    _KeepAliveTimer.Start();
-                    _SemaphoreObject.Release();
+                    }
+                    finally {
+                        _KeepAliveTimer.Start();
+                        _SemaphoreObject.Release();
+                    }
                 }
             });
             return Done;
@@ -516,13 +548,17 @@ namespace TOF3DLibrary
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 if (_SemaphoreObject.WaitOne(TimeSpan.FromSeconds(4))) {
+                    try {
                     if (_PortState == PortState.CONNECTED) {
                         _KeepAliveTimer.Stop();
-                        SetTriggerMode(!IsDefault);
+                        SetPhaseShift(IsDefault);
 
                     }
-                    _KeepAliveTimer.Start();
-                    _SemaphoreObject.Release();
+                    }
+                    finally {
+                        _KeepAliveTimer.Start();
+                        _SemaphoreObject.Release();
+                    }
                 }
             });
             return Done;
@@ -534,16 +570,20 @@ namespace TOF3DLibrary
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 if (_SemaphoreObject.WaitOne(TimeSpan.FromSeconds(4))) {
-                    if (_PortState == PortState.CONNECTED) {
-                        _KeepAliveTimer.Stop();
-                        OutputMode val = OutputMode.AminusBdiv2;
-                        if (!IsDefault) {
-                            val = OutputMode.AplusBdiv2;
+                    try {
+                        if (_PortState == PortState.CONNECTED) {
+                            _KeepAliveTimer.Stop();
+                            OutputMode val = OutputMode.AminusBdiv2;
+                            if (!IsDefault) {
+                                val = OutputMode.AplusBdiv2;
+                            }
+                            SetOutputABMode(val);
                         }
-                        SetOutputABMode(val);
                     }
-                    _KeepAliveTimer.Start();
-                    _SemaphoreObject.Release();
+                    finally {
+                        _KeepAliveTimer.Start();
+                        _SemaphoreObject.Release();
+                    }
                 }
             });
             return Done;
@@ -555,12 +595,16 @@ namespace TOF3DLibrary
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 if (_SemaphoreObject.WaitOne(TimeSpan.FromSeconds(4))) {
-                    if (_PortState == PortState.CONNECTED) {
-                        _KeepAliveTimer.Stop();
-                        SetTriggerMode(IsManual);
+                    try {
+                        if (_PortState == PortState.CONNECTED) {
+                            _KeepAliveTimer.Stop();
+                            SetTriggerMode(IsManual);
+                        }
                     }
-                    _KeepAliveTimer.Start();
-                    _SemaphoreObject.Release();
+                    finally {
+                        _KeepAliveTimer.Start();
+                        _SemaphoreObject.Release();
+                    }
                 }
             });
             return Done;
@@ -673,6 +717,9 @@ namespace TOF3DLibrary
                 }
             }
             _errorCnt += 5;
+            if (resultStatus == Status.Success) {
+                resultStatus = Status.UnknownError;
+            }
             return resultStatus;
         }
 
@@ -965,8 +1012,8 @@ namespace TOF3DLibrary
             // to a huge value. Example: 0xfb reads 9600, so sensorFreq is 96 and ifactor is 96 / 8
             // - 3 = 9.
             UInt32 ifactor = (sensorFreq / 8) - 3;
-            // Example continued with _Modulation_Freq 20: 48.0 / 12 = 4, so ndiv = 20 / 4 - 3 = 2.
-            UInt32 ndiv = (UInt32) ( _Modulation_Freq / ( ((sensorFreq / 2.0)/(ifactor + 3)) ) - 3);
+            // Example continued with newFMOD 20: 48.0 / 12 = 4, so ndiv = 20 / 4 - 3 = 2.
+            UInt32 ndiv = (UInt32) ( newFMOD / ( ((sensorFreq / 2.0)/(ifactor + 3)) ) - 3);
 
             UInt32 tmp1;
             status = BTAreadRegister( activeSensorActiveModReg, out tmp1);
@@ -1182,6 +1229,7 @@ namespace TOF3DLibrary
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 if (_SemaphoreObject.WaitOne(TimeSpan.FromSeconds(4))) {
+                    try {
                     if (_PortState == PortState.CONNECTED) {
 
                         _KeepAliveTimer.Stop();
@@ -1194,8 +1242,11 @@ namespace TOF3DLibrary
                             mlx75123ba_SaveRegMap();
                         }
                     }
-                    _KeepAliveTimer.Start();
-                    _SemaphoreObject.Release();
+                    }
+                    finally {
+                        _KeepAliveTimer.Start();
+                        _SemaphoreObject.Release();
+                    }
                 }
             });
             return Done;
