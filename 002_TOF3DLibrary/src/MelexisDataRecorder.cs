@@ -320,6 +320,10 @@ namespace TOF3DLibrary
             else if (e.EventType == CommandPortEventType.DISCONNECTED)
             {
                 _melexisCapturePort.Disconnect(false);
+                lock (_CaptureLock)
+                {
+                    _CaptureList.Clear();
+                }
                 _IsCapturing = false;
             }
             else if (e.EventType == CommandPortEventType.DATA_EXPORT_COMPLETED)
