@@ -128,7 +128,7 @@ namespace TOF3DLibrary
         {
             get
             {
-                return _TotalBytes;
+                return _BytesSent;
             }
             set
             {
