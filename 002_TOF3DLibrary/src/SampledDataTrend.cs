@@ -102,8 +102,11 @@ namespace TOF3DLibrary
           _Minimums.RemoveRange(0, 1);
           _Maximums.RemoveRange(0, 1);
           }
-        _MinimumTrendValue = _Minimums[_Entries.Count-1];
-        _MaximumTrendValue = _Maximums[_Entries.Count - 1];
+        if (_Entries.Count > 0)
+          {
+          _MinimumTrendValue = _Minimums[_Entries.Count-1];
+          _MaximumTrendValue = _Maximums[_Entries.Count - 1];
+          }
         }
       return true;
       }
