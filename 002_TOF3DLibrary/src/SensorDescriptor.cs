@@ -243,7 +243,7 @@ namespace TOF3DLibrary
                 // part and are stripped by the filter below. For example, "a_1.2_b" gives "1.2_b",
                 // then "1.2".
                 string[] versionElements = updatedValue.Split(new [] { '_' }, 2);
-                _SoftwareVersion = versionElements[1];
+                updatedValue = versionElements[1];
 
                 //
                 // Sensors may return wacky versioning in the discovery packet,
