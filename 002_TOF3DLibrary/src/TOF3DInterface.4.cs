@@ -439,7 +439,8 @@ namespace TOF3DLibrary {
 				return ParseCommandDUTVERIFYSURFACE(arguments, sensor);
 			}
 			//General Command Case
-			string commandToSend_3arg = "GET " + arguments[2]; //"GET" {Parameter Name}
+			string commandToSend_3arg = "GET " + arguments[2] + (arguments.Count > 4 ? " " + arguments[3] : ""); //"GET" {Parameter Name} [{Field Name}]
+			string expectedValue = arguments[arguments.Count > 4 ? 4 : 3];
 			//Single argument - general purpose 
 			// Command the device to get the selected field name from the device
 			// Retrieve the response and store in ActiveResponse
@@ -470,13 +471,13 @@ namespace TOF3DLibrary {
 				_ActiveResponseText = "OK";
 				return COMMAND_SUCCESS;
 			}
-			// General fields fall back to a case-insensitive exact match on the fourth argument.
-			if (_ActiveResponseText.ToUpper() == arguments[3].ToUpper())
+			// General fields fall back to a case-insensitive exact match on the expected value argument.
+			if (_ActiveResponseText.ToUpper() == expectedValue.ToUpper())
 			{ //Case insensitve string compare - exact value match
 				_ActiveResponseText = "OK";
 				return COMMAND_SUCCESS;
 			}
-			_ActiveResponseText = "VERIFY: Exact value match failed " + "{Expected: " + arguments[3].ToUpper() + ",Received: " + _ActiveResponseText.ToUpper() + "}";
+			_ActiveResponseText = "VERIFY: Exact value match failed " + "{Expected: " + expectedValue.ToUpper() + ",Received: " + _ActiveResponseText.ToUpper() + "}";
 			return ERROR_DUT_VERIFY_SURFACE_FAILED_EXACT;
 		} //END ParseCommandDUTVERIFY
 
