@@ -1003,21 +1003,26 @@ namespace TOF3DLibrary
             this._ActiveRequestText = requestText;
             this._ActiveResponseText = "OK";
 
-            iCommandResponse = ParseRequest();
+            try
+            {
+                iCommandResponse = ParseRequest();
 
-            responseText = this._ActiveResponseText;
+                responseText = this._ActiveResponseText;
 
-            LogEvent("<--", responseText);
+                LogEvent("<--", responseText);
 
-            this._LastRequestText = this._ActiveRequestText;
-            this._LastResponseText = this._ActiveResponseText;
-            this._LastResponseErrorCode = iCommandResponse;
+                this._LastRequestText = this._ActiveRequestText;
+                this._LastResponseText = this._ActiveResponseText;
+                this._LastResponseErrorCode = iCommandResponse;
+            }
+            finally
+            {
+                // The busy flag is cleared last, after the response and the last-request state are
+                // stored. It is cleared even if parsing throws.
+                this._ActiveRequestText = "";
 
-            // The busy flag is cleared last, after the response and the last-request state are
-            // stored. If parsing throws, the flag stays set and every later command is refused.
-            this._ActiveRequestText = "";
-
-            this._ActiveRequest = false;
+                this._ActiveRequest = false;
+            }
 
             return iCommandResponse;
         }
