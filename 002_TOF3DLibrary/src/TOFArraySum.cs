@@ -34,6 +34,7 @@ namespace TOF3DLibrary
         public short MinimumAllowableValue = 0;
         public short MaximumAllowableValue = 0;
         public short InvalidValue = 0;
+        private bool[] sampleInvalid;
 
         #endregion
 
@@ -53,6 +54,21 @@ namespace TOF3DLibrary
 
 
         /// <summary>
+        ///     Internal helper method to poison a single array index
+        /// </summary>
+
+        private void InvalidateIndex(int arrayIndex)
+        {
+            sampleInvalid[arrayIndex] = true;
+            SampleSums[arrayIndex] = InvalidValue;
+            SampleMinimums[arrayIndex] = InvalidValue;
+            SampleMaximums[arrayIndex] = InvalidValue;
+            SampleStdDevBs[arrayIndex] = 0;
+            SampleStdDevCs[arrayIndex] = 0;
+        }
+
+
+        /// <summary>
         ///     Internal helper method to manage adding a single array sample
         /// </summary>
 
@@ -66,9 +82,8 @@ namespace TOF3DLibrary
                 // in-range samples are skipped by the check below.
                 if (sample >= MinimumAllowableValue && sample <= MaximumAllowableValue)
                 {
-                    // A sum that legitimately equals InvalidValue is indistinguishable from a
-                    // poisoned slot and stops accumulating too.
-                    if (SampleSums[arrayIndex] != InvalidValue)
+                    // A poisoned slot stops accumulating.
+                    if (!sampleInvalid[arrayIndex])
                     {
                         SampleSums[arrayIndex] += sample;
                         // Because of the else-if, a sample can update only one of min or max;
@@ -93,6 +108,7 @@ namespace TOF3DLibrary
                 {
                     // Zeroing B and C makes GetStdDevValue report 0 for this index, since it
                     // requires both to be nonzero.
+                    sampleInvalid[arrayIndex] = true;
                     SampleSums[arrayIndex] = InvalidValue;
                     SampleMinimums[arrayIndex] = InvalidValue;
                     SampleMaximums[arrayIndex] = InvalidValue;
@@ -112,9 +128,11 @@ namespace TOF3DLibrary
 
                     SampleStdDevBs[arrayIndex] = sample * 2 * 1;
                     SampleStdDevCs[arrayIndex] = sample * sample * 1;
+                    sampleInvalid[arrayIndex] = false;
                 }
                 else
                 {
+                    sampleInvalid[arrayIndex] = true;
                     SampleSums[arrayIndex] = InvalidValue;
                     SampleMinimums[arrayIndex] = InvalidValue;
                     SampleMaximums[arrayIndex] = InvalidValue;
@@ -156,6 +174,7 @@ namespace TOF3DLibrary
             SampleMaximums = new short[arraySize];
             SampleStdDevBs = new long[arraySize];
             SampleStdDevCs = new long[arraySize];
+            sampleInvalid = new bool[arraySize];
             // SampleMaximums is never set here; it stays 0 until the first AddSample overwrites
             // every slot, since TotalSamples is 0 then.
             for (int ulu = 0; ulu < arraySize; ulu++)
@@ -215,10 +234,16 @@ namespace TOF3DLibrary
 
             for (int ulu = 0; ulu < SampleSums.Length; ulu++)
             {
-                // Convert.ToInt16 throws OverflowException for values above 32767, so a single
-                // bright pixel aborts the whole frame partway through, leaving earlier indexes
-                // updated but TotalSamples unchanged.
-                AddSingleSample(ulu, Convert.ToInt16(array[ulu]));
+                // Values above 32767 do not fit in a short and lie outside any allowed range,
+                // so the index is poisoned.
+                if (array[ulu] > short.MaxValue)
+                {
+                    InvalidateIndex(ulu);
+                }
+                else
+                {
+                    AddSingleSample(ulu, Convert.ToInt16(array[ulu]));
+                }
             }
 
             TotalSamples += 1;
@@ -275,9 +300,7 @@ namespace TOF3DLibrary
             {
                 currentDcsStart = dcsStartArray[ulu];
                 currentDcsEnd = dcsEndArray[ulu];
-                // If either input is out of range, InvalidValue is passed on; it reaches
-                // AddSingleSample and poisons the index only if InvalidValue itself lies outside
-                // the allowed range.
+                // If either input is out of range, the index is poisoned.
                 currentDcsValue = InvalidValue;
 
                 if (currentDcsStart >= MinimumAllowableValue && currentDcsStart <= MaximumAllowableValue &&
@@ -286,9 +309,12 @@ namespace TOF3DLibrary
                     // The difference is computed as int; Convert.ToInt16 throws if it leaves the
                     // short range, for example 30000 - (-10000) = 40000.
                     currentDcsValue = Convert.ToInt16(currentDcsStart - currentDcsEnd);
+                    AddSingleSample(ulu, currentDcsValue);
                 }
-
-                AddSingleSample(ulu, currentDcsValue);
+                else
+                {
+                    InvalidateIndex(ulu);
+                }
             }
 
             TotalSamples += 1;
