@@ -560,15 +560,15 @@ namespace TOF3DLibrary
             {
                 streakEx = Streaks[streakIndex];
 
-                // Any streak on the row returns false unless x equals its StartColumn exactly;
-                // true is returned only when no streak lies on row y.
+                // A streak on the row returns false when x lies within its columns;
+                // true is returned only when no streak on row y covers x.
                 if (streakEx.Row == y)
                 {
-                    if (streakEx.StartColumn < x)
+                    if (x < streakEx.StartColumn)
                     {
-                        return false;
+                        continue;
                     }
-                    else if (x < streakEx.StartColumn)
+                    else if (x < streakEx.StartColumn + streakEx.Length)
                     {
                         return false;
                     }
