@@ -714,32 +714,63 @@ namespace TOF3DLibrary
             _MaximumDCSValue = maximiumDCSValue;
         }
 
+        // Helper to merge one array's DCS range into the overall DCS range.
+        private void MergeDCSRange(int arrayMinimum, int arrayMaximum, ref bool hasDCSRange)
+        {
+            if (hasDCSRange == false || arrayMinimum < _MinimumDCSValue)
+            {
+                _MinimumDCSValue = arrayMinimum;
+            }
+
+            if (hasDCSRange == false || arrayMaximum > _MaximumDCSValue)
+            {
+                _MaximumDCSValue = arrayMaximum;
+            }
+
+            hasDCSRange = true;
+        }
+
         // Routine to compute the min, max of the DCS arrays.
         public void ComputeDCSStatistics()
         {
             _MinimumDCSValue = 0;
             _MaximumDCSValue = 0;
+            int arrayMinimum = 0;
+            int arrayMaximum = 0;
+            bool hasDCSRange = false;
 
             int uTotalPixels = Convert.ToInt32(ImageWidth * ImageHeight);
 
             if (HasDataPackage(DATA_SET_DCS_0) == true && _DCS0 != null)
             {
-                ComputeInt16ArrayStats(_DCS0, uTotalPixels, -10000, 10000, true, ref _MinimumDCSValue, ref _MaximumDCSValue);
+                if (ComputeInt16ArrayStats(_DCS0, uTotalPixels, -10000, 10000, true, ref arrayMinimum, ref arrayMaximum) > 0)
+                {
+                    MergeDCSRange(arrayMinimum, arrayMaximum, ref hasDCSRange);
+                }
             }
 
             if (HasDataPackage(DATA_SET_DCS_90) == true && _DCS90 != null)
             {
-                ComputeInt16ArrayStats(_DCS90, uTotalPixels, -10000, 10000, true, ref _MinimumDCSValue, ref _MaximumDCSValue);
+                if (ComputeInt16ArrayStats(_DCS90, uTotalPixels, -10000, 10000, true, ref arrayMinimum, ref arrayMaximum) > 0)
+                {
+                    MergeDCSRange(arrayMinimum, arrayMaximum, ref hasDCSRange);
+                }
             }
 
             if (HasDataPackage(DATA_SET_DCS_180) == true && _DCS180 != null)
             {
-                ComputeInt16ArrayStats(_DCS180, uTotalPixels, -10000, 10000, true, ref _MinimumDCSValue, ref _MaximumDCSValue);
+                if (ComputeInt16ArrayStats(_DCS180, uTotalPixels, -10000, 10000, true, ref arrayMinimum, ref arrayMaximum) > 0)
+                {
+                    MergeDCSRange(arrayMinimum, arrayMaximum, ref hasDCSRange);
+                }
             }
 
             if (HasDataPackage(DATA_SET_DCS_270) == true && _DCS270 != null)
             {
-                ComputeInt16ArrayStats(_DCS270, uTotalPixels, -10000, 10000, true, ref _MinimumDCSValue, ref _MaximumDCSValue);
+                if (ComputeInt16ArrayStats(_DCS270, uTotalPixels, -10000, 10000, true, ref arrayMinimum, ref arrayMaximum) > 0)
+                {
+                    MergeDCSRange(arrayMinimum, arrayMaximum, ref hasDCSRange);
+                }
             }
         }
 
@@ -1064,6 +1095,11 @@ namespace TOF3DLibrary
                 }
             }
 
+            // Results from an earlier call are replaced.
+            _DetectionBlobs = new List<TOFBlob>();
+            _NearestBlob = null;
+            _LargestBlob = null;
+
             // Calculate the streaks.
             List<TOFStreak> detectedStreaks = ComputeMotionStreaks();
 
@@ -1107,8 +1143,7 @@ namespace TOF3DLibrary
                     blob.ComputeFlatSurfaceCorners(_Points, ImageWidth, ImageHeight);
                 }
 
-                // Blobs are appended. This method never clears _DetectionBlobs, _NearestBlob or
-                // _LargestBlob, so calling it again on the same capture adds to earlier results.
+                // Blobs are appended to the list, which is replaced at the start of each call.
                 _DetectionBlobs.Add(blob);
 
                 // Keep track of the nearest and the largest blobs.
@@ -3975,11 +4010,10 @@ namespace TOF3DLibrary
                 RenderDatumShading(upperRightColumn, lowerRightRow, datumSizePixels, checkResult, surfaceErrorMap);
                 RenderDatumShading(rightColumn, lowerRightRow, datumSizePixels, checkResult, surfaceErrorMap);
             }
-            // The worst angle is taken from the signed value, so a slope that is only negative
-            // never raises it above zero.
-            if (angle > worstSlopeAngleDegrees)
+            // The worst angle is taken from the absolute value, as in VerifySlope.
+            if (Math.Abs(angle) > worstSlopeAngleDegrees)
             {
-                worstSlopeAngleDegrees = angle;
+                worstSlopeAngleDegrees = Math.Abs(angle);
             }
 
             checkResult = VerifySlope(upperRightColumn, bottomRow, rightColumn, bottomRow, datumSizePixels,
@@ -3989,9 +4023,9 @@ namespace TOF3DLibrary
                 RenderDatumShading(upperRightColumn, bottomRow, datumSizePixels, checkResult, surfaceErrorMap);
                 RenderDatumShading(rightColumn, bottomRow, datumSizePixels, checkResult, surfaceErrorMap);
             }
-            if (angle > worstSlopeAngleDegrees)
+            if (Math.Abs(angle) > worstSlopeAngleDegrees)
             {
-                worstSlopeAngleDegrees = angle;
+                worstSlopeAngleDegrees = Math.Abs(angle);
             }
 
             // Vertical Tests
@@ -4002,9 +4036,9 @@ namespace TOF3DLibrary
                 RenderDatumShading(upperRightColumn, lowerRightRow, datumSizePixels, checkResult, surfaceErrorMap);
                 RenderDatumShading(upperRightColumn, bottomRow, datumSizePixels, checkResult, surfaceErrorMap);
             }
-            if (angle > worstSlopeAngleDegrees)
+            if (Math.Abs(angle) > worstSlopeAngleDegrees)
             {
-                worstSlopeAngleDegrees = angle;
+                worstSlopeAngleDegrees = Math.Abs(angle);
             }
 
             checkResult = VerifySlope(rightColumn, lowerRightRow, rightColumn, bottomRow, datumSizePixels,
@@ -4014,9 +4048,9 @@ namespace TOF3DLibrary
                 RenderDatumShading(rightColumn, lowerRightRow, datumSizePixels, checkResult, surfaceErrorMap);
                 RenderDatumShading(rightColumn, bottomRow, datumSizePixels, checkResult, surfaceErrorMap);
             }
-            if (angle > worstSlopeAngleDegrees)
+            if (Math.Abs(angle) > worstSlopeAngleDegrees)
             {
-                worstSlopeAngleDegrees = angle;
+                worstSlopeAngleDegrees = Math.Abs(angle);
             }
 
             // Diagonal Tests
@@ -4027,9 +4061,9 @@ namespace TOF3DLibrary
                 RenderDatumShading(upperRightColumn, lowerRightRow, datumSizePixels, checkResult, surfaceErrorMap);
                 RenderDatumShading(rightColumn, bottomRow, datumSizePixels, checkResult, surfaceErrorMap);
             }
-            if (angle > worstSlopeAngleDegrees)
+            if (Math.Abs(angle) > worstSlopeAngleDegrees)
             {
-                worstSlopeAngleDegrees = angle;
+                worstSlopeAngleDegrees = Math.Abs(angle);
             }
 
             checkResult = VerifySlope(rightColumn, lowerRightRow, upperRightColumn, bottomRow, datumSizePixels,
@@ -4039,9 +4073,9 @@ namespace TOF3DLibrary
                 RenderDatumShading(rightColumn, lowerRightRow, datumSizePixels, checkResult, surfaceErrorMap);
                 RenderDatumShading(upperRightColumn, bottomRow, datumSizePixels, checkResult, surfaceErrorMap);
             }
-            if (angle > worstSlopeAngleDegrees)
+            if (Math.Abs(angle) > worstSlopeAngleDegrees)
             {
-                worstSlopeAngleDegrees = angle;
+                worstSlopeAngleDegrees = Math.Abs(angle);
             }
 
 
