@@ -184,7 +184,13 @@ namespace TOF3DLibrary
             }
             catch (Exception)
             {
-                _Socket.Shutdown(SocketShutdown.Both);
+                try
+                {
+                    _Socket.Shutdown(SocketShutdown.Both);
+                }
+                catch (Exception)
+                {
+                }
                 _Socket.Close();
                 _OperationSuccess = false;
                 _OperationFinished = true;
@@ -224,7 +230,13 @@ namespace TOF3DLibrary
             }
             catch (Exception)
             {
-                _Socket.Shutdown(SocketShutdown.Both);
+                try
+                {
+                    _Socket.Shutdown(SocketShutdown.Both);
+                }
+                catch (Exception)
+                {
+                }
                 _Socket.Close();
                 _OperationSuccess = false;
                 _OperationFinished = true;
@@ -251,7 +263,13 @@ namespace TOF3DLibrary
             }
             catch (Exception)
             {
-                _Socket.Shutdown(SocketShutdown.Both);
+                try
+                {
+                    _Socket.Shutdown(SocketShutdown.Both);
+                }
+                catch (Exception)
+                {
+                }
                 _Socket.Close();
                 _OperationSuccess = false;
                 _OperationFinished = true;
@@ -288,7 +306,13 @@ namespace TOF3DLibrary
             }
             catch (Exception)
             {
-                _Socket.Shutdown(SocketShutdown.Both);
+                try
+                {
+                    _Socket.Shutdown(SocketShutdown.Both);
+                }
+                catch (Exception)
+                {
+                }
                 _Socket.Close();
                 _OperationSuccess = false;
                 _OperationFinished = true;
