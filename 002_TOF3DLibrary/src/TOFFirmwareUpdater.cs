@@ -280,7 +280,13 @@ namespace TOF3DLibrary
                 }
                 catch (Exception)
                 {
-                    _Socket.Shutdown(SocketShutdown.Both);
+                    try
+                    {
+                        _Socket.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (Exception)
+                    {
+                    }
                     _Socket.Close();
 
                     _OperationSuccess = false;
@@ -319,7 +325,13 @@ namespace TOF3DLibrary
                 }
                 catch (Exception)
                 {
-                    _Socket.Shutdown(SocketShutdown.Both);
+                    try
+                    {
+                        _Socket.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (Exception)
+                    {
+                    }
                     _Socket.Close();
 
                     _OperationSuccess = false;
@@ -343,7 +355,13 @@ namespace TOF3DLibrary
                 }
                 catch (Exception)
                 {
-                    _Socket.Shutdown(SocketShutdown.Both);
+                    try
+                    {
+                        _Socket.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (Exception)
+                    {
+                    }
                     _Socket.Close();
 
                     _OperationSuccess = false;
@@ -382,7 +400,13 @@ namespace TOF3DLibrary
                 }
                 catch (Exception)
                 {
-                    _Socket.Shutdown(SocketShutdown.Both);
+                    try
+                    {
+                        _Socket.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (Exception)
+                    {
+                    }
                     _Socket.Close();
 
                     _OperationSuccess = false;
