@@ -348,6 +348,7 @@ namespace TOF3DLibrary {
             }
             // And open a writer
             fileWriter = new StreamWriter(fileStream);
+            try {
             // Add header comments to file
             fileWriter.WriteLine("// ZMX Series Backup File");
             fileWriter.WriteLine("//      Backup Date: " + String.Format("{0:D4}/{1:D2}/{2:D2} @ {3:D2}:{4:D2}:{5:D2}", 
@@ -476,11 +477,13 @@ namespace TOF3DLibrary {
                 fileWriter.WriteLine();
             }
 
-            // Wrap up the file and finish
-            fileWriter.Close();
-            fileStream.Close();
             // return with success
             return (true);
+            } finally {
+                // Wrap up the file and finish
+                fileWriter.Close();
+                fileStream.Close();
+            }
         }
 
 
