@@ -660,6 +660,7 @@ namespace TOF3DLibrary
             MissedTriggers = 0;
             ClientReceiveMsec = 0;
             ClientReceiveBytes = 0;
+            ApplicationID = 0;
             // This is only a placeholder for files older than version 6. It is replaced with the X
             // pitch after the version blocks.
             PixelPitchYMM = 0.0f;
