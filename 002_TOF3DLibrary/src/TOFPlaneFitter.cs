@@ -85,6 +85,8 @@ namespace TOF3DLibrary
 
             // computed the plane values
             _PlaneD = (planeDa * planeDe) - (planeDp * planeDp);
+            if (_PlaneD == 0.0)
+                return false;
             // A and B come out negated, so the fitted height is z = cz - A(x - cx) - B(y - cy).
             // For example, points (0,0,0), (1,0,1) and (0,1,2) give A = -1 and B = -2, which is
             // the plane z = x + 2y.
