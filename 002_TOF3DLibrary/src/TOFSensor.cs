@@ -396,7 +396,7 @@ namespace TOF3DLibrary
                         _CaptureList.RemoveAt(0);
 
                         // recycle capture object if there is room in cache
-                        if (_CapturePool.Count < _CapturePortListMaximumEntries)
+                        if (_CapturePool.Count < _CapturePortListMaximumEntries && unneededCapture != _UserLockedCapture)
                         {
                             if (unneededCapture is BannerCapture)
                             {
@@ -814,33 +814,36 @@ namespace TOF3DLibrary
         {
             // create list of captures
             List<TOFCapture> captureList = new List<TOFCapture>();
-            // A depth larger than the buffer is clamped to it. Zero or a negative depth yields an
-            // empty list and a null result.
-            if (temporalDepth > _CaptureList.Count)
+            lock (_CaptureLock)
             {
-                temporalDepth = _CaptureList.Count;
-            }
+                // A depth larger than the buffer is clamped to it. Zero or a negative depth yields an
+                // empty list and a null result.
+                if (temporalDepth > _CaptureList.Count)
+                {
+                    temporalDepth = _CaptureList.Count;
+                }
 
-            // begin summing
-            for (int i = 0; i < temporalDepth; i++)
-            {
-                // Collected newest first, so index 0 is the latest capture.
-                captureList.Add(_CaptureList[_CaptureList.Count - 1 - i]);
-            }
+                // begin summing
+                for (int i = 0; i < temporalDepth; i++)
+                {
+                    // Collected newest first, so index 0 is the latest capture.
+                    captureList.Add(_CaptureList[_CaptureList.Count - 1 - i]);
+                }
 
-            // test if empty list or single-element list exceptions
-            if (captureList.Count < 1)
-            {
-                return null;
-            }
-            else if (captureList.Count == 1)
-            {
-                // A single capture is returned as the buffered object itself, not an average.
-                return captureList[0];
-            }
+                // test if empty list or single-element list exceptions
+                if (captureList.Count < 1)
+                {
+                    return null;
+                }
+                else if (captureList.Count == 1)
+                {
+                    // A single capture is returned as the buffered object itself, not an average.
+                    return captureList[0];
+                }
 
-            // generate average of capture list
-            return TOFCapture.CreateAveragedCapture(captureList, captureList[0].FrameNumber);
+                // generate average of capture list
+                return TOFCapture.CreateAveragedCapture(captureList, captureList[0].FrameNumber);
+            }
         }
 
         //
