@@ -278,6 +278,15 @@ namespace TOF3DLibrary
               }
             }
           }
+        else
+          {
+          _ReceiveStopWatch.Stop();
+          _PreviousReceiveTimeMsec = _ReceiveStopWatch.ElapsedMilliseconds;
+          _PreviousBytesReceived = _RXBufferLength;
+
+          _PortInfo.AbortFrame();
+          FireEvent_StateUpdated(CommandPortEventType.DISCONNECTED);
+          }
         }
       catch (Exception)
         {
