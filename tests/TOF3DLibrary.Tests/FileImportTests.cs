@@ -35,6 +35,23 @@ namespace TOF3DLibrary.Tests
         }
 
         [Fact]
+        public void ADIBinFileAmplitudeAboveInt16IsClamped()
+        {
+            const int pixels = 1024 * 1024;
+            const int skipped = 44 + 1024 + 2 * pixels * 3;
+            byte[] file = new byte[skipped + 3 * pixels];
+            file[skipped + 3 * 5] = 0x40; // pixel 5 = 40000
+            file[skipped + 3 * 5 + 1] = 0x9C;
+            string fileName = Path.Combine(Path.GetTempPath(), "adi-test-high.bin");
+            File.WriteAllBytes(fileName, file);
+
+            TOFCapture capture = ADITOFFile.ParseBinFile(fileName);
+            File.Delete(fileName);
+
+            Assert.Equal(short.MaxValue, capture.FilteredAmplitudes[5]);
+        }
+
+        [Fact]
         public void RawPhaseFilesFillTheFourDCSFrames()
         {
             // The code joins the folder and file name with a backslash, so the files are written
