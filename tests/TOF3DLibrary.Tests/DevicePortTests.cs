@@ -157,6 +157,23 @@ namespace TOF3DLibrary.Tests
         }
 
         [Fact]
+        public void ClosedStreamIsReported()
+        {
+            BenewakeCapturePort port = new BenewakeCapturePort();
+            PortEvents events = new PortEvents(() => port.StartReceiveExportedData(30000));
+            port.Updated += events.OnUpdated;
+
+            using (BenewakeStandIn sensor = new BenewakeStandIn(0))
+            {
+                port.Connect("127.0.0.1", "127.0.0.1", sensor.Port);
+                events.WaitFor(CommandPortEventType.CONNECTED);
+            }
+
+            events.WaitFor(CommandPortEventType.DISCONNECTED);
+            port.Disconnect();
+        }
+
+        [Fact]
         public void ShortFrameTimesOut()
         {
             // One row short: 320 x 23 planes.
