@@ -632,6 +632,23 @@ namespace TOF3DLibrary.Tests
         }
 
         [Fact]
+        public void ClosedConnectionIsReported()
+        {
+            CommandPort port = new CommandPort();
+            PortEvents events = new PortEvents(() => port.GetGrayscaleData(Rows, Columns));
+            port.Updated += events.OnUpdated;
+
+            using (EpcCameraStandIn camera = new EpcCameraStandIn(0))
+            {
+                port.Connect("127.0.0.1", camera.Port);
+                events.WaitFor(CommandPortEventType.CONNECTED);
+            }
+
+            events.WaitFor(CommandPortEventType.DISCONNECTED);
+            Assert.False(port.IsConnected);
+        }
+
+        [Fact]
         public void RefusedConnectionIsReported()
         {
             CommandPort port = new CommandPort();
