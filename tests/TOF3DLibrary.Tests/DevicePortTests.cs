@@ -546,6 +546,35 @@ namespace TOF3DLibrary.Tests
         }
 
         [Fact]
+        public void ModulationFrequencyChangeReachesTheSensor()
+        {
+            Dictionary<int, ushort> registers = new Dictionary<int, ushort> { { 0xFB, 9600 }, { 0x1E0, 0x800 } };
+            MelexisCommandPort port = new MelexisCommandPort();
+            port.ModulationFreq = 20;
+            port.Integration_Time = 100;
+            port.FPS = 5;
+            PortEvents events = new PortEvents();
+            port.Updated += events.OnUpdated;
+
+            using (MelexisRegisterStandIn kit = new MelexisRegisterStandIn(0, registers))
+            {
+                port.Connect("127.0.0.1", "127.0.0.1", kit.Port);
+                events.WaitFor(CommandPortEventType.CONNECTED);
+                PortEvents.Poll(() => kit[0x1026] == 2000);
+                port.SetFMod(24);
+
+                PortEvents.Poll(() => port.ModulationFreq == 24);
+                port.Disconnect();
+
+                // 24 / (96 MHz / 2 / 12) - 3 gives divider 3 in bits 6 to 8 (ifactor 9 keeps 0x200),
+                // and 100 us at 4 x 6 = 24 clocks per us gives 2400.
+                Assert.Equal(0x02C0, kit[0x1016]);
+                Assert.Equal(0x02C0, kit[0x109A]);
+                Assert.Equal(2400, kit[0x1026]);
+            }
+        }
+
+        [Fact]
         public void RefusedCommandConnectionIsReported()
         {
             MelexisCommandPort port = new MelexisCommandPort();
