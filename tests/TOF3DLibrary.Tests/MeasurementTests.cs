@@ -189,6 +189,19 @@ namespace TOF3DLibrary.Tests
         }
 
         [Fact]
+        public void ArraySumPoisonsAPixelTooBrightForAShortAndCountsTheFrame()
+        {
+            TOFArraySum sum = new TOFArraySum();
+            sum.Restart(2, 0, 1, 15000, 0);
+            sum.AddSample(new ushort[] { 100, 40000 });
+            sum.AddSample(new ushort[] { 300, 200 });
+
+            Assert.Equal(2, sum.TotalSamples);
+            Assert.Equal(200f, sum.GetAverageValue(0));
+            Assert.Equal(0f, sum.GetAverageValue(1));
+        }
+
+        [Fact]
         public void StatsFromSingleValuesFinishWithTheSampleDeviation()
         {
             TOFStats stats = new TOFStats();
