@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using SensorStandIn;
 using Xunit;
 
@@ -49,6 +51,36 @@ namespace TOF3DLibrary.Tests
             Assert.Equal("FWUPDATE", _Sensor.LastUpload.Location);
             Assert.Equal(firmware, _Sensor.LastUpload.Bytes);
             Assert.Equal(BannerCommandPort.GetCRC32(firmware, (uint)firmware.Length), _Sensor.LastUpload.AnnouncedCRC);
+        }
+
+        [Fact]
+        public void UploadDroppedByTheSensorMidPayloadFinishesAsFailed()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                TOFMultiThreadedFirmwareUpdate.ClearAllEntries();
+                TOFMultiThreadedFirmwareUpdate.AddFirmwareUpdateEntry("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, new byte[32 * 1024 * 1024]);
+                TOFMultiThreadedFirmwareUpdate.InitiateFirmwareUpdates();
+                using (TcpClient sensor = listener.AcceptTcpClient())
+                {
+                    // Takes the header, accepts it, then resets the link while the payload is sent.
+                    NetworkStream stream = sensor.GetStream();
+                    while (stream.ReadByte() != '\n')
+                    {
+                    }
+                    stream.Write(new byte[] { (byte)'O', (byte)'K', (byte)'\r', (byte)'\n' }, 0, 4);
+                    System.Threading.Thread.Sleep(500);
+                    sensor.LingerState = new LingerOption(true, 0);
+                }
+                Assert.True(Poll.Until(() => TOFMultiThreadedFirmwareUpdate.TotalEntriesFinished == 1, 20000));
+                Assert.Equal(0, TOFMultiThreadedFirmwareUpdate.TotalEntriesSuccessful);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }
