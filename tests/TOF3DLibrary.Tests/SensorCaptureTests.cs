@@ -154,6 +154,35 @@ namespace TOF3DLibrary.Tests
         }
 
         [Fact]
+        public void LockedCaptureKeepsItsFrameAfterLeavingTheBuffer()
+        {
+            SetPlanes(100, 1500);
+            TOFSensor tofSensor = Connect();
+            try
+            {
+                tofSensor.CapturePortListMaximumEntries = 3;
+                Assert.True(PublishUntil(() => tofSensor.LatestCapture != null));
+                Assert.True(tofSensor.LockLatestCapture());
+                TOFCapture locked = tofSensor.LatestCapture;
+                int lockedFrame = locked.FrameNumber;
+
+                // Enough new frames to push the locked one out of the buffer and reuse the pool.
+                SetPlanes(300, 2500);
+                for (int i = 0; i < 6; i++)
+                {
+                    int previous = tofSensor.PreviousCapture == null ? -1 : tofSensor.PreviousCapture.FrameNumber;
+                    Assert.True(PublishUntil(() => tofSensor.PreviousCapture != null && tofSensor.PreviousCapture.FrameNumber > previous));
+                }
+                Assert.Equal(lockedFrame, locked.FrameNumber);
+                Assert.Equal(Samples(100), locked.RawAmplitudes);
+            }
+            finally
+            {
+                tofSensor.EndConnection();
+            }
+        }
+
+        [Fact]
         public void FrameDamagedAfterItsCrcIsFlaggedAsMismatched()
         {
             SetPlanes(100, 1500);
