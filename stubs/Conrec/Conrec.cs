@@ -1,4 +1,4 @@
-// Stands in for the outside contouring routine "Conrec" that ContourImage.cs (001_TOFViewer)
+// Stands in for the outside contouring routine "Conrec" that ContourImage.cs (TOFViewer)
 // calls as Conrec.Contour(values, xs, ys, levels, segmentCallback). No registry serves it, so this
 // is a small contour tracer of its own, written from that caller: it walks the grid cell by cell
 // and hands every piece of a level line to the callback as one straight segment.
