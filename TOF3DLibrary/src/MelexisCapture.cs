@@ -66,18 +66,18 @@ namespace TOF3DLibrary
 
                 for (uint zz = 0; zz < this.ImageWidth; zz++)
                 {
-                    ushort xxx = dataReader.ReadUInt16();
+                    ushort rawDistance = dataReader.ReadUInt16();
 
                     // invalid distances are displayed as zero
                     // allow for spec variations
-                    if (xxx == 0xFFFF)
-                        xxx = 0;
-                    else if (xxx >= 0x7FFF)
-                        xxx = 0;
-                    else if (xxx < 0)
-                        xxx = 0;
+                    if (rawDistance == 0xFFFF)
+                        rawDistance = 0;
+                    else if (rawDistance >= 0x7FFF)
+                        rawDistance = 0;
+                    else if (rawDistance < 0)
+                        rawDistance = 0;
 
-                   _RawDistancesMM[xx] = System.Convert.ToInt16(xxx);
+                   _RawDistancesMM[xx] = System.Convert.ToInt16(rawDistance);
 
                     if (sensorParameters.FlipHorizontal)
                     {

@@ -59,19 +59,19 @@ namespace TOF3DLibrary
       {
       // Copying the delegate first avoids a race if a handler unsubscribes between the null check
       // and the call.
-      EventHandler<CommandPortEventArgs> myeve = Updated;
+      EventHandler<CommandPortEventArgs> handler = Updated;
 
-      if (myeve != null)
+      if (handler != null)
         {
         if (eventType == CommandPortEventType.DATA_EXPORT_COMPLETED)
           {
           const ushort EVENT_Q_BUF_LEN = 1000;
-          myeve(this, new CommandPortEventArgs(eventType, _RXDataBuffer, _RXDataLength, EVENT_Q_BUF_LEN));
+          handler(this, new CommandPortEventArgs(eventType, _RXDataBuffer, _RXDataLength, EVENT_Q_BUF_LEN));
           }
         else if (eventType == CommandPortEventType.CONNECTED || eventType == CommandPortEventType.CONNECTION_FAILED ||
           eventType == CommandPortEventType.DISCONNECTED)
           {
-          myeve(this, new CommandPortEventArgs(eventType));
+          handler(this, new CommandPortEventArgs(eventType));
           }
         }
       }

@@ -57,26 +57,26 @@ namespace TOF3DLibrary {
 			// Three arguments means one field name; dotted prefixes are checked in order and
 			// anything not matched is sent as a raw GET.
 			if (arguments.Count == 3) { //3 Argument case - no ":"
-				string cammyName = arguments[2].ToUpper();
+				string fieldName = arguments[2].ToUpper();
 				// Length greater than 8 makes sure a field name follows "CAPTURE."; a bare
 				// "CAPTURE." goes to the raw GET.
-				if (cammyName.StartsWith("CAPTURE.") && cammyName.Length > 8) { //IS ACCESSING ACTIVE CAPTURE FIELD - ARGUMENT 1
+				if (fieldName.StartsWith("CAPTURE.") && fieldName.Length > 8) { //IS ACCESSING ACTIVE CAPTURE FIELD - ARGUMENT 1
 					// Format is CAPTURE.{Field name}
 					// Command the device to get the selected field name from the device
 					// Retrieve the response and store in ActiveResponse
-					string commandToSend = cammyName.Remove(0, 8);
+					string commandToSend = fieldName.Remove(0, 8);
 					return ParseGetCaptureField(sensor, commandToSend);
 				}
 				//IS ACCESSING SURFACE
-				if (cammyName.StartsWith("SURFACE.") && cammyName.Length > 8) {
+				if (fieldName.StartsWith("SURFACE.") && fieldName.Length > 8) {
 					// Format is SURFACE.{Field}
 					// Command the device to get the selected field name from the device
 					// Retrieve the response and store in ActiveResponse
-					string verifyCommandToSend = cammyName.Remove(0, 8);
+					string verifyCommandToSend = fieldName.Remove(0, 8);
 					return ParseGetVerifyField(sensor, verifyCommandToSend);
 				}
 				//IS ACCESSING FOCUS CONTRAST
-				if (cammyName == "FOCUS.CONTRAST") {
+				if (fieldName == "FOCUS.CONTRAST") {
 					//Discover Focus Contrast - Validate
 					string commandToSend = "CONTRAST";
 					return ParseGetFocusField(sensor, commandToSend, 1, 0);
@@ -84,11 +84,11 @@ namespace TOF3DLibrary {
 				}
 				// Boresight values come from the last computation held on the sensor object, not
 				// from the device.
-				if (cammyName == "BORESIGHT.DATAVALID") {
+				if (fieldName == "BORESIGHT.DATAVALID") {
 					_ActiveResponseText = (sensor.BoresightDataValid ? "1" : "0");
 					return COMMAND_SUCCESS;
 				}
-				if (cammyName == "BORESIGHT.CENTERX") {
+				if (fieldName == "BORESIGHT.CENTERX") {
 					// Each boresight value is reported only while the data-valid flag is set; each
 					// field has its own not-computed error code.
 					if (sensor.BoresightDataValid) {
@@ -100,7 +100,7 @@ namespace TOF3DLibrary {
 						return ERROR_DUT_BORESIGHT_GET_CENTER_X_NOT_COMPUTED;
 					}
 				}
-				if (cammyName == "BORESIGHT.CENTERY") {
+				if (fieldName == "BORESIGHT.CENTERY") {
 					if (sensor.BoresightDataValid) {
 						_ActiveResponseText = Convert.ToString(sensor.BoresightCenterY);
 						return COMMAND_SUCCESS;
@@ -111,7 +111,7 @@ namespace TOF3DLibrary {
 					}
 				}
 
-				if (cammyName == "BORESIGHT.DX") {
+				if (fieldName == "BORESIGHT.DX") {
 					if (sensor.BoresightDataValid) {
 						_ActiveResponseText = Convert.ToString(sensor.BoresightDX);
 						return COMMAND_SUCCESS;
@@ -121,7 +121,7 @@ namespace TOF3DLibrary {
 						return ERROR_DUT_BORESIGHT_GET_DX_NOT_COMPUTED;
 					}
 				}
-				if (cammyName == "BORESIGHT.DY") {
+				if (fieldName == "BORESIGHT.DY") {
 					if (sensor.BoresightDataValid) {
 						_ActiveResponseText = Convert.ToString(sensor.BoresightDY);
 						return COMMAND_SUCCESS;
@@ -131,7 +131,7 @@ namespace TOF3DLibrary {
 						return ERROR_DUT_BORESIGHT_GET_DY_NOT_COMPUTED;
 					}
 				}
-				if (cammyName == "BORESIGHT.ANGLE1") {
+				if (fieldName == "BORESIGHT.ANGLE1") {
 					if (sensor.BoresightDataValid) {
 						_ActiveResponseText = Convert.ToString(sensor.BoresightAngle1Degrees);
 						return COMMAND_SUCCESS;
@@ -141,7 +141,7 @@ namespace TOF3DLibrary {
 						return ERROR_DUT_BORESIGHT_GET_ANGLE_1_NOT_COMPUTED;
 					}
 				}
-				if (cammyName == "BORESIGHT.ANGLE2") {
+				if (fieldName == "BORESIGHT.ANGLE2") {
 					if (sensor.BoresightDataValid) {
 						_ActiveResponseText = Convert.ToString(sensor.BoresightAngle2Degrees);
 						return COMMAND_SUCCESS;
@@ -151,7 +151,7 @@ namespace TOF3DLibrary {
 						return ERROR_DUT_BORESIGHT_GET_ANGLE_2_NOT_COMPUTED;
 					}
 				}
-				if (cammyName == "BORESIGHT.WIDTH") {
+				if (fieldName == "BORESIGHT.WIDTH") {
 					if (sensor.BoresightDataValid) {
 						_ActiveResponseText = Convert.ToString(sensor.BoresightWidth);
 						return COMMAND_SUCCESS;
@@ -162,7 +162,7 @@ namespace TOF3DLibrary {
 					}
 				}
 
-				if (cammyName == "BORESIGHT.HEIGHT") 
+				if (fieldName == "BORESIGHT.HEIGHT") 
 				{
 					if (sensor.BoresightDataValid) {
 						_ActiveResponseText = Convert.ToString(sensor.BoresightHeight);

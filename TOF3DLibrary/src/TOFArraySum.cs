@@ -177,13 +177,13 @@ namespace TOF3DLibrary
             sampleInvalid = new bool[arraySize];
             // SampleMaximums is never set here; it stays 0 until the first AddSample overwrites
             // every slot, since TotalSamples is 0 then.
-            for (int ulu = 0; ulu < arraySize; ulu++)
+            for (int arrayIndex = 0; arrayIndex < arraySize; arrayIndex++)
             {
-                SampleSums[ulu] = initialValue;
-                SampleMinimums[ulu] = Convert.ToInt16(initialValue);
-                SampleMinimums[ulu] = Convert.ToInt16(initialValue);
-                SampleStdDevBs[ulu] = 0;
-                SampleStdDevCs[ulu] = 0;
+                SampleSums[arrayIndex] = initialValue;
+                SampleMinimums[arrayIndex] = Convert.ToInt16(initialValue);
+                SampleMinimums[arrayIndex] = Convert.ToInt16(initialValue);
+                SampleStdDevBs[arrayIndex] = 0;
+                SampleStdDevCs[arrayIndex] = 0;
             }
         }
 
@@ -207,9 +207,9 @@ namespace TOF3DLibrary
 
             // Add Array
 
-            for (int ulu = 0; ulu < SampleSums.Length; ulu++)
+            for (int arrayIndex = 0; arrayIndex < SampleSums.Length; arrayIndex++)
             {
-                AddSingleSample(ulu, array[ulu]);
+                AddSingleSample(arrayIndex, array[arrayIndex]);
             }
 
             TotalSamples += 1;
@@ -232,17 +232,17 @@ namespace TOF3DLibrary
 
             // Add Array
 
-            for (int ulu = 0; ulu < SampleSums.Length; ulu++)
+            for (int arrayIndex = 0; arrayIndex < SampleSums.Length; arrayIndex++)
             {
                 // Values above 32767 do not fit in a short and lie outside any allowed range,
                 // so the index is poisoned.
-                if (array[ulu] > short.MaxValue)
+                if (array[arrayIndex] > short.MaxValue)
                 {
-                    InvalidateIndex(ulu);
+                    InvalidateIndex(arrayIndex);
                 }
                 else
                 {
-                    AddSingleSample(ulu, Convert.ToInt16(array[ulu]));
+                    AddSingleSample(arrayIndex, Convert.ToInt16(array[arrayIndex]));
                 }
             }
 
@@ -264,9 +264,9 @@ namespace TOF3DLibrary
             }
 
             // Add Array
-            for (int ulu = 0; ulu < SampleSums.Length; ulu++)
+            for (int arrayIndex = 0; arrayIndex < SampleSums.Length; arrayIndex++)
             {
-                AddSingleSample(ulu, array[ulu]);
+                AddSingleSample(arrayIndex, array[arrayIndex]);
             }
 
             TotalSamples += 1;
@@ -296,10 +296,10 @@ namespace TOF3DLibrary
 
             // Add Computed Array
 
-            for (int ulu = 0; ulu < SampleSums.Length; ulu++)
+            for (int arrayIndex = 0; arrayIndex < SampleSums.Length; arrayIndex++)
             {
-                currentDcsStart = dcsStartArray[ulu];
-                currentDcsEnd = dcsEndArray[ulu];
+                currentDcsStart = dcsStartArray[arrayIndex];
+                currentDcsEnd = dcsEndArray[arrayIndex];
                 // If either input is out of range, the index is poisoned.
                 currentDcsValue = InvalidValue;
 
@@ -309,11 +309,11 @@ namespace TOF3DLibrary
                     // The difference is computed as int; Convert.ToInt16 throws if it leaves the
                     // short range, for example 30000 - (-10000) = 40000.
                     currentDcsValue = Convert.ToInt16(currentDcsStart - currentDcsEnd);
-                    AddSingleSample(ulu, currentDcsValue);
+                    AddSingleSample(arrayIndex, currentDcsValue);
                 }
                 else
                 {
-                    InvalidateIndex(ulu);
+                    InvalidateIndex(arrayIndex);
                 }
             }
 

@@ -797,20 +797,20 @@ namespace TOF3DLibrary
         {
             TOFBlob largestBlob = null;
 
-            for (int ulu = 0; ulu < blobs.Count; ulu++)
+            for (int index = 0; index < blobs.Count; index++)
             {
-                if (!ignoreBoundaryBlobs || !(blobs[ulu].TouchesBoundary))
+                if (!ignoreBoundaryBlobs || !(blobs[index].TouchesBoundary))
                 {
                     if (largestBlob == null)
                     {
-                        if (blobs[ulu].TotalArea >= minimumArea && blobs[ulu].TotalArea <= maximumArea)
+                        if (blobs[index].TotalArea >= minimumArea && blobs[index].TotalArea <= maximumArea)
                         {
-                            largestBlob = blobs[ulu];
+                            largestBlob = blobs[index];
                         }
                     }
-                    else if (blobs[ulu].TotalArea > largestBlob.TotalArea && blobs[ulu].TotalArea <= maximumArea)
+                    else if (blobs[index].TotalArea > largestBlob.TotalArea && blobs[index].TotalArea <= maximumArea)
                     {
-                        largestBlob = blobs[ulu];
+                        largestBlob = blobs[index];
                     }
                 }
             }

@@ -664,12 +664,12 @@ namespace TOF3DLibrary {
                 // Connect and wait
                 try {
                     // Polls the connection once a second for up to 30 seconds.
-                    int fallout = 0;
+                    int waitedMsec = 0;
                     bannerCommandPort.Connect(SensorIPAddress, HostIPAddress, CommandChannelPortNumber);
                     do {
                         Thread.Sleep(1000);
-                        fallout += 1000;
-                    } while (!bannerCommandPort.IsConnected && (fallout < 30000));
+                        waitedMsec += 1000;
+                    } while (!bannerCommandPort.IsConnected && (waitedMsec < 30000));
                     if (!bannerCommandPort.IsConnected) {
                         bannerCommandPort.Disconnect();
                         this._OperationSuccess = false;

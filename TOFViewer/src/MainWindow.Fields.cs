@@ -376,7 +376,7 @@ namespace TOFViewer {
         /// This is a double, so integer values divided by it use floating-point division and are
         /// not truncated.
         /// </summary>
-        public const double my1e6 = 1000000.0;
+        public const double SQUARE_MM_PER_SQUARE_M = 1000000.0;
         #endregion
 
         #region APPLICATION_VARIABLES

@@ -658,7 +658,7 @@ namespace TOFViewer
                             _ShowGrayscaleBlobs = true;
                         }
                         _FlowResultPeakHeight = combinedPeakHeight;
-                        _FlowResultSurfaceArea = Convert.ToSingle(combinedArea / my1e6);
+                        _FlowResultSurfaceArea = Convert.ToSingle(combinedArea / SQUARE_MM_PER_SQUARE_M);
                         // Cubic millimetres become cubic metres. For example, 2,000,000,000 mm³
                         // gives 2.0 m³.
                         _FlowResultVolume = Convert.ToSingle(combinedVolume / ((1000.0 * 1000.0 * 1000.0)));

@@ -23,17 +23,17 @@ namespace TOFViewer
     private void OnParameterEditBoxLostFocus(object sender, RoutedEventArgs e)
     {
       // Save any changes to the editbox that have lost focus; particularly for camera CCFG register updates
-      TextBox student = sender as TextBox;
-      CInputData _InputData = student.DataContext as CInputData;
-      if (_InputData != null)
+      TextBox editBox = sender as TextBox;
+      CInputData inputData = editBox.DataContext as CInputData;
+      if (inputData != null)
       {
         // The binding source is updated before SendToSensor is called, so the typed text has
         // reached the bound data when the send happens. The return then skips all the routing
         // below.
-        BindingExpression expression = student.GetBindingExpression(TextBox.TextProperty);
+        BindingExpression expression = editBox.GetBindingExpression(TextBox.TextProperty);
         expression.UpdateSource();
 
-        _InputData.SendToSensor();
+        inputData.SendToSensor();
         return;
       }
       // The rest of the handler runs only when _FocusedControlChanged is true. Otherwise the focus

@@ -801,8 +801,8 @@ namespace TOFViewer
 
             // The dialog's view model gets the live lists of adapters and sensors, not copies of
             // them.
-            AdapterEditDialogVM newUser = new AdapterEditDialogVM(adapterEdit, selectedUserControl.Interface, _AllNetworkInterfaceUserControls, _AllDiscoveredSensors);
-            adapterEdit.DataContext = newUser;
+            AdapterEditDialogVM viewModel = new AdapterEditDialogVM(adapterEdit, selectedUserControl.Interface, _AllNetworkInterfaceUserControls, _AllDiscoveredSensors);
+            adapterEdit.DataContext = viewModel;
 
             adapterEdit.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             bool? result = adapterEdit.ShowDialog();
