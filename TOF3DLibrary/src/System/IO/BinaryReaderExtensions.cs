@@ -42,47 +42,36 @@ namespace System.IO
 
         public static int ReadInt32BigEndian(this BinaryReader br)
         {
-            // Despite the local names, the first byte read lands in bits 24-31 and the last in
-            // bits 0-7.
-            byte olsb = br.ReadByte();
-            byte omsb = br.ReadByte();
-            byte ulsb = br.ReadByte();
-            byte umsb = br.ReadByte();
-
-            int lsb01 = olsb;
-            int msb01 = omsb;
-            int lsb23 = ulsb;
-            int msb23 = umsb;
+            // The first byte read lands in bits 24-31 and the last in bits 0-7.
+            byte byte3 = br.ReadByte();
+            byte byte2 = br.ReadByte();
+            byte byte1 = br.ReadByte();
+            byte byte0 = br.ReadByte();
 
             // A first byte of 0x80 or more shifts into the sign bit, giving a negative result.
-            int value = lsb01 << 24;
+            int value = byte3 << 24;
 
-            value |= (msb01 << 16);
-            value |= (lsb23 << 8);
-            value |= (msb23 << 0);
+            value |= (byte2 << 16);
+            value |= (byte1 << 8);
+            value |= (byte0 << 0);
 
             return value;
         }
 
         public static uint ReadUInt32BigEndian(this BinaryReader br)
         {
-            byte olsb = br.ReadByte();
-            byte omsb = br.ReadByte();
-            byte ulsb = br.ReadByte();
-            byte umsb = br.ReadByte();
-
-            int lsb01 = olsb;
-            int msb01 = omsb;
-            int lsb23 = ulsb;
-            int msb23 = umsb;
+            byte byte3 = br.ReadByte();
+            byte byte2 = br.ReadByte();
+            byte byte1 = br.ReadByte();
+            byte byte0 = br.ReadByte();
 
             // Casting to uint before shifting keeps a first byte of 0x80 or more from producing a
             // negative intermediate.
-            uint value = (uint)lsb01 << 24;
+            uint value = (uint)byte3 << 24;
 
-            value |= ((uint)msb01 << 16);
-            value |= ((uint)lsb23 << 8);
-            value |= ((uint)msb23 << 0);
+            value |= ((uint)byte2 << 16);
+            value |= ((uint)byte1 << 8);
+            value |= ((uint)byte0 << 0);
 
             return value;
         }
