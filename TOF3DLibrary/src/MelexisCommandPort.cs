@@ -1041,8 +1041,7 @@ namespace TOF3DLibrary
 
             // sensorFreq / 2 and ifactor + 3 are unsigned integers, so this divides with
             // truncation before multiplying. Example: 48 / 12 * 5 = 20.
-            double ff = ( (sensorFreq / 2) / (ifactor + 3) * (ndiv + 3));
-            double multiplyer = ff;
+            double multiplyer = ( (sensorFreq / 2) / (ifactor + 3) * (ndiv + 3));
             // Frame period (1000 / FPS) minus fs times (newTint + tStart) / 1000, scaled by 1000
             // and truncated to int before the multiplier is applied. Example: FPS 20, fs 4,
             // newTint 320, tStart 0 gives (50 - 1.28) * 1000 = 48720, and 48720 * 20 = 974400.

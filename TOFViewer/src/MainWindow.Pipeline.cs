@@ -110,19 +110,16 @@ namespace TOFViewer
             base.Title = "Northwind 3D Configuration Software";
             if (TOFViewerBuildInfo.RELEASE_TYPE.Length > 0)
             {
-                MainWindow mainWindow = this;
-                mainWindow.Title = mainWindow.Title + " (" + string.Format("{0}: {1}.{2}.{3}.{4}.{5}", new object[] { TOFViewerBuildInfo.RELEASE_ID, version.Major, version.Minor, version.Build, TOFViewerBuildInfo.RELEASE_TYPE, version.Revision }) + ")";
+                Title += " (" + string.Format("{0}: {1}.{2}.{3}.{4}.{5}", TOFViewerBuildInfo.RELEASE_ID, version.Major, version.Minor, version.Build, TOFViewerBuildInfo.RELEASE_TYPE, version.Revision) + ")";
             }
             else
             {
-                MainWindow mainWindow2 = this;
-                mainWindow2.Title = mainWindow2.Title + " (" + string.Format("{0}: {1}.{2}.{3}.{4}", new object[] { TOFViewerBuildInfo.RELEASE_ID, version.Major, version.Minor, version.Build, version.Revision }) + ")";
+                Title += " (" + string.Format("{0}: {1}.{2}.{3}.{4}", TOFViewerBuildInfo.RELEASE_ID, version.Major, version.Minor, version.Build, version.Revision) + ")";
             }
             // A null address leaves the title without a sensor suffix.
             if (connectedIPAddress != null)
             {
-                MainWindow mainWindow3 = this;
-                mainWindow3.Title = mainWindow3.Title + " [Sensor: " + connectedIPAddress + "]";
+                Title += " [Sensor: " + connectedIPAddress + "]";
             }
         }
     }
