@@ -305,7 +305,7 @@ namespace TOFViewer
                                     case CommandObj.ILLUMINATION_VERSION_OBJ:
                                         _SensorIlluminationVersionTextBox.Text = e.Cmd.CmdRst;
                                         break;
-                                    case CommandObj.DEVICE_PART_NUMBER_OBJ:    // (see issue #100)    
+                                    case CommandObj.DEVICE_PART_NUMBER_OBJ:
                                         _SensorDevicePartNumber = e.Cmd.CmdRst;
                                         _SensorDevicePartNumberTextBox.Text = _SensorDevicePartNumber;
 
@@ -313,12 +313,12 @@ namespace TOFViewer
                                         _bannerCommandPort.DevicePartNumber = _SensorDevicePartNumber;
                                         break;
 
-                                    // Firmware version (see issue #100)
+                                    // Firmware version
                                     case CommandObj.FIRMWARE_PART_NUMBER_OBJ:
                                         _SensorFirmwarePartNumberTextBox.Text = e.Cmd.CmdRst;
                                         break;
 
-                                    // Bootloader version (see issue #100)
+                                    // Bootloader version
                                     case CommandObj.BOOTLOADER_PART_NUMBER_OBJ:
                                         _SensorBootLoaderPartNumberTextBox.Text = e.Cmd.CmdRst;
                                         break;
