@@ -1,5 +1,5 @@
 // Stand-in for the MATLAB Runtime's array types (MathWorks.MATLAB.NET.Arrays, MWArray.dll),
-// which cannot be had here. It holds only what TOF3DInterface.cs and TOF3DInterface.4.cs call:
+// which cannot be had here. It holds only what TOF3DInterface.cs and TOF3DInterface.GetVerifyAndUploads.cs call:
 // plain holders of the values they are given. The MATLAB-compiled calibration assembly that
 // TOF3DInterface loads by reflection is not part of this tree.
 using System;
