@@ -52,7 +52,7 @@ namespace TOF3DLibrary
                     count += reader_binFile.ReadByte() << 16;
 
                     // Any 24-bit value above 32767 is clamped to the Int16 maximum.
-                    capture.FilteredAmplitudes[iter] = Convert.ToInt16(Math.Min(count, (int)short.MaxValue));
+                    capture.FilteredAmplitudes[iter] = Convert.ToInt16(Math.Min(count, short.MaxValue));
 
                 }
 

@@ -557,8 +557,8 @@ namespace TOF3DLibrary
                 // and skips 120.
                 if (HeaderVersion >= 19)
                 {
-                    DarkPixelCount = (uint)binaryReader.ReadUInt32();
-                    InvalidPixelCount = (uint)binaryReader.ReadUInt32();
+                    DarkPixelCount = binaryReader.ReadUInt32();
+                    InvalidPixelCount = binaryReader.ReadUInt32();
 
                     binaryReader.Read(Reserved_2, 0, 84);
                     // The flag is stored as a 16-bit value, and any nonzero value counts as
@@ -570,8 +570,8 @@ namespace TOF3DLibrary
                 }
                 else if (HeaderVersion >= 13)
                 {
-                    DarkPixelCount = (uint)binaryReader.ReadUInt32();
-                    InvalidPixelCount = (uint)binaryReader.ReadUInt32();
+                    DarkPixelCount = binaryReader.ReadUInt32();
+                    InvalidPixelCount = binaryReader.ReadUInt32();
 
                     binaryReader.Read(Reserved_2, 0, 120);
                 }
@@ -614,16 +614,16 @@ namespace TOF3DLibrary
                 TimerFrequencyHZ = binaryReader.ReadUInt32();
                 for (int i_Timer_Ticks = 0; i_Timer_Ticks < 16; i_Timer_Ticks++)
                 {
-                    TimerTicks[i_Timer_Ticks] = (uint)binaryReader.ReadUInt32();
+                    TimerTicks[i_Timer_Ticks] = binaryReader.ReadUInt32();
                 }
 
                 // Each branch consumes 32 bytes. Version 20+ reads 12 + 4 + 16 bytes, and versions
                 // 7 to 19 read 12 + 20.
                 if (HeaderVersion >= 7)
                 {
-                    LaserSafetyIRQTimerTicksArmed = (uint)binaryReader.ReadUInt32();
-                    LaserSafetyIRQTimerTicksDetected = (uint)binaryReader.ReadUInt32();
-                    LaserSafetyIRQTotalDetections = (uint)binaryReader.ReadUInt32();
+                    LaserSafetyIRQTimerTicksArmed = binaryReader.ReadUInt32();
+                    LaserSafetyIRQTimerTicksDetected = binaryReader.ReadUInt32();
+                    LaserSafetyIRQTotalDetections = binaryReader.ReadUInt32();
 
                     if (HeaderVersion >= 20)
                     {
@@ -688,7 +688,7 @@ namespace TOF3DLibrary
                     // skip 4 reserved bytes. The exact total depends on the version.
                     if (HeaderVersion >= 8)
                     {
-                        BinFillInputChangeCount = (uint)binaryReader.ReadUInt32();
+                        BinFillInputChangeCount = binaryReader.ReadUInt32();
                         BinFillInputEnabled = binaryReader.ReadInt16();
                         BinFillCoordinateParam1 = binaryReader.ReadInt16();
                         BinFillCoordinateParam2 = binaryReader.ReadInt16();
@@ -723,7 +723,7 @@ namespace TOF3DLibrary
                     }
                     else if (HeaderVersion >= 6)
                     {
-                        BinFillInputChangeCount = (uint)binaryReader.ReadUInt32();
+                        BinFillInputChangeCount = binaryReader.ReadUInt32();
                         BinFillInputEnabled = binaryReader.ReadInt16();
                         BinFillCoordinateParam1 = binaryReader.ReadInt16();
                         BinFillCoordinateParam2 = binaryReader.ReadInt16();
@@ -801,16 +801,16 @@ namespace TOF3DLibrary
                     }
                     else
                     {
-                        BinFillResultStatus = (short)binaryReader.ReadInt16();
-                        BinFillResultFillPercent = (short)binaryReader.ReadInt16();
-                        BinFillResultPeakHeight = (short)binaryReader.ReadInt16();
-                        BinFillResultItemsCounted = (short)binaryReader.ReadInt16();
+                        BinFillResultStatus = binaryReader.ReadInt16();
+                        BinFillResultFillPercent = binaryReader.ReadInt16();
+                        BinFillResultPeakHeight = binaryReader.ReadInt16();
+                        BinFillResultItemsCounted = binaryReader.ReadInt16();
                         binaryReader.Read(Reserved_8, 0, 16);
                     }
 
                     if (HeaderVersion >= 21)
                     {
-                        BinFillResultUneveness = (short)binaryReader.ReadInt16();
+                        BinFillResultUneveness = binaryReader.ReadInt16();
                         if (HeaderVersion >= 22)
                         {
                             BinFillResultVolumeMetersCubed = (float)binaryReader.ReadSingle();
@@ -819,7 +819,7 @@ namespace TOF3DLibrary
                                 BinFillResultSurfaceAreaMetersSquared = (float)binaryReader.ReadSingle();
                                 binaryReader.Read(Reserved_End, 0, 4); // Reserved_End[0:3]
 
-                                TeachLocateCount = (uint)binaryReader.ReadUInt32();
+                                TeachLocateCount = binaryReader.ReadUInt32();
                             }
                             else
                             {
@@ -834,11 +834,11 @@ namespace TOF3DLibrary
                             binaryReader.Read(Reserved_End, 0, 14); // Reserved_End[480:493]
                         }
 
-                        TeachLocateDimStatus = (short)binaryReader.ReadInt16();
-                        TeachLocateDimCommandID = (short)binaryReader.ReadInt16();
+                        TeachLocateDimStatus = binaryReader.ReadInt16();
+                        TeachLocateDimCommandID = binaryReader.ReadInt16();
                         for (int iIndex = 0; iIndex < 8; iIndex++)
                         {
-                            TeachLocateDimInt16Results[iIndex] = (short)binaryReader.ReadInt16();
+                            TeachLocateDimInt16Results[iIndex] = binaryReader.ReadInt16();
                         }
 
                         for (int iIndex = 0; iIndex < 3; iIndex++)
@@ -867,7 +867,7 @@ namespace TOF3DLibrary
                     }
                     else if (HeaderVersion >= 18)
                     {
-                        BinFillResultUneveness = (short)binaryReader.ReadInt16();
+                        BinFillResultUneveness = binaryReader.ReadInt16();
                         binaryReader.ReadInt16();
                         binaryReader.Read(Reserved_End, 0, 46); // Reserved_End[0:45]
                         SensorName = ReadString(binaryReader, SENSOR_NAME_MAX_LENGTH);
@@ -908,8 +908,8 @@ namespace TOF3DLibrary
                     // calculation.
                     for (int iHeaderByte = 0; iHeaderByte < 1016; iHeaderByte++) //Skips last 8 bytes that are allocated for the CRC Values
                     {
-                        byteHolder = (byte)binaryReader.ReadByte();
-                        CRCDetectedHeaderOnly = BannerCommandPort.do_CRC_32((uint)CRCDetectedHeaderOnly, byteHolder);
+                        byteHolder = binaryReader.ReadByte();
+                        CRCDetectedHeaderOnly = BannerCommandPort.do_CRC_32(CRCDetectedHeaderOnly, byteHolder);
                     }
 
                     // Payload data starts right after the 1024-byte header. The 8 CRC bytes are
@@ -923,8 +923,8 @@ namespace TOF3DLibrary
                     // than the header claims.
                     for (int iImageByte = 0; iImageByte < CountTotalPayloadBytes; iImageByte++) 
                     {
-                        byteHolder = (byte)binaryReader.ReadByte();
-                        CRCDetectedHeaderAndData = BannerCommandPort.do_CRC_32((uint)CRCDetectedHeaderAndData, byteHolder);
+                        byteHolder = binaryReader.ReadByte();
+                        CRCDetectedHeaderAndData = BannerCommandPort.do_CRC_32(CRCDetectedHeaderAndData, byteHolder);
                     }
                     // Leaves the stream at the first payload byte, so callers can read image data
                     // after Parse returns no matter how far the CRC loop read.

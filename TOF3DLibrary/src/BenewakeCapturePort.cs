@@ -141,7 +141,7 @@ namespace TOF3DLibrary
             {
                 // The event carries _RXData itself, not a copy, so a handler that keeps it can see
                 // the next frame's bytes.
-                handler?.Invoke(this, new CommandPortEventArgs(eventType, _RXData, _RXDataLength, ((ushort)1000)));
+                handler?.Invoke(this, new CommandPortEventArgs(eventType, _RXData, _RXDataLength, 1000));
                 return;
             }
         }

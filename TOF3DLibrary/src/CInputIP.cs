@@ -109,7 +109,7 @@ namespace TOF3DLibrary
 
         public uint IntegerVal
         {
-            get { return ((uint)Octal_1 << 24) | ((uint)Octal_2 << 16) | ((uint)Octal_3 << 8) | ((uint)Octal_4); }
+            get { return ((uint)Octal_1 << 24) | ((uint)Octal_2 << 16) | ((uint)Octal_3 << 8) | Octal_4; }
         }
 
         public string StringVal

@@ -86,7 +86,7 @@ namespace TOF3DLibrary
             {
                 for (int dx = 0; dx < (int)ImageWidth; dx++)
                 {
-                    _FilteredDistancesMM[pixelIndex] = Convert.ToInt16(Math.Min((int)dataReader.ReadUInt16(), (int)Int16.MaxValue));
+                    _FilteredDistancesMM[pixelIndex] = Convert.ToInt16(Math.Min(dataReader.ReadUInt16(), Int16.MaxValue));
                     pixelIndex++;
                 }
             }

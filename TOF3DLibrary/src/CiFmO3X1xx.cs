@@ -70,7 +70,7 @@ namespace TOF3DLibrary
                         handler(this, new CommandPortEventArgs(eventType));
                         break;
                     case CommandPortEventType.DATA_EXPORT_COMPLETED:
-                        handler(this, new CommandPortEventArgs(eventType, _RXDataBuffer, _RXDataLength, (UInt16)1000));
+                        handler(this, new CommandPortEventArgs(eventType, _RXDataBuffer, _RXDataLength, 1000));
                         break;
                 }
             }

@@ -75,7 +75,7 @@ namespace TOF3DLibrary
                 {
                     // The event carries _RXBuffer itself, so its contents change as soon as the
                     // next request starts clearing and receiving.
-                    handler(this, new CommandPortEventArgs(eventType, _RXBuffer, _RXBufferLength, ((ushort)1000)));
+                    handler(this, new CommandPortEventArgs(eventType, _RXBuffer, _RXBufferLength, 1000));
                 }
                 return;
             }
@@ -84,7 +84,7 @@ namespace TOF3DLibrary
             {
                 if (handler != null)
                 {
-                    handler(this, new CommandPortEventArgs(eventType, _RXBuffer, _RXBufferLength, ((ushort)1000)));
+                    handler(this, new CommandPortEventArgs(eventType, _RXBuffer, _RXBufferLength, 1000));
                 }
                 return;
             }
@@ -175,7 +175,7 @@ namespace TOF3DLibrary
             string safeGainValue = (gainValue ?? "").Replace("\r", "").Replace("\n", "");
             // Despite the method name, the command sent is setIntegrationTime3D.
             byte[] cmdBytesSet3DIntegrationTime = Encoding.ASCII.GetBytes("setIntegrationTime3D " + safeGainValue);
-            byte eol = (byte)0x0A;
+            byte eol = 0x0A;
             // Rewinding overwrites the previous command; each command ends with a single line
             // feed.
             _TXByteWriter.BaseStream.Position = 0;
@@ -208,7 +208,7 @@ namespace TOF3DLibrary
 
             // serialize
             byte[] cmdBytesGetGrayscaleData = Encoding.ASCII.GetBytes("getBWSorted");
-            byte eol = (byte)0x0A;
+            byte eol = 0x0A;
             _TXByteWriter.BaseStream.Position = 0;
             _TXByteWriter.Write(cmdBytesGetGrayscaleData, 0, cmdBytesGetGrayscaleData.Length);
             _TXByteWriter.Write(eol);
@@ -235,7 +235,7 @@ namespace TOF3DLibrary
 
             // serialize
             byte[] cmdBytesSet3DGainValue = Encoding.ASCII.GetBytes("getDCSSorted");
-            byte eol = (byte)0x0A;
+            byte eol = 0x0A;
             _TXByteWriter.BaseStream.Position = 0;
             _TXByteWriter.Write(cmdBytesSet3DGainValue, 0, cmdBytesSet3DGainValue.Length);
             _TXByteWriter.Write(eol);

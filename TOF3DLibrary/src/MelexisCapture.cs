@@ -33,7 +33,7 @@ namespace TOF3DLibrary
             sensorParameters.ImageWidth = _ImageHeader.ImageWidth;
             sensorParameters.ImageHeight = _ImageHeader.ImageHeight;
             sensorParameters.IntegrationTimeUsec = _ImageHeader.IntegrationTimeUsec;
-            sensorParameters.ModulationFrequencyHz = (uint)System.Convert.ToUInt32(_ImageHeader.ModulationFrequencyHz);
+            sensorParameters.ModulationFrequencyHz = System.Convert.ToUInt32(_ImageHeader.ModulationFrequencyHz);
             //**********************************
 
             // imager immediately gives us distances in mm

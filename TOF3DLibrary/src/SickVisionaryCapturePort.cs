@@ -242,7 +242,7 @@ namespace TOF3DLibrary
                   }
                 // verify that the item offsets describe a header and data within the received bytes
                 if ((numberOfItems < 3) || (ticks[1] < ticks[0]) || (ticks[2] < ticks[1]) ||
-                  (_RXBufferStream.Position + (long)(ticks[1] - ticks[0]) + (long)(ticks[2] - ticks[1]) > _RXBufferLength))
+                  (_RXBufferStream.Position + (ticks[1] - ticks[0]) + (ticks[2] - ticks[1]) > _RXBufferLength))
                   {
                   _PortInfo.AbortFrame();
                   FireEvent_StateUpdated(CommandPortEventType.DISCONNECTED);

@@ -12,7 +12,7 @@ namespace TOF3DLibrary
         static TOFGuardCapture()
         {
             TofParameters = new TOFParameters("192.168.1.1", "0.0.0.0", 0, "Cedes", "TOFGard",
-                                              15.0F, 0.2F, 0, 20, (ushort)2000, 50, 5000, -5000, (ushort)5000, -5000, 5000, 1, 5000);
+                                              15.0F, 0.2F, 0, 20, 2000, 50, 5000, -5000, 5000, -5000, 5000, 1, 5000);
         }
 
         public static TOFParameters TofParameters;

@@ -168,7 +168,7 @@ namespace TOF3DLibrary {
             // not counted.
             for (int x = 0; x < totalEntries; x++) {
                 // get value
-                ivalue = (Int32)array[x];
+                ivalue = array[x];
                 // see if we make the cut 
                 if (ivalue >= _MinimumValue && ivalue <= _MaximumValue) {
                     // compute bin index
@@ -225,7 +225,7 @@ namespace TOF3DLibrary {
             int lowerIndex = -1;
             int upperIndex = -1;
             // Example: peak 300 at 10% gives a threshold of 30 and a widening cutoff of 20.
-            int thresholdCount = Convert.ToInt32((double)_PeakBinCount * thresholdPercentage / 100.0);
+            int thresholdCount = Convert.ToInt32(_PeakBinCount * thresholdPercentage / 100.0);
             int lowerLimitHysteresisCount = thresholdCount * 2 / 3;
 
             lowerLimit = MinimumValue;

@@ -324,7 +324,7 @@ namespace TOF3DLibrary
             for (ushort row = 0; row < imageHeight; row++)
             {
                 streakCounter = 0;
-                currentRowStart = (uint)row * imageWidth;
+                currentRowStart = row * imageWidth;
                 for (ushort i = 0; i < imageWidth; i++)
                 {
                     currentA = aValues[(int)currentRowStart + i];

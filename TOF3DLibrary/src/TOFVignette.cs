@@ -159,7 +159,7 @@ namespace TOF3DLibrary
                 // A factor of 128 or more exceeds a short after scaling and throws
                 // OverflowException.
                 sample = Convert.ToInt16(_CorrectionMap[i] * 256);
-                writer.Write((short)sample);
+                writer.Write(sample);
             }
 
             writer.Close();
