@@ -89,7 +89,7 @@ namespace TOFViewer
                 i = (y * decimationLevel) * width;
                 for (int x = 0; x < decimatedWidth; x++)
                 {
-                    _Distances[x, y] = (double)rawValues[i];
+                    _Distances[x, y] = rawValues[i];
                     i += decimationLevel;
                 }
             }

@@ -126,7 +126,7 @@ namespace TOFViewer
                     if (validCount > 0 && validCount >= requiredValidCount)
                     {
                         // We have valid pixels.
-                        results.Result = (int)totalValue / validCount;
+                        results.Result = totalValue / validCount;
 
                         // Check to see if the result lies within the min and max passing range.
                         if ((results.Result >= inputs.MinimumPassingResult) && (results.Result <= inputs.MaximumPassingResult))
@@ -549,7 +549,7 @@ namespace TOFViewer
                     if (validCount > 0 && validCount >= requiredValidCount)
                     {
                         // We have valid pixels.
-                        results.Result = (int)totalValue / validCount;
+                        results.Result = totalValue / validCount;
 
                         // Check to see if the result lies within the min and max passing range.
                         if ((results.Result >= inputs.MinimumPassingResult) && (results.Result <= inputs.MaximumPassingResult))

@@ -111,12 +111,12 @@ namespace TOFViewer
             {
                 return _MeterRectangle.ActualWidth - minimumIndent;
             }
-            double visMinValue = (double)_MinimumMeterValue;
-            double visMaxValue = (double)_MaximumMeterValue;
+            double visMinValue = _MinimumMeterValue;
+            double visMaxValue = _MaximumMeterValue;
             double visMaxWidth = _MeterRectangle.ActualWidth;
 
             double visRange = 0.0;
-            double x = (double)dataValue;
+            double x = dataValue;
             double retVal = 0.0;
             if (_UseLogarithmicMapping == true)
             {

@@ -234,21 +234,21 @@ namespace TOFViewer
             {
                // Maps the test range onto the band, with the minimum at its lower edge and the
                // maximum at its upper edge. With the band at 80 to 120, a value halfway gives 100.
-               yAxisValue = yAxisValuePassingMaximumLimit - ((((double)(currentValue - yAxisPassingMinimumLimit)) / ((double)(yAxisPassingMaximumLimit - yAxisPassingMinimumLimit))) * pixelsForMiddleBand);
+               yAxisValue = yAxisValuePassingMaximumLimit - (((currentValue - yAxisPassingMinimumLimit) / ((double)(yAxisPassingMaximumLimit - yAxisPassingMinimumLimit))) * pixelsForMiddleBand);
                valueBrush = valuePassingBrush;
             }
             else if (currentValue > yAxisPassingMaximumLimit && currentValue <= yAxisTooHighMaximumLimit)
             {
                // Above the band, the span from the upper test limit to the raw maximum fills the
                // pixels from the band's top edge up towards the canvas top.
-               yAxisValue = yAxisValuePassingMinimumLimit - (((double)(currentValue - yAxisPassingMaximumLimit)) / ((double)(yAxisTooHighMaximumLimit - yAxisPassingMaximumLimit))) * topBandPixelsAvailable;
+               yAxisValue = yAxisValuePassingMinimumLimit - ((currentValue - yAxisPassingMaximumLimit) / ((double)(yAxisTooHighMaximumLimit - yAxisPassingMaximumLimit))) * topBandPixelsAvailable;
                valueBrush = valueTooHighBrush;
             }
             else if (currentValue < yAxisPassingMinimumLimit && currentValue >= yAxisTooLowMinimumLimit)
             {
                // Below the band, the span from the lower test limit down to the raw minimum fills
                // the pixels from the band's bottom edge down towards the canvas bottom.
-               yAxisValue = yAxisValuePassingMaximumLimit + (((double)(yAxisPassingMinimumLimit - currentValue)) / ((double)(yAxisPassingMinimumLimit - yAxisTooLowMinimumLimit))) * topBandPixelsAvailable;
+               yAxisValue = yAxisValuePassingMaximumLimit + ((yAxisPassingMinimumLimit - currentValue) / ((double)(yAxisPassingMinimumLimit - yAxisTooLowMinimumLimit))) * topBandPixelsAvailable;
                valueBrush = valueTooLowBrush;
             }
             else if (currentValue > yAxisTooHighMaximumLimit)
@@ -265,7 +265,7 @@ namespace TOFViewer
             }
 
             // Slot position follows draw order, so the oldest point shown is at the left.
-            xAxisValue = (((double)currentAddIndex) * erratumPixelWidth) + erratumHalfPixelWidth;
+            xAxisValue = (currentAddIndex * erratumPixelWidth) + erratumHalfPixelWidth;
             if (showEllipse)
             {
                Ellipse indicator = new Ellipse();

@@ -1055,7 +1055,7 @@ namespace TOFViewer
             // The loop walks Width * Height output pixels but wraps the capture column every
             // ROI.SizeX steps. Rows line up only when the image width equals ROI.SizeX. Any output
             // rows beyond ROI.SizeY keep reading capture rows below the region.
-            for (long iIndex = 0; iIndex < (long)(_Width * _Height); iIndex++)
+            for (long iIndex = 0; iIndex < _Width * _Height; iIndex++)
             {
                 capturePoint = capture.GetPoint(iCol, iRow, false, false);
 
@@ -1149,7 +1149,7 @@ namespace TOFViewer
 
             Array.Clear(_ImageBuffer, 0, Convert.ToInt32(_Width * _Height * 4));
 
-            for (long iIndex = 0; iIndex < (long)(_Width * _Height); iIndex++)
+            for (long iIndex = 0; iIndex < _Width * _Height; iIndex++)
             {
                 capturePoint = capture.GetPoint(iCol, iRow, false, false);
 

@@ -21,29 +21,29 @@ namespace TOFViewer
             MColor lBackWallColor = new MColor();
             // Front materials use alpha 80 so the wall is see-through. The reverse materials below
             // use alpha 255.
-            lBackWallColor.A = (byte)80;
-            lBackWallColor.R = (byte)48;
-            lBackWallColor.G = (byte)48;
-            lBackWallColor.B = (byte)48;
+            lBackWallColor.A = 80;
+            lBackWallColor.R = 48;
+            lBackWallColor.G = 48;
+            lBackWallColor.B = 48;
             _BackWallEvenFrontMaterial = new DiffuseMaterial(new SolidColorBrush(lBackWallColor));
             // A frozen material cannot be modified afterwards and can be shared by both models.
             _BackWallEvenFrontMaterial.Freeze();
-            lBackWallColor.A = (byte)255;
-            lBackWallColor.R = (byte)48;
-            lBackWallColor.G = (byte)48;
-            lBackWallColor.B = (byte)48;
+            lBackWallColor.A = 255;
+            lBackWallColor.R = 48;
+            lBackWallColor.G = 48;
+            lBackWallColor.B = 48;
             _BackWallEvenReverseMaterial = new DiffuseMaterial(new SolidColorBrush(lBackWallColor));
             _BackWallEvenReverseMaterial.Freeze();
-            lBackWallColor.A = (byte)80;
-            lBackWallColor.R = (byte)128;
-            lBackWallColor.G = (byte)128;
-            lBackWallColor.B = (byte)128;
+            lBackWallColor.A = 80;
+            lBackWallColor.R = 128;
+            lBackWallColor.G = 128;
+            lBackWallColor.B = 128;
             _BackWallOddFrontMaterial = new DiffuseMaterial(new SolidColorBrush(lBackWallColor));
             _BackWallOddFrontMaterial.Freeze();
-            lBackWallColor.A = (byte)255;
-            lBackWallColor.R = (byte)128;
-            lBackWallColor.G = (byte)128;
-            lBackWallColor.B = (byte)128;
+            lBackWallColor.A = 255;
+            lBackWallColor.R = 128;
+            lBackWallColor.G = 128;
+            lBackWallColor.B = 128;
             _BackWallOddReverseMaterial = new DiffuseMaterial(new SolidColorBrush(lBackWallColor));
             _BackWallOddReverseMaterial.Freeze();
             // Must run after the four materials exist, because it passes them to the
@@ -64,8 +64,8 @@ namespace TOFViewer
             // Half-extents of the view frustum at half the back-wall distance, from 120 and 100
             // degree angles. For example, with _BackWallZDistanceMM = 4000: tan(60°) × 2000 ≈ 3464
             // and tan(50°) × 2000 ≈ 2384.
-            Double lFrustumYMax = Math.Tan((double)(120 / 2) * (Math.PI / 180.0)) * _BackWallZDistanceMM / 2.0;
-            Double lFrustumXMax = Math.Tan((double)(100 / 2) * (Math.PI / 180.0)) * _BackWallZDistanceMM / 2.0;
+            Double lFrustumYMax = Math.Tan(120 / 2 * (Math.PI / 180.0)) * _BackWallZDistanceMM / 2.0;
+            Double lFrustumXMax = Math.Tan(100 / 2 * (Math.PI / 180.0)) * _BackWallZDistanceMM / 2.0;
             // Ceiling division, so a partly covered tile still counts. For example, 3464 with a
             // tile width of 100 gives 34 + 1 = 35 tiles. Convert.ToInt32 rounds the double to the
             // nearest integer first.
@@ -84,7 +84,7 @@ namespace TOFViewer
             lTiltedPositionIndex = 0;
             for (Int32 lY = -lTiltedFrustumXMax; lY < lTiltedFrustumXMax; lY += lTileWidth)
             {
-                lBL.Y = (Double)lY;
+                lBL.Y = lY;
                 // Every tile lies in one plane, 2000 mm beyond _BackWallZDistanceMM.
                 lBL.Z = _BackWallZDistanceMM + lTileZDistance;
                 lTL.Y = lBL.Y;
@@ -98,7 +98,7 @@ namespace TOFViewer
                 lIsEvenTile = true;
                 for (Int32 lX = -lTiltedFrustumYMax; lX < lTiltedFrustumYMax; lX += lTileWidth)
                 {
-                    lBL.X = (Double)lX;
+                    lBL.X = lX;
                     lTL.X = lBL.X + lTileWidth;
                     lTR.X = lTL.X;
                     lBR.X = lBL.X;
@@ -483,23 +483,23 @@ namespace TOFViewer
                 // Otherwise the raw amplitude and distance arrays set the sizes.
                 if (lTOFCapture.HasFilteredDataPackages)
                 {
-                    if (lTOFCapture.HasDataPackage((byte)TOF3DLibrary.DataPackageType.FILTERED_AMPLITUDES))
+                    if (lTOFCapture.HasDataPackage(TOF3DLibrary.DataPackageType.FILTERED_AMPLITUDES))
                     {
                         _CaptureAmplitudeSums.Restart(lTOFCapture.FilteredAmplitudes.Length, 0, 1, 15000, 0);
                     }
-                    if (lTOFCapture.HasDataPackage((byte)TOF3DLibrary.DataPackageType.FILTERED_DISTANCES_MM))
+                    if (lTOFCapture.HasDataPackage(TOF3DLibrary.DataPackageType.FILTERED_DISTANCES_MM))
                     {
                         _CaptureDistanceSums.Restart(lTOFCapture.FilteredDistancesMM.Length, 0, 1, 15000, 0);
                     }
-                    if (lTOFCapture.HasDataPackage((byte)TOF3DLibrary.DataPackageType.FILTERED_POINTS_MM_X))
+                    if (lTOFCapture.HasDataPackage(TOF3DLibrary.DataPackageType.FILTERED_POINTS_MM_X))
                     {
                         _CaptureXSums.Restart(lTOFCapture.FilteredXsMM.Length, 0, -15000, 15000, -32000);
                     }
-                    if (lTOFCapture.HasDataPackage((byte)TOF3DLibrary.DataPackageType.FILTERED_POINTS_MM_Y))
+                    if (lTOFCapture.HasDataPackage(TOF3DLibrary.DataPackageType.FILTERED_POINTS_MM_Y))
                     {
                         _CaptureYSums.Restart(lTOFCapture.FilteredYsMM.Length, 0, -15000, 15000, -32000);
                     }
-                    if (lTOFCapture.HasDataPackage((byte)TOF3DLibrary.DataPackageType.FILTERED_POINTS_MM_Z))
+                    if (lTOFCapture.HasDataPackage(TOF3DLibrary.DataPackageType.FILTERED_POINTS_MM_Z))
                     {
                         _CaptureZSums.Restart(lTOFCapture.FilteredZsMM.Length, 0, 1, 15000, 0);
                     }

@@ -569,7 +569,7 @@ namespace TOFViewer
                         _CommandPort.Disconnect();
                         _GrayscaleCapture.ParseCapturedData(e.RXBuffer, e.RXBufferLength);
                         _GrayscaleImage.RenderGrayscaleImage(_GrayscaleCapture.GrayscalePixels);
-                        _2DImageView.Source = (ImageSource)_GrayscaleImage.DisplayBitmap;
+                        _2DImageView.Source = _GrayscaleImage.DisplayBitmap;
 
                         // The grayscale loop continues while _IsGSRunning is set. Clearing the
                         // flag stops it after the current frame.
@@ -612,9 +612,9 @@ namespace TOFViewer
                                 {
                                     _HDRCapture.MergeCaptures(_HDRCaptures);
                                     _AmplitudeImage.RenderAmplitudeImage(_HDRCapture.Amplitudes, _DisplayParameters);
-                                    _2DImageView.Source = (ImageSource)_AmplitudeImage.DisplayBitmap;
+                                    _2DImageView.Source = _AmplitudeImage.DisplayBitmap;
                                     _DistanceImage.RenderDistanceImage(_HDRCapture.Distances, _DisplayParameters);
-                                    _2DImageView.Source = (ImageSource)_DistanceImage.DisplayBitmap;
+                                    _2DImageView.Source = _DistanceImage.DisplayBitmap;
                                     _HDRIndex = 0;
                                 }
 
@@ -636,17 +636,17 @@ namespace TOFViewer
                         {
                             _TOFCapture.ParseCapturedData(e.RXBuffer, e.RXBufferLength);
                             _DCS0Image.RenderDCSImage(_TOFCapture.DCSFrames[0], _DisplayParameters);
-                            _2DImageView.Source = (ImageSource)_DCS0Image.DisplayBitmap;
+                            _2DImageView.Source = _DCS0Image.DisplayBitmap;
                             _DCS1Image.RenderDCSImage(_TOFCapture.DCSFrames[1], _DisplayParameters);
-                            _2DImageView.Source = (ImageSource)_DCS1Image.DisplayBitmap;
+                            _2DImageView.Source = _DCS1Image.DisplayBitmap;
                             _DCS2Image.RenderDCSImage(_TOFCapture.DCSFrames[2], _DisplayParameters);
-                            _2DImageView.Source = (ImageSource)_DCS2Image.DisplayBitmap;
+                            _2DImageView.Source = _DCS2Image.DisplayBitmap;
                             _DCS3Image.RenderDCSImage(_TOFCapture.DCSFrames[3], _DisplayParameters);
-                            _2DImageView.Source = (ImageSource)_DCS3Image.DisplayBitmap;
+                            _2DImageView.Source = _DCS3Image.DisplayBitmap;
                             _AmplitudeImage.RenderAmplitudeImage(_TOFCapture.Amplitudes, _DisplayParameters);
-                            _2DImageView.Source = (ImageSource)_AmplitudeImage.DisplayBitmap;
+                            _2DImageView.Source = _AmplitudeImage.DisplayBitmap;
                             _DistanceImage.RenderDistanceImage(_TOFCapture.Distances, _DisplayParameters);
-                            _2DImageView.Source = (ImageSource)_DistanceImage.DisplayBitmap;
+                            _2DImageView.Source = _DistanceImage.DisplayBitmap;
 
                             if (_IsDCSRunning)
                             {
@@ -674,7 +674,7 @@ namespace TOFViewer
         {
             _HDRCapture.LoadFromFile();
             _AmplitudeImage.RenderAmplitudeImage(_HDRCapture.Amplitudes, _DisplayParameters);
-            _2DImageView.Source = (ImageSource)_AmplitudeImage.DisplayBitmap;
+            _2DImageView.Source = _AmplitudeImage.DisplayBitmap;
             _DistanceImage.RenderDistanceImage(_HDRCapture.Distances, _DisplayParameters);
         }
 

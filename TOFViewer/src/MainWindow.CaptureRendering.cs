@@ -66,9 +66,9 @@ namespace TOFViewer
                 //
                 // Perspective views are a special case, enable as long as XZ and YZ are also available.
                 //
-                if (capture.HasDataPackage((byte)(TOFCapture.DATA_SET_CORRECTED_Xs)) &&
-                    capture.HasDataPackage((byte)(TOFCapture.DATA_SET_CORRECTED_Ys)) &&
-                    capture.HasDataPackage((byte)(TOFCapture.DATA_SET_CORRECTED_Zs)) == true)
+                if (capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) &&
+                    capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) &&
+                    capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs) == true)
                 {
                     // The point cloud and surface tabs need XZ, YZ and Z from the same source,
                     // filtered or raw. They are available only when all three are present.
@@ -93,9 +93,9 @@ namespace TOFViewer
                 //
                 // Perspective views are a special case, enable as long as XMM, YMM and ZMM are also available.
                 //
-                if (capture.HasDataPackage((byte)(TOFCapture.DATA_SET_RAW_Xs)) &&
-                    capture.HasDataPackage((byte)(TOFCapture.DATA_SET_RAW_Ys)) &&
-                    capture.HasDataPackage((byte)(TOFCapture.DATA_SET_RAW_Zs)) == true)
+                if (capture.HasDataPackage(TOFCapture.DATA_SET_RAW_Xs) &&
+                    capture.HasDataPackage(TOFCapture.DATA_SET_RAW_Ys) &&
+                    capture.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs) == true)
                 {
                     _SelectionTabCloud.IsAvailable = true;
                     _SelectionTabSurface.IsAvailable = true;
@@ -168,9 +168,9 @@ namespace TOFViewer
                      (capture.SensorParameters.AppConfig.IsBinTeachLocateEnabled == true) ||
                      (capture.SensorParameters.AppConfig.IsDatumsEnabled == true) ||
                      (capture.SensorParameters.AppConfig.Is3DMasksEnabled == true)) &&
-                    (capture.HasDataPackage((byte)(TOFCapture.DATA_SET_CORRECTED_Xs)) &&
-                     capture.HasDataPackage((byte)(TOFCapture.DATA_SET_CORRECTED_Ys)) &&
-                     capture.HasDataPackage((byte)(TOFCapture.DATA_SET_CORRECTED_Zs)) == true))
+                    (capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) &&
+                     capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) &&
+                     capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs) == true))
                 {
                     _ApplicationGroupVerticalRectangle.Visibility = System.Windows.Visibility.Visible;
                     _ApplicationROIUserControl.Visibility = System.Windows.Visibility.Visible;
@@ -363,21 +363,21 @@ namespace TOFViewer
                 // before them.
                 if (_DataSourceSelection == DataSourceSelectionType.DATA_SOURCE_LIVE_FILTERED)
                 {
-                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) == true)
+                    if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) == true)
                     {
                         // Filtered and raw histograms use different numeric arguments. For
                         // example, filtered distance uses 50 to 4500 while raw distance uses 1000
                         // to 7500, so each mode rebuilds the shared histograms with its own
                         // settings.
-                        _AmplitudeHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_CORRECTED_AMPLITUDES, "Amplitude", "", 10, 3000, 10, tofCapture.FilteredAmplitudes, tofCapture.FilteredAmplitudes.Length);
+                        _AmplitudeHistogram.ComputeHistogram(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES, "Amplitude", "", 10, 3000, 10, tofCapture.FilteredAmplitudes, tofCapture.FilteredAmplitudes.Length);
                     }
-                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES) == true)
+                    if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES) == true)
                     {
-                        _DistanceHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES, "Radial Distance", "mm", 50, 4500, 25, tofCapture.FilteredDistancesMM, tofCapture.FilteredDistancesMM.Length);
+                        _DistanceHistogram.ComputeHistogram(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES, "Radial Distance", "mm", 50, 4500, 25, tofCapture.FilteredDistancesMM, tofCapture.FilteredDistancesMM.Length);
                     }
-                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Zs) == true)
+                    if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs) == true)
                     {
-                        _ZHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_CORRECTED_Zs, "Cartesian Z", "mm", 50, 3500, 25, tofCapture.FilteredZsMM, tofCapture.FilteredZsMM.Length);
+                        _ZHistogram.ComputeHistogram(TOFCapture.DATA_SET_CORRECTED_Zs, "Cartesian Z", "mm", 50, 3500, 25, tofCapture.FilteredZsMM, tofCapture.FilteredZsMM.Length);
                     }
 
                     // In filtered mode, Z limits come from the application config. In raw mode,
@@ -391,36 +391,36 @@ namespace TOFViewer
                     // The four DCS views share _DCSHistogram, so only the phase on screen is
                     // computed. Other views leave it with its last contents.
                     if (_RenderSelection == RenderSelectionType.RENDER_DCS_0 &&
-                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_DCS_0) == true)
+                        tofCapture.HasDataPackage(TOFCapture.DATA_SET_DCS_0) == true)
                     {
-                        _DCSHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_DCS_0, "DCS0", "", -4096, 4096, 50, tofCapture.DCS0, tofCapture.DCS0.Length);
+                        _DCSHistogram.ComputeHistogram(TOFCapture.DATA_SET_DCS_0, "DCS0", "", -4096, 4096, 50, tofCapture.DCS0, tofCapture.DCS0.Length);
                     }
                     else if (_RenderSelection == RenderSelectionType.RENDER_DCS_90 &&
-                             tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_DCS_90) == true)
+                             tofCapture.HasDataPackage(TOFCapture.DATA_SET_DCS_90) == true)
                     {
-                        _DCSHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_DCS_90, "DCS90", "", -4096, 4096, 50, tofCapture.DCS90, tofCapture.DCS90.Length);
+                        _DCSHistogram.ComputeHistogram(TOFCapture.DATA_SET_DCS_90, "DCS90", "", -4096, 4096, 50, tofCapture.DCS90, tofCapture.DCS90.Length);
                     }
                     else if (_RenderSelection == RenderSelectionType.RENDER_DCS_180 &&
-                             tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_DCS_180) == true)
+                             tofCapture.HasDataPackage(TOFCapture.DATA_SET_DCS_180) == true)
                     {
-                        _DCSHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_DCS_180, "DCS180", "", -4096, 4096, 50, tofCapture.DCS180, tofCapture.DCS180.Length);
+                        _DCSHistogram.ComputeHistogram(TOFCapture.DATA_SET_DCS_180, "DCS180", "", -4096, 4096, 50, tofCapture.DCS180, tofCapture.DCS180.Length);
                     }
                     else if (_RenderSelection == RenderSelectionType.RENDER_DCS_270 &&
-                             tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_DCS_270) == true)
+                             tofCapture.HasDataPackage(TOFCapture.DATA_SET_DCS_270) == true)
                     {
-                        _DCSHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_DCS_270, "DCS270", "", -4096, 4096, 50, tofCapture.DCS270, tofCapture.DCS270.Length);
+                        _DCSHistogram.ComputeHistogram(TOFCapture.DATA_SET_DCS_270, "DCS270", "", -4096, 4096, 50, tofCapture.DCS270, tofCapture.DCS270.Length);
                     }
-                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_RAW_AMPLITUDES) == true)
+                    if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES) == true)
                     {
-                        _AmplitudeHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_RAW_AMPLITUDES, "Amplitude", "", 1, 1600, 10, tofCapture.RawAmplitudes, tofCapture.RawAmplitudes.Length);
+                        _AmplitudeHistogram.ComputeHistogram(TOFCapture.DATA_SET_RAW_AMPLITUDES, "Amplitude", "", 1, 1600, 10, tofCapture.RawAmplitudes, tofCapture.RawAmplitudes.Length);
                     }
-                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES) == true)
+                    if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES) == true)
                     {
-                        _DistanceHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES, "Radial Distance", "mm", 1000, 7500, 25, tofCapture.RawDistancesMM, tofCapture.RawDistancesMM.Length);
+                        _DistanceHistogram.ComputeHistogram(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES, "Radial Distance", "mm", 1000, 7500, 25, tofCapture.RawDistancesMM, tofCapture.RawDistancesMM.Length);
                     }
-                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_RAW_Zs) == true)
+                    if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs) == true)
                     {
-                        _ZHistogram.ComputeHistogram((byte)TOFCapture.DATA_SET_RAW_Zs, "Cartesian Z", "mm", 1000, 7500, 25, tofCapture.RawZsMM, tofCapture.RawZsMM.Length);
+                        _ZHistogram.ComputeHistogram(TOFCapture.DATA_SET_RAW_Zs, "Cartesian Z", "mm", 1000, 7500, 25, tofCapture.RawZsMM, tofCapture.RawZsMM.Length);
                     }
 
                     _DisplayParameters.ZMMLimits.DisableSpecificLimits();
@@ -483,10 +483,10 @@ namespace TOFViewer
                     (tofCapture.SensorParameters.AppConfig.Is3DMasksEnabled == true))
                 {
                     /* Verify that all necessary data packages are available before processing */
-                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) &&
-                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Xs) &&
-                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Ys) &&
-                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Zs))
+                    if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) &&
+                        tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) &&
+                        tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) &&
+                        tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
                     {
                         // Datums and 3D masks need the filtered amplitude as well as filtered XZ,
                         // YZ and Z. If any is missing, their panels are hidden.
@@ -515,9 +515,9 @@ namespace TOFViewer
                 if (tofCapture.SensorParameters.AppConfig.IsBinTeachLocateEnabled== true)
                 {
                     /* Verify that all necessary data packages are available before processing */
-                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Xs) &&
-                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Ys) &&
-                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Zs) &&
+                    if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) &&
+                        tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) &&
+                        tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs) &&
                         tofCapture.SensorParameters.BinFillInputEnabled == 1)
                     {
                         // Bin location, bin fill and flow each need filtered XZ, YZ and Z and
@@ -541,9 +541,9 @@ namespace TOFViewer
                 if (tofCapture.SensorParameters.AppConfig.IsSingleBinFillEnabled == true)
                 {
                     /* Verify that all necessary data packages are available before processing */
-                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Xs) &&
-                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Ys) &&
-                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Zs) &&
+                    if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) &&
+                        tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) &&
+                        tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs) &&
                         tofCapture.SensorParameters.BinFillInputEnabled == 1)
                     {
                         // The third argument is false here, as it is for the flow update below.
@@ -563,9 +563,9 @@ namespace TOFViewer
                 if (tofCapture.SensorParameters.AppConfig.IsBulkFlowEnabled == true)
                 {
                     /* Verify that all necessary data packages are available before processing */
-                    if (tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Xs) &&
-                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Ys) &&
-                        tofCapture.HasDataPackage((byte)TOFCapture.DATA_SET_CORRECTED_Zs) &&
+                    if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) &&
+                        tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) &&
+                        tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs) &&
                         tofCapture.SensorParameters.BinFillInputEnabled == 1)
                     {
                         UpdateFlowApplicationStatus(tofCapture, bannerCaptureModeStreaming, false);
@@ -955,15 +955,15 @@ namespace TOFViewer
             {
                 // The X/Y/Z packages for the converted source are marked as included, so the
                 // availability checks elsewhere treat them as present.
-                capture.SetDataPackageIncluded((byte)TOFCapture.DATA_SET_CORRECTED_Xs);
-                capture.SetDataPackageIncluded((byte)TOFCapture.DATA_SET_CORRECTED_Ys);
-                capture.SetDataPackageIncluded((byte)TOFCapture.DATA_SET_CORRECTED_Zs);
+                capture.SetDataPackageIncluded(TOFCapture.DATA_SET_CORRECTED_Xs);
+                capture.SetDataPackageIncluded(TOFCapture.DATA_SET_CORRECTED_Ys);
+                capture.SetDataPackageIncluded(TOFCapture.DATA_SET_CORRECTED_Zs);
             }
             else
             {
-                capture.SetDataPackageIncluded((byte)TOFCapture.DATA_SET_RAW_Xs);
-                capture.SetDataPackageIncluded((byte)TOFCapture.DATA_SET_RAW_Ys);
-                capture.SetDataPackageIncluded((byte)TOFCapture.DATA_SET_RAW_Zs);
+                capture.SetDataPackageIncluded(TOFCapture.DATA_SET_RAW_Xs);
+                capture.SetDataPackageIncluded(TOFCapture.DATA_SET_RAW_Ys);
+                capture.SetDataPackageIncluded(TOFCapture.DATA_SET_RAW_Zs);
             }
         }
 

@@ -639,9 +639,9 @@ namespace TOFViewer
 
         double ConvertScanVolumeToCubicMeters()
         {
-            return ((_FlowInputBeltWidthMM / (double)M_TO_MM) *
-                    (_FlowInputBeltScanLengthMM / (double)M_TO_MM) *
-                    (_FlowInputContentMaximumHeightMM / (double)M_TO_MM)
+            return ((_FlowInputBeltWidthMM / M_TO_MM) *
+                    (_FlowInputBeltScanLengthMM / M_TO_MM) *
+                    (_FlowInputContentMaximumHeightMM / M_TO_MM)
                    );
         }
 

@@ -99,7 +99,7 @@ namespace TOFViewer
             // Peak-height limit as a whole percent of the maximum content height, e.g. 150 mm of
             // 600 mm gives 25. The maximum height must not be zero: the division then gives
             // infinity or NaN, and Convert.ToInt32 throws OverflowException.
-            int peakHeightPercent = Convert.ToInt32((double)_FlowInputContentPeakHeightLimitMM * 100 / (double)_FlowInputContentMaximumHeightMM);
+            int peakHeightPercent = Convert.ToInt32((double)_FlowInputContentPeakHeightLimitMM * 100 / _FlowInputContentMaximumHeightMM);
             _FlowLiveTrendLoadingBarGraph.ConfigureChart("Volume", "History", "scans", _FlowTrendHistoryDepth.ToString(), _FlowInputContentLoadPercentLimit, _FlowTrendHistoryDepth);
             _FlowLiveTrendPeakHeightBarGraph.ConfigureChart("Peak Height", "History", "scans", _FlowTrendHistoryDepth.ToString(), peakHeightPercent, _FlowTrendHistoryDepth);
 
@@ -420,8 +420,8 @@ namespace TOFViewer
             {
                 // Expected results mode
 
-                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS:
-                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITHOUT_MARGINS:
+                case COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS:
+                case COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITHOUT_MARGINS:
 
                     // Expected box centred on the origin. Integer division truncates, so a length
                     // of 201 gives -100..100.
@@ -434,8 +434,8 @@ namespace TOFViewer
 
                 // Detection mode
 
-                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITH_MARGINS:
-                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITHOUT_MARGINS:
+                case COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITH_MARGINS:
+                case COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITHOUT_MARGINS:
 
                     _TeachLocateROI3D.MinimumX = _TeachLocateDetectedROIMinimumX;
                     _TeachLocateROI3D.MaximumX = _TeachLocateDetectedROIMaximumX;
@@ -581,8 +581,8 @@ namespace TOFViewer
             {
                 // Expected results mode
 
-                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS:
-                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITHOUT_MARGINS:
+                case COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS:
+                case COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITHOUT_MARGINS:
 
                     xmm_min = -_BinFillInputLengthX / 2;
                     xmm_max = _BinFillInputLengthX / 2 ;
@@ -593,8 +593,8 @@ namespace TOFViewer
 
                 // Detection mode
 
-                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITH_MARGINS:
-                case (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITHOUT_MARGINS:
+                case COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITH_MARGINS:
+                case COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITHOUT_MARGINS:
 
                     xmm_min = _TeachLocateDetectedROIMinimumX;
                     xmm_max = _TeachLocateDetectedROIMaximumX;
@@ -639,7 +639,7 @@ namespace TOFViewer
             Convert3Dto2D(point3D, ref pointX3, ref pointY3);
             
             _2DTeachLocateEdgesCanvas.Children.Clear();
-            if ((_2DTeachLocateEdgesCanvas.Width != (double) canvas_width) || (_2DTeachLocateEdgesCanvas.Height != (double) canvas_height))
+            if ((_2DTeachLocateEdgesCanvas.Width != canvas_width) || (_2DTeachLocateEdgesCanvas.Height != canvas_height))
             {
                 _2DTeachLocateEdgesCanvas.Width = canvas_width;
                 _2DTeachLocateEdgesCanvas.Height = canvas_height;
@@ -696,10 +696,10 @@ namespace TOFViewer
         /// </summary>
         bool IsValidTeachLocateCommandID(short commandID)
         {
-            if (commandID == (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS ||
-                commandID == (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITH_MARGINS ||
-                commandID == (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITHOUT_MARGINS ||
-                commandID == (int)COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITHOUT_MARGINS
+            if (commandID == COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITH_MARGINS ||
+                commandID == COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITH_MARGINS ||
+                commandID == COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_EXPECTED_WITHOUT_MARGINS ||
+                commandID == COMMAND_LOCATE_3D_BOX_TOP_SET_ANCHOR_XY_YAW_DETECTED_WITHOUT_MARGINS
                 )
             { return true; }
             else

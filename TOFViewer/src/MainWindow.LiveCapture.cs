@@ -424,7 +424,7 @@ namespace TOFViewer
                         {
                             // The start time and frame come from the first accepted frame, not
                             // from when recording was armed.
-                            _CaptureStartFrameNumber = (int)newCapture.FrameNumber;
+                            _CaptureStartFrameNumber = newCapture.FrameNumber;
                             _CaptureStartTimeMsec = _CaptureStopWatch.ElapsedMilliseconds;
                         }
                         // Check for record count and save the capture file when ready.
@@ -435,14 +435,14 @@ namespace TOFViewer
                             _CaptureRecording = false;
                             // Capture end time, frame number and missing frames.
                             _CaptureEndTimeMsec = _CaptureStopWatch.ElapsedMilliseconds;
-                            _CaptureEndFrameNumber = (int)newCapture.FrameNumber;
+                            _CaptureEndFrameNumber = newCapture.FrameNumber;
                             // The frame counter spans more frames than were accepted whenever
                             // frames are dropped or rejected. For example, start 100, end 124 and
                             // 20 samples gives 25 - 20 = 5 missed frames.
                             _CaptureMissedFrames = (_CaptureEndFrameNumber - _CaptureStartFrameNumber + 1) - _CaptureTotalSamples;
                             // Add calibration log data for this capture.
                             AddCalibrationLogEntry(_CaptureStartTimeMsec, _CaptureEndTimeMsec, _CaptureStartFrameNumber, _CaptureEndFrameNumber,
-                                _CaptureMissedFrames, (uint)newCapture.SensorParameters.MissedTriggers, _CaptureActiveDistanceMM, _CaptureIntegratioTimesUsec[_CaptureIntegrationTimeIndex], Convert.ToInt32(newCapture.SensorParameters.IlluminationPowerControl), _CaptureTemperatureStats);
+                                _CaptureMissedFrames, newCapture.SensorParameters.MissedTriggers, _CaptureActiveDistanceMM, _CaptureIntegratioTimesUsec[_CaptureIntegrationTimeIndex], Convert.ToInt32(newCapture.SensorParameters.IlluminationPowerControl), _CaptureTemperatureStats);
                             // Write any capture file to disk.
                             TOFFile NewFile = new TOFFile();
                             string OutputFileName = GenerateRecordingFileName(_CaptureOutputPath, _CaptureFilePrefix, _CaptureFileType, _CaptureActiveDistanceMM, _CaptureIntegratioTimesUsec[_CaptureIntegrationTimeIndex], _CaptureTargetCardPercentage, Convert.ToInt32(newCapture.SensorParameters.IlluminationPowerControl));
@@ -460,7 +460,7 @@ namespace TOFViewer
                             // The start of an averaged run is detected by the amplitude sums being
                             // empty. This only works because the sums are restarted before each
                             // run, as in the restart block below.
-                            _CaptureStartFrameNumber = (int)newCapture.FrameNumber;
+                            _CaptureStartFrameNumber = newCapture.FrameNumber;
                             _CaptureStartTimeMsec = _CaptureStopWatch.ElapsedMilliseconds;
                         }
                         // Only add filtered or raw values for amplitude and distance.
@@ -524,14 +524,14 @@ namespace TOFViewer
                             _CaptureRecording = false;
                             // Capture ending time and frame number, compute any missed frames based on the sums.
                             _CaptureEndTimeMsec = _CaptureStopWatch.ElapsedMilliseconds;
-                            _CaptureEndFrameNumber = (int)newCapture.FrameNumber;
+                            _CaptureEndFrameNumber = newCapture.FrameNumber;
                             // Same missed-frame formula as the raw path. Because frames rejected
                             // for integration time or error code still advance the frame counter,
                             // they are counted as missed.
                             _CaptureMissedFrames = (_CaptureEndFrameNumber - _CaptureStartFrameNumber + 1) - _CaptureTotalSamples;
                             // Add calibration log data for this capture.
                             AddCalibrationLogEntry(_CaptureStartTimeMsec, _CaptureEndTimeMsec, _CaptureStartFrameNumber, _CaptureEndFrameNumber,
-                                _CaptureMissedFrames, (uint)newCapture.SensorParameters.MissedTriggers, _CaptureActiveDistanceMM, _CaptureIntegratioTimesUsec[_CaptureIntegrationTimeIndex], Convert.ToInt32(newCapture.SensorParameters.IlluminationPowerControl), _CaptureTemperatureStats);
+                                _CaptureMissedFrames, newCapture.SensorParameters.MissedTriggers, _CaptureActiveDistanceMM, _CaptureIntegratioTimesUsec[_CaptureIntegrationTimeIndex], Convert.ToInt32(newCapture.SensorParameters.IlluminationPowerControl), _CaptureTemperatureStats);
                             // Check for filtered or raw capture support.
                             if (newCapture.HasFilteredDataPackages)
                             {

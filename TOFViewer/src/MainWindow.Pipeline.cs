@@ -53,7 +53,7 @@ namespace TOFViewer
             short xyzMinZmm = 0;
             // Integer division runs before the float cast, so 20,000,500 Hz becomes 20000 (kHz)
             // and the remainder is dropped.
-            short pipelineResult = TOF3DInteropLibrary.PipelineCompute(ref filteredAmplitudes, ref filteredDistancesMM, ref array, ref filteredXsMM, ref filteredYsMM, ref filteredZsMM, capture.SensorParameters.Temperature4, (float)(capture.SensorParameters.ModulationFrequencyHz / 1000u), (float)capture.SensorParameters.IntegrationTimeUsec);
+            short pipelineResult = TOF3DInteropLibrary.PipelineCompute(ref filteredAmplitudes, ref filteredDistancesMM, ref array, ref filteredXsMM, ref filteredYsMM, ref filteredZsMM, capture.SensorParameters.Temperature4, capture.SensorParameters.ModulationFrequencyHz / 1000u, capture.SensorParameters.IntegrationTimeUsec);
             // The statistics read the arrays after PipelineCompute has written to them. Both calls
             // therefore have to stay after it.
             TOF3DInteropLibrary.AR_Statistics(filteredAmplitudes, filteredDistancesMM, capture.RawAmplitudes.Length, ref ampAvg, ref ampStdev, ref ampMin, ref ampMax);

@@ -46,7 +46,7 @@ namespace TOFViewer
                 _ImageViewZoomSlider.LargeChange = 5; // SmallChange * 5
                 // All seven 2D tabs restore the same stored zoom value, so zoom carries over
                 // between them. As in the 3D branches, the range is set before the value.
-                _ImageViewZoomSlider.Value = (double)_2DZoomSliderValue;
+                _ImageViewZoomSlider.Value = _2DZoomSliderValue;
                 UpdateZoomValue(Convert.ToInt32(_2DZoomSliderValue));
                 _ImageViewZoomSliderReDefining = false;
             }
@@ -67,7 +67,7 @@ namespace TOFViewer
                 _ImageViewZoomSlider.Maximum = 39.0;
                 _ImageViewZoomSlider.SmallChange = 1;
                 _ImageViewZoomSlider.LargeChange = 5; // SmallChange * 5
-                _ImageViewZoomSlider.Value = (double)_2DZoomSliderValue;
+                _ImageViewZoomSlider.Value = _2DZoomSliderValue;
                 UpdateZoomValue(Convert.ToInt32(_2DZoomSliderValue));
                 _ImageViewZoomSliderReDefining = false;
             }
@@ -88,7 +88,7 @@ namespace TOFViewer
                 _ImageViewZoomSlider.Maximum = 39.0;
                 _ImageViewZoomSlider.SmallChange = 1;
                 _ImageViewZoomSlider.LargeChange = 5; // SmallChange * 5
-                _ImageViewZoomSlider.Value = (double)_2DZoomSliderValue;
+                _ImageViewZoomSlider.Value = _2DZoomSliderValue;
                 UpdateZoomValue(Convert.ToInt32(_2DZoomSliderValue));
                 _ImageViewZoomSliderReDefining = false;
             }
@@ -109,7 +109,7 @@ namespace TOFViewer
                 _ImageViewZoomSlider.Maximum = 39.0;
                 _ImageViewZoomSlider.SmallChange = 1;
                 _ImageViewZoomSlider.LargeChange = 5; // SmallChange * 5
-                _ImageViewZoomSlider.Value = (double)_2DZoomSliderValue;
+                _ImageViewZoomSlider.Value = _2DZoomSliderValue;
                 UpdateZoomValue(Convert.ToInt32(_2DZoomSliderValue));
                 _ImageViewZoomSliderReDefining = false;
             }
@@ -130,7 +130,7 @@ namespace TOFViewer
                 _ImageViewZoomSlider.Maximum = 39.0;
                 _ImageViewZoomSlider.SmallChange = 1;
                 _ImageViewZoomSlider.LargeChange = 5; // SmallChange * 5
-                _ImageViewZoomSlider.Value = (double)_2DZoomSliderValue;
+                _ImageViewZoomSlider.Value = _2DZoomSliderValue;
                 UpdateZoomValue(Convert.ToInt32(_2DZoomSliderValue));
                 _ImageViewZoomSliderReDefining = false;
             }
@@ -153,7 +153,7 @@ namespace TOFViewer
                 _ImageViewZoomSlider.Maximum = 39.0;
                 _ImageViewZoomSlider.SmallChange = 1;
                 _ImageViewZoomSlider.LargeChange = 5; // SmallChange * 5
-                _ImageViewZoomSlider.Value = (double)_2DZoomSliderValue;
+                _ImageViewZoomSlider.Value = _2DZoomSliderValue;
                 UpdateZoomValue(Convert.ToInt32(_2DZoomSliderValue));
                 _ImageViewZoomSliderReDefining = false;
             }
@@ -174,7 +174,7 @@ namespace TOFViewer
                 _ImageViewZoomSlider.Maximum = 39.0;
                 _ImageViewZoomSlider.SmallChange = 1;
                 _ImageViewZoomSlider.LargeChange = 5; // SmallChange * 5
-                _ImageViewZoomSlider.Value = (double)_2DZoomSliderValue;
+                _ImageViewZoomSlider.Value = _2DZoomSliderValue;
                 UpdateZoomValue(Convert.ToInt32(_2DZoomSliderValue));
                 _ImageViewZoomSliderReDefining = false;
             }
@@ -209,7 +209,7 @@ namespace TOFViewer
                 // Minimum and Maximum are widened above before Value is assigned. WPF coerces
                 // Value into whatever range is current, so a camera Z of 1200 assigned while the
                 // 2D range of 0 to 39 still applied would land at 39.
-                _ImageViewZoomSlider.Value = (double)_3DZoomSliderValue;
+                _ImageViewZoomSlider.Value = _3DZoomSliderValue;
                 ZoomVolumeViewPortInZ(_3DZoomSliderValue);
                 _ImageViewZoomSliderReDefining = false;
             }
@@ -233,7 +233,7 @@ namespace TOFViewer
                 _ImageViewZoomSlider.Maximum = 10000;
                 _ImageViewZoomSlider.SmallChange = 100;
                 _ImageViewZoomSlider.LargeChange = 500; // SmallChange * 5
-                _ImageViewZoomSlider.Value = (double)_3DZoomSliderValue;
+                _ImageViewZoomSlider.Value = _3DZoomSliderValue;
                 ZoomVolumeViewPortInZ(_3DZoomSliderValue);
                 _ImageViewZoomSliderReDefining = false;
             }
@@ -396,7 +396,7 @@ namespace TOFViewer
                 _3DVisualTranslate.OffsetY = 0;
                 _3DPerspectiveCamera.Position = new Point3D(0, 0, DEFAULT_3D_CAMERA_POSITION_Z);
                 _3DZoomSliderValue = Convert.ToInt32(_3DPerspectiveCamera.Position.Z);
-                _ImageViewZoomSlider.Value = (double)_3DZoomSliderValue;
+                _ImageViewZoomSlider.Value = _3DZoomSliderValue;
                 ZoomVolumeViewPortInZ(_3DZoomSliderValue);
 
                 // indicate to inner workings to reset zoom method for 3D images

@@ -128,10 +128,10 @@ namespace TOFViewer
                     {
                         capture = captureList[0];
 
-                        if (capture.HasDataPackage((byte)102) &&
-                            capture.HasDataPackage((byte)110) &&
-                            capture.HasDataPackage((byte)111) &&
-                            capture.HasDataPackage((byte)112))
+                        if (capture.HasDataPackage(102) &&
+                            capture.HasDataPackage(110) &&
+                            capture.HasDataPackage(111) &&
+                            capture.HasDataPackage(112))
                         {
                             // Each pixel carries four Int16 values (amplitude, X, Y, Z), so 2 *
                             // width * height is the pixel count counted in 4-byte pairs. For a 10
@@ -141,7 +141,7 @@ namespace TOFViewer
                             // The 18 header bytes are five UInt16 fields (10 bytes), four package
                             // IDs (4 bytes) and four zero bytes (4 bytes). For the 10 x 10 example
                             // the buffer is 18 + 800 = 818 bytes.
-                            UInt32 capturedImageSize = 18 + ((UInt32)pixelCount * 4);
+                            UInt32 capturedImageSize = 18 + (pixelCount * 4);
                             Byte[] capturedImage = new Byte[capturedImageSize];
                             // A MemoryStream over a fixed array cannot grow. If the four arrays
                             // together hold more than width * height values each, a write throws
@@ -232,12 +232,12 @@ namespace TOFViewer
                 // not beyond the bottom; a pixel exactly at the bottom adds zero weight.
                 if ((xValue >= _BinFillInputMinimumX) && (xValue <= _BinFillInputMaximumX) &&
                     (yValue >= _BinFillInputMinimumY) && (yValue <= _BinFillInputMaximumY) &&
-                    (zValue > 0.00) && (zValue <= (double)(_BinFillInputBottomCenterZ)))
+                    (zValue > 0.00) && (zValue <= _BinFillInputBottomCenterZ))
                 {
                     // Example: bottom Z 1000, two pixels at Z 900 and 950 with X 10 and 40 give
                     // weights 100 and 50. The sum is 150, and the weighted X is (10*100 + 40*50) /
                     // 150 = 20.
-                    zFullValue = ((double)_BinFillInputBottomCenterZ - zValue);
+                    zFullValue = (_BinFillInputBottomCenterZ - zValue);
                     weightedValue = zFullValue;
                     pixelSum += weightedValue;
                     xFillWeightSum += (xValue * zFullValue);
@@ -738,9 +738,9 @@ namespace TOFViewer
             double x4 = 0.0;
             double y4 = 0.0;
 
-            point3D.X = (double)_BinFillInputMinimumX;
-            point3D.Y = (double)_BinFillInputMinimumY;
-            point3D.Z = (double)_BinFillInputBottomCenterZ;
+            point3D.X = _BinFillInputMinimumX;
+            point3D.Y = _BinFillInputMinimumY;
+            point3D.Z = _BinFillInputBottomCenterZ;
             _BinFill2DViewTransform.TransformPoint(ref point3D);
             _BinFill2DLocateTransform.TransformPoint(ref point3D);
             // Depth is floored at 50 so that Convert3Dto2D never divides by zero. Points at or
@@ -751,9 +751,9 @@ namespace TOFViewer
             }
             Convert3Dto2D(point3D, ref x1, ref y1);
 
-            point3D.X = (double)_BinFillInputMaximumX;
-            point3D.Y = (double)_BinFillInputMinimumY;
-            point3D.Z = (double)_BinFillInputBottomCenterZ;
+            point3D.X = _BinFillInputMaximumX;
+            point3D.Y = _BinFillInputMinimumY;
+            point3D.Z = _BinFillInputBottomCenterZ;
             _BinFill2DViewTransform.TransformPoint(ref point3D);
             _BinFill2DLocateTransform.TransformPoint(ref point3D);
             if (point3D.Z < 50.00)
@@ -762,9 +762,9 @@ namespace TOFViewer
             }
             Convert3Dto2D(point3D, ref x2, ref y2);
 
-            point3D.X = (double)_BinFillInputMaximumX;
-            point3D.Y = (double)_BinFillInputMaximumY;
-            point3D.Z = (double)_BinFillInputBottomCenterZ;
+            point3D.X = _BinFillInputMaximumX;
+            point3D.Y = _BinFillInputMaximumY;
+            point3D.Z = _BinFillInputBottomCenterZ;
             _BinFill2DViewTransform.TransformPoint(ref point3D);
             _BinFill2DLocateTransform.TransformPoint(ref point3D);
             if (point3D.Z < 50.00)
@@ -773,9 +773,9 @@ namespace TOFViewer
             }
             Convert3Dto2D(point3D, ref x3, ref y3);
 
-            point3D.X = (double)_BinFillInputMinimumX;
-            point3D.Y = (double)_BinFillInputMaximumY;
-            point3D.Z = (double)_BinFillInputBottomCenterZ;
+            point3D.X = _BinFillInputMinimumX;
+            point3D.Y = _BinFillInputMaximumY;
+            point3D.Z = _BinFillInputBottomCenterZ;
             _BinFill2DViewTransform.TransformPoint(ref point3D);
             _BinFill2DLocateTransform.TransformPoint(ref point3D);
             if (point3D.Z < 50.00)

@@ -418,18 +418,18 @@ namespace TOFViewer {
             // which exactly fills the Indexed8 palette. The ramp runs red, yellow, green, cyan,
             // blue.
             for(int i = 0; i < 255; i += 4) {
-                color.A = (byte)255;
-                color.R = (byte)255;
+                color.A = 255;
+                color.R = 255;
                 color.G = Convert.ToByte(i);
-                color.B = (byte)0;
+                color.B = 0;
 
                 colors.Add(color);
             }
             for(int i = 255; i >= 0; i -= 4) {
-                color.A = (byte)255;
+                color.A = 255;
                 color.R = Convert.ToByte(i);
-                color.G = (byte)255;
-                color.B = (byte)0;
+                color.G = 255;
+                color.B = 0;
 
                 colors.Add(color);
             }
@@ -437,18 +437,18 @@ namespace TOFViewer {
 
             #region Green + Blue
             for(int i = 0; i < 255; i += 4) {
-                color.A = (byte)255;
-                color.R = (byte)0;
-                color.G = (byte)255;
+                color.A = 255;
+                color.R = 0;
+                color.G = 255;
                 color.B = Convert.ToByte(i);
 
                 colors.Add(color);
             }
             for(int i = 255; i >= 0; i -= 4) {
-                color.A = (byte)255;
-                color.R = (byte)0;
+                color.A = 255;
+                color.R = 0;
                 color.G = Convert.ToByte(i);
-                color.B = (byte)255;
+                color.B = 255;
 
                 colors.Add(color);
             }
@@ -475,17 +475,17 @@ namespace TOFViewer {
             // This is the reverse ramp: blue, cyan, green, yellow, red. The second loop uses i > 0
             // and the third i <= 255, yet each still adds 64 colours, keeping the total at 256.
             for(int i = 0; i < 255; i += 4) {
-                color.A = (byte)255;
-                color.R = (byte)0;
+                color.A = 255;
+                color.R = 0;
                 color.G = Convert.ToByte(i);
-                color.B = (byte)255;
+                color.B = 255;
 
                 colors.Add(color);
             }
             for(int i = 255; i > 0; i -= 4) {
-                color.A = (byte)255;
-                color.R = (byte)0;
-                color.G = (byte)255;
+                color.A = 255;
+                color.R = 0;
+                color.G = 255;
                 color.B = Convert.ToByte(i);
 
                 colors.Add(color);
@@ -494,18 +494,18 @@ namespace TOFViewer {
 
             #region Green + Red
             for(int i = 0; i <= 255; i += 4) {
-                color.A = (byte)255;
+                color.A = 255;
                 color.R = Convert.ToByte(i);
-                color.G = (byte)255;
-                color.B = (byte)0;
+                color.G = 255;
+                color.B = 0;
 
                 colors.Add(color);
             }
             for(int i = 255; i >= 0; i -= 4) {
-                color.A = (byte)255;
-                color.R = (byte)255;
+                color.A = 255;
+                color.R = 255;
                 color.G = Convert.ToByte(i);
-                color.B = (byte)0;
+                color.B = 0;
 
                 colors.Add(color);
             }
@@ -567,10 +567,10 @@ namespace TOFViewer {
             amplitudeStop1 = displayParameters.AmplitudeLimits.Minimum;
             amplitudeStop2 = displayParameters.AmplitudeLimits.Maximum;
             if(dataIsFiltered == true) {
-                zData = (short[])tofCapture.FilteredAmplitudes;
+                zData = tofCapture.FilteredAmplitudes;
             }
             else {
-                zData = (short[])tofCapture.RawAmplitudes;
+                zData = tofCapture.RawAmplitudes;
             }
 
             if(displayParameters.ContourOverlay == 2) { // contours alone, with the image hidden
@@ -613,20 +613,20 @@ namespace TOFViewer {
                 distanceStop1 = displayParameters.ZMMLimits.Minimum;
                 distanceStop2 = displayParameters.ZMMLimits.Maximum;
                 if(dataIsFiltered == true) {
-                    zData = (short[])tofCapture.FilteredZsMM;
+                    zData = tofCapture.FilteredZsMM;
                 }
                 else {
-                    zData = (short[])tofCapture.RawZsMM;
+                    zData = tofCapture.RawZsMM;
                 }
             }
             else {
                 distanceStop1 = displayParameters.DistanceMMLimits.Minimum;
                 distanceStop2 = displayParameters.DistanceMMLimits.Maximum;
                 if(dataIsFiltered == true) {
-                    zData = (short[])tofCapture.FilteredDistancesMM;
+                    zData = tofCapture.FilteredDistancesMM;
                 }
                 else {
-                    zData = (short[])tofCapture.RawDistancesMM;
+                    zData = tofCapture.RawDistancesMM;
                 }
             }
 

@@ -912,7 +912,7 @@ namespace TOFViewer
                 {
                     //Amplitude
 
-                    if (projectedTOFCapture.HasDataPackage((byte)102) == true)
+                    if (projectedTOFCapture.HasDataPackage(102) == true)
                     {
                         // The filtered array is used only when its package is present in the
                         // capture, and the raw array is the fallback. If neither is present,
@@ -920,7 +920,7 @@ namespace TOFViewer
                         // current frame is saved.
                         motionChannel = projectedTOFCapture.FilteredAmplitudes;
                     }
-                    else if (projectedTOFCapture.HasDataPackage((byte)2) == true)
+                    else if (projectedTOFCapture.HasDataPackage(2) == true)
                     {
                         motionChannel = projectedTOFCapture.RawAmplitudes;
                     }
@@ -929,11 +929,11 @@ namespace TOFViewer
                 {
                     //Distance
 
-                    if (projectedTOFCapture.HasDataPackage((byte)101) == true)
+                    if (projectedTOFCapture.HasDataPackage(101) == true)
                     {
                         motionChannel = projectedTOFCapture.FilteredDistancesMM;
                     }
-                    else if (projectedTOFCapture.HasDataPackage((byte)1) == true)
+                    else if (projectedTOFCapture.HasDataPackage(1) == true)
                     {
                         motionChannel = projectedTOFCapture.RawDistancesMM;
                     }
@@ -942,11 +942,11 @@ namespace TOFViewer
                 {
                     //Z
 
-                    if (projectedTOFCapture.HasDataPackage((byte)112) == true)
+                    if (projectedTOFCapture.HasDataPackage(112) == true)
                     {
                         motionChannel = projectedTOFCapture.FilteredZsMM;
                     }
-                    else if (projectedTOFCapture.HasDataPackage((byte)12) == true)
+                    else if (projectedTOFCapture.HasDataPackage(12) == true)
                     {
                         motionChannel = projectedTOFCapture.RawZsMM;
                     }
@@ -1205,7 +1205,7 @@ namespace TOFViewer
                 return;
             }
 
-            _TOFProfile.ExportProfile(saveFileDialog.FileName, tofCapture, (_DataSourceSelection == DataSourceSelectionType.DATA_SOURCE_LIVE_FILTERED), _DisplayParameters.HorizontalFlip, _DisplayParameters.VerticalFlip, (short)-32000, tofCapture.HasDCSFrames);
+            _TOFProfile.ExportProfile(saveFileDialog.FileName, tofCapture, (_DataSourceSelection == DataSourceSelectionType.DATA_SOURCE_LIVE_FILTERED), _DisplayParameters.HorizontalFlip, _DisplayParameters.VerticalFlip, -32000, tofCapture.HasDCSFrames);
         }
 
         #endregion

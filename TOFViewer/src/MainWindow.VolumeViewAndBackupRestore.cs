@@ -663,7 +663,7 @@ namespace TOFViewer
 
                 // The progress bar is handed to the backup, which updates it. The retry and byte
                 // counters are passed by reference and are not read again here.
-                if (TOFMultiThreadedBackup.PerformSensorBackup(_bannerCommandPort, _SensorApplicationConfig, (int)_SensorApplicationID,
+                if (TOFMultiThreadedBackup.PerformSensorBackup(_bannerCommandPort, _SensorApplicationConfig, _SensorApplicationID,
                     _BackupRestoreUserControl._ProgressBar, ref retryCount, ref bytesTransferred, _BackupRestoreUserControl._FileNameTextBox.Text, ref errorMessage))
                 {
                     _BackupRestoreUserControl.SetFinishedState("");

@@ -343,7 +343,7 @@ namespace TOFViewer
 							// apply the period error to this time, as it contains the last
 							// readback that we were able to determine the period error from
 
-							deltaTime = deltaTime + (long)this._PeriodErrorMsec;
+							deltaTime = deltaTime + this._PeriodErrorMsec;
 
 							if (deltaTime > 9999)
 							{
@@ -517,7 +517,7 @@ namespace TOFViewer
 
 			if (waitForACK)
 			{
-				return(this._Sensor.CommandPort.ExeuteCommand(waitForACK, commandText, (CommandData)null));
+				return(this._Sensor.CommandPort.ExeuteCommand(waitForACK, commandText, null));
 			}
 			else
 			{

@@ -34,42 +34,42 @@ namespace TOFViewer
         static PlaybackEntryUserControl()
         {
             System.Windows.Media.Color Temp = new System.Windows.Media.Color();
-            Temp.A = (byte)255;
-            Temp.R = (byte)0;
-            Temp.G = (byte)0;
-            Temp.B = (byte)0;
+            Temp.A = 255;
+            Temp.R = 0;
+            Temp.G = 0;
+            Temp.B = 0;
             _UnSelectedTextBrush = new System.Windows.Media.SolidColorBrush(Temp);
             _UnSelectedTextBrush.Freeze();
-            Temp.A = (byte)255;
-            Temp.R = (byte)255;
-            Temp.G = (byte)255;
-            Temp.B = (byte)255;
+            Temp.A = 255;
+            Temp.R = 255;
+            Temp.G = 255;
+            Temp.B = 255;
             _SelectedTextBrush = new System.Windows.Media.SolidColorBrush(Temp);
             _SelectedTextBrush.Freeze();
-            Temp.A = (byte)255;
-            Temp.R = (byte)255;
-            Temp.G = (byte)255;
-            Temp.B = (byte)255;
+            Temp.A = 255;
+            Temp.R = 255;
+            Temp.G = 255;
+            Temp.B = 255;
             _UnSelectedFillBrush = new System.Windows.Media.SolidColorBrush(Temp);
             _UnSelectedFillBrush.Freeze();
-            Temp.A = (byte)255;
-            Temp.R = (byte)0;
-            Temp.G = (byte)0;
-            Temp.B = (byte)170;
+            Temp.A = 255;
+            Temp.R = 0;
+            Temp.G = 0;
+            Temp.B = 170;
             _SelectedFillBrush = new System.Windows.Media.SolidColorBrush(Temp);
             _SelectedFillBrush.Freeze();
             // Alpha 136 of 255 is about 53 % opacity, so the failed and sending fills let the
             // background show through.
-            Temp.A = (byte)136;
-            Temp.R = (byte)255;
-            Temp.G = (byte)0;
-            Temp.B = (byte)0;
+            Temp.A = 136;
+            Temp.R = 255;
+            Temp.G = 0;
+            Temp.B = 0;
             _ErrorFillBrush = new System.Windows.Media.SolidColorBrush(Temp);
             _ErrorFillBrush.Freeze();
-            Temp.A = (byte)136;
-            Temp.R = (byte)0;
-            Temp.G = (byte)255;
-            Temp.B = (byte)0;
+            Temp.A = 136;
+            Temp.R = 0;
+            Temp.G = 255;
+            Temp.B = 0;
             _SendingFillBrush = new System.Windows.Media.SolidColorBrush(Temp);
             _SendingFillBrush.Freeze();
         }

@@ -109,7 +109,7 @@ namespace TOFViewer
             {
                 for(int index = 0; index < profile.TotalPoints; index++)
                 {
-                    drawingValue = (double)(profile.Values[index]);
+                    drawingValue = profile.Values[index];
 
                     // The invalid sentinel ends the current figure, so no line bridges missing
                     // samples; the next valid sample starts a new figure. Point and step markers
@@ -133,7 +133,7 @@ namespace TOFViewer
                     // X spreads the samples over the width right of the label strip. Width 424 and
                     // 200 points: index 100 lands at 100/200*400+24 = 224; the last index lands at
                     // 422, one step short of the right edge.
-                    screenX = ((double)index / (double)profile.TotalPoints) * (_GraphContentCanvas.ActualWidth - this.Y_AXIS_LABELS_WIDTH);
+                    screenX = (index / (double)profile.TotalPoints) * (_GraphContentCanvas.ActualWidth - this.Y_AXIS_LABELS_WIDTH);
                     screenX += this.Y_AXIS_LABELS_WIDTH;
 
                     if (invertPlot)
@@ -256,7 +256,7 @@ namespace TOFViewer
             {
                 for(int index = 0; index < values.Count; index++)
                 {
-                    drawingValue = (double)(values[index]);
+                    drawingValue = values[index];
 
                     // The sentinel is matched on the raw value, before offsetY is added, so the
                     // offset never hides or creates an invalid sample.
@@ -279,7 +279,7 @@ namespace TOFViewer
                         drawingValue = valueMaximum;
                     }
 
-                    screenX = ((double)index / (double)values.Count) * (_GraphContentCanvas.ActualWidth - this.Y_AXIS_LABELS_WIDTH);
+                    screenX = (index / (double)values.Count) * (_GraphContentCanvas.ActualWidth - this.Y_AXIS_LABELS_WIDTH);
                     screenX += this.Y_AXIS_LABELS_WIDTH;
 
                     if (invertPlot)
@@ -367,7 +367,7 @@ namespace TOFViewer
 
             for (int index = 0; index <= 5; index++)
             {
-                numericValue = (double)valueMinimum + ((double)index * valueStep);
+                numericValue = (double)valueMinimum + (index * valueStep);
 
                 if (invertPlot)
                 {
@@ -494,7 +494,7 @@ namespace TOFViewer
             {
                 for(int index = 0; index < focusValues.Length; index++)
                 {
-                    drawingValue = (double)(focusValues[index]);
+                    drawingValue = focusValues[index];
 
                     if(drawingValue == invalidValue)
                     {
@@ -513,7 +513,7 @@ namespace TOFViewer
 
                     // Focus curves use the full width with no label strip and draw no grid, and
                     // only their own paths are removed, so anything already on the canvas stays.
-                    screenX = ((double)index / (double)focusValues.Length) * _GraphContentCanvas.ActualWidth;
+                    screenX = (index / (double)focusValues.Length) * _GraphContentCanvas.ActualWidth;
 
                     if (invertPlot)
                     {

@@ -299,7 +299,7 @@ namespace TOFViewer
                                  DISCOVERED_SENSOR_USER_CONTROL_MARGIN_RIGHT + 
                                  SENSOR_CONNECTOR_USER_CONTROL_WIDTH;
 
-            int totalSensorsPerRow = (int)(Convert.ToInt32(_DiscoveredSensorDockPanel.ActualWidth) / sensorSetWidth);
+            int totalSensorsPerRow = Convert.ToInt32(_DiscoveredSensorDockPanel.ActualWidth) / sensorSetWidth;
 
             ConnectionWarningType warningType = ConnectionWarningType.NO_WARNING;
 
@@ -1624,7 +1624,7 @@ namespace TOFViewer
                         iconUserControl.MouseDoubleClick += new MouseButtonEventHandler(OnSensorUserControlMouseDoubleClick);
 
                         _AllDisplayedUserControls.Add(iconUserControl);
-                        displayedSensorEntry = iconUserControl as IDisplayedSensorEntry;
+                        displayedSensorEntry = iconUserControl;
                     }
                     else
                     if (_ShowSensorsMode == ShowSensorsMode.LIST)
@@ -1638,7 +1638,7 @@ namespace TOFViewer
                         listUserControl.SelectionEvent += new EventHandler<SelectionEventArgs>(OnListEntrySelectionEvent);
 
                         _AllDisplayedUserControls.Add(listUserControl);
-                        displayedSensorEntry = listUserControl as IDisplayedSensorEntry;
+                        displayedSensorEntry = listUserControl;
                     }
 
                     if (displayedSensorEntry != null)
@@ -1879,7 +1879,7 @@ namespace TOFViewer
                 foreach (IDisplayedSensorEntry entry in _AllDisplayedSensors)
                 {
                     SensorIconEntryUserControl iconUserControl = new SensorIconEntryUserControl(entry.Sensor);
-                    IDisplayedSensorEntry displayedSensorEntry = iconUserControl as IDisplayedSensorEntry;
+                    IDisplayedSensorEntry displayedSensorEntry = iconUserControl;
                     iconUserControl.Width = DISCOVERED_SENSOR_USER_CONTROL_WIDTH;
                     iconUserControl.Height = DISCOVERED_SENSOR_USER_CONTROL_HEIGHT;
                     iconUserControl.Margin = new Thickness(DISCOVERED_SENSOR_USER_CONTROL_MARGIN_LEFT, 0, DISCOVERED_SENSOR_USER_CONTROL_MARGIN_RIGHT, 0);
@@ -1896,7 +1896,7 @@ namespace TOFViewer
 
                     if (iconUserControl.IsSelected)
                     {
-                        hack1.Add(iconUserControl as IDisplayedSensorEntry);
+                        hack1.Add(iconUserControl);
                     }
                 }
 
@@ -1940,7 +1940,7 @@ namespace TOFViewer
                 foreach (IDisplayedSensorEntry entry in _AllDisplayedSensors)
                 {
                     SensorListEntryUserControl listUserControl = new SensorListEntryUserControl(entry.Sensor);
-                    IDisplayedSensorEntry displayedSensorEntry = listUserControl as IDisplayedSensorEntry;
+                    IDisplayedSensorEntry displayedSensorEntry = listUserControl;
 
                     listUserControl.Height = 20;
                     listUserControl.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -1959,7 +1959,7 @@ namespace TOFViewer
 
                     if (listUserControl.IsSelected)
                     {
-                        hack1.Add(listUserControl as IDisplayedSensorEntry);
+                        hack1.Add(listUserControl);
                     }
                 }
 

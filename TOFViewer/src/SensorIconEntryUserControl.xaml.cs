@@ -26,22 +26,22 @@ namespace TOFViewer
         static SensorIconEntryUserControl()
         {
             System.Windows.Media.Color Temp = new System.Windows.Media.Color();
-            Temp.A = (byte)255;
-            Temp.R = (byte)255;
-            Temp.G = (byte)255;
-            Temp.B = (byte)255;
+            Temp.A = 255;
+            Temp.R = 255;
+            Temp.G = 255;
+            Temp.B = 255;
             _SelectedBorderColorBrush = new System.Windows.Media.SolidColorBrush(Temp);
             _SelectedBorderColorBrush.Freeze();
-            Temp.A = (byte)255;
-            Temp.R = (byte)0;
-            Temp.G = (byte)145;
-            Temp.B = (byte)0;
+            Temp.A = 255;
+            Temp.R = 0;
+            Temp.G = 145;
+            Temp.B = 0;
             _NoWarningsBackgroundBrush = new System.Windows.Media.SolidColorBrush(Temp);
             _NoWarningsBackgroundBrush.Freeze();
-            Temp.A = (byte)255;
-            Temp.R = (byte)7;
-            Temp.G = (byte)123;
-            Temp.B = (byte)166;
+            Temp.A = 255;
+            Temp.R = 7;
+            Temp.G = 123;
+            Temp.B = 166;
             _HasWarningsBackgroundBrush = new System.Windows.Media.SolidColorBrush(Temp);
             _HasWarningsBackgroundBrush.Freeze();
         }
@@ -57,7 +57,7 @@ namespace TOFViewer
             // The fill height scales with the walls' rendered height. For example, a 50 px wall at
             // 40 % gives 50 * 0.4 = 20 px. ActualHeight is 0 until layout has run, so a call
             // before then leaves the gauge empty.
-            _VolumeFillRectangle.Height = _VolumeFillWallsRectangle.ActualHeight * ((double)_Sensor.Descriptor.BinFillResultFillPercent * 0.01);
+            _VolumeFillRectangle.Height = _VolumeFillWallsRectangle.ActualHeight * (_Sensor.Descriptor.BinFillResultFillPercent * 0.01);
         }
         /// <summary>
         /// _Sensor must be set before HideWarnings, which writes to it. InitializeComponent must

@@ -15,15 +15,15 @@ namespace TOFViewer
     private static readonly SolidColorBrush _VerticalBarNormalBrush;
     private static readonly SolidColorBrush _VerticalBarWarningBrush;
 
-    private double _VerticalBarMaximumHeight = (double)0;
-    private double _VerticalBarMinimumHeight = (double)0;
+    private double _VerticalBarMaximumHeight = 0;
+    private double _VerticalBarMinimumHeight = 0;
 
     private bool _IsDirectionReversed = false;
 
     private List<Rectangle> _VerticalBars = new List<Rectangle>();
 
-    private double _WarningPercent = (double)85;
-    private double _WarningBarHeight = (double)99;
+    private double _WarningPercent = 85;
+    private double _WarningBarHeight = 99;
 
     private void ResetChart()
     {
@@ -31,11 +31,11 @@ namespace TOFViewer
       this._VerticalBarsStackPanel.Children.Clear();
       this._VerticalBars.Clear();
 
-      this._VerticalBarMaximumHeight = (double)0;
-      this._VerticalBarMinimumHeight = (double)0;
+      this._VerticalBarMaximumHeight = 0;
+      this._VerticalBarMinimumHeight = 0;
 
-      this._WarningPercent = (double)85;
-      this._WarningBarHeight = (double)99;
+      this._WarningPercent = 85;
+      this._WarningBarHeight = 99;
 
       this._IsDirectionReversed = false;
     }
@@ -71,8 +71,8 @@ namespace TOFViewer
 
       // A value of 0 still leaves a 2-unit sliver, and the tallest bar stays 2 below the area
       // height, e.g. area 100 gives 2 to 98.
-      this._VerticalBarMinimumHeight = (double)2;
-      this._VerticalBarMaximumHeight = normalAreaRectangleHeight - (double)2;
+      this._VerticalBarMinimumHeight = 2;
+      this._VerticalBarMaximumHeight = normalAreaRectangleHeight - 2;
 
       this._WarningPercent = warningPercent;
 
@@ -84,27 +84,27 @@ namespace TOFViewer
 
       // Outside 0 to 100 the threshold is raised beyond any bar height, so no bar can take the
       // warning colour.
-      if (warningPercent <= (double)0 || warningPercent >= (double)100)
+      if (warningPercent <= 0 || warningPercent >= 100)
       {
-        this._WarningBarHeight = (double)99999999;
+        this._WarningBarHeight = 99999999;
       }
       else
       {
-        this._WarningBarHeight = warningPercent / (double)100 * this._VerticalBarMaximumHeight;
+        this._WarningBarHeight = warningPercent / 100 * this._VerticalBarMaximumHeight;
       }
 
       for (int lp = 0; lp < dataQueueLength; lp++)
       {
         bar = new Rectangle();
-        bar.MinWidth = (double)1;
+        bar.MinWidth = 1;
         bar.Width = eachBarWidth;
-        bar.Height = (double)1;
+        bar.Height = 1;
 
         bar.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
         bar.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
 
         bar.Fill = VerticalBarTrendUserControl._VerticalBarNormalBrush;
-        bar.Margin = new Thickness((double)0, (double)0, (double)0, (double)0);
+        bar.Margin = new Thickness(0, 0, 0, 0);
 
         this._VerticalBars.Add(bar);
         this._VerticalBarsStackPanel.Children.Add(bar);
@@ -113,7 +113,7 @@ namespace TOFViewer
 
     public void UpdateEntries(Queue<double> values)
     {
-      double barHeight = (double)0;
+      double barHeight = 0;
       int barIndex = 0;
       Rectangle bar = null;
 
@@ -128,7 +128,7 @@ namespace TOFViewer
       foreach (double value in values) {
 
         //Calculate the height of each bar
-        barHeight = (double)((int)value) / (double)100 * this._VerticalBarMaximumHeight;
+        barHeight = (int)value / (double)100 * this._VerticalBarMaximumHeight;
         if (barHeight < this._VerticalBarMinimumHeight)
         {
           barHeight = this._VerticalBarMinimumHeight;
