@@ -57,7 +57,7 @@ namespace TOF3DLibrary
                 }
 
                 // Marks the amplitude data as present in the capture.
-                capture.SetDataPackageIncluded(102);
+                capture.SetDataPackageIncluded(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES);
 
                 return capture;
             }

@@ -163,79 +163,79 @@ namespace TOF3DLibrary
                 {
                     #region raw buffers
 
-                    case 2:
+                    case TOFCapture.DATA_SET_RAW_AMPLITUDES:
                         if (!ParseInt16Buffer(dataReader, dataLength, imageWidth, imageHeight,
                                               Convert.ToInt32(displayImageWidth), _RawAmplitudes))
                             return false;
                         // Packages are marked as included only after a successful parse, so a
                         // failed block is not reported as present.
-                        this.SetDataPackageIncluded(2);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_RAW_AMPLITUDES);
                         break;
 
-                    case 1:
+                    case TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES:
                         if (!ParseInt16Buffer(dataReader, dataLength, imageWidth, imageHeight, 
                                               Convert.ToInt32(displayImageWidth), _RawDistancesMM))
                             return false;
-                        this.SetDataPackageIncluded(1);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES);
                         break;
 
-                    case 10:
+                    case TOFCapture.DATA_SET_RAW_Xs:
                         if (!ParseInt16Buffer(dataReader, dataLength, imageWidth, imageHeight,
                                               Convert.ToInt32(displayImageWidth), _RawXsMM))
                             return false;
-                        this.SetDataPackageIncluded(10);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_RAW_Xs);
                         break;
 
-                    case 11:
+                    case TOFCapture.DATA_SET_RAW_Ys:
                         if (!ParseInt16Buffer(dataReader, dataLength, imageWidth, imageHeight,
                                               Convert.ToInt32(displayImageWidth), _RawYsMM))
                             return false;
-                        this.SetDataPackageIncluded(11);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_RAW_Ys);
                         break;
 
-                    case 12:
+                    case TOFCapture.DATA_SET_RAW_Zs:
                         if (!ParseInt16Buffer(dataReader, dataLength, imageWidth, imageHeight,
                                               Convert.ToInt32(displayImageWidth), _RawZsMM))
                             return false;
-                        this.SetDataPackageIncluded(12);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_RAW_Zs);
                         break;
 
                     #endregion
                     #region filtered buffers
 
-                    case 102:
+                    case TOFCapture.DATA_SET_CORRECTED_AMPLITUDES:
                         if (!ParseInt16Buffer(dataReader, dataLength, imageWidth, imageHeight,
                                               Convert.ToInt32(displayImageWidth), _FilteredAmplitudes))
                             return false;
-                        this.SetDataPackageIncluded(102);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES);
                         break;
 
-                    case 101:
+                    case TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES:
                         if (!ParseInt16Buffer(dataReader, dataLength, imageWidth, imageHeight,
                                               Convert.ToInt32(displayImageWidth), _FilteredDistancesMM))
                             return false;
-                        this.SetDataPackageIncluded(101);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES);
                         break;
 
-                    case 110:
+                    case TOFCapture.DATA_SET_CORRECTED_Xs:
                         if (!ParseInt16Buffer(dataReader, dataLength, imageWidth, imageHeight,
                                               Convert.ToInt32(displayImageWidth), _FilteredXsMM))
                             return false;
-                        this.SetDataPackageIncluded(110);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_CORRECTED_Xs);
                         break;
 
-                    case 111:
+                    case TOFCapture.DATA_SET_CORRECTED_Ys:
                         if (!ParseInt16Buffer(dataReader, dataLength, imageWidth, imageHeight,
                                               Convert.ToInt32(displayImageWidth), _FilteredYsMM))
                             return false;
-                        this.SetDataPackageIncluded(111);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_CORRECTED_Ys);
                         break;
 
-                    case 112:
+                    case TOFCapture.DATA_SET_CORRECTED_Zs:
                         if (!ParseInt16Buffer(dataReader, dataLength, imageWidth, imageHeight,
                                               Convert.ToInt32(displayImageWidth), _FilteredZsMM))
                             return false;
-                        this.SetDataPackageIncluded(112);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_CORRECTED_Zs);
                         break;
 
                     #endregion
@@ -243,34 +243,34 @@ namespace TOF3DLibrary
 
                     // The DCS cases use ParseDCSFrame so flagged phase samples become -30000
                     // instead of passing through as raw values.
-                    case 50:
+                    case TOFCapture.DATA_SET_DCS_0:
                         if (!ParseDCSFrame(dataReader, dataLength, imageWidth, imageHeight,
                                            Convert.ToInt32(displayImageWidth), _DCS0))
                             return false;
-                        this.SetDataPackageIncluded(50);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_DCS_0);
                         break;
 
-                    case 51:
+                    case TOFCapture.DATA_SET_DCS_90:
                         if (!ParseDCSFrame(dataReader, dataLength, imageWidth, imageHeight,
                                            Convert.ToInt32(displayImageWidth), _DCS90))
                             return false;
-                        this.SetDataPackageIncluded(51);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_DCS_90);
                         break;
 
 
-                    case 52:
+                    case TOFCapture.DATA_SET_DCS_180:
                         if (!ParseDCSFrame(dataReader, dataLength, imageWidth, imageHeight,
                                            Convert.ToInt32(displayImageWidth), _DCS180))
                             return false;
-                        this.SetDataPackageIncluded(52);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_DCS_180);
                         break;
 
 
-                    case 53:
+                    case TOFCapture.DATA_SET_DCS_270:
                         if (!ParseDCSFrame(dataReader, dataLength, imageWidth, imageHeight,
                                            Convert.ToInt32(displayImageWidth), _DCS270))
                             return false;
-                        this.SetDataPackageIncluded(53);
+                        this.SetDataPackageIncluded(TOFCapture.DATA_SET_DCS_270);
                         break;
 
                     #endregion

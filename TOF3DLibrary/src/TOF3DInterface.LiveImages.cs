@@ -253,7 +253,7 @@ namespace TOF3DLibrary
 
             // verify necessary data packages are available
 
-            if (!tofCapture.HasDataPackage(2))
+            if (!tofCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES))
             {
                 _ActiveResponseText = "Requested data package not available";
                 return ERROR_DUT_FOCUS_GET_VALUE_IMAGE_BUFFER_MISSING_RAW_A;
@@ -370,7 +370,7 @@ namespace TOF3DLibrary
 
             // verify necessary data packages are available
 
-            if (!tofCapture.HasDataPackage(2))
+            if (!tofCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES))
             {
                 return false; // failed
             }
@@ -764,7 +764,7 @@ namespace TOF3DLibrary
 
             // verify necessary data packages are available
 
-            if (!tofCapture.HasDataPackage(2))
+            if (!tofCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES))
             {
                 return false; // failed
             }

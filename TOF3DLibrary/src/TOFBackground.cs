@@ -89,13 +89,13 @@ namespace TOF3DLibrary
             // value set that was filled.
             if (useFilteredValues)
             {
-                SetDataPackageIncluded(102);
-                SetDataPackageIncluded(101);
+                SetDataPackageIncluded(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES);
+                SetDataPackageIncluded(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES);
             }
             else
             {
-                SetDataPackageIncluded(2);
-                SetDataPackageIncluded(1);
+                SetDataPackageIncluded(TOFCapture.DATA_SET_RAW_AMPLITUDES);
+                SetDataPackageIncluded(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES);
             }
         }
 

@@ -108,98 +108,98 @@ namespace TOF3DLibrary
                     {
                         case 0:  // no value
                             break;
-                        case 1:  // Raw Distances
+                        case TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES:  // Raw Distances
                             if (!WriteInt16sToStream(fileWriter, currentCapture.RawDistancesMM))
                             {
                                 errorInfo = "WriteDataSetsToFile: {Raw Radial Distances Failed}";
                                 return (false);
                             }
                             break;
-                        case 2:  // Raw Amplitudes
+                        case TOFCapture.DATA_SET_RAW_AMPLITUDES:  // Raw Amplitudes
                             if (!WriteAmplitudesToStream(fileWriter, currentCapture.RawAmplitudes))
                             {
                                 errorInfo = "WriteDataSetsToFile: {Raw Amplitudes Failed}";
                                 return (false);
                             }
                             break;
-                        case 50: // DCS0
+                        case TOFCapture.DATA_SET_DCS_0: // DCS0
                             if (!WriteInt16sToStream(fileWriter, currentCapture.DCS0))
                             {
                                 errorInfo = "WriteDataSetsToFile: {DCS0 Failed}";
                                 return (false);
                             }
                             break;
-                        case 51: // DCS90
+                        case TOFCapture.DATA_SET_DCS_90: // DCS90
                             if (!WriteInt16sToStream(fileWriter, currentCapture.DCS90))
                             {
                                 errorInfo = "WriteDataSetsToFile: {DCS90 Failed}";
                                 return (false);
                             }
                             break;
-                        case 52: // DCS180
+                        case TOFCapture.DATA_SET_DCS_180: // DCS180
                             if (!WriteInt16sToStream(fileWriter, currentCapture.DCS180))
                             {
                                 errorInfo = "WriteDataSetsToFile: {DCS180 Failed}";
                                 return (false);
                             }
                             break;
-                        case 53: // DCS270
+                        case TOFCapture.DATA_SET_DCS_270: // DCS270
                             if (!WriteInt16sToStream(fileWriter, currentCapture.DCS270))
                             {
                                 errorInfo = "WriteDataSetsToFile: {DCS270 Failed}";
                                 return (false);
                             }
                             break;
-                        case 10: // Raw X's
+                        case TOFCapture.DATA_SET_RAW_Xs: // Raw X's
                             if (!WriteInt16sToStream(fileWriter, currentCapture.RawXsMM))
                             {
                                 errorInfo = "WriteDataSetsToFile: {Raw X's Failed}";
                                 return (false);
                             }
                             break;
-                        case 11: // Raw Y's
+                        case TOFCapture.DATA_SET_RAW_Ys: // Raw Y's
                             if (!WriteInt16sToStream(fileWriter, currentCapture.RawYsMM))
                             {
                                 errorInfo = "WriteDataSetsToFile: {Raw Z's Failed}";
                                 return (false);
                             }
                             break;
-                        case 12: // Raw Z's
+                        case TOFCapture.DATA_SET_RAW_Zs: // Raw Z's
                             if (!WriteInt16sToStream(fileWriter, currentCapture.RawZsMM))
                             {
                                 errorInfo = "WriteDataSetsToFile: {Raw Y's Failed}";
                                 return (false);
                             }
                             break;
-                        case 101: // Corrected Radial Distances
+                        case TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES: // Corrected Radial Distances
                             if (!WriteInt16sToStream(fileWriter, currentCapture.FilteredDistancesMM))
                             {
                                 errorInfo = "WriteDataSetsToFile: {Corrected Radial Distances Failed}";
                                 return (false);
                             }
                             break;
-                        case 102: // Corrected Amplitudes
+                        case TOFCapture.DATA_SET_CORRECTED_AMPLITUDES: // Corrected Amplitudes
                             if (!WriteAmplitudesToStream(fileWriter, currentCapture.FilteredAmplitudes))
                             {
                                 errorInfo = "WriteDataSetsToFile: {Corrected Amplitudes Failed}";
                                 return (false);
                             }
                             break;
-                        case 110: // Corrected X's
+                        case TOFCapture.DATA_SET_CORRECTED_Xs: // Corrected X's
                             if (!WriteInt16sToStream(fileWriter, currentCapture.FilteredXsMM))
                             {
                                 errorInfo = "WriteDataSetsToFile: {Corrected X's Failed}";
                                 return (false);
                             }
                             break;
-                        case 111: // Corrected Y's
+                        case TOFCapture.DATA_SET_CORRECTED_Ys: // Corrected Y's
                             if (!WriteInt16sToStream(fileWriter, currentCapture.FilteredYsMM))
                             {
                                 errorInfo = "WriteDataSetsToFile: {Corrected Y's Failed}";
                                 return (false);
                             }
                             break;
-                        case 112: // Corrected Z's
+                        case TOFCapture.DATA_SET_CORRECTED_Zs: // Corrected Z's
                             if (!WriteInt16sToStream(fileWriter, currentCapture.FilteredZsMM))
                             {
                                 errorInfo = "WriteDataSetsToFile: {Corrected Z's Failed}";
@@ -241,59 +241,59 @@ namespace TOF3DLibrary
                     {
                         case 0:  // no value
                             break;
-                        case 1:  // Raw Distances
+                        case TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES:  // Raw Distances
                             if (!ReadInt16sFromStream(fileReader, currentCapture.RawDistancesMM))
                                 return (false);
                             break;
-                        case 2:  // Raw Amplitudes
+                        case TOFCapture.DATA_SET_RAW_AMPLITUDES:  // Raw Amplitudes
                             if (!ReadAmplitudesFromStream(fileReader, currentCapture.RawAmplitudes))
                                 return (false);
                             break;
-                        case 50: // DCS0
+                        case TOFCapture.DATA_SET_DCS_0: // DCS0
                             if (!ReadInt16sFromStream(fileReader, currentCapture.DCS0))
                                 return (false);
                             break;
-                        case 51: // DCS90
+                        case TOFCapture.DATA_SET_DCS_90: // DCS90
                             if (!ReadInt16sFromStream(fileReader, currentCapture.DCS90))
                                 return (false);
                             break;
-                        case 52: // DCS180
+                        case TOFCapture.DATA_SET_DCS_180: // DCS180
                             if (!ReadInt16sFromStream(fileReader, currentCapture.DCS180))
                                 return (false);
                             break;
-                        case 53: // DCS270
+                        case TOFCapture.DATA_SET_DCS_270: // DCS270
                             if (!ReadInt16sFromStream(fileReader, currentCapture.DCS270))
                                 return (false);
                             break;
-                        case 10: // Raw X's
+                        case TOFCapture.DATA_SET_RAW_Xs: // Raw X's
                             if (!ReadInt16sFromStream(fileReader, currentCapture.RawXsMM))
                                 return (false);
                             break;
-                        case 11: // Raw Y's
+                        case TOFCapture.DATA_SET_RAW_Ys: // Raw Y's
                             if (!ReadInt16sFromStream(fileReader, currentCapture.RawYsMM))
                                 return (false);
                             break;
-                        case 12: // Raw Z's
+                        case TOFCapture.DATA_SET_RAW_Zs: // Raw Z's
                             if (!ReadInt16sFromStream(fileReader, currentCapture.RawZsMM))
                                 return (false);
                             break;
-                        case 101: // Corrected Radial Distances
+                        case TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES: // Corrected Radial Distances
                             if (!ReadInt16sFromStream(fileReader, currentCapture.FilteredDistancesMM))
                                 return (false);
                             break;
-                        case 102: // Corrected Amplitudes
+                        case TOFCapture.DATA_SET_CORRECTED_AMPLITUDES: // Corrected Amplitudes
                             if (!ReadAmplitudesFromStream(fileReader, currentCapture.FilteredAmplitudes))
                                 return (false);
                             break;
-                        case 110: // Corrected X's
+                        case TOFCapture.DATA_SET_CORRECTED_Xs: // Corrected X's
                             if (!ReadInt16sFromStream(fileReader, currentCapture.FilteredXsMM))
                                 return (false);
                             break;
-                        case 111: // Corrected Y's
+                        case TOFCapture.DATA_SET_CORRECTED_Ys: // Corrected Y's
                             if (!ReadInt16sFromStream(fileReader, currentCapture.FilteredYsMM))
                                 return (false);
                             break;
-                        case 112: // Corrected Z's
+                        case TOFCapture.DATA_SET_CORRECTED_Zs: // Corrected Z's
                             if (!ReadInt16sFromStream(fileReader, currentCapture.FilteredZsMM))
                                 return (false);
                             break;

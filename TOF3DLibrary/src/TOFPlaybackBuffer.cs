@@ -227,10 +227,10 @@ namespace TOF3DLibrary
             // there is a minimum requirements to use this playback,
             // the capture must contain the four packages representing
             // amplitude, X, Y and Z
-            if (!playbackCapture.HasDataPackage(102) ||
-                !playbackCapture.HasDataPackage(110) ||
-                !playbackCapture.HasDataPackage(111) ||
-                !playbackCapture.HasDataPackage(112))
+            if (!playbackCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) ||
+                !playbackCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) ||
+                !playbackCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) ||
+                !playbackCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
             {
                 return false;
             }

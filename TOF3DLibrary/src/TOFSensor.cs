@@ -343,18 +343,18 @@ namespace TOF3DLibrary
                 }
 
                 // in case we have per-sensor DCS values, easier to track reflectance when we have all 4 of them
-                if (newCapture.HasDataPackage(50) &&
-                    newCapture.HasDataPackage(51) &&
-                    newCapture.HasDataPackage(52) &&
-                    newCapture.HasDataPackage(53))
+                if (newCapture.HasDataPackage(TOFCapture.DATA_SET_DCS_0) &&
+                    newCapture.HasDataPackage(TOFCapture.DATA_SET_DCS_90) &&
+                    newCapture.HasDataPackage(TOFCapture.DATA_SET_DCS_180) &&
+                    newCapture.HasDataPackage(TOFCapture.DATA_SET_DCS_270))
                 {
                     // Statistics need all four DCS packages 50 to 53. Amplitude and distance are
                     // derived only when package 1 or 2 is missing, so camera-supplied values are
                     // never overwritten.
                     newCapture.ComputeDCSStatistics();
 
-                    if (newCapture.HasDataPackage(2) == false  ||
-                        newCapture.HasDataPackage(1) == false)
+                    if (newCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES) == false  ||
+                        newCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES) == false)
                     {
                         newCapture.ComputeDCSToAmplitudeAndDistance();
                     }
@@ -363,18 +363,18 @@ namespace TOF3DLibrary
                 // in case we lack confidence images, create them
                 if (_TemporalCaptureRecording == false)
                 {
-                    if (newCapture.HasDataPackage(1) &&
-                        newCapture.HasDataPackage(10) &&
-                        newCapture.HasDataPackage(11))
+                    if (newCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES) &&
+                        newCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Xs) &&
+                        newCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Ys))
                     {
-                        newCapture.HasDataPackage(12);
+                        newCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs);
                     }
 
-                    if (newCapture.HasDataPackage(101) &&
-                        newCapture.HasDataPackage(110) &&
-                        newCapture.HasDataPackage(111))
+                    if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES) &&
+                        newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) &&
+                        newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys))
                     {
-                        newCapture.HasDataPackage(112);
+                        newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs);
                     }
                 }
 
@@ -420,27 +420,27 @@ namespace TOF3DLibrary
                     // update sums
                     if (newCapture.HasFilteredDataPackages)
                     {
-                        if (newCapture.HasDataPackage(102))
+                        if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES))
                         {
                             _TemporalCaptureAmplitudeSums.AddSample(newCapture.FilteredAmplitudes);
                         }
 
-                        if (newCapture.HasDataPackage(101))
+                        if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES))
                         {
                             _TemporalCaptureDistanceSums.AddSample(newCapture.FilteredDistancesMM);
                         }
 
-                        if (newCapture.HasDataPackage(110))
+                        if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs))
                         {
                             _TemporalCaptureXSums.AddSample(newCapture.FilteredXsMM);
                         }
 
-                        if (newCapture.HasDataPackage(111))
+                        if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys))
                         {
                             _TemporalCaptureYSums.AddSample(newCapture.FilteredYsMM);
                         }
 
-                        if (newCapture.HasDataPackage(112))
+                        if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
                         {
                             _TemporalCaptureZSums.AddSample(newCapture.FilteredZsMM);
                         }
@@ -743,27 +743,27 @@ namespace TOF3DLibrary
             // initialize sums with defaults based on what was required within most recent image, and invalid value expectations
             if (latestCapture.HasFilteredDataPackages)
             {
-                if (latestCapture.HasDataPackage(102))
+                if (latestCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES))
                 {
                     _TemporalCaptureAmplitudeSums.Restart(latestCapture.FilteredAmplitudes.Length, 0, 1, 15000, 0);
                 }
 
-                if (latestCapture.HasDataPackage(101))
+                if (latestCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES))
                 {
                     _TemporalCaptureDistanceSums.Restart(latestCapture.FilteredDistancesMM.Length, 0, 1, 15000, 0);
                 }
 
-                if (latestCapture.HasDataPackage(110))
+                if (latestCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs))
                 {
                     _TemporalCaptureXSums.Restart(latestCapture.FilteredXsMM.Length, 0, -15000, 15000, -32000);
                 }
 
-                if (latestCapture.HasDataPackage(111))
+                if (latestCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys))
                 {
                     _TemporalCaptureYSums.Restart(latestCapture.FilteredYsMM.Length, 0, -15000, 15000, -32000);
                 }
 
-                if (latestCapture.HasDataPackage(112))
+                if (latestCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
                 {
                     _TemporalCaptureZSums.Restart(latestCapture.FilteredZsMM.Length, 0, 1, 15000, 0);
                 }
