@@ -121,7 +121,7 @@ namespace TOFViewer
             {
                 //"DCS" field is not relevant in filtered data mode
                 _DCSCursorCell.Visibility = System.Windows.Visibility.Collapsed;
-                if (tofCapture.HasDataPackage(102))
+                if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES))
                 {
                     _AmplitudeCursorCell.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -130,7 +130,7 @@ namespace TOFViewer
                     _AmplitudeCursorCell.Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (tofCapture.HasDataPackage(101))
+                if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES))
                 {
                     _RadialDistanceCursorCell.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -141,10 +141,10 @@ namespace TOFViewer
 
                 // X and Y are only shown alongside Z. Without the Z package all three collapse,
                 // even if the X and Y packages are present.
-                if (tofCapture.HasDataPackage(112))
+                if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
                 {
                     _CartesianZCursorCell.Visibility = System.Windows.Visibility.Visible;
-                    if (tofCapture.HasDataPackage(110) && tofCapture.HasDataPackage(111))
+                    if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) && tofCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys))
                     {
                         _CartesianXCursorCell.Visibility = System.Windows.Visibility.Visible;
                         _CartesianYCursorCell.Visibility = System.Windows.Visibility.Visible;
@@ -174,7 +174,7 @@ namespace TOFViewer
                     _DCSCursorCell.Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (tofCapture.HasDataPackage(2))
+                if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES))
                 {
                     _AmplitudeCursorCell.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -183,7 +183,7 @@ namespace TOFViewer
                     _AmplitudeCursorCell.Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (tofCapture.HasDataPackage(1))
+                if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES))
                 {
                     _RadialDistanceCursorCell.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -192,10 +192,10 @@ namespace TOFViewer
                     _RadialDistanceCursorCell.Visibility = System.Windows.Visibility.Collapsed;
                 }
 
-                if (tofCapture.HasDataPackage(12))
+                if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs))
                 {
                     _CartesianZCursorCell.Visibility = System.Windows.Visibility.Visible;
-                    if (tofCapture.HasDataPackage(10) && tofCapture.HasDataPackage(11))
+                    if (tofCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Xs) && tofCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Ys))
                     {
                         _CartesianXCursorCell.Visibility = System.Windows.Visibility.Visible;
                         _CartesianYCursorCell.Visibility = System.Windows.Visibility.Visible;
@@ -393,25 +393,25 @@ namespace TOFViewer
                 else
                 {
                     //Based on current rendering mode, the relevant DCS buffer has it content shown in the DCS cursor field.
-                    if ((renderSelectionType == MainWindow.RenderSelectionType.RENDER_DCS_0) && tofCapture.HasDataPackage(50))
+                    if ((renderSelectionType == MainWindow.RenderSelectionType.RENDER_DCS_0) && tofCapture.HasDataPackage(TOFCapture.DATA_SET_DCS_0))
                     {
                         dcsValue = tofPoint.DCS0;
                         _DCSCursorCell.SetTitle("DCS0");
                     }
                     else
-                        if ((renderSelectionType == MainWindow.RenderSelectionType.RENDER_DCS_90) && tofCapture.HasDataPackage(51))
+                        if ((renderSelectionType == MainWindow.RenderSelectionType.RENDER_DCS_90) && tofCapture.HasDataPackage(TOFCapture.DATA_SET_DCS_90))
                         {
                             dcsValue = tofPoint.DCS90;
                             _DCSCursorCell.SetTitle("DCS90");
                         }
                         else
-                            if ((renderSelectionType == MainWindow.RenderSelectionType.RENDER_DCS_180) && tofCapture.HasDataPackage(52))
+                            if ((renderSelectionType == MainWindow.RenderSelectionType.RENDER_DCS_180) && tofCapture.HasDataPackage(TOFCapture.DATA_SET_DCS_180))
                             {
                                 dcsValue = tofPoint.DCS180;
                                 _DCSCursorCell.SetTitle("DCS180");
                             }
                             else
-                                if ((renderSelectionType == MainWindow.RenderSelectionType.RENDER_DCS_270) && tofCapture.HasDataPackage(53))
+                                if ((renderSelectionType == MainWindow.RenderSelectionType.RENDER_DCS_270) && tofCapture.HasDataPackage(TOFCapture.DATA_SET_DCS_270))
                                 {
                                     dcsValue = tofPoint.DCS270;
                                     _DCSCursorCell.SetTitle("DCS270");

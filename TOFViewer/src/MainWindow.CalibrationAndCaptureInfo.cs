@@ -284,7 +284,7 @@ namespace TOFViewer
             if (previousCapture.HasFilteredDataPackages)
             {
               // determine how to restart the averaging structers based on retrieved information from jet capture
-              if (previousCapture.HasDataPackage(102))
+              if (previousCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES))
               {
                 // Each sum buffer is sized from the matching array of the previous capture, so it
                 // matches the pixel count of the frames that follow. Buffers whose package is
@@ -292,22 +292,22 @@ namespace TOFViewer
                 _CaptureAmplitudeSums.Restart(previousCapture.FilteredAmplitudes.Length, 0, 1, 15000, 0);
               }
 
-              if (previousCapture.HasDataPackage(101))
+              if (previousCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES))
               {
                 _CaptureDistanceSums.Restart(previousCapture.FilteredDistancesMM.Length, 0, 1, 15000, 0);
               }
 
-              if (previousCapture.HasDataPackage(110))
+              if (previousCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs))
               {
                 _CaptureXSums.Restart(previousCapture.FilteredXsMM.Length, 0, -15000, 15000, -32000);
               }
 
-              if (previousCapture.HasDataPackage(111))
+              if (previousCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys))
               {
                 _CaptureYSums.Restart(previousCapture.FilteredYsMM.Length, 0, -15000, 15000, -32000);
               }
 
-              if (previousCapture.HasDataPackage(112))
+              if (previousCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
               {
                 _CaptureZSums.Restart(previousCapture.FilteredZsMM.Length, 0, 1, 15000, 0);
               }

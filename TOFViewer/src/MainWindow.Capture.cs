@@ -427,7 +427,7 @@ namespace TOFViewer
 
             // Both package 1 and package 2 are required. Without either one, the method returns
             // false and nothing is changed.
-            if (!capture.HasDataPackage(2) || !capture.HasDataPackage(1))
+            if (!capture.HasDataPackage(TOF3DLibrary.TOFCapture.DATA_SET_RAW_AMPLITUDES) || !capture.HasDataPackage(TOF3DLibrary.TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES))
             {
                 return false;
             }
@@ -478,11 +478,11 @@ namespace TOFViewer
             ApplyTOFPipeline(capture);
             // The output packages are marked as included only after ApplyTOFPipeline has filled
             // them.
-            capture.SetDataPackageIncluded(102);
-            capture.SetDataPackageIncluded(101);
-            capture.SetDataPackageIncluded(110);
-            capture.SetDataPackageIncluded(111);
-            capture.SetDataPackageIncluded(112);
+            capture.SetDataPackageIncluded(TOF3DLibrary.TOFCapture.DATA_SET_CORRECTED_AMPLITUDES);
+            capture.SetDataPackageIncluded(TOF3DLibrary.TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES);
+            capture.SetDataPackageIncluded(TOF3DLibrary.TOFCapture.DATA_SET_CORRECTED_Xs);
+            capture.SetDataPackageIncluded(TOF3DLibrary.TOFCapture.DATA_SET_CORRECTED_Ys);
+            capture.SetDataPackageIncluded(TOF3DLibrary.TOFCapture.DATA_SET_CORRECTED_Zs);
             return true;
         }
 

@@ -878,15 +878,15 @@ namespace TOFViewer
             {
                 TOF3DLibrary.TOFCapture firstCapture = _CaptureList[0];
 
-                bool containsDepth = firstCapture.HasDataPackage(102) ||
-                    firstCapture.HasDataPackage(101) ||
-                    firstCapture.HasDataPackage(112);
+                bool containsDepth = firstCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) ||
+                    firstCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES) ||
+                    firstCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs);
 
                 if (containsDepth)
                 {
-                    bool containsRaw = firstCapture.HasDataPackage(2) ||
-                        firstCapture.HasDataPackage(1) ||
-                        firstCapture.HasDataPackage(12);
+                    bool containsRaw = firstCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES) ||
+                        firstCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES) ||
+                        firstCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs);
 
                     if (!containsRaw)
                     {

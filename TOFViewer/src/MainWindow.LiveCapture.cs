@@ -467,27 +467,27 @@ namespace TOFViewer
                         if (newCapture.HasFilteredDataPackages)
                         {
                             // Filtered amplitude package.
-                            if (newCapture.HasDataPackage(102))
+                            if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES))
                             {
                                 // Only packages present in this frame are accumulated. The raw
                                 // path accumulates amplitude and distance only.
                                 _CaptureAmplitudeSums.AddSample(newCapture.FilteredAmplitudes);
                             }
                             // Filtered distance package.
-                            if (newCapture.HasDataPackage(101))
+                            if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES))
                             {
                                 _CaptureDistanceSums.AddSample(newCapture.FilteredDistancesMM);
                             }
                             // Filtered normalized X, Y and Z packages.
-                            if (newCapture.HasDataPackage(110))
+                            if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs))
                             {
                                 _CaptureXSums.AddSample(newCapture.FilteredXsMM);
                             }
-                            if (newCapture.HasDataPackage(111))
+                            if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys))
                             {
                                 _CaptureYSums.AddSample(newCapture.FilteredYsMM);
                             }
-                            if (newCapture.HasDataPackage(112))
+                            if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
                             {
                                 _CaptureZSums.AddSample(newCapture.FilteredZsMM);
                             }
@@ -607,7 +607,7 @@ namespace TOFViewer
                                         // Restart the sums for the next integration time setting.
                                         if (newCapture.HasFilteredDataPackages)
                                         {
-                                            if (newCapture.HasDataPackage(102))
+                                            if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES))
                                             {
                                                 // Sums are re-sized from the current frame's array
                                                 // lengths, so each integration time starts from zero
@@ -615,19 +615,19 @@ namespace TOFViewer
                                                 // the next run's start frame.
                                                 _CaptureAmplitudeSums.Restart(newCapture.FilteredAmplitudes.Length, 0, 1, 15000, 0);
                                             }
-                                            if (newCapture.HasDataPackage(101))
+                                            if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES))
                                             {
                                                 _CaptureDistanceSums.Restart(newCapture.FilteredDistancesMM.Length, 0, 1, 15000, 0);
                                             }
-                                            if (newCapture.HasDataPackage(110))
+                                            if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs))
                                             {
                                                 _CaptureXSums.Restart(newCapture.FilteredXsMM.Length, 0, -15000, 15000, -32000);
                                             }
-                                            if (newCapture.HasDataPackage(111))
+                                            if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys))
                                             {
                                                 _CaptureYSums.Restart(newCapture.FilteredYsMM.Length, 0, -15000, 15000, -32000);
                                             }
-                                            if (newCapture.HasDataPackage(112))
+                                            if (newCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
                                             {
                                                 _CaptureZSums.Restart(newCapture.FilteredZsMM.Length, 0, 1, 15000, 0);
                                             }

@@ -90,10 +90,10 @@ namespace TOFViewer
                         if (resetPipelineCompute) _PipelineInputsChanged = true;
                         // Amplitude and distance are derived from DCS only when all four DCS
                         // packages (50-53) are present and the stream lacks 2 or 1.
-                        if (bc.HasDataPackage(50) && bc.HasDataPackage(51) && bc.HasDataPackage(52) && bc.HasDataPackage(53))
+                        if (bc.HasDataPackage(TOFCapture.DATA_SET_DCS_0) && bc.HasDataPackage(TOFCapture.DATA_SET_DCS_90) && bc.HasDataPackage(TOFCapture.DATA_SET_DCS_180) && bc.HasDataPackage(TOFCapture.DATA_SET_DCS_270))
                         {
                             bc.ComputeDCSStatistics();
-                            if (!bc.HasDataPackage(2) || !bc.HasDataPackage(1))
+                            if (!bc.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES) || !bc.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES))
                             {
                                 if (_DisplayParameters.DCStoAmpDistanceLUTEnabled)
                                 {
@@ -113,20 +113,20 @@ namespace TOFViewer
                         // if complete X, Y, Z information is available (Version 0 and Version 1 capture
                         // have it), then do not compute them but leave them as they are in the stream
                         // The Pipeline step will properly pair the information.
-                        if (bc.HasDataPackage(1))
+                        if (bc.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES))
                         {
                             // Cartesian coordinates are computed only if any of 10, 11 or 12 is
                             // missing, so streamed coordinates are kept.
-                            if (!bc.HasDataPackage(10) || !bc.HasDataPackage(11) || !bc.HasDataPackage(12))
+                            if (!bc.HasDataPackage(TOFCapture.DATA_SET_RAW_Xs) || !bc.HasDataPackage(TOFCapture.DATA_SET_RAW_Ys) || !bc.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs))
                             {
                                 ApplyPolarToCartesionTransform(bc, false);
                             }
                         }
 
                         // same logic as above for output distance 2
-                        if (bc.HasDataPackage(101))
+                        if (bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES))
                         {
-                            if (!bc.HasDataPackage(110) || !bc.HasDataPackage(111) || !bc.HasDataPackage(112))
+                            if (!bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) || !bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) || !bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
                             {
                                 ApplyPolarToCartesionTransform(bc, true);
                             }
@@ -135,7 +135,7 @@ namespace TOFViewer
 
                         // Runs only when none of the second-output packages (101, 102, 110-112)
                         // arrived, meaning the stream carries no pipeline output yet.
-                        if (_PipelineComputeEnabled && !bc.HasDataPackage(102) && !bc.HasDataPackage(101) && !bc.HasDataPackage(110) && !bc.HasDataPackage(111) && !bc.HasDataPackage(112))
+                        if (_PipelineComputeEnabled && !bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) && !bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES) && !bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) && !bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) && !bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
                         {
                             RunBannerCapturePipeline(bc, _PipelineInputsChanged, false);
                             _PipelineInputsChanged = false;
@@ -143,7 +143,7 @@ namespace TOFViewer
 
                         // Applied after the pipeline, so the pipeline receives amplitude without
                         // vignette removal.
-                        if (bc.HasDataPackage(2) && _DisplayParameters.VignetteRemovalEnabled)
+                        if (bc.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES) && _DisplayParameters.VignetteRemovalEnabled)
                         {
                             // The centre is half the image size. For example, 640x480 gives a
                             // centre of 320,240.
@@ -158,17 +158,17 @@ namespace TOFViewer
                             bc.RemoveRawAmplitudeVignette(_TOFAmplitudeVignette);
                         }
 
-                        hasX = bc.HasDataPackage(2) ||
-                            bc.HasDataPackage(1) ||
-                            bc.HasDataPackage(10) ||
-                            bc.HasDataPackage(11) ||
-                            bc.HasDataPackage(12);
+                        hasX = bc.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES) ||
+                            bc.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES) ||
+                            bc.HasDataPackage(TOFCapture.DATA_SET_RAW_Xs) ||
+                            bc.HasDataPackage(TOFCapture.DATA_SET_RAW_Ys) ||
+                            bc.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs);
 
-                        hasP = bc.HasDataPackage(102) ||
-                            bc.HasDataPackage(101) ||
-                            bc.HasDataPackage(110) ||
-                            bc.HasDataPackage(111) ||
-                            bc.HasDataPackage(112);
+                        hasP = bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) ||
+                            bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES) ||
+                            bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) ||
+                            bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) ||
+                            bc.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs);
 
                         //Override point cloud stuff
                         if(_IncomingOverridePointCloud && _IncomingOverrideTransform.IsAssigned) //Exists && Loaded from edit

@@ -128,10 +128,10 @@ namespace TOFViewer
                     {
                         capture = captureList[0];
 
-                        if (capture.HasDataPackage(102) &&
-                            capture.HasDataPackage(110) &&
-                            capture.HasDataPackage(111) &&
-                            capture.HasDataPackage(112))
+                        if (capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) &&
+                            capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Xs) &&
+                            capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Ys) &&
+                            capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
                         {
                             // Each pixel carries four Int16 values (amplitude, X, Y, Z), so 2 *
                             // width * height is the pixel count counted in 4-byte pairs. For a 10

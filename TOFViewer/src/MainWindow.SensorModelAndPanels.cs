@@ -558,10 +558,10 @@ namespace TOFViewer
             {
                 TOFCapture firstCapture = _CaptureList[0];
 
-                if (firstCapture.HasDataPackage(102) || firstCapture.HasDataPackage(101) || firstCapture.HasDataPackage(112) )
+                if (firstCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) || firstCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES) || firstCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs) )
                 {
                     // Check for no other data packages
-                    if (!firstCapture.HasDataPackage(2) && !firstCapture.HasDataPackage(1) && !firstCapture.HasDataPackage(12))
+                    if (!firstCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES) && !firstCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES) && !firstCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs))
                     {
                         _SourceSelectionComboBox.SelectedIndex = 0;
                     }

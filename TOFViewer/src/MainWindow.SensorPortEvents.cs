@@ -256,13 +256,13 @@ namespace TOFViewer
 				}
 				// Systems that outputs fixed pattern noise cannot compute the following data before subtracting the FPN correction data
 				// Depending on your application, you may need to apply other data manipulation and/or adjustment functions (e.g. gamma correction)
-				if (theBenewakeCapture.HasDataPackage(1) == true)
+				if (theBenewakeCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES) == true)
 				{
 					// The transform and ComputeRawStatistics run only when package 1 is present
 					// and at least one of 10, 11 or 12 is missing. Statistics are computed after
 					// the transform. With all four packages present, no statistics are computed
 					// here.
-					if (theBenewakeCapture.HasDataPackage(10) == false || theBenewakeCapture.HasDataPackage(11) == false || theBenewakeCapture.HasDataPackage(12) == false)
+					if (theBenewakeCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Xs) == false || theBenewakeCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Ys) == false || theBenewakeCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs) == false)
 					{
 						// Support special cases where the sensor outputs radial distances but not X,Y,Z coordinate planes
 						// We need to compute cartesian coordinates from given distance data

@@ -912,7 +912,7 @@ namespace TOFViewer
                 {
                     //Amplitude
 
-                    if (projectedTOFCapture.HasDataPackage(102) == true)
+                    if (projectedTOFCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES) == true)
                     {
                         // The filtered array is used only when its package is present in the
                         // capture, and the raw array is the fallback. If neither is present,
@@ -920,7 +920,7 @@ namespace TOFViewer
                         // current frame is saved.
                         motionChannel = projectedTOFCapture.FilteredAmplitudes;
                     }
-                    else if (projectedTOFCapture.HasDataPackage(2) == true)
+                    else if (projectedTOFCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_AMPLITUDES) == true)
                     {
                         motionChannel = projectedTOFCapture.RawAmplitudes;
                     }
@@ -929,11 +929,11 @@ namespace TOFViewer
                 {
                     //Distance
 
-                    if (projectedTOFCapture.HasDataPackage(101) == true)
+                    if (projectedTOFCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_RADIAL_DISTANCES) == true)
                     {
                         motionChannel = projectedTOFCapture.FilteredDistancesMM;
                     }
-                    else if (projectedTOFCapture.HasDataPackage(1) == true)
+                    else if (projectedTOFCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_RADIAL_DISTANCES) == true)
                     {
                         motionChannel = projectedTOFCapture.RawDistancesMM;
                     }
@@ -942,11 +942,11 @@ namespace TOFViewer
                 {
                     //Z
 
-                    if (projectedTOFCapture.HasDataPackage(112) == true)
+                    if (projectedTOFCapture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs) == true)
                     {
                         motionChannel = projectedTOFCapture.FilteredZsMM;
                     }
-                    else if (projectedTOFCapture.HasDataPackage(12) == true)
+                    else if (projectedTOFCapture.HasDataPackage(TOFCapture.DATA_SET_RAW_Zs) == true)
                     {
                         motionChannel = projectedTOFCapture.RawZsMM;
                     }

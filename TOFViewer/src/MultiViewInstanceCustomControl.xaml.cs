@@ -295,7 +295,7 @@ namespace TOFViewer
 						//   we need to ensure that the data packages are available within the queue
 						// in order to process either the amplitude or the distance image
 
-						if (this._DisplayAmplitudeImageBorder.Background != null && capture.HasDataPackage(102))
+						if (this._DisplayAmplitudeImageBorder.Background != null && capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_AMPLITUDES))
 						{
 							if (this._IsAutoRendering)
 							{
@@ -305,7 +305,7 @@ namespace TOFViewer
 							this._DisplayImage.RenderAmplitudeImage(capture, this._InstanceDisplayParameters, true, false, true);
 							this._SensorImage.Source = this._DisplayImage.DisplayBitmap;
 						}
-						else if (this._DisplayZImageBorder.Background != null && capture.HasDataPackage(112))
+						else if (this._DisplayZImageBorder.Background != null && capture.HasDataPackage(TOFCapture.DATA_SET_CORRECTED_Zs))
 						{
 							if (this._IsAutoRendering)
 							{
