@@ -61,7 +61,7 @@ namespace TOF3DLibrary.Tests
             Assert.Equal(new short[] { 1000, 1001, 1002, 0, 1100, 1101, 1102, 0 }, capture.RawDistancesMM);
             Assert.Equal(22, capture.RawAmplitudes[6]);
             Assert.Equal(new short[] { 5, -30000, 7, 0, unchecked((short)0x9123), 9, 4, 0 }, capture.DCS0);
-            Assert.True(capture.HasDataPackage(50));
+            Assert.True(capture.HasDataPackage(TOFCapture.DATA_SET_DCS_0));
         }
 
         // Release header version 23 for a 4x2 image carrying filtered amplitudes and Z.
