@@ -59,7 +59,7 @@ namespace TOF3DLibrary
         /// <summary>
         /// Default application ID, kept until a part number response replaces it.
         /// </summary>
-        private ushort _ConnectedDeviceApplicationID = 10;
+        private ushort _ConnectedDeviceApplicationID = ApplicationConfig.APP_ID_NO_APPLICATION;
 
         // byte buffer of incoming data from image stream
         private readonly byte[] _RawDataBuffer = new byte[2000000];
