@@ -732,7 +732,7 @@ namespace TOFViewer
             _TotalCRCExpectedHeaderAndDataMismatches = 0;
 
             _bannerCommandPort.ApplicationID = 0;
-            _SensorApplicationID = 10;
+            _SensorApplicationID = TOF3DLibrary.ApplicationConfig.APP_ID_NO_APPLICATION;
             _SensorApplicationConfig = TOF3DLibrary.ApplicationConfig.LookupAppConfig(_SensorApplicationID);
             _SensorPlatformID = 0;
 

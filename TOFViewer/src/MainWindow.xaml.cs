@@ -437,7 +437,7 @@ namespace TOFViewer
         TOFAmpDistLUT _TOFDepthLUT = new TOFAmpDistLUT();
         TOFVignette _TOFAmplitudeVignette = new TOFVignette();
 
-        ushort _SensorApplicationID = 10;
+        ushort _SensorApplicationID = ApplicationConfig.APP_ID_NO_APPLICATION;
         int _CursorX = -1;
         int _CursorY = -1;
 

@@ -13,7 +13,7 @@ namespace TOFViewer
         /// </summary>
         private void SetPostDisconnectionState(SensorDescriptor.State endingState)
         {
-            _SensorApplicationID = 10;
+            _SensorApplicationID = ApplicationConfig.APP_ID_NO_APPLICATION;
             // The application ID is reset to 10 before anything below reads
             // _SensorApplicationConfig.
             _SensorApplicationConfig = ApplicationConfig.LookupAppConfig(_SensorApplicationID);

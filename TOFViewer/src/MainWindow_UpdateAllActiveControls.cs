@@ -23,7 +23,7 @@ namespace TOFViewer
             Boolean isBannerSensor = false;
             Boolean isMelexisSensor = (_SensorCapturePort is MelexisCapturePort);
             Boolean isPlaying = false;
-            ApplicationConfig appconfig = ApplicationConfig.LookupAppConfig(10); // temporarily assume this until we have data
+            ApplicationConfig appconfig = ApplicationConfig.LookupAppConfig(ApplicationConfig.APP_ID_NO_APPLICATION); // temporarily assume this until we have data
             // The command port is part of the test because later code dereferences
             // _bannerCommandPort under isBannerSensor alone, at the communications check and the
             // playback capability copy.
