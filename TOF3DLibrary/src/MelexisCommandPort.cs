@@ -177,7 +177,8 @@ namespace TOF3DLibrary
                 if (_Socket != null) {
                     _PortState = PortState.DISCONNECTING;
 
-                    _Socket.Shutdown(SocketShutdown.Both);
+                    if (_Socket.Connected)
+                        _Socket.Shutdown(SocketShutdown.Both);
                     _Socket.Dispose();
                     _Socket = null;
                 }
@@ -216,7 +217,7 @@ namespace TOF3DLibrary
                         _SemaphoreObject.Release();
                     }
                 }
-            });
+            }).Wait();
             return Done;
         }
         /// <summary>
@@ -245,7 +246,7 @@ namespace TOF3DLibrary
                         _SemaphoreObject.Release();
                     }
                 }
-            });
+            }).Wait();
             return Done;
         }
 
@@ -285,7 +286,7 @@ namespace TOF3DLibrary
                         _SemaphoreObject.Release();
                     }
                 }
-            });
+            }).Wait();
             return Done;
         }
 

@@ -561,9 +561,13 @@ namespace TOF3DLibrary.Tests
                 port.Connect("127.0.0.1", "127.0.0.1", kit.Port);
                 events.WaitFor(CommandPortEventType.CONNECTED);
                 PortEvents.Poll(() => kit[0x1026] == 2000);
-                port.SetFMod(24);
+                Assert.True(port.SetFMod(24));
+                Assert.Equal(24, port.ModulationFreq);
 
-                PortEvents.Poll(() => port.ModulationFreq == 24);
+                // A sensor that drops the link makes the write fail, and the call says so.
+                kit.ResetClients();
+                Assert.False(port.SetFMod(20));
+                Assert.Equal(24, port.ModulationFreq);
                 port.Disconnect();
 
                 // 24 / (96 MHz / 2 / 12) - 3 gives divider 3 in bits 6 to 8 (ifactor 9 keeps 0x200),
