@@ -3697,7 +3697,7 @@ namespace TOF3DLibrary
                 zMM = Convert.ToDouble(zSum / totalSamples);
             }
 
-            return true;
+            return (totalSamples >= minimumSamples);
         }
 
         // Method to compute the angle between two points.
@@ -4083,8 +4083,8 @@ namespace TOF3DLibrary
             // This only works if the captured target has recognizable points outside of the cabinet.
             worstStepSize = 0;
             // The step check pairs datums 8 pixels apart along each row, moving 4 rows at a time.
-            // Columns start at 3 and anything at or inside the border is skipped. ComputeDatum's
-            // -1 outputs for sparse datums take part in the difference.
+            // Columns start at 3 and anything at or inside the border is skipped, as is a pair
+            // with a datum of too few valid pixels.
             for (y = exteriorBorderPixels; (y + 8 + datumSizePixels + exteriorBorderPixels) + 1 < ImageHeight; y += 4)
             {
                 for (x = 3; (x + 8 + datumSizePixels + exteriorBorderPixels + 1) < ImageWidth; x += 8)

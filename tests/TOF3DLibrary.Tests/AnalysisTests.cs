@@ -103,6 +103,34 @@ namespace TOF3DLibrary.Tests
         }
 
         [Fact]
+        public void AngleBetweenTwoDatumsNeedsEnoughValidPixelsInEach()
+        {
+            // Z climbs 10 mm for each 10 mm of X, so the surface leans at 45 degrees.
+            TOFCapture capture = Capture(12, 6);
+            for (int i = 0; i < 12 * 6; i++)
+            {
+                capture.FilteredAmplitudes[i] = 50;
+                capture.FilteredXsMM[i] = (short)(10 * (i % 12));
+                capture.FilteredYsMM[i] = (short)(10 * (i / 12));
+                capture.FilteredZsMM[i] = (short)(1000 + 10 * (i % 12));
+            }
+            double angle = 0;
+            Assert.True(capture.ComputeAngle3D(3, 2, 8, 2, 2, false, false, ValueSelectionType.POINT_Z, true, ref angle));
+            Assert.Equal(45.0, angle, 6);
+
+            // The second datum's pixels all read nothing.
+            for (int i = 0; i < 12 * 6; i++)
+            {
+                if (i % 12 >= 6)
+                {
+                    capture.FilteredAmplitudes[i] = 0;
+                    capture.FilteredZsMM[i] = 0;
+                }
+            }
+            Assert.False(capture.ComputeAngle3D(3, 2, 8, 2, 2, false, false, ValueSelectionType.POINT_Z, true, ref angle));
+        }
+
+        [Fact]
         public void ProfileAveragesABandAcrossTheLineAndSkipsInvalidPixels()
         {
             TOFProfile profile = new TOFProfile();
