@@ -351,8 +351,8 @@ namespace TOF3DLibrary
                     _ActiveResponseText = "SPAWN: process start failed (" + e.Message + ")";
                     return ERROR_PROCESS_SPAWN_FAILED;
                 }
-                if (waitForProcess == 1) p.WaitForExit();
                 string returnedData = p.StandardOutput.ReadToEnd();
+                if (waitForProcess == 1) p.WaitForExit();
                 try
                 {
                     StreamWriter sw = new StreamWriter(_WorkingPath + @"\ProcessOutput.log", false, Encoding.ASCII);
