@@ -31,6 +31,7 @@ namespace TOFViewer
         public ApplicationClipUserControl()
             {
             InitializeComponent();
+            ShowClippedState();
             }
 
         #endregion
@@ -66,9 +67,8 @@ namespace TOFViewer
                 }
             set
                 {
-                // An unchanged value returns before ShowClippedState. Until the first change to
-                // true, both images keep their markup visibility, with the not-clipped image drawn
-                // on top.
+                // An unchanged value returns before ShowClippedState; the constructor has already
+                // shown the initial, not-clipped state.
                 if (value == _IsClipped)
                     {
                     return;

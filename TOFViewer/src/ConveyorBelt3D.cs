@@ -591,7 +591,7 @@ namespace TOFViewer
 
                 // With length 2000 and width 500, the shaft runs from Y 834 to 668 and the tip is
                 // at 502, near the +Y end.
-                case FlowDefinitions.FLOW_BELT_DIRECTION_POSITIVE_Y:
+                case FlowDefinitions.FLOW_BELT_DIRECTION_NEGATIVE_Y:
                     {
                         rect1X = -(lengthMM / 2) + _LateralOffsetMM;
                         rect1Y = (_BeltLengthMM / 2) - geoUnits;
@@ -613,7 +613,7 @@ namespace TOFViewer
 
                 // With length 2000 and width 500, the shaft runs from Y -834 to -668 and the tip
                 // is at -502, near the -Y end.
-                case FlowDefinitions.FLOW_BELT_DIRECTION_NEGATIVE_Y:
+                case FlowDefinitions.FLOW_BELT_DIRECTION_POSITIVE_Y:
                     {
                         rect1X = -(lengthMM / 2) + _LateralOffsetMM;
                         rect1Y = -(_BeltLengthMM / 2) + geoUnits;

@@ -329,7 +329,7 @@ namespace TOFViewer
             if (_SensorCapturePort == null) return;
             TOF3DLibrary.TOFCapture lTOFCapture = GetDisplayedCapture();
             String lTargetDescription = "";
-            _CapturePreviousIntegrationTimeUsec = Convert.ToInt32(_IlluminationPowerPercentEditBox.Text);
+            _CapturePreviousIntegrationTimeUsec = Convert.ToInt32(lTOFCapture?.SensorParameters.IntegrationTimeUsec);
             // The path is stored in settings before it is validated, so a rejected path is kept
             // too.
             Settings.Default.CalibrationPath = _CaptureOutputPathTextBox.Text;

@@ -126,8 +126,8 @@ namespace TOFViewer
                 for (int i = 0; i < rawData.Length; i++)
                 {
                     // Convert.ToInt16 on a short leaves the value unchanged; each sample takes two
-                    // bytes of the buffer.
-                    writer.WriteInt16BigEndian(Convert.ToInt16(rawData[i]));
+                    // bytes of the buffer, low byte first as Gray16 reads them.
+                    writer.Write(Convert.ToInt16(rawData[i]));
                 }
 
                 // BitmapSource.Create needs the buffer to hold at least stride x height bytes.
@@ -394,7 +394,7 @@ namespace TOFViewer
         {
             TextBox MaxGraphValue = (TextBox)sender;
 
-            _ProfileGraphDataMaxValue = int.Parse(MaxGraphValue.Text.ToString());
+            GetValidatedInt32EditFieldValue(MaxGraphValue, int.MinValue, int.MaxValue, ref _ProfileGraphDataMaxValue);
 
             TOFViewer.Properties.Settings.Default.LineProfileGraphMax = _ProfileGraphDataMaxValue;
 
@@ -405,7 +405,7 @@ namespace TOFViewer
         {
             TextBox MinGraphValue = (TextBox)sender;
 
-            _ProfileGraphDataMinValue = int.Parse(MinGraphValue.Text.ToString());
+            GetValidatedInt32EditFieldValue(MinGraphValue, int.MinValue, int.MaxValue, ref _ProfileGraphDataMinValue);
 
             TOFViewer.Properties.Settings.Default.LineProfileGraphMin = _ProfileGraphDataMinValue;
 
@@ -429,8 +429,8 @@ namespace TOFViewer
 
             // Reads both boxes again so the manual limits apply as soon as auto-range is turned
             // off.
-            _ProfileGraphDataMinValue = int.Parse(_ProfileGraphDataMinTextBox.Text);
-            _ProfileGraphDataMaxValue = int.Parse(_ProfileGraphDataMaxTextBox.Text);
+            GetValidatedInt32EditFieldValue(_ProfileGraphDataMinTextBox, int.MinValue, int.MaxValue, ref _ProfileGraphDataMinValue);
+            GetValidatedInt32EditFieldValue(_ProfileGraphDataMaxTextBox, int.MinValue, int.MaxValue, ref _ProfileGraphDataMaxValue);
 
             UpdateLineProfile(GetDisplayedCapture(), _DataSourceSelection, _ValueSelection);
         }

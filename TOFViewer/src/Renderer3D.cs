@@ -76,13 +76,14 @@ namespace TOFViewer
             mesh.Normals.Add(_RenderNormal3D);
 
             // Texture coordinates follow both triangles, one per position in the order written
-            // above. The six entries keep TextureCoordinates in step with Positions.
+            // above, and each corner gets the same coordinate in both. The six entries keep
+            // TextureCoordinates in step with Positions.
             mesh.TextureCoordinates.Add(new Point(0, 1));
             mesh.TextureCoordinates.Add(new Point(1, 1));
             mesh.TextureCoordinates.Add(new Point(1, 0));
-            mesh.TextureCoordinates.Add(new Point(0, 1));
             mesh.TextureCoordinates.Add(new Point(1, 0));
             mesh.TextureCoordinates.Add(new Point(0, 0));
+            mesh.TextureCoordinates.Add(new Point(0, 1));
         }
 
         /// <summary>
@@ -123,9 +124,9 @@ namespace TOFViewer
             mesh.TextureCoordinates.Add(new Point(0, 1));
             mesh.TextureCoordinates.Add(new Point(1, 1));
             mesh.TextureCoordinates.Add(new Point(1, 0));
-            mesh.TextureCoordinates.Add(new Point(0, 1));
             mesh.TextureCoordinates.Add(new Point(1, 0));
             mesh.TextureCoordinates.Add(new Point(0, 0));
+            mesh.TextureCoordinates.Add(new Point(0, 1));
         }
 
         /// <summary>
