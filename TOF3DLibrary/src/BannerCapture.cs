@@ -664,7 +664,7 @@ namespace TOF3DLibrary
                 fileName = fullPathOnly + @"\Phase" + (i + 1).ToString() + @".BIN";
                 try
                 {
-                    inFile = new FileStream(fileName, FileMode.Open);
+                    inFile = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                 }
                 catch (Exception)
                 {

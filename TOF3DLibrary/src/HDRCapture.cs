@@ -268,7 +268,7 @@ namespace TOF3DLibrary {
         /// arrays partly overwritten and the file open.
         /// </summary>
         public void LoadFromFile () {
-            FileStream fileStream = new FileStream ("Data.bin", FileMode.Open);
+            FileStream fileStream = new FileStream ("Data.bin", FileMode.Open, FileAccess.Read);
             BinaryReader binaryReader = new BinaryReader (fileStream);
 
             for (int index = 0; index < (_Width * _Height); index++) {

@@ -548,7 +548,7 @@ namespace TOF3DLibrary
 
             try
             {
-                fileStream = new FileStream(fileName, FileMode.Open);
+                fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                 file = new BinaryReader(fileStream);
             }
             catch (Exception)

@@ -93,9 +93,11 @@ namespace TOF3DLibrary
             sFilename = sFilename + "FOCUS_IMAGE_";
             sFilename = sFilename + String.Format("{0:D4}{1:D2}{2:D2}_{3:D2}{4:D2}{5:D2}", now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
 
-            // The result of the write is not checked, so the command answers OK even if the save
-            // fails.
-            savedFile.WriteSequenceFile(sFilename + ".t3f", latestCapture, latestCapture.SensorParameters, displayParameters, ref sFailText);
+            if (!savedFile.WriteSequenceFile(sFilename + ".t3f", latestCapture, latestCapture.SensorParameters, displayParameters, ref sFailText))
+            {
+                _ActiveResponseText = "FOCUS SAVE REFERENCE: Write Sequence File Failed {" + sFailText + "}";
+                return ERROR_DUT_SAVE_CAPTURE_IMAGE_WRITE_SEQUENCE_FILE_FAILED;
+            }
  
     
             _ActiveResponseText = "OK";

@@ -369,7 +369,7 @@ namespace TOF3DLibrary
             FileStream theFileStream = null;
             try
             {
-                theFileStream = new FileStream(fileName, FileMode.Open);
+                theFileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             }
             catch (Exception)
             {
@@ -511,7 +511,7 @@ namespace TOF3DLibrary
 
             try
             {
-                theFileStream = new FileStream(fileName, FileMode.Open);
+                theFileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             }
             catch (Exception)
             {
@@ -577,7 +577,7 @@ namespace TOF3DLibrary
 
             try
             {
-                theFileStream = new FileStream(fileName, FileMode.Open);
+                theFileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             }
             catch (Exception)
             {

@@ -67,7 +67,9 @@ namespace TOF3DLibrary.Tests
                 }
             }
 
-            BannerCapture capture = BannerCapture.ParseFromRawFiles(folder);
+            BannerCapture capture;
+            using (new FileStream(folder + @"\Phase1.BIN", FileMode.Open, FileAccess.Read, FileShare.Read))
+                capture = BannerCapture.ParseFromRawFiles(folder);
             for (int phase = 1; phase <= 4; phase++)
                 File.Delete(folder + @"\Phase" + phase + ".BIN");
             Directory.Delete(folder);
@@ -117,7 +119,8 @@ namespace TOF3DLibrary.Tests
 
             IndustrialProtocolCapture readMap = new IndustrialProtocolCapture();
             List<IndustrialProtocolDataCapture> readEvents = new List<IndustrialProtocolDataCapture>();
-            Assert.True(IndustrialProtocolCaptureFile.LoadCaptureFile(fileName, ref readMap, ref readEvents));
+            using (new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.True(IndustrialProtocolCaptureFile.LoadCaptureFile(fileName, ref readMap, ref readEvents));
             File.Delete(fileName);
 
             Assert.True(readMap.Parsed);

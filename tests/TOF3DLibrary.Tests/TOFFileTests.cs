@@ -33,7 +33,9 @@ namespace TOF3DLibrary.Tests
 
             List<TOFCapture> read = new List<TOFCapture>();
             TOFParameters readParameters = new TOFParameters();
-            Assert.True(new TOFFile().ReadAnyFile(fileName, read, readParameters, new DisplayParameters()));
+            // Another reader that lets others only read keeps the file write-protected while it loads.
+            using (new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.True(new TOFFile().ReadAnyFile(fileName, read, readParameters, new DisplayParameters()));
             Assert.Equal(3, read.Count);
             Assert.Equal(4u, readParameters.ImageWidth);
             Assert.Equal(written[2].RawDistancesMM, read[2].RawDistancesMM);
